@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Logs which object received a click, with the object as log context.
+/// </summary>
+public class ClickCatcher : MonoBehaviour {
+	
+	void OnClick() {
+		Debug.Log("Click " + gameObject, gameObject);
+	}
+}

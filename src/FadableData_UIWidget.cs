@@ -1,0 +1,31 @@
+using UnityEngine;
+
+[System.Serializable]
+public class FadableData_UIWidget : FadableObjectData<UIWidget>
+{
+	protected override void SetAlpha(float value)
+	{
+		fobj.alpha = value;
+	}
+
+	protected override float GetAlpha()
+	{
+		return fobj.alpha;
+	}
+
+	protected override bool IsEqual(UIWidget data)
+	{
+		return fobj == data;
+	}
+
+	protected override void OnInit()
+	{ }
+
+	/// <summary>
+	/// Writes the widget's current alpha back to itself without changing the value.
+	/// </summary>
+	public override void UpdateAlpha()
+	{
+		fobj.alpha = fobj.alpha;
+	}
+}

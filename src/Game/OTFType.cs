@@ -1,0 +1,12 @@
+namespace Game
+{
+	/// <summary>
+	/// Ordinary is zero and is the default for an unset objective type.
+	/// </summary>
+	public enum OTFType
+	{
+		Ordinary,
+		Quest,
+		Group
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute with no data of its own.
+/// </summary>
+public class InventoryItemNameAttribute : PropertyAttribute {}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+using Game;
+
+/// <summary>
+/// Offers the keyPrefix of each scene in GameManager.ScenesOrdered, in that order.
+/// </summary>
+public class ScenePrefixSelectorAttribute : StringSelectorAttribute
+{
+    public ScenePrefixSelectorAttribute(string propertyName = "")
+        : base(propertyName) { }
+    
+    public override string[] GetItems()
+    {
+        var array = GameManager.ScenesOrdered;
+
+        var list = new System.Collections.Generic.List<string>();
+
+        for (var i = 0; i < array.Length; i++)
+            list.Add(array[i].keyPrefix);
+
+        return list.ToArray();
+    }
+}

@@ -1,0 +1,2 @@
+using MathBase;
+using UnityEngine;

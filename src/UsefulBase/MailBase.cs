@@ -1,0 +1,60 @@
+using UnityEngine;
+using System;
+using System.Net.Mail;
+using System.Net;
+
+namespace UsefulBase
+{
+	public class MailBase
+	{
+		/// <summary>
+		/// Sends email.
+		/// </summary>
+		/// <returns>
+		/// 0 - no exceptions.
+		/// 1 - ArgumentNullException.
+		/// 2 - ObjectDisposedException.
+		/// 3 - SmtpFailedRecipientsException.
+		/// 4 - SmtpException.
+		/// 5 - other exception.
+		/// </returns>
+		public static int SendMessage(string subject, string body, string[] attachments, string from, string password, string smtpServerAddress, string to)
+		{
+			MailMessage mail = new MailMessage();
+			mail.From = new MailAddress(from);
+			mail.To.Add(to);
+			mail.Subject = subject;
+			mail.Body = body;
+			
+			for (int i = 0; i < attachments.Length; i++) {
+				mail.Attachments.Add(new Attachment(attachments[i]));
+			}
+			
+			SmtpClient SmtpServer = new SmtpClient(smtpServerAddress);
+			SmtpServer.Port = 2525;
+			SmtpServer.Credentials = new NetworkCredential(from, password) as ICredentialsByHost;
+			SmtpServer.Timeout = 10;
+			SmtpServer.EnableSsl = true;
+			
+			try {
+				SmtpServer.Send(mail);
+				return 0;
+			} catch (ArgumentNullException e) {
+				Debug.LogException(e);
+				return 1;
+			} catch (ObjectDisposedException e) {
+				Debug.LogException(e);
+				return 2;
+			} catch (SmtpFailedRecipientsException e) {
+				Debug.LogException(e);
+				return 3;
+			} catch (SmtpException e) {
+				Debug.LogException(e);
+				return 4;
+			} catch (Exception e) {
+				Debug.LogException(e);
+				return 5;
+			}
+		}
+	}
+}
