@@ -15,6 +15,8 @@ namespace UnityEngine
 		public static Shader Find(string name) { return new Shader { name = name }; }
 	}
 
+	public class Font : Object { }
+
 	public class Texture : Object
 	{
 		protected Texture() { }
