@@ -223,7 +223,7 @@ namespace MathBase
                     if (map[x][y] == fillValue)
                         count++;
 
-            MakeFractal(step, map, size, fillValue, emptyValue, limit, ref count);
+            if (count < limit) MakeFractal(step, map, size, fillValue, emptyValue, limit, ref count);
         }
 
         public static void BubbleSort(List<int> list, bool byIncreasing)
