@@ -80,7 +80,9 @@ public class Menu_Diary : UI_Menu {
 
     public enum DiaryMode {
         Photos,
-        Text
+        Text,
+        CurrentProgress = Photos,
+        GiveHint = Text
     }
 
     protected override void InitHandler() {

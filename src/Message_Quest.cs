@@ -61,38 +61,7 @@ public class MessageData_Quest : MessageData {
 /// <summary>
 /// Quest message window; a click closes it after the base handling.
 /// </summary>
-public class Message_Quest : UI_Message {
-    public enum ButtonActive {
-        None,
-        Next,
-        Skip,
-        All
-    }
-
-    protected override void OnSetData(string textKey, float lifespan) {
-        base.OnSetData(textKey, lifespan);
-    }
-
-    protected override void InitHandler() {
-        base.InitHandler();
-
-    }
-
-    protected override void OpenHandler() {
-        base.OpenHandler();
-
-    }
-
-    protected override void CloseHandler() {
-        base.CloseHandler();
-
-    }
-
-    protected override void SetActiveHandler(bool active) {
-        base.SetActiveHandler(active);
-
-    }
-
+public partial class Message_Quest : UI_Message {
     protected override void OnClickHandler() {
         base.OnClickHandler();
         Close();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-public class Message_RiddleList : UI_Message {
+public partial class Message_RiddleList : UI_Message {
 	[System.Flags]
 	public enum ButtonActive {
 		Next                = 1,

@@ -7,7 +7,8 @@ public class MessageData_RiddleList : MessageData {
     public enum IcoType {
         None,
         Question,
-        Success
+        Success,
+        Accept = Success
     }
 
     public readonly static Type[] windowTypeArray = new Type[] {
@@ -46,38 +47,7 @@ public class MessageData_RiddleList : MessageData {
 /// <summary>
 /// Riddle list message; a click closes it after the base handling.
 /// </summary>
-public class Message_RiddleList : UI_Message {
-    public enum ButtonActive {
-        None,
-        Correct,
-        FindAnotherObject,
-        All
-    }
-
-    protected override void OnSetData(string textKey, float lifespan) {
-        base.OnSetData(textKey, lifespan);
-    }
-
-    protected override void InitHandler() {
-        base.InitHandler();
-
-    }
-
-    protected override void OpenHandler() {
-        base.OpenHandler();
-
-    }
-
-    protected override void CloseHandler() {
-        base.CloseHandler();
-
-    }
-
-    protected override void SetActiveHandler(bool active) {
-        base.SetActiveHandler(active);
-
-    }
-
+public partial class Message_RiddleList : UI_Message {
     protected override void OnClickHandler() {
         base.OnClickHandler();
         Close();

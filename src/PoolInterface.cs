@@ -344,7 +344,7 @@ public class PoolInterface : MonoBehaviour
     /// Creates the pool and prefab pool on demand, spawns, then optionally schedules a despawn
     /// after spawnedLifespan and restarts every ParticleSystem under the instance.
     /// </summary>
-    public static Transform Spawn(PoolInterface prefab, Vector3 pos, Quaternion rot, bool despawn, bool forceSpawn = false)
+    public static Transform Spawn(PoolInterface prefab, Vector3 pos, Quaternion rot, bool despawn = false, bool forceSpawn = false)
     {
         // Prepare the poolSpawn and the prefabPool or use the existing ones
         SpawnPool spawnPool;

@@ -8,6 +8,7 @@ namespace Game
 		Any,
 		Neutral,
 		Good,
-		Evil
+		Evil,
+		None = Any
 	}
 }

@@ -7,6 +7,9 @@ namespace Game
 	{
 		Ordinary,
 		Quest,
-		Group
+		Group,
+		Nulled,
+		Default = Ordinary,
+		Item = Quest
 	}
 }

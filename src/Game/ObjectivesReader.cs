@@ -5,8 +5,4 @@ using UsefulBase.FileBase.RTXT;
 
 namespace Game
 {
-	/// <summary>
-	/// Handlers receive both the numeric index and the name of the clicked entry.
-	/// </summary>
-	public delegate void ExchangeButtonClickNum(int numb, string name);
 }

@@ -166,7 +166,7 @@ namespace Game
         }
 
         // смена состояния
-        public static void SetState(GameState state, System.Action[] actions, object[] args)
+        public static void SetState(GameState state, System.Action[] actions = null, params object[] args)
         {
             // ValidateState can reject the change. In that case no broadcast is sent and
             // _currentState stays as it was.
@@ -209,7 +209,7 @@ namespace Game
         // onCheckClose - вызывается при проверке условия закрытия подсказки (индивидуальный метод)
         // onFinished - вызывается при обработке всей последовательности (вызов из индивидуального метода помощи)
         protected void ShowHelps(string[] ids, bool forced, System.Action onShow, System.Action onClose
-            , System.Func<bool>[] onCheckClose, System.Action onFinished)
+            , System.Func<bool>[] onCheckClose = null, System.Action onFinished = null)
         {
             if (ids == null || ids.Length == 0)
                 throw new System.ArgumentException("A list of help identifiers is not specified!", "ids");
@@ -235,7 +235,7 @@ namespace Game
 
         // то же, но первая подсказка появляется с задержкой
         protected void ShowHelps(string[] ids, bool forced, float delayBeforeShowFirst, System.Action onShow, System.Action onClose
-            , System.Func<bool>[] onCheckClose, System.Action onFinished)
+            , System.Func<bool>[] onCheckClose = null, System.Action onFinished = null)
         {
             if (ids == null || ids.Length == 0)
                 throw new System.ArgumentException("A list of help identifiers is not specified!", "ids");
@@ -307,7 +307,7 @@ namespace Game
             HelpControllerNGUI.SetPositionOf(id, position);
         }
 
-        public static void SetHelpParameters(string id, System.Object[] args)
+        public static void SetHelpParameters(string id, params System.Object[] args)
         {
             HelpControllerNGUI.SetTextParameters(id, args);
         }

@@ -93,7 +93,7 @@ namespace Game
             this.isPaused = true;
             this._baseAnimExt.SetPause(true);
 
-			(UI_HUD.current as UI.HUD_CutScene).OnAnimationPartFinished();
+			(UI_HUD.current as HUD_CutScene).OnAnimationPartFinished();
 
 		}
 
@@ -314,8 +314,8 @@ namespace Game
 			// The end callback runs when the base clip finishes.
 			this._baseAnimExt.Play(0, Custom.AnimationExt.Mode.StopOthers, this.baseAnimation.clip, Custom.AnimationExt.Direction.Forward, null, OnCutsceneEndDelayed,
 				GameManager.Time, GameManager.DeltaTime);
-			(UI_HUD.current as UI.HUD_CutScene).onPlayTextCallback += this.PlayVoice;
-			(UI_HUD.current as UI.HUD_CutScene).onFastForwardTextCallback += this.PlayVoice;
+			(UI_HUD.current as HUD_CutScene).onPlayTextCallback += this.PlayVoice;
+			(UI_HUD.current as HUD_CutScene).onFastForwardTextCallback += this.PlayVoice;
 		}
 		/// <summary>
 		/// Unsubscribes the voice handlers added in preprocess so they don't pile up on the shared
@@ -323,8 +323,8 @@ namespace Game
 		/// </summary>
 		protected override void ScenePostprocessHandler()
 		{
-			(UI_HUD.current as UI.HUD_CutScene).onPlayTextCallback -= this.PlayVoice;
-			(UI_HUD.current as UI.HUD_CutScene).onFastForwardTextCallback -= this.PlayVoice;
+			(UI_HUD.current as HUD_CutScene).onPlayTextCallback -= this.PlayVoice;
+			(UI_HUD.current as HUD_CutScene).onFastForwardTextCallback -= this.PlayVoice;
 		}
 		protected override SceneType GetSceneTypeHandler()
 		{

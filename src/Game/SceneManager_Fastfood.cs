@@ -8,7 +8,7 @@ namespace Game
 	public class SceneManager_Fastfood : SceneManager_MiniGames
 	{
 		#region Fields
-		public Game.SpriteDrawData diaryImage;
+		public SpriteDrawData diaryImage;
 		[ScenePrefixSelector()]
 		public string[]							levelNames = new string[0];
 		public AddStarsForScene[]					addStarsInfo = new AddStarsForScene[0];
@@ -339,7 +339,7 @@ namespace Game
 				// обновление и удаление клиентов
 				for (int i = 0; i < clients.Count; i++)
 				{
-					if (clients[i].State != FastfoodClient.StateType.Null)
+					if (clients[i].State != FastfoodClientState.Empty)
 					{
 						clients[i].Update();
 					}
@@ -708,7 +708,7 @@ namespace Game
 			var pos = new List<int>();
 			for (int i = 0; i < clientsPos.Length; i++)
 			{
-				if (clientsPos[i].State == FastfoodClient.StateType.Null)
+				if (clientsPos[i].State == FastfoodClientState.Empty)
 				{
 					pos.Add(i);
 				}

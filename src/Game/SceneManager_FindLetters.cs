@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using UI_Delegates;
+using static UI_Delegates;
 
 namespace Game
 {
@@ -313,7 +313,7 @@ namespace Game
             yield return StartCoroutine(ShowQMsg("Start"));
             yield return StartCoroutine(SetOTFs(true, OTFType.Default));
             yield return StartCoroutine(ShowQMsg("Found"));
-            yield return StartCoroutine(GameManager.FadeSceneOut());
+            yield return StartCoroutine(GameManager.FadeSceneOut(null));
 
             if(_ambienceSrc != null)
             {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace MathBase
 {
-    public class VectorMath
+    public static class VectorMath
     {
         public enum Axis { X = 0, Y = 1, Z = 2 };
 
@@ -54,7 +54,7 @@ namespace MathBase
         /// <summary>
         /// Multiplies the vector by the matrix row by row, so a new matrix is built on every call.
         /// </summary>
-        public static Vector3 ApplyRotationMatrix(Vector3 from, float angle, Axis axis)
+        public static Vector3 ApplyRotationMatrix(this Vector3 from, float angle, Axis axis)
         {
             float[][] matrix = RotationMatrix(angle, axis);
 
