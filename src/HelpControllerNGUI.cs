@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Game;
-using I2.Loc;
 
 /// <summary>
 /// Static registry of named tips plus one FIFO queue. Only one tip is tracked as current at a time,

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
 using System;
-using I2.Loc;
 
 /// <summary>
 /// Manages pre-placed tip children found by name. A sequence is built by linking each tip to the

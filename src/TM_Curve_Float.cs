@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Serialization;
 
 #region TM_KeyFrame_Float
 [System.Serializable]

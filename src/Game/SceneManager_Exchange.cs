@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using TypeReferences;
 using MathAdv;
 using Gui;
-using UnityUI = UnityEngine.UI;
 
 namespace Game
 {

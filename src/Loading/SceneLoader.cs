@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UsefulBase;
 using UsefulUnityBase;
-using UnityEngine.SceneManagement;
 
 namespace Loading
 {
