@@ -9,8 +9,8 @@ public class UIPanel : MonoBehaviour
     [SerializeField] private float mAlpha = 1f;
     [SerializeField] private int mSortingOrder = 0;
 
-    // Clip region in local space: centre (x, y) and size (z, w); no size means the panel sees the whole screen.
-    public Vector4 baseClipRegion = new Vector4(0f, 0f, 0f, 0f);
+    // Clip region in local space; with no size the panel sees the whole screen.
+    public Rect clipRect = new Rect();
 
     // Shifted against the panel's moves by scrolling, so the clip region stays put on screen.
     [SerializeField] internal Vector2 mClipOffset = Vector2.zero;
@@ -42,16 +42,16 @@ public class UIPanel : MonoBehaviour
     {
         get
         {
-            if (baseClipRegion.z > 0f && baseClipRegion.w > 0f)
+            if (clipRect.width != 0f && clipRect.height != 0f)
             {
-                float cx = baseClipRegion.x + mClipOffset.x, cy = baseClipRegion.y + mClipOffset.y;
-                float hw = baseClipRegion.z * 0.5f, hh = baseClipRegion.w * 0.5f;
+                float x0 = clipRect.xMin + mClipOffset.x, x1 = clipRect.xMax + mClipOffset.x;
+                float y0 = clipRect.yMin + mClipOffset.y, y1 = clipRect.yMax + mClipOffset.y;
                 return new Vector3[]
                 {
-                    transform.TransformPoint(new Vector3(cx - hw, cy - hh, 0f)),
-                    transform.TransformPoint(new Vector3(cx - hw, cy + hh, 0f)),
-                    transform.TransformPoint(new Vector3(cx + hw, cy + hh, 0f)),
-                    transform.TransformPoint(new Vector3(cx + hw, cy - hh, 0f)),
+                    transform.TransformPoint(new Vector3(x0, y0, 0f)),
+                    transform.TransformPoint(new Vector3(x0, y1, 0f)),
+                    transform.TransformPoint(new Vector3(x1, y1, 0f)),
+                    transform.TransformPoint(new Vector3(x1, y0, 0f)),
                 };
             }
 
