@@ -24,7 +24,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour
     }
 }
 
-// A sprite from a collection, drawn by the Renderer on its object; Build() writes its quad's bounds into the MeshFilter's mesh.
+// A sprite from a collection, drawn by the Renderer on its object; Build() writes its quad into the MeshFilter's mesh.
 [RequireComponent(typeof(MeshRenderer))]
 [RequireComponent(typeof(MeshFilter))]
 public class tk2dBaseSprite : MonoBehaviour
@@ -46,6 +46,8 @@ public class tk2dBaseSprite : MonoBehaviour
     [SerializeField] protected int _spriteId = 0;
     [SerializeField] protected Color _color = Color.white;
     [SerializeField] protected Vector3 _scale = Vector3.one;
+
+    [System.NonSerialized] private Mesh mMesh;
 
     public tk2dSpriteCollectionData Collection
     {
@@ -132,10 +134,22 @@ public class tk2dBaseSprite : MonoBehaviour
         return new Bounds(center, new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z)));
     }
 
+    // Writes the sprite's quad into a mesh of its own on the MeshFilter.
     public void Build()
     {
         MeshFilter mf = GetComponent<MeshFilter>();
-        if (mf != null) mf.mesh.bounds = GetBounds();
+        if (mf == null) return;
+        if (mMesh == null) mMesh = new Mesh();
+        mf.mesh = mMesh;
+        Bounds b = GetBounds();
+        Vector3 lo = b.center - b.extents, hi = b.center + b.extents;
+        mMesh.vertices = new Vector3[]
+        {
+            new Vector3(lo.x, lo.y, 0f),
+            new Vector3(lo.x, hi.y, 0f),
+            new Vector3(hi.x, hi.y, 0f),
+            new Vector3(hi.x, lo.y, 0f),
+        };
     }
 
     protected virtual void GetLocalRect(out Vector3 center, out Vector3 size)

@@ -28,7 +28,7 @@ public class UICamera : MonoBehaviour
     public static MouseOrTouch currentTouch;
 
     // Pointer moves (in pixels, since the press) below this are no drag; a release then clicks.
-    public float mouseDragThreshold = 4f;
+    private const float mouseDragThreshold = 4f;
 
     // When set, the pointer position comes from here instead of Input.mousePosition.
     public GetMousePositionFunc onGetMousePosition;
