@@ -229,7 +229,7 @@ public class Screen_Mind : UI_Screen {
 			Time.timeScale = 1f;
 			GameManager.OpenMainMenu();
 			}, new UI_Button.KeyInfo(new KeyCode[]{KeyCode.Return}, UI_Button.KeyActivateMode.Down));
-		window.SetButton(DialogWindow.ButtonId.Esc, qAnswerNo, (dw) => {
+		window.SetButton(2, qAnswerNo, (dw) => {
 			GUIManager.CloseWindow(dw);
 			exitBtn.SetActive(true, true);
 			SetLettersActive(true);
