@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using FindObjects;
 using Game;
 
 /// <summary>

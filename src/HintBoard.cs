@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Security.Permissions;
 using Game;
 using UnityEngine;
-using BasicExtensions;
 using UsefulBase;
 using MathBase;
 

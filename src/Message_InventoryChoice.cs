@@ -1,5 +1,4 @@
 using System;
-using BasicExtensions;
 using UnityEngine;
 
 [Serializable]

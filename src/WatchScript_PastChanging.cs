@@ -1,4 +1,3 @@
-using BasicExtensions;
 using Game;
 using UsefulBase;
 

@@ -112,7 +112,7 @@ namespace Game
 			instance.currentQuest = NameToQuestData(questState);
 
 			// sending event to all objects that we have changed quest state.
-			Messenger.Broadcast(Game.GameEvent.QuestManager_OnChangeQuestState.ToString());
+			Messenger.Broadcast(GameEvent.QuestManager_OnChangeQuestState.ToString());
 		}
 
 		/// <summary>

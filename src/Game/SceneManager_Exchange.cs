@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using TypeReferences;
 using MathAdv;
-using Gui;
 using UnityUI = UnityEngine.UI;
 
 namespace Game

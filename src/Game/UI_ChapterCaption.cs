@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Game
 {
-    using Localization;
 
     public class UI_ChapterCaption : UI_Element, IDataApplyable<string>
     {

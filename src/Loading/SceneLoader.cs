@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UsefulBase;
-using UsefulUnityBase;
 using UnityEngine.SceneManagement;
 
 namespace Loading

@@ -1,0 +1,9 @@
+/// <summary>
+/// The kind of a queued message, one per message window type.
+/// </summary>
+public enum MessageCategory
+{
+	Quest,
+	InventoryChoice,
+	RiddleList
+}
