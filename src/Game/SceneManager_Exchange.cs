@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using TypeReferences;
 using MathAdv;
-using UnityUI = UnityEngine.UI;
 
 namespace Game
 {
