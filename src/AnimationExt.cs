@@ -71,7 +71,7 @@ namespace Custom
 
 		/// <summary>
 		/// Plays clip after delay seconds of the given clock. onStart is called when the clip starts
-		/// and onEnd when it reaches its end; a clip stopped before that calls neither.
+		/// and onEnd when it reaches its end, not when it is stopped or replaced before that.
 		/// </summary>
 		public void Play(float delay, Mode mode, AnimationClip clip, Direction direction, Action onStart, Action onEnd,
 			OnGetTimeDelegate onGetTime, OnGetDeltaTimeDelegate onGetDeltaTime)
