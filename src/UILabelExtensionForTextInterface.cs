@@ -9,8 +9,8 @@ public static class UILabelExtensionForTextInterface
 	public static void SetText(
 		this UILabel target,
 		string textKey,
-		string[] insertionTags,
-		object[] args
+		string[] insertionTags = null,
+		object[] args = null
 	) {
 		TextLocalize tl = target.transform.GetComponent<TextLocalize>();
 		if (tl == null) {

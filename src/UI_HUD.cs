@@ -205,7 +205,7 @@ public class UI_HUD : UI_Element {
   public virtual void OnEsc() { }
 
   /* set general game state of HUD that influence on visibilit of some elements */
-  public virtual void SetState(GameState state, UI_Delegates.VoidDelegate onFinished) { }
+  public virtual void SetState(GameState state, UI_Delegates.VoidDelegate onFinished = null) { }
 
   // INIT ///////////////////////////////////////////////////////////////////////////////////////////
 

@@ -1,0 +1,5 @@
+/// <summary>
+/// The large dialog window.
+/// </summary>
+public class DialogWindowBig : DialogWindow {
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// The dialog window of normal size.
+/// </summary>
+public class DialogWindowNormal : DialogWindow {
+}
