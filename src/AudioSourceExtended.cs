@@ -303,11 +303,11 @@ public class AudioSourceExtended : MonoBehaviour
     public static AudioSourceExtended Play(
         Vector3 pos,
         String key,
-        Single pitch,
-        Boolean loop,
-        Boolean useTimeScale,
-        Boolean useGamePause,
-        Boolean fadeOnGamePause)
+        Single pitch = 1.0f,
+        Boolean loop = false,
+        Boolean useTimeScale = true,
+        Boolean useGamePause = true,
+        Boolean fadeOnGamePause = false)
     {
         if (AudioDataBase.IsEmptyKey(key))
             return null;
@@ -341,7 +341,7 @@ public class AudioSourceExtended : MonoBehaviour
         return Play(pos, clip, AudioDataBase.GetVolumeOf(dataKey), pitch, loop, useTimeScale, useGamePause, fadeOnGamePause);
     }
 
-    public void Play(AudioClip clip, Single pitch)
+    public void Play(AudioClip clip, Single pitch = 1.0f)
     {
         Stop();
         Set(clip, pitch);
