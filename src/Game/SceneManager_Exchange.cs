@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using MathAdv;
-using Gui;
 
 namespace Game
 {
