@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Debug (to the console) and Profiler (figures from the .NET heap).
+// Stand-in for the Unity engine: Debug (to the console), UnityException and Profiler (figures from the .NET heap).
 using System;
 
 namespace UnityEngine
@@ -15,6 +15,8 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void Break() { }
 	}
+
+	public class UnityException : Exception { }
 
 	public static class Profiler
 	{

@@ -76,7 +76,7 @@ namespace UnityEngine
 			{
 				Component from = pair.Key as Component;
 				if(from != null && !(from is Transform))
-					Serialization.CopyFields(from, (Component)pair.Value, map);
+					SerializedFields.CopyFields(from, (Component)pair.Value, map);
 			}
 			if(parent != null)
 				clone.transform.SetParent(parent, false);
@@ -174,7 +174,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Copies what Unity would serialize from one component to its clone, remapping references into the cloned hierarchy.</summary>
-	static class Serialization
+	static class SerializedFields
 	{
 		const int MaxDepth = 10;
 
