@@ -31,15 +31,20 @@ namespace UnityEngine
 		{
 			GameObject go = asset as GameObject;
 			if(go != null)
-			{
-				foreach(GameObject o in Subtree(go))
-				{
-					o.isAsset = true;
-					o.inScene = false;
-					sceneObjects.Remove(o);
-				}
-			}
+				MakePrefab(go);
 			resources[path] = asset;
+		}
+
+		/// <summary>Turns a GameObject and its children into a prefab asset: out of the scene, with no messages; Instantiate clones it into the scene.</summary>
+		public static GameObject MakePrefab(GameObject go)
+		{
+			foreach(GameObject o in Subtree(go))
+			{
+				o.isAsset = true;
+				o.inScene = false;
+				sceneObjects.Remove(o);
+			}
+			return go;
 		}
 
 		internal static Object GetResource(string path)

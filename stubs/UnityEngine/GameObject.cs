@@ -83,6 +83,7 @@ namespace UnityEngine
 				}
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			SerializedFields.FillDefaults(c);
 			Attach(c);
 			EngineHost.ComponentAdded(c);
 			return c;

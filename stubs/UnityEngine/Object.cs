@@ -106,6 +106,7 @@ namespace UnityEngine
 				if(c is Transform)
 					continue;
 				Component cc = (Component)Activator.CreateInstance(c.GetType(), true);
+				SerializedFields.FillDefaults(cc);
 				copy.Attach(cc);
 				Behaviour b = c as Behaviour;
 				if(b != null)
@@ -189,6 +190,37 @@ namespace UnityEngine
 					object value;
 					if(TryCopy(f.GetValue(from), map, 0, out value))
 						f.SetValue(to, value);
+				}
+			}
+		}
+
+		/// <summary>As the engine's serializer does for a new component: null serialized strings, arrays, lists and serializable classes become empty values.</summary>
+		internal static void FillDefaults(object target, int depth = 0)
+		{
+			if(depth > 7)
+				return;
+			for(Type t = target.GetType(); t != null && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			{
+				foreach(FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if(!IsSerialized(f) || f.GetValue(target) != null)
+						continue;
+					Type type = f.FieldType;
+					object value = null;
+					if(type == typeof(string))
+						value = "";
+					else if(type.IsArray && type.GetArrayRank() == 1)
+						value = Array.CreateInstance(type.GetElementType(), 0);
+					else if(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+						value = Activator.CreateInstance(type);
+					else if(type.IsClass && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type) && !type.IsAbstract
+						&& type.IsSerializable && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					{
+						value = Activator.CreateInstance(type, true);
+						FillDefaults(value, depth + 1);
+					}
+					if(value != null)
+						f.SetValue(target, value);
 				}
 			}
 		}
