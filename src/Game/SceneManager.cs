@@ -172,12 +172,12 @@ namespace Game
             // _currentState stays as it was.
             if (!instance.ValidateState(state)) return;
 
-            // Listeners get the new state before SetStateHandler runs and before _currentState is
-            // updated, so GetState() still returns the old state inside those listeners.
+            // Listeners get the new state before _currentState is updated, so GetState() still
+            // returns the old state inside those listeners.
             Messenger.Broadcast<GameState>(GameEvent.OnSetState.ToString(), state);
 
-            instance.SetStateHandler(state, actions, args);
             instance._currentState = state;
+            instance.SetStateHandler(state, actions, args);
         }
 
         // проигрышное нажатие

@@ -1,0 +1,287 @@
+using System;
+using System.IO;
+using System.Linq;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The start scene built in code as the scene holds it (scene manager, parallax, quests, timer, input dispatcher,
+	/// HUD_StartScene with its buttons and windows), and the GUI prefabs GUIResources lists (dialogs and screens).
+	/// </summary>
+	class StartScene
+	{
+		public const float Dt = 1f / 30f;
+
+		public SceneManager_StartScene manager;
+		public HUD_StartScene hud;
+		public UI_ButtonToggle play, chapters, settings, exit;
+		public UI_Button profilesBtn;
+		public UILabel welcome;
+		public string loaded;
+
+		/// <summary>Boots behind the Steam check with the given persistent data and builds the start scene in the main menu.</summary>
+		public static StartScene Boot(string data = null, bool showLogo = false, bool demo = false)
+		{
+			string folder = data ?? Tests.Boot.NewDataFolder();
+			// The first scene: the GameManager object (as the start builds it) and the start scene's own objects.
+			var scene = new StartScene();
+			EngineHost.Reset();
+			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), folder);
+			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
+			EngineHost.RegisterScene(Program.MainMenu, () =>
+			{
+				BehindCheckGameManager gm = Program.BuildFirstScene<BehindCheckGameManager>();
+				if(gm != null)
+				{
+					gm.showLogo = showLogo;
+					gm.isDemo = demo;
+					foreach(GameManager.PlayableScene s in gm.scenes.chapters.SelectMany(c => c.scenes))
+						s.image = new SpriteDrawData { atlasName = "", spriteName = "" };
+				}
+				RegisterGui();
+				scene.Build();
+			});
+			foreach(string name in Program.SceneOrder.Skip(1))
+				EngineHost.RegisterScene(name, () => scene.loaded = Application.loadedLevelName);
+			Application.LoadLevel(Program.MainMenu);
+			return scene;
+		}
+
+		/// <summary>Runs frames until the menu's buttons are wired (the opening animation has ended).</summary>
+		public StartScene ToMenu()
+		{
+			Assert.True(EngineHost.RunUntil(() => play.onClickCallback != null && play.CanListenOnClick(), 300));
+			// The camera's focus on the menu ends before the player acts.
+			Wait(manager.focusTime);
+			return this;
+		}
+
+		// Prefabs of the GUI ---------------------------------------------------------------------------------------
+
+		static void RegisterGui()
+		{
+			GUIResources res = UnityEngine.Object.FindObjectOfType<GUIResources>();
+			var none = new RowSS[0];
+			res.windows = new GUIResources.GUIResourceData(new[] { Prefab(Dialog<DialogWindowNormal>(), "Windows"), Prefab(Dialog<DialogWindowBig>(), "Windows") }, none, none);
+			res.screens = new GUIResources.GUIResourceData(new[] { Prefab(Screen<Screen_Logo>(1f), "Screens"), Prefab(Screen<Screen_Loading>(0f), "Screens") }, none, none);
+			res.menus = new GUIResources.GUIResourceData(none, none, none);
+			res.huds = new GUIResources.GUIResourceData(none, none, none);
+		}
+
+		static RowSS Prefab(GameObject root, string kind)
+		{
+			string path = "GUI/" + kind + "/Default/" + root.name;
+			EngineHost.RegisterResource(path, root);
+			root.SetActive(true);
+			return new RowSS(root.GetComponent<UI_Element>().GetType().ToString(), path);
+		}
+
+		static GameObject Dialog<T>() where T : DialogWindow
+		{
+			GameObject root = Root(typeof(T).Name);
+			T dialog = root.AddComponent<T>();
+			root.AddComponent<UIPanel>();
+			dialog.message = Add<UILabel>(root, "Message");
+			dialog.input = Add<UIInput>(root, "Input");
+			dialog.input.label = Add<UILabel>(dialog.input.gameObject, "Label");
+			dialog.enterButton = Button<UI_Button>(root, "Enter");
+			dialog.middleButton = Button<UI_Button>(root, "Middle");
+			dialog.escButton = Button<UI_Button>(root, "Esc");
+			return root;
+		}
+
+		static GameObject Screen<T>(float animationLength) where T : UI_Screen
+		{
+			GameObject root = Root(typeof(T).Name);
+			root.AddComponent<T>().animationIn = Clip(animationLength);
+			root.AddComponent<UIPanel>();
+			return root;
+		}
+
+		// The scene --------------------------------------------------------------------------------------------
+
+		void Build()
+		{
+			GameObject root = Root("StartScene");
+			var mainCamera = Add<Camera>(root, "Main Camera");
+			mainCamera.orthographic = true;
+			mainCamera.gameObject.tag = "MainCamera";
+			Add<ParallaxScript>(root, "Parallax").slideLength = new Vector2(10f, 10f);
+			Add<QuestManager>(root, "Quests");
+			Add<TM_Timer>(root, "Timer");
+			Add<InputDispatcher>(root, "InputDispatcher");
+			manager = Add<SceneManager_StartScene>(root, "SceneManager");
+			manager.focusObjectAtStart = root.transform;
+
+			hud = Add<HUD_StartScene>(root, "HUD");
+			hud.gameObject.AddComponent<UIPanel>();
+			hud.animationComponent = hud.gameObject.AddComponent<Animation>();
+			hud.animationMenuOpen = Clip(0.5f);
+			var dialogs = Add<UIPanel>(hud.gameObject, "Dialogs");
+			hud.hudLayers = new[] { new UI_HUD.HUDLayer { xform = dialogs.transform, types = new[] { "DialogWindowNormal", "DialogWindowBig", "Screen_Logo" } } };
+			hud.fadeBG = Add<UISprite>(hud.gameObject, "FadeBG").gameObject;
+
+			hud.playBtn = play = Button<UI_ButtonToggle>(hud.gameObject, "Play");
+			hud.chaptersBtn = chapters = Button<UI_ButtonToggle>(hud.gameObject, "Chapters");
+			hud.settingsBtn = settings = Button<UI_ButtonToggle>(hud.gameObject, "Settings");
+			hud.exitBtn = exit = Button<UI_ButtonToggle>(hud.gameObject, "Exit");
+			hud.profilesBtn = profilesBtn = Button<UI_Button>(hud.gameObject, "Profiles");
+			welcome = profilesBtn.GetComponentInChildren<UILabel>(true);
+			profilesBtn.gameObject.AddComponent<LabelsContainer>().labels = new[] { welcome };
+
+			// The chapters window and its scene list.
+			hud.chapters = Add<UI_WindowChapters>(hud.gameObject, "ChaptersWindow");
+			UI_SceneList scenes = hud.chapters.sceneList = List<UI_SceneList>(hud.chapters.gameObject, "SceneList");
+			scenes.chapterHeight = 100f;
+			GameObject chapterCaption = Root("ChapterCaption");
+			chapterCaption.AddComponent<Game.UI_ChapterCaption>().label_caption = Add<UILabel>(chapterCaption, "Label");
+			chapterCaption.AddComponent<UIDragScrollView>();
+			scenes.chapterCaptionPrefab = MakePrefab(chapterCaption).GetComponent<Game.UI_ChapterCaption>();
+			GameObject sceneCaption = Root("SceneCaption");
+			var sc = sceneCaption.AddComponent<Game.UI_SceneCaption>();
+			sc.labelCaption = Add<UILabel>(sceneCaption, "Label");
+			sc.image = Add<UISprite>(sceneCaption, "Image");
+			sceneCaption.AddComponent<UIDragScrollView>();
+			sceneCaption.AddComponent<BoxCollider>();
+			scenes.sceneCaptionPrefab = MakePrefab(sceneCaption).GetComponent<Game.UI_SceneCaption>();
+
+			// The settings menu.
+			Menu_Settings menu = hud.settings = Add<Menu_Settings>(hud.gameObject, "Settings");
+			menu.sfxLabel = Add<UILabel>(menu.gameObject, "SfxLabel");
+			menu.sfxSlider = Add<SliderAudioVolume>(menu.gameObject, "SfxSlider");
+			menu.sfxSource = Add<AudioSourceExtended>(menu.gameObject, "SfxSource");
+			menu.musicLabel = Add<UILabel>(menu.gameObject, "MusicLabel");
+			menu.musicSlider = Add<SliderAudioVolume>(menu.gameObject, "MusicSlider");
+			menu.musicSource = Add<AudioSourceExtended>(menu.gameObject, "MusicSource");
+			menu.windowedToggleLabel = Add<UILabel>(menu.gameObject, "WindowedLabel");
+			menu.windowedToggle = Add<UIToggle>(menu.gameObject, "Windowed");
+			menu.okBtn = Button<UI_Button>(menu.gameObject, "OK");
+			menu.cancelBtn = Button<UI_Button>(menu.gameObject, "Cancel");
+
+			// The profiles window and its list.
+			UI_WindowProfile profiles = hud.profiles = Add<UI_WindowProfile>(hud.gameObject, "ProfilesWindow");
+			profiles.profilesList = List<UI_ProfilesList>(profiles.gameObject, "ProfilesList");
+			GameObject profileCaption = Root("ProfileCaption");
+			profileCaption.AddComponent<Game.UI_ProfileCaption>().labelName = Add<UILabel>(profileCaption, "Label");
+			profileCaption.AddComponent<UIDragScrollView>();
+			profileCaption.AddComponent<BoxCollider>();
+			profiles.profilesList.profileCaptionPrefab = MakePrefab(profileCaption).GetComponent<Game.UI_ProfileCaption>();
+			profiles.okBtn = Button<UI_Button>(profiles.gameObject, "OK");
+			profiles.newBtn = Button<UI_Button>(profiles.gameObject, "New");
+			profiles.deleteBtn = Button<UI_Button>(profiles.gameObject, "Delete");
+
+			root.SetActive(true);
+		}
+
+		static T List<T>(GameObject parent, string name) where T : UI_DataList
+		{
+			T list = Add<T>(parent, name);
+			list.scrollView = Add<UIScrollView>(list.gameObject, "ScrollView");
+			list.scrollView.movement = UIScrollView.Movement.Vertical;
+			list.scrollView.gameObject.AddComponent<UIPanel>();
+			list.scrollView.verticalScrollBar = Add<UIProgressBar>(list.gameObject, "ScrollBar");
+			list.grid = Add<UIGrid>(list.scrollView.gameObject, "Grid");
+			list.grid.arrangement = UIGrid.Arrangement.Vertical;
+			list.grid.cellHeight = 100f;
+			return list;
+		}
+
+		// Builders -----------------------------------------------------------------------------------------------
+
+		static GameObject Root(string name)
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			go.layer = LayerMask.NameToLayer("GUI");
+			return go;
+		}
+
+		static GameObject MakePrefab(GameObject root)
+		{
+			EngineHost.MakePrefab(root);
+			root.SetActive(true);
+			return root;
+		}
+
+		static T Add<T>(GameObject parent, string name) where T : Component
+		{
+			var go = new GameObject(name);
+			go.layer = parent.layer;
+			go.transform.parent = parent.transform;
+			return go.AddComponent<T>();
+		}
+
+		static T Button<T>(GameObject parent, string name) where T : UI_Button
+		{
+			T button = Add<T>(parent, name);
+			button.gameObject.AddComponent<BoxCollider>();
+			Add<UILabel>(button.gameObject, "Label");
+			return button;
+		}
+
+		static AnimationClip Clip(float length)
+		{
+			var clip = new AnimationClip { legacy = true, name = "Clip" + length };
+			if(length > 0f)
+				clip.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(length, 0f)));
+			return clip;
+		}
+
+		// Driving ------------------------------------------------------------------------------------------------
+
+		/// <summary>What the NGUI camera sends to the object under the pointer on a click; then a frame.</summary>
+		public static void Click(Component target)
+		{
+			target.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			EngineHost.Frame(Dt);
+		}
+
+		public static void Press(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			EngineHost.Frame(Dt);
+			Input.SetKey(key, false);
+			EngineHost.Frame(Dt);
+		}
+
+		public static void Type(string text)
+		{
+			Input.TypeText(text);
+			EngineHost.RunFrames(2);
+		}
+
+		public static void Wait(float seconds)
+		{
+			EngineHost.RunFrames(Mathf.CeilToInt(seconds / Dt));
+		}
+
+		public static T Opened<T>() where T : UI_Window
+		{
+			return GUIManager.GetOpenedWindow<T>();
+		}
+	}
+
+	public class MainMenuTests
+	{
+		[Fact]
+		public void MenuShowsAfterTheLogoAndExitQuits()
+		{
+			StartScene s = StartScene.Boot(showLogo: true);
+			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady() && SceneManager.GetState() == GameState.Logo, 100));
+			Assert.NotNull(GUIManager.GetOpenedWindow<Screen_Logo>());
+			s.ToMenu();
+
+			Assert.Equal(GameState.Menu, SceneManager.GetState());
+			Assert.False(GameManager.ShowLogo);
+			Assert.Null(GUIManager.GetOpenedWindow<Screen_Logo>());
+			Assert.Equal("Welcome, No profile!", s.welcome.text);
+
+			StartScene.Click(s.exit);
+			Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+}
