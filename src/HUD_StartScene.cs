@@ -184,13 +184,11 @@ public class HUD_StartScene : UI_HUD
 		CloseSettings();
 		CloseProfiles();
 				
-		// With no current player but saved profiles present, nothing happens here. The name prompt
-		// appears only when no profile exists at all.
 		if (ProfileManager.HasPlayer)
 		{
 			sceneManager.Play();
 		}
-		else if (ProfileManager.Players.Length == 0)
+		else
 		{
 			// No cancel, and OK goes on to play once a name is entered.
 			ShowEnterNameDialogue(false, false, true);

@@ -77,6 +77,8 @@ namespace Game.Tests
 		public static T Start<T>(string persistentDataPath = null) where T : GameManager
 		{
 			EngineHost.Reset();
+			// As in a new run: no listeners left by the scene of an earlier test.
+			Messenger.Cleanup();
 			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), persistentDataPath ?? NewDataFolder());
 			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
 			T gameManager = null;

@@ -29,6 +29,7 @@ namespace Game.Tests
 			// The first scene: the GameManager object (as the start builds it) and the start scene's own objects.
 			var scene = new StartScene();
 			EngineHost.Reset();
+			Messenger.Cleanup();
 			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), folder);
 			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
 			EngineHost.RegisterScene(Program.MainMenu, () =>
@@ -281,6 +282,65 @@ namespace Game.Tests
 
 			StartScene.Click(s.exit);
 			Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void PlayersMakeSelectAndDeleteProfiles()
+		{
+			// With no profile, Play asks for a name; OK makes the profile, greets it and plays.
+			StartScene s = StartScene.Boot().ToMenu();
+			StartScene.Click(s.play);
+			DialogWindow dialog = StartScene.Opened<DialogWindowNormal>();
+			Assert.Equal("Enter your name", dialog.message.text);
+			Assert.False(dialog.middleButton.IsActive());
+			StartScene.Press(KeyCode.Return);
+			Assert.NotNull(StartScene.Opened<DialogWindowNormal>());
+			StartScene.Type("A.n n");
+			Assert.Equal("Ann", dialog.input.value);
+			StartScene.Press(KeyCode.Return);
+			Assert.Equal("Welcome, Ann!", s.welcome.text);
+			string data = Application.persistentDataPath;
+			Assert.True(File.Exists(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml")));
+			Assert.Contains("Ann", File.ReadAllText(Path.Combine(data, "Stats", "GlobalStats.xml")));
+			Assert.True(EngineHost.RunUntil(() => s.loaded != null, 600));
+			Assert.Equal("Chapter1_Story", s.loaded);
+
+			// The next boot selects Ann again; a second profile comes from the profiles window.
+			s = StartScene.Boot(data).ToMenu();
+			Assert.Equal("Welcome, Ann!", s.welcome.text);
+			StartScene.Click(s.profilesBtn);
+			UI_WindowProfile window = s.hud.profiles;
+			Assert.True(window.IsFoldedOut);
+			Assert.Equal("Ann", window.ChosenProfile);
+			StartScene.Click(window.newBtn);
+			dialog = StartScene.Opened<DialogWindowNormal>();
+			StartScene.Type("Ann");
+			Assert.False(dialog.enterButton.IsActive());
+			StartScene.Press(KeyCode.Return);
+			Assert.NotNull(StartScene.Opened<DialogWindowNormal>());
+			StartScene.Type("\b\b\bBob");
+			Assert.True(dialog.enterButton.IsActive());
+			StartScene.Press(KeyCode.Return);
+			StartScene.Wait(0.5f);
+			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
+			Assert.Equal("Welcome, Bob!", s.welcome.text);
+			Assert.True(window.IsFoldedIn);
+
+			// Selecting Ann in the list, then deleting her with confirmation: Bob remains and is selected.
+			StartScene.Click(s.profilesBtn);
+			Game.UI_ProfileCaption ann = window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Single(c => c.data == "Ann");
+			StartScene.Click(ann);
+			Assert.Equal("Ann", ProfileManager.CurrentPlayerName);
+			StartScene.Click(window.deleteBtn);
+			dialog = StartScene.Opened<DialogWindowNormal>();
+			Assert.Equal("Delete the profile Ann?", dialog.message.text);
+			StartScene.Press(KeyCode.Return);
+			StartScene.Wait(0.5f);
+			Assert.Equal(new[] { "Bob" }, ProfileManager.Players.Select(p => p.name));
+			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
+			Assert.Equal(new[] { "Bob" }, window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Select(c => c.data));
+			Assert.False(File.Exists(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml")));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
