@@ -151,12 +151,14 @@ namespace Game.Tests
 
 			// The settings menu.
 			Menu_Settings menu = hud.settings = Add<Menu_Settings>(hud.gameObject, "Settings");
+			menu.smoothAppear = menu.smoothDisappear = true;
+			menu.openLifespan = menu.closeLifespan = 0.3f;
 			menu.sfxLabel = Add<UILabel>(menu.gameObject, "SfxLabel");
 			menu.sfxSlider = Add<SliderAudioVolume>(menu.gameObject, "SfxSlider");
-			menu.sfxSource = Add<AudioSourceExtended>(menu.gameObject, "SfxSource");
+			menu.sfxSource = Source(menu.gameObject, "SfxSource");
 			menu.musicLabel = Add<UILabel>(menu.gameObject, "MusicLabel");
 			menu.musicSlider = Add<SliderAudioVolume>(menu.gameObject, "MusicSlider");
-			menu.musicSource = Add<AudioSourceExtended>(menu.gameObject, "MusicSource");
+			menu.musicSource = Source(menu.gameObject, "MusicSource");
 			menu.windowedToggleLabel = Add<UILabel>(menu.gameObject, "WindowedLabel");
 			menu.windowedToggle = Add<UIToggle>(menu.gameObject, "Windowed");
 			menu.okBtn = Button<UI_Button>(menu.gameObject, "OK");
@@ -223,6 +225,15 @@ namespace Game.Tests
 			return button;
 		}
 
+		/// <summary>A preview sound: a clip that the menu plays on demand.</summary>
+		static AudioSourceExtended Source(GameObject parent, string name)
+		{
+			Add<AudioSource>(parent, name).playOnAwake = false;
+			AudioSourceExtended source = parent.transform.Find(name).gameObject.AddComponent<AudioSourceExtended>();
+			source.audioClip = AudioClip.Create(name, 4410, 1, 44100, false);
+			return source;
+		}
+
 		static AnimationClip Clip(float length)
 		{
 			var clip = new AnimationClip { legacy = true, name = "Clip" + length };
@@ -237,6 +248,15 @@ namespace Game.Tests
 		public static void Click(Component target)
 		{
 			target.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			EngineHost.Frame(Dt);
+		}
+
+		/// <summary>A drag of the slider to the value (as the pointer sets it), then the release.</summary>
+		public static void Drag(UIProgressBar slider, float value)
+		{
+			slider.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+			slider.value = value;
+			slider.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			EngineHost.Frame(Dt);
 		}
 
@@ -341,6 +361,55 @@ namespace Game.Tests
 			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
 			Assert.Equal(new[] { "Bob" }, window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Select(c => c.data));
 			Assert.False(File.Exists(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml")));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void SettingsApplyAtOnceOkSavesAndCancelRestores()
+		{
+			StartScene s = StartScene.Boot().ToMenu();
+			Menu_Settings menu = s.hud.settings;
+			StartScene.Click(s.settings);
+			StartScene.Wait(0.5f);
+			Assert.True(menu.isOpened);
+
+			// Dragging the sliders and clicking the windowed box apply at once; OK saves.
+			StartScene.Drag(menu.sfxSlider, 0.25f);
+			StartScene.Drag(menu.musicSlider, 0.5f);
+			StartScene.Click(menu.windowedToggle);
+			Assert.Equal(0.25f, AudioManager.SfxVolume);
+			Assert.Equal(0.5f, AudioManager.MusicVolume);
+			Assert.False(Screen.fullScreen);
+			StartScene.Click(menu.okBtn);
+			StartScene.Wait(0.5f);
+			Assert.False(menu.isOpened);
+			Assert.False(s.settings.IsActivated);
+			string config = File.ReadAllText(Path.Combine(Application.persistentDataPath, "Config", "Config.xml"));
+			Assert.Contains("<SFXVolume>0.25</SFXVolume>", config);
+			Assert.Contains("<Windowed>true</Windowed>", config);
+
+			// Cancel puts back what the menu opened with.
+			StartScene.Click(s.settings);
+			StartScene.Wait(0.5f);
+			StartScene.Drag(menu.sfxSlider, 1f);
+			StartScene.Drag(menu.musicSlider, 0f);
+			StartScene.Click(menu.windowedToggle);
+			Assert.Equal(1f, AudioManager.SfxVolume);
+			Assert.True(Screen.fullScreen);
+			StartScene.Click(menu.cancelBtn);
+			StartScene.Wait(0.5f);
+			Assert.False(menu.isOpened);
+			Assert.False(s.settings.IsActivated);
+			Assert.Equal(0.25f, AudioManager.SfxVolume);
+			Assert.Equal(0.5f, AudioManager.MusicVolume);
+			Assert.False(Screen.fullScreen);
+
+			// The next boot applies the saved config.
+			Screen.fullScreen = true;
+			StartScene.Boot(Application.persistentDataPath).ToMenu();
+			Assert.Equal(0.25f, AudioManager.SfxVolume);
+			Assert.Equal(0.5f, ProfileManager.Config.sound.musicVolume);
+			Assert.False(Screen.fullScreen);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
