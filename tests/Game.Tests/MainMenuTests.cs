@@ -23,14 +23,14 @@ namespace Game.Tests
 		public string loaded;
 
 		/// <summary>Boots behind the Steam check with the given persistent data and builds the start scene in the main menu.</summary>
-		public static StartScene Boot(string data = null, bool showLogo = false, bool demo = false)
+		public static StartScene Boot(string data = null, bool showLogo = false, bool demo = false, string dataPath = null)
 		{
 			string folder = data ?? Tests.Boot.NewDataFolder();
 			// The first scene: the GameManager object (as the start builds it) and the start scene's own objects.
 			var scene = new StartScene();
 			EngineHost.Reset();
 			Messenger.Cleanup();
-			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), folder);
+			EngineHost.SetDataPaths(dataPath ?? Path.Combine(Program.FindRoot(), "src"), folder);
 			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
 			EngineHost.RegisterScene(Program.MainMenu, () =>
 			{
@@ -161,8 +161,8 @@ namespace Game.Tests
 			menu.musicSource = Source(menu.gameObject, "MusicSource");
 			menu.windowedToggleLabel = Add<UILabel>(menu.gameObject, "WindowedLabel");
 			menu.windowedToggle = Add<UIToggle>(menu.gameObject, "Windowed");
-			menu.okBtn = Button<UI_Button>(menu.gameObject, "OK");
-			menu.cancelBtn = Button<UI_Button>(menu.gameObject, "Cancel");
+			menu.okBtn = Button<UI_Button>(menu.gameObject, "OK", "DlgWnd_OK");
+			menu.cancelBtn = Button<UI_Button>(menu.gameObject, "Cancel", "DlgWnd_Cancel");
 
 			// The profiles window and its list.
 			UI_WindowProfile profiles = hud.profiles = Add<UI_WindowProfile>(hud.gameObject, "ProfilesWindow");
@@ -217,11 +217,14 @@ namespace Game.Tests
 			return go.AddComponent<T>();
 		}
 
-		static T Button<T>(GameObject parent, string name) where T : UI_Button
+		/// <summary>A button with a collider and a caption; a text key makes the caption a localized label.</summary>
+		static T Button<T>(GameObject parent, string name, string textKey = null) where T : UI_Button
 		{
 			T button = Add<T>(parent, name);
 			button.gameObject.AddComponent<BoxCollider>();
-			Add<UILabel>(button.gameObject, "Label");
+			UILabel caption = Add<UILabel>(button.gameObject, "Label");
+			if(textKey != null)
+				caption.gameObject.AddComponent<TextLocalize>().key = textKey;
 			return button;
 		}
 
@@ -410,6 +413,44 @@ namespace Game.Tests
 			Assert.Equal(0.25f, AudioManager.SfxVolume);
 			Assert.Equal(0.5f, ProfileManager.Config.sound.musicVolume);
 			Assert.False(Screen.fullScreen);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void SwitchingLanguageRerendersTheLabels()
+		{
+			// The game's data with a second language folder beside English.
+			string src = Path.Combine(Program.FindRoot(), "src"), dataPath = Tests.Boot.NewDataFolder();
+			foreach(string file in Directory.GetFiles(src, "*", SearchOption.AllDirectories).Where(f => f.Contains("Resources") || f.Contains("StreamingAssets")))
+			{
+				string copy = Path.Combine(dataPath, Path.GetRelativePath(src, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			Directory.CreateDirectory(Path.Combine(dataPath, "StreamingAssets", "Localization", "German"));
+			File.WriteAllText(Path.Combine(dataPath, "StreamingAssets", "Localization", "German", "Texts.csv"),
+				"// German\nDlgWnd_OK,OK\nDlgWnd_Cancel,Abbrechen\nDlgWnd_EnterYourName,Wie heißt du?\nProfilesWnd_WelcomePlayer,\"Hallo, {#profile_name}!\"\n");
+
+			StartScene s = StartScene.Boot(dataPath: dataPath).ToMenu();
+			Assert.Equal(new[] { "English", "German" }, TextInterface.languages.OrderBy(l => l));
+			StartScene.Click(s.settings);
+			UILabel cancel = s.hud.settings.cancelBtn.GetComponentInChildren<UILabel>();
+			Assert.Equal("Cancel", cancel.text);
+
+			TextInterface.language = "German";
+			EngineHost.Frame(StartScene.Dt);
+			Assert.Equal("German", TextInterface.language);
+			Assert.Equal("Abbrechen", cancel.text);
+			Assert.Equal("ProfilesWnd_EmptyPlayer", TextInterface.Get("ProfilesWnd_EmptyPlayer"));
+
+			// A new profile: the name prompt and the greeting come in German, the name filled in.
+			StartScene.Click(s.settings);
+			StartScene.Wait(0.5f);
+			StartScene.Click(s.profilesBtn);
+			Assert.Equal("Wie heißt du?", StartScene.Opened<DialogWindowNormal>().message.text);
+			StartScene.Type("Ann");
+			StartScene.Press(KeyCode.Return);
+			Assert.Equal("Hallo, Ann!", s.welcome.text);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
