@@ -37,10 +37,13 @@ namespace Game.Tests
 				BehindCheckGameManager gm = Program.BuildFirstScene<BehindCheckGameManager>();
 				if(gm != null)
 				{
+					// The scene data as the inspector holds it: images, and the first scene in the demo.
 					gm.showLogo = showLogo;
 					gm.isDemo = demo;
 					foreach(GameManager.PlayableScene s in gm.scenes.chapters.SelectMany(c => c.scenes))
 						s.image = new SpriteDrawData { atlasName = "", spriteName = "" };
+					gm.scenes.chapters[0].scenes[0].useInDemo = true;
+					gm.scenes.Init();
 				}
 				RegisterGui();
 				scene.Build();
@@ -58,6 +61,18 @@ namespace Game.Tests
 			// The camera's focus on the menu ends before the player acts.
 			Wait(manager.focusTime);
 			return this;
+		}
+
+		/// <summary>A saved profile: the players, the current one and its finished scenes.</summary>
+		public static string Profiles(string current, int finishedScenes, params string[] players)
+		{
+			string data = Tests.Boot.NewDataFolder();
+			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
+			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"), "<?xml version=\"1.0\"?><GlobalStatistics><Players>"
+				+ string.Concat(players.Select(p => "<Player Name=\"" + p + "\" />")) + "</Players><CurrentPlayer Name=\"" + current + "\" /></GlobalStatistics>");
+			File.WriteAllText(Path.Combine(data, "Stats", "Players", current + "_Stats.xml"),
+				"<?xml version=\"1.0\"?><PlayerStatistics><ScenesFinished>" + finishedScenes + "</ScenesFinished></PlayerStatistics>");
+			return data;
 		}
 
 		// Prefabs of the GUI ---------------------------------------------------------------------------------------
@@ -291,17 +306,51 @@ namespace Game.Tests
 	public class MainMenuTests
 	{
 		[Fact]
-		public void MenuShowsAfterTheLogoAndExitQuits()
+		public void TheMenuShowsAfterTheLogoAndPlaysTheChosenOrTheLastScene()
 		{
-			StartScene s = StartScene.Boot(showLogo: true);
+			string data = StartScene.Profiles("Ann", 1, "Ann");
+			StartScene s = StartScene.Boot(data, showLogo: true);
 			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady() && SceneManager.GetState() == GameState.Logo, 100));
-			Assert.NotNull(GUIManager.GetOpenedWindow<Screen_Logo>());
+			Assert.NotNull(StartScene.Opened<Screen_Logo>());
 			s.ToMenu();
-
 			Assert.Equal(GameState.Menu, SceneManager.GetState());
 			Assert.False(GameManager.ShowLogo);
-			Assert.Null(GUIManager.GetOpenedWindow<Screen_Logo>());
-			Assert.Equal("Welcome, No profile!", s.welcome.text);
+			Assert.Null(StartScene.Opened<Screen_Logo>());
+			Assert.Equal("Welcome, Ann!", s.welcome.text);
+
+			// The chapters window lists the unlocked scenes under their chapter; a confirmed choice loads that scene.
+			StartScene.Click(s.chapters);
+			UI_SceneList list = s.hud.chapters.sceneList;
+			Assert.IsType<Game.UI_ChapterCaption>(list.CurrentElements[0]);
+			Assert.Equal(new[] { 0, 1 }, list.CurrentElements.OfType<Game.UI_SceneCaption>().Select(c => c.data.GlobalId));
+			StartScene.Click(list.CurrentElements[1]);
+			Assert.Equal("Play this scene?", StartScene.Opened<DialogWindowNormal>().message.text);
+			StartScene.Press(KeyCode.Return);
+			Assert.True(EngineHost.RunUntil(() => s.loaded != null, 600));
+			Assert.Equal("Chapter1_Story", s.loaded);
+			Assert.Equal(0, GameManager.SceneID);
+			Assert.Equal(GameManager.CurrentSceneType.StoryBefore, GameManager.currentSceneType);
+
+			// Play continues at the player's frontier: the second scene, which has no story before it.
+			s = StartScene.Boot(data).ToMenu();
+			StartScene.Click(s.play);
+			Assert.True(EngineHost.RunUntil(() => s.loaded != null, 600));
+			Assert.Equal("Chapter1_MiniGame", s.loaded);
+			Assert.Equal(GameManager.CurrentSceneType.Playing, GameManager.currentSceneType);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void TheFinishedDemoSaysSoAndExitQuits()
+		{
+			StartScene s = StartScene.Boot(StartScene.Profiles("Ann", 1, "Ann"), demo: true).ToMenu();
+			DialogWindow notice = StartScene.Opened<DialogWindowBig>();
+			Assert.Equal("The demo is finished. Thank you for playing!", notice.message.text);
+			Assert.False(s.play.IsActive());
+			StartScene.Press(KeyCode.Return);
+			StartScene.Wait(0.5f);
+			Assert.Null(StartScene.Opened<DialogWindowBig>());
+			Assert.True(s.play.IsActive());
 
 			StartScene.Click(s.exit);
 			Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100));
