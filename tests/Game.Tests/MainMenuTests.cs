@@ -502,5 +502,95 @@ namespace Game.Tests
 			Assert.Equal("Hallo, Ann!", s.welcome.text);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void NamesKeepLettersDigitsUnderscoresAndHyphensAndCancelMakesNone()
+		{
+			StartScene s = StartScene.Boot(StartScene.Profiles("Ann", 0, "Ann")).ToMenu();
+			Assert.All(DataBase.symbols.Where(c => c != '_' && c != '-'), c => Assert.Equal('\0', s.hud.OnValidateInput(null, "", 0, c)));
+
+			StartScene.Click(s.profilesBtn);
+			StartScene.Click(s.hud.profiles.newBtn);
+			DialogWindow dialog = StartScene.Opened<DialogWindowNormal>();
+			StartScene.Type("B_o-b 7!?");
+			Assert.Equal("B_o-b7", dialog.input.value);
+			Assert.True(dialog.enterButton.IsActive());
+			StartScene.Press(KeyCode.Escape);
+			StartScene.Wait(0.5f);
+			Assert.Null(StartScene.Opened<DialogWindowNormal>());
+			Assert.Equal(new[] { "Ann" }, ProfileManager.Players.Select(p => p.name));
+			Assert.Equal("Welcome, Ann!", s.welcome.text);
+			Assert.True(s.play.IsActive());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void WithoutASelectedPlayerTheMenuAsksForAName()
+		{
+			// A current player missing from the list is dropped; Play then asks for a name (no cancel) and plays.
+			StartScene s = StartScene.Boot(StartScene.Profiles("Ann", 3, "Bob")).ToMenu();
+			Assert.False(ProfileManager.HasPlayer);
+			Assert.Equal("Welcome, No profile!", s.welcome.text);
+			Assert.False(s.chapters.IsActive());
+			StartScene.Click(s.play);
+			DialogWindow dialog = StartScene.Opened<DialogWindowNormal>();
+			Assert.False(dialog.escButton.gameObject.activeSelf);
+			StartScene.Type("Cid");
+			StartScene.Press(KeyCode.Return);
+			Assert.Equal(new[] { "Bob", "Cid" }, ProfileManager.Players.Select(p => p.name));
+			Assert.True(EngineHost.RunUntil(() => s.loaded != null, 600));
+
+			// Deleting the only profile leaves none selected: a name is required again.
+			s = StartScene.Boot(StartScene.Profiles("Ann", 0, "Ann")).ToMenu();
+			StartScene.Click(s.profilesBtn);
+			StartScene.Click(s.hud.profiles.deleteBtn);
+			StartScene.Press(KeyCode.Return);
+			Assert.Empty(ProfileManager.Players);
+			Assert.False(ProfileManager.HasPlayer);
+			dialog = StartScene.Opened<DialogWindowNormal>();
+			Assert.Equal("Enter your name", dialog.message.text);
+			Assert.True(dialog.middleButton.gameObject.activeSelf);
+			Assert.False(dialog.escButton.gameObject.activeSelf);
+			StartScene.Type("Bob");
+			StartScene.Press(KeyCode.Return);
+			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
+			Assert.Equal("Welcome, Bob!", s.welcome.text);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void SavedDataIsMadeOnFirstRunAndReadBackClamped()
+		{
+			// The first run writes the default config and empty statistics.
+			StartScene.Boot().ToMenu();
+			string config = Path.Combine(Application.persistentDataPath, "Config", "Config.xml");
+			Assert.Contains("<Windowed>false</Windowed>", File.ReadAllText(config));
+			Assert.Contains("<Language>English</Language>", File.ReadAllText(config));
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Stats", "GlobalStats.xml")));
+			Assert.Equal(-1, ProfileManager.LastPlayedScene);
+
+			// A saved config out of range, in a language not shipped: clamped and English on load, and saved so.
+			string data = StartScene.Profiles("Ann", 2, "Ann", "Bob");
+			Directory.CreateDirectory(Path.Combine(data, "Config"));
+			File.WriteAllText(Path.Combine(data, "Config", "Config.xml"), "<?xml version=\"1.0\"?><Settings><Screen><Width>1024</Width><Height>768</Height>"
+				+ "<RefreshRate>60</RefreshRate><Windowed>true</Windowed></Screen><Sound><MasterVolume>1</MasterVolume><SFXVolume>1.5</SFXVolume>"
+				+ "<MusicVolume>-0.5</MusicVolume></Sound><Language>Klingon</Language></Settings>");
+			StartScene s = StartScene.Boot(data).ToMenu();
+			Assert.Equal(1f, AudioManager.SfxVolume);
+			Assert.Equal(0f, AudioManager.MusicVolume);
+			Assert.False(Screen.fullScreen);
+			Assert.Equal("English", ProfileManager.Config.language);
+			ProfileManager.SaveGameConfig();
+			Assert.Contains("<SFXVolume>1</SFXVolume>", File.ReadAllText(Path.Combine(data, "Config", "Config.xml")));
+			Assert.Contains("<MusicVolume>0</MusicVolume>", File.ReadAllText(Path.Combine(data, "Config", "Config.xml")));
+
+			// A listed player without a statistics file starts anew when selected.
+			StartScene.Click(s.profilesBtn);
+			StartScene.Click(s.hud.profiles.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Single(c => c.data == "Bob"));
+			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
+			Assert.Equal(0, ProfileManager.FinishedScenes);
+			Assert.True(File.Exists(Path.Combine(data, "Stats", "Players", "Bob_Stats.xml")));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
