@@ -40,6 +40,7 @@ namespace Game.Tests
 					// The scene data as the inspector holds it: images, and the first scene in the demo.
 					gm.showLogo = showLogo;
 					gm.isDemo = demo;
+					gm.loadingScreenEndDelay = 0.5f;
 					foreach(GameManager.PlayableScene s in gm.scenes.chapters.SelectMany(c => c.scenes))
 						s.image = new SpriteDrawData { atlasName = "", spriteName = "" };
 					gm.scenes.chapters[0].scenes[0].useInDemo = true;
@@ -82,7 +83,7 @@ namespace Game.Tests
 			GUIResources res = UnityEngine.Object.FindObjectOfType<GUIResources>();
 			var none = new RowSS[0];
 			res.windows = new GUIResources.GUIResourceData(new[] { Prefab(Dialog<DialogWindowNormal>(), "Windows"), Prefab(Dialog<DialogWindowBig>(), "Windows") }, none, none);
-			res.screens = new GUIResources.GUIResourceData(new[] { Prefab(Screen<Screen_Logo>(1f), "Screens"), Prefab(Screen<Screen_Loading>(0f), "Screens") }, none, none);
+			res.screens = new GUIResources.GUIResourceData(new[] { Prefab(Screen<Screen_Logo>(0.3f), "Screens"), Prefab(Screen<Screen_Loading>(0f), "Screens") }, none, none);
 			res.menus = new GUIResources.GUIResourceData(none, none, none);
 			res.huds = new GUIResources.GUIResourceData(none, none, none);
 		}
@@ -131,11 +132,12 @@ namespace Game.Tests
 			Add<InputDispatcher>(root, "InputDispatcher");
 			manager = Add<SceneManager_StartScene>(root, "SceneManager");
 			manager.focusObjectAtStart = root.transform;
+			manager.focusTime = 0.2f;
 
 			hud = Add<HUD_StartScene>(root, "HUD");
 			hud.gameObject.AddComponent<UIPanel>();
 			hud.animationComponent = hud.gameObject.AddComponent<Animation>();
-			hud.animationMenuOpen = Clip(0.5f);
+			hud.animationMenuOpen = Clip(0.2f);
 			var dialogs = Add<UIPanel>(hud.gameObject, "Dialogs");
 			hud.hudLayers = new[] { new UI_HUD.HUDLayer { xform = dialogs.transform, types = new[] { "DialogWindowNormal", "DialogWindowBig", "Screen_Logo" } } };
 			hud.fadeBG = Add<UISprite>(hud.gameObject, "FadeBG").gameObject;
@@ -167,7 +169,7 @@ namespace Game.Tests
 			// The settings menu.
 			Menu_Settings menu = hud.settings = Add<Menu_Settings>(hud.gameObject, "Settings");
 			menu.smoothAppear = menu.smoothDisappear = true;
-			menu.openLifespan = menu.closeLifespan = 0.3f;
+			menu.openLifespan = menu.closeLifespan = 0.2f;
 			menu.sfxLabel = Add<UILabel>(menu.gameObject, "SfxLabel");
 			menu.sfxSlider = Add<SliderAudioVolume>(menu.gameObject, "SfxSlider");
 			menu.sfxSource = Source(menu.gameObject, "SfxSource");
@@ -348,7 +350,7 @@ namespace Game.Tests
 			Assert.Equal("The demo is finished. Thank you for playing!", notice.message.text);
 			Assert.False(s.play.IsActive());
 			StartScene.Press(KeyCode.Return);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.Null(StartScene.Opened<DialogWindowBig>());
 			Assert.True(s.play.IsActive());
 
@@ -394,7 +396,7 @@ namespace Game.Tests
 			StartScene.Type("\b\b\bBob");
 			Assert.True(dialog.enterButton.IsActive());
 			StartScene.Press(KeyCode.Return);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
 			Assert.Equal("Welcome, Bob!", s.welcome.text);
 			Assert.True(window.IsFoldedIn);
@@ -408,7 +410,7 @@ namespace Game.Tests
 			dialog = StartScene.Opened<DialogWindowNormal>();
 			Assert.Equal("Delete the profile Ann?", dialog.message.text);
 			StartScene.Press(KeyCode.Return);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.Equal(new[] { "Bob" }, ProfileManager.Players.Select(p => p.name));
 			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
 			Assert.Equal(new[] { "Bob" }, window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Select(c => c.data));
@@ -422,7 +424,7 @@ namespace Game.Tests
 			StartScene s = StartScene.Boot().ToMenu();
 			Menu_Settings menu = s.hud.settings;
 			StartScene.Click(s.settings);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.True(menu.isOpened);
 
 			// Dragging the sliders and clicking the windowed box apply at once; OK saves.
@@ -433,7 +435,7 @@ namespace Game.Tests
 			Assert.Equal(0.5f, AudioManager.MusicVolume);
 			Assert.False(Screen.fullScreen);
 			StartScene.Click(menu.okBtn);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.False(menu.isOpened);
 			Assert.False(s.settings.IsActivated);
 			string config = File.ReadAllText(Path.Combine(Application.persistentDataPath, "Config", "Config.xml"));
@@ -442,14 +444,14 @@ namespace Game.Tests
 
 			// Cancel puts back what the menu opened with.
 			StartScene.Click(s.settings);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			StartScene.Drag(menu.sfxSlider, 1f);
 			StartScene.Drag(menu.musicSlider, 0f);
 			StartScene.Click(menu.windowedToggle);
 			Assert.Equal(1f, AudioManager.SfxVolume);
 			Assert.True(Screen.fullScreen);
 			StartScene.Click(menu.cancelBtn);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.False(menu.isOpened);
 			Assert.False(s.settings.IsActivated);
 			Assert.Equal(0.25f, AudioManager.SfxVolume);
@@ -494,7 +496,7 @@ namespace Game.Tests
 
 			// A new profile: the name prompt and the greeting come in German, the name filled in.
 			StartScene.Click(s.settings);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			StartScene.Click(s.profilesBtn);
 			Assert.Equal("Wie heißt du?", StartScene.Opened<DialogWindowNormal>().message.text);
 			StartScene.Type("Ann");
@@ -516,7 +518,7 @@ namespace Game.Tests
 			Assert.Equal("B_o-b7", dialog.input.value);
 			Assert.True(dialog.enterButton.IsActive());
 			StartScene.Press(KeyCode.Escape);
-			StartScene.Wait(0.5f);
+			StartScene.Wait(0.3f);
 			Assert.Null(StartScene.Opened<DialogWindowNormal>());
 			Assert.Equal(new[] { "Ann" }, ProfileManager.Players.Select(p => p.name));
 			Assert.Equal("Welcome, Ann!", s.welcome.text);
