@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Game;
@@ -413,6 +412,7 @@ namespace Game.Tests
 			StartScene.Wait(0.3f);
 			Assert.Equal(new[] { "Bob" }, ProfileManager.Players.Select(p => p.name));
 			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
+			Assert.Equal("Welcome, Bob!", s.welcome.text);
 			Assert.Equal(new[] { "Bob" }, window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Select(c => c.data));
 			Assert.False(File.Exists(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml")));
 			Assert.Empty(EngineHost.Exceptions);
