@@ -592,6 +592,9 @@ namespace Game.Tests
 			Assert.Equal("Bob", ProfileManager.CurrentPlayerName);
 			Assert.Equal(0, ProfileManager.FinishedScenes);
 			Assert.True(File.Exists(Path.Combine(data, "Stats", "Players", "Bob_Stats.xml")));
+			// Bob has finished nothing: the chapters window lists only the first scene.
+			StartScene.Click(s.chapters);
+			Assert.Equal(new[] { 0 }, s.hud.chapters.sceneList.CurrentElements.OfType<Game.UI_SceneCaption>().Select(c => c.data.GlobalId));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
