@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The objects of a hidden-object scene, built in code: the scene data are fixtures.</summary>
+	public class HiddenObjectScene
+	{
+		public const string Name = "Chapter1_FindObjects";
+		public GameObject root;
+		public SceneManager_FindObjects manager;
+		public HUD_FindObjects hud;
+		public ParallaxScript parallax;
+		public Camera mainCamera;
+		public readonly List<ObjectToFind> objects = new List<ObjectToFind>();
+		public GameObject dependent, onFoundTarget;
+		public static AudioClip wrongPlaceClip, foundClip;
+
+		public static T Element<T>(string name, Transform parent) where T : UI_Element
+		{
+			var go = new GameObject(name);
+			if(parent != null)
+				go.transform.parent = parent;
+			go.AddComponent<FadableObject>();
+			return go.AddComponent<T>();
+		}
+
+		public static GameObject Child(string name, Transform parent)
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent;
+			return go;
+		}
+
+		/// <summary>A legacy clip that lasts the given time.</summary>
+		public static AnimationClip Clip(string name, float length)
+		{
+			var clip = new AnimationClip { name = name, legacy = true };
+			clip.SetCurve("", typeof(Transform), "localScale.z", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(length, 1f)));
+			return clip;
+		}
+
+		/// <summary>Fixtures the first scene and the GUI resources would hold: messages, sound sources, the focus camera.</summary>
+		public static void RegisterFixtures()
+		{
+			var message = Element<Message_Quest>("Message_Quest", null);
+			message.textLabel = Child("Text", message.transform).AddComponent<UILabel>();
+			message.icoTypeMapping = new Message_Quest.IcoTypeMapping[0];
+			message.nextButton = Child("Next", message.transform);
+			message.replayButton = Child("Replay", message.transform);
+			message.skipButton = Child("Skip", message.transform);
+			RegisterGui(message, "GUI/Windows/Default/Message_Quest");
+
+			var source = new GameObject("PointSource");
+			source.AddComponent<AudioSourceExtended>();
+			AudioManager.Instance.pointSourcePrefab = source.AddComponent<PoolInterface>();
+			EngineHost.MakePrefab(source);
+			wrongPlaceClip = AudioClip.Create("SFX_ClickWrongPlace", 4410, 1, 44100, false);
+			foundClip = AudioClip.Create("SFX_FoundObject", 4410, 1, 44100, false);
+			EngineHost.RegisterResource("Audio/SFX/SFX_ClickWrongPlace", wrongPlaceClip);
+			EngineHost.RegisterResource("Audio/SFX/SFX_FoundObject", foundClip);
+			EngineHost.RegisterResource(SceneManager_FindObjects.FOCUS_CAMERA_PATH, new GameObject("Camera_Focus"));
+		}
+
+		/// <summary>A GUI prefab at its Resources path, listed in the GUIResources table of its kind.</summary>
+		public static void RegisterGui(UI_Element prefab, string path)
+		{
+			EngineHost.RegisterResource(path, prefab.gameObject);
+			var gui = UnityEngine.Object.FindObjectOfType<GUIResources>();
+			var row = new[] { new RowSS(prefab.GetType().ToString(), path) };
+			var empty = new RowSS[0];
+			if(prefab is UI_Screen)
+				gui.screens = new GUIResources.GUIResourceData(row.Concat(gui.screens?.defaultArray ?? empty).ToArray(), empty, empty);
+			else
+				gui.windows = new GUIResources.GUIResourceData(row.Concat(gui.windows?.defaultArray ?? empty).ToArray(), empty, empty);
+		}
+
+		/// <summary>
+		/// The scene: camera, parallax with two layers holding three objects and a group of two, a dependent
+		/// picture, the managers with their quest messages, and the HUD with its desk of captions.
+		/// </summary>
+		public static HiddenObjectScene Build<T>(int targetCount) where T : SceneManager_FindObjects
+		{
+			var s = new HiddenObjectScene();
+			s.root = new GameObject("Scene");
+			s.root.SetActive(false);
+			Transform r = s.root.transform;
+
+			var cam = Child("Main Camera", r);
+			cam.tag = "MainCamera";
+			cam.transform.position = new Vector3(0f, 0f, -10f);
+			s.mainCamera = cam.AddComponent<Camera>();
+			s.mainCamera.orthographic = true;
+			s.mainCamera.cullingMask = 1 << LayerMask.NameToLayer("Default");
+
+			var px = Child("Parallax", r);
+			s.parallax = px.AddComponent<ParallaxScript>();
+			var back = Child("Back", px.transform);
+			var front = Child("Front", px.transform);
+			s.parallax.layers = new[]
+			{
+				new ParallaxScript.ParallaxLayer { layer = back.transform, parallaxOffset = new Vector2(1f, 0.5f) },
+				new ParallaxScript.ParallaxLayer { layer = front.transform, parallaxOffset = new Vector2(2f, 1f) },
+			};
+			s.Object("Cup", OTFType.Default, back.transform, new Vector3(-3f, 1.5f, 0f));
+			s.Object("Key", OTFType.Default, back.transform, new Vector3(3f, 1.5f, 0f));
+			s.Object("Hat", OTFType.Default, front.transform, new Vector3(-3f, -1.5f, 0f));
+			s.Object("letters", OTFType.Group, front.transform, new Vector3(0f, -2f, 0f)).name = "LetterA";
+			s.Object("letters", OTFType.Group, front.transform, new Vector3(3f, -1.5f, 0f)).name = "LetterB";
+
+			s.dependent = Child("Picture", back.transform);
+			s.dependent.AddComponent<PI_Label>();
+			var dep = s.dependent.AddComponent<OTFDependableObject>();
+			dep.objectNames = new[] { "Cup" };
+			dep.deactivateOnFound = true;
+			s.onFoundTarget = Child("Shelf", front.transform);
+			var onFound = s.objects[1].gameObject.AddComponent<OTFOnFound>();
+			onFound._objects = new[] { s.onFoundTarget };
+			s.onFoundTarget.SetAlpha(0f);
+
+			var managers = Child("Managers", r);
+			managers.AddComponent<InputDispatcher>();
+			s.manager = managers.AddComponent<T>();
+			s.manager.targetCount = targetCount;
+			s.manager.objectsToFindSettings = new ObjectToFindSpecialSetting[0];
+			s.manager.onClickWrongPlaceSfxKey = "SFX_ClickWrongPlace";
+			s.manager.onFoundObjectSfxKey = "SFX_FoundObject";
+			managers.AddComponent<QuestManager>();
+			managers.AddComponent<TM_Timer>();
+			managers.AddComponent<GameplayTime>();
+			managers.AddComponent<MessagesDataBase>().questMessages = new[] { Quest("Start"), Quest("Found") };
+
+			s.hud = Element<HUD_FindObjects>("HUD", r);
+			Transform h = s.hud.transform;
+			s.hud.hudLayers = new UI_HUD.HUDLayer[0];
+			s.hud.fadeBG = Child("FadeBG", h);
+			s.hud.messageNode = Element<UI_NodeMessage>("Messages", h);
+			s.hud.pause = Element<UI_Button>("Pause", h);
+			s.hud.diary = Element<UI_Button>("Diary", h);
+			s.hud.hint = Element<UI_Button>("Hint", h);
+			var desk = Element<UI_ObjectsToFindDesk>("Desk", h);
+			desk.grid = desk.gameObject.AddComponent<UIGrid>();
+			desk.captionPrefab = CaptionPrefab();
+			s.root.SetActive(true);
+			return s;
+		}
+
+		static MessageDataMap_Quest Quest(string key)
+		{
+			return new MessageDataMap_Quest { key = key, message = new MessageData_Quest { textKey = key } };
+		}
+
+		static UI_ObjectToFindCaption CaptionPrefab()
+		{
+			var caption = Element<UI_ObjectToFindCaption>("Caption", null);
+			caption.label_caption = Child("Label", caption.transform).AddComponent<UILabel>();
+			caption.background = Child("Back", caption.transform).AddComponent<UISprite>();
+			caption.strikethroughLine = Child("Line", caption.transform);
+			caption.strikethroughLine.AddComponent<UISprite>();
+			var anim = caption.strikethroughLine.AddComponent<Animation>();
+			anim.clip = Clip("Strike", 0.2f);
+			anim.AddClip(anim.clip, anim.clip.name);
+			EngineHost.MakePrefab(caption.gameObject);
+			return caption;
+		}
+
+		ObjectToFind Object(string caption, OTFType type, Transform layer, Vector3 position)
+		{
+			var go = Child(caption, layer);
+			go.transform.position = position;
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<PI_Label>();
+			var otf = go.AddComponent<ObjectToFind>();
+			otf.caption = caption;
+			otf.type = type;
+			otf.idleSprite = Child("Idle", go.transform);
+			otf.onClickSprite = Child("Focus", go.transform);
+			otf.onClickSprite.SetActive(false);
+			var anim = otf.onClickSprite.AddComponent<Animation>();
+			anim.clip = Clip("Focus", 0.3f);
+			anim.AddClip(anim.clip, anim.clip.name);
+			otf.onClickSprite.AddComponent<UIPlayAnimation>();
+			objects.Add(otf);
+			return otf;
+		}
+
+		// Input, as the player gives it -----------------------------------------------------------------------
+
+		public static Message_Quest OpenQuestMessage()
+		{
+			Message_Quest message = null;
+			EngineHost.RunUntil(() => (message = GUIManager.GetHUDsMessage<Message_Quest>(MessageCategory.Quest)) != null && message.isOpened, 300);
+			return message;
+		}
+
+		public Vector3 ScreenPoint(Component c)
+		{
+			return mainCamera.WorldToScreenPoint(c.transform.position);
+		}
+
+		/// <summary>A click at a screen point: the pointer rests there a frame, presses, releases; then a pause.</summary>
+		public static void Click(Vector3 point, int framesAfter = 18)
+		{
+			Input.SetMousePosition(point);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, false);
+			EngineHost.RunFrames(framesAfter);
+		}
+
+		public static void Drag(Vector3 from, Vector2 step, int steps)
+		{
+			Input.SetMousePosition(from);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			for(int i = 1; i <= steps; i++)
+			{
+				Input.SetMousePosition(from + (Vector3)(step * i));
+				EngineHost.Frame(1f / 30f);
+			}
+			Input.SetMouseButton(0, false);
+			EngineHost.Frame(1f / 30f);
+		}
+
+		public static bool Playing(AudioClip clip)
+		{
+			return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == clip && a.isPlaying);
+		}
+	}
+
+	public class HiddenObjectTests
+	{
+		[Fact]
+		public void FindObjects_TheSearchRunsFromTheStartMessageToTheFoundMessageAndTheSceneEnds()
+		{
+			Boot.BehindCheck();
+			HiddenObjectScene.RegisterFixtures();
+			HiddenObjectScene s = null;
+			EngineHost.RegisterScene(HiddenObjectScene.Name, () => s = HiddenObjectScene.Build<SceneManager_FindObjects>(3));
+			Application.LoadLevel(HiddenObjectScene.Name);
+
+			Message_Quest start = HiddenObjectScene.OpenQuestMessage();
+			Assert.Equal("Chapter1_FindObjects_Start", start.Data.TextKey);
+			Vector2 flying = ParallaxScript.GetOffset();
+			EngineHost.RunFrames(5);
+			Assert.NotEqual(flying, ParallaxScript.GetOffset());
+			start.OnNext();
+			Assert.True(EngineHost.RunUntil(() => s.manager.currentState == GameState.FindObjects_LookingForObjects, 60));
+
+			// Three drawn from the four candidates; the group counts once and brings its second member.
+			ObjectToFind[] listed = s.manager.GetCurrentObjectsToFind_Base();
+			Assert.Equal(3, listed.Distinct().Count());
+			Assert.DoesNotContain(s.objects[4], listed);
+			Assert.Equal(listed.Contains(s.objects[3]) ? 4 : 3, s.manager.GetCurrentObjectsToFind().Length);
+			var desk = s.hud.GetFirstChild<UI_ObjectsToFindDesk>();
+			Assert.Equal(listed, desk.CurrentElements.Select(e => ((UI_ObjectToFindCaption)e).Data));
+
+			// The fly-over has stopped; a drag pans the view and it glides on after the release.
+			EngineHost.RunFrames(40);
+			Vector2 before = ParallaxScript.GetOffset();
+			EngineHost.RunFrames(3);
+			Assert.Equal(before, ParallaxScript.GetOffset());
+			HiddenObjectScene.Drag(new Vector3(512f, 700f, 0f), new Vector2(-20f, 0f), 4);
+			Vector2 released = ParallaxScript.GetOffset();
+			Assert.True(released.x > before.x);
+			EngineHost.RunFrames(3);
+			Assert.True(ParallaxScript.GetOffset().x > released.x);
+			EngineHost.RunFrames(40);
+
+			HiddenObjectScene.Click(new Vector3(512f, 740f, 0f), 2);
+			Assert.True(HiddenObjectScene.Playing(HiddenObjectScene.wrongPlaceClip));
+			EngineHost.RunFrames(16);
+
+			var found = new List<ObjectToFind>();
+			Message_Quest end = null;
+			for(int i = 0; i < 8 && s.manager.currentState == GameState.FindObjects_LookingForObjects; i++)
+			{
+				ObjectToFind next = s.manager.GetCurrentObjectsToFind().First(o => !o.isFound);
+				HiddenObjectScene.Click(s.ScreenPoint(next));
+				Assert.True(next.isFound);
+				Assert.Equal(LayerMask.NameToLayer(ObjectToFind.FOCUSED_LAYER), next.onClickSprite.layer);
+				found.Add(next);
+			}
+			Assert.Equal(GameState.FindObjects_AllObjectsAreFound, s.manager.currentState);
+			Assert.Equal(5, found.Count);
+			Assert.All(found, o => Assert.Equal(0f, o.idleSprite.GetAlpha()));
+			Assert.Equal(0f, s.dependent.GetAlpha());
+			Assert.Equal(1f, s.onFoundTarget.GetAlpha());
+
+			end = HiddenObjectScene.OpenQuestMessage();
+			Assert.Equal("Chapter1_FindObjects_Found", end.Data.TextKey);
+			end.OnNext();
+			Assert.True(EngineHost.RunUntil(() => SceneManager.Instance() == null, 120));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+}
