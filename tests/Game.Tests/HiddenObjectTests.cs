@@ -181,7 +181,7 @@ namespace Game.Tests
 			otf.onClickSprite = Child("Focus", go.transform);
 			otf.onClickSprite.SetActive(false);
 			var anim = otf.onClickSprite.AddComponent<Animation>();
-			anim.clip = Clip("Focus", 0.3f);
+			anim.clip = Clip("Focus", 1f);
 			anim.AddClip(anim.clip, anim.clip.name);
 			otf.onClickSprite.AddComponent<UIPlayAnimation>();
 			objects.Add(otf);
@@ -228,23 +228,201 @@ namespace Game.Tests
 			EngineHost.Frame(1f / 30f);
 		}
 
+		/// <summary>Clicks the listed objects not yet found, one by one, until the search ends; returns them.</summary>
+		public List<ObjectToFind> FindEveryObject()
+		{
+			var found = new List<ObjectToFind>();
+			for(int i = 0; i < 8 && manager.currentState == GameState.FindObjects_LookingForObjects; i++)
+			{
+				ObjectToFind next = manager.GetCurrentObjectsToFind().First(o => !o.isFound);
+				Click(ScreenPoint(next));
+				found.Add(next);
+			}
+			return found;
+		}
+
 		public static bool Playing(AudioClip clip)
 		{
 			return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == clip && a.isPlaying);
 		}
 	}
 
+	/// <summary>The Mind screen's GUI prefab with its letter pool, phrase, tag cloud and exit button, and input on it.</summary>
+	public static class MindScreen
+	{
+		public static Screen_Mind Register()
+		{
+			var mind = HiddenObjectScene.Element<Screen_Mind>("Screen_Mind", null);
+			mind.gameObject.SetActive(false);
+			Transform m = mind.transform;
+			m.localPosition = new Vector3(0f, 0f, 5f);
+			mind.uppercaseOnly = true;
+			mind.fadeBG = HiddenObjectScene.Child("FadeBG", m);
+			mind.exitBtn = HiddenObjectScene.Element<UI_Button>("Exit", m);
+			mind.mindPhrases = new[] { "ONE", "TWO", "THREE", "FOUR" };
+			mind.letterList = HiddenObjectScene.Element<UI_LetterList>("Pool", m);
+			mind.letterList.grid = Grid(mind.letterList, new Vector3(-2.5f, -3f, 0f));
+			mind.letterList.letterPrefab = Letter();
+			mind.sentence = HiddenObjectScene.Element<UI_Sentence>("Sentence", m);
+			mind.sentence.grid = Grid(mind.sentence, new Vector3(-5f, 2f, 0f));
+			mind.sentence.letterPrefab = Letter();
+			var slot = HiddenObjectScene.Element<UI_LetterContainer>("Slot", null);
+			slot.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.9f, 0.9f, 0.2f);
+			slot.leftLabel = HiddenObjectScene.Child("Left", slot.transform).AddComponent<UILabel>();
+			slot.rightLabel = HiddenObjectScene.Child("Right", slot.transform).AddComponent<UILabel>();
+			slot.back = HiddenObjectScene.Child("Back", slot.transform);
+			mind.sentence.containerPrefab = Prefab(slot);
+			mind.phraseSphere = HiddenObjectScene.Element<UI_TagCloud>("Cloud", m);
+			mind.phraseSphere.axisX = new UI_TagCloud.AxisRotationInfo();
+			mind.phraseSphere.axisY = new UI_TagCloud.AxisRotationInfo { enabled = true, direction = UI_TagCloud.RotateDirection.Positive };
+			mind.phraseSphere.axisZ = new UI_TagCloud.AxisRotationInfo();
+			var tag = HiddenObjectScene.Element<UI_TagCloudLabel>("Tag", null);
+			HiddenObjectScene.Child("Text", tag.transform).AddComponent<UILabel>();
+			mind.phraseSphere.labelPrefab = Prefab(tag);
+			mind.animateOnComplete = new[] { new Screen_Mind.AnimationQueue { target = mind.sentence.gameObject, clips = new[] { HiddenObjectScene.Clip("Solved", 0.3f) } } };
+			Prefab(mind);
+			HiddenObjectScene.RegisterGui(mind, "GUI/Screens/Default/Screen_Mind");
+			return mind;
+		}
+
+		static UIGrid Grid(UI_Element list, Vector3 position)
+		{
+			list.transform.localPosition = position;
+			var grid = list.gameObject.AddComponent<UIGrid>();
+			grid.cellWidth = 1f;
+			return grid;
+		}
+
+		static UI_Letter Letter()
+		{
+			var letter = HiddenObjectScene.Element<UI_Letter>("Letter", null);
+			var box = letter.gameObject.AddComponent<BoxCollider>();
+			box.size = new Vector3(0.8f, 0.8f, 0.2f);
+			box.center = new Vector3(0f, 0f, -0.1f);
+			letter.label = HiddenObjectScene.Child("Char", letter.transform).AddComponent<UILabel>();
+			letter.gameObject.AddComponent<DragLetter>();
+			return Prefab(letter);
+		}
+
+		static T Prefab<T>(T element) where T : Component
+		{
+			int gui = LayerMask.NameToLayer("GUI");
+			foreach(Transform t in element.GetComponentsInChildren<Transform>(true))
+				t.gameObject.layer = gui;
+			EngineHost.MakePrefab(element.gameObject);
+			return element;
+		}
+
+		public static Vector3 ScreenPoint(Component c)
+		{
+			return GameManager.GUICamera.WorldToScreenPoint(c.transform.position);
+		}
+
+		public static UI_Letter[] Pool(Screen_Mind mind)
+		{
+			return mind.letterList.grid.GetChildList().Select(t => t.GetComponent<UI_Letter>()).ToArray();
+		}
+
+		public static UI_LetterContainer[] Slots(Screen_Mind mind)
+		{
+			return mind.sentence.CurrentElements.Cast<UI_LetterContainer>().ToArray();
+		}
+
+		/// <summary>Presses on the letter, moves the pointer to the point and lets go.</summary>
+		public static void Drag(UI_Letter letter, Vector3 to, int framesAfter = 15)
+		{
+			Vector3 from = ScreenPoint(letter);
+			Input.SetMousePosition(from);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			for(int i = 1; i <= 3; i++)
+			{
+				Input.SetMousePosition(from + (to - from) * (i / 3f));
+				EngineHost.Frame(1f / 30f);
+			}
+			Input.SetMouseButton(0, false);
+			EngineHost.RunFrames(framesAfter);
+		}
+
+		public static void DoubleClick(Component c)
+		{
+			Input.SetMousePosition(ScreenPoint(c));
+			for(int i = 0; i < 2; i++)
+			{
+				EngineHost.Frame(1f / 30f);
+				Input.SetMouseButton(0, true);
+				EngineHost.Frame(1f / 30f);
+				Input.SetMouseButton(0, false);
+			}
+			EngineHost.RunFrames(15);
+		}
+	}
+
 	public class HiddenObjectTests
 	{
-		[Fact]
-		public void FindObjects_TheSearchRunsFromTheStartMessageToTheFoundMessageAndTheSceneEnds()
+		/// <summary>Boots behind the Steam check with the fixtures, and loads the scene as the first scene of the order.</summary>
+		static HiddenObjectScene Load<T>(int targetCount) where T : SceneManager_FindObjects
 		{
 			Boot.BehindCheck();
 			HiddenObjectScene.RegisterFixtures();
 			HiddenObjectScene s = null;
-			EngineHost.RegisterScene(HiddenObjectScene.Name, () => s = HiddenObjectScene.Build<SceneManager_FindObjects>(3));
+			EngineHost.RegisterScene(HiddenObjectScene.Name, () => s = HiddenObjectScene.Build<T>(targetCount));
+			GameManager.SceneID = 0;
 			Application.LoadLevel(HiddenObjectScene.Name);
+			return HiddenObjectScene.OpenQuestMessage() != null ? s : null;
+		}
 
+		[Fact]
+		public void FindLetters_AfterTheSearchThePhraseIsMadeOfTheMissingLettersAndTheSceneEnds()
+		{
+			HiddenObjectScene s = Load<SceneManager_FindLetters>(5);
+			MindScreen.Register();
+			((SceneManager_FindLetters)s.manager).textKey = "Phrase";
+			UsefulBase.Localization.Localization.dictionary["Chapter1_FindObjects_Phrase"] = "[My] cat, Tom.";
+			GUIManager.GetHUDsMessage<Message_Quest>(MessageCategory.Quest).OnNext();
+			EngineHost.RunFrames(3);
+			s.FindEveryObject();
+			HiddenObjectScene.OpenQuestMessage().OnNext();
+			Assert.True(EngineHost.RunUntil(() => s.manager.currentState == GameState.FindLetters_MakingWords, 120));
+			Screen_Mind mind = UnityEngine.Object.FindObjectOfType<Screen_Mind>();
+			EngineHost.RunFrames(70);
+
+			// Letters became slots; [MY] and the punctuation are given, the pool holds exactly the missing letters.
+			UI_LetterContainer[] slots = MindScreen.Slots(mind);
+			Assert.Equal("MY CAT TOM", new string(slots.Select(c => c.GetData().ch).ToArray()).Trim());
+			Assert.Equal(new[] { "M", "Y" }, slots.Where(c => c.IsPredefined() && c.GetData().isLetter).Select(c => c.GetLetter().label.text));
+			Assert.Equal("ACMOTT", new string(MindScreen.Pool(mind).Select(l => l.Data).OrderBy(c => c).ToArray()));
+			UI_LetterContainer[] open = slots.Where(c => !c.IsPredefined()).ToArray();
+			Assert.Equal(6, open.Length);
+
+			// A drop elsewhere or on a given letter sends the letter back to the pool.
+			UI_Letter t = MindScreen.Pool(mind).First(l => l.Data == 'T');
+			MindScreen.Drag(t, new Vector3(512f, 100f, 0f));
+			Assert.Null(t.container);
+			MindScreen.Drag(t, MindScreen.ScreenPoint(slots[0]));
+			Assert.Null(t.container);
+			Assert.Equal("M", slots[0].GetLetter().label.text);
+			Assert.Contains(t, MindScreen.Pool(mind));
+
+			// A double click places a letter in the first empty slot; the rest are dragged to theirs.
+			MindScreen.DoubleClick(MindScreen.Pool(mind).First(l => l.Data == 'C'));
+			Assert.Equal('C', open[0].GetLetter().Data);
+			foreach(UI_LetterContainer slot in open.Skip(1))
+			{
+				Assert.False(mind.sentence.AllCorrect());
+				MindScreen.Drag(MindScreen.Pool(mind).First(l => slot.IsCorrect(l)), MindScreen.ScreenPoint(slot), 1);
+				Assert.True(slot.IsCorrect());
+			}
+			Assert.True(mind.sentence.AllCorrect());
+			Assert.True(EngineHost.RunUntil(() => SceneManager.Instance() == null, 120));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void FindObjects_TheSearchRunsFromTheStartMessageToTheFoundMessageAndTheSceneEnds()
+		{
+			HiddenObjectScene s = Load<SceneManager_FindObjects>(3);
 			Message_Quest start = HiddenObjectScene.OpenQuestMessage();
 			Assert.Equal("Chapter1_FindObjects_Start", start.Data.TextKey);
 			Vector2 flying = ParallaxScript.GetOffset();
@@ -277,23 +455,17 @@ namespace Game.Tests
 			Assert.True(HiddenObjectScene.Playing(HiddenObjectScene.wrongPlaceClip));
 			EngineHost.RunFrames(16);
 
-			var found = new List<ObjectToFind>();
-			Message_Quest end = null;
-			for(int i = 0; i < 8 && s.manager.currentState == GameState.FindObjects_LookingForObjects; i++)
-			{
-				ObjectToFind next = s.manager.GetCurrentObjectsToFind().First(o => !o.isFound);
-				HiddenObjectScene.Click(s.ScreenPoint(next));
-				Assert.True(next.isFound);
-				Assert.Equal(LayerMask.NameToLayer(ObjectToFind.FOCUSED_LAYER), next.onClickSprite.layer);
-				found.Add(next);
-			}
+			List<ObjectToFind> found = s.FindEveryObject();
 			Assert.Equal(GameState.FindObjects_AllObjectsAreFound, s.manager.currentState);
 			Assert.Equal(5, found.Count);
+			Assert.All(found, o => Assert.True(o.isFound));
 			Assert.All(found, o => Assert.Equal(0f, o.idleSprite.GetAlpha()));
+			Assert.All(found, o => Assert.Equal(LayerMask.NameToLayer(ObjectToFind.FOCUSED_LAYER), o.onClickSprite.layer));
+			Assert.True(found.Last().onClickSprite.activeSelf && found.Last().onClickSprite.GetComponent<Animation>().isPlaying);
 			Assert.Equal(0f, s.dependent.GetAlpha());
 			Assert.Equal(1f, s.onFoundTarget.GetAlpha());
 
-			end = HiddenObjectScene.OpenQuestMessage();
+			Message_Quest end = HiddenObjectScene.OpenQuestMessage();
 			Assert.Equal("Chapter1_FindObjects_Found", end.Data.TextKey);
 			end.OnNext();
 			Assert.True(EngineHost.RunUntil(() => SceneManager.Instance() == null, 120));

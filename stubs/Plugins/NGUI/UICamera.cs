@@ -2,8 +2,8 @@
 using UnityEngine;
 
 // On a camera: each frame it finds the collider under the pointer (a ray through this camera, against its
-// culling mask) and sends OnHover(bool), OnPress(bool), OnSelect(bool), OnClick(), OnDragStart(), OnDrag(Vector2)
-// and OnDragEnd() to the objects concerned. Left mouse button only.
+// culling mask) and sends OnHover(bool), OnPress(bool), OnSelect(bool), OnClick(), OnDoubleClick(), OnDragStart(),
+// OnDrag(Vector2) and OnDragEnd() to the objects concerned. Left mouse button only.
 public class UICamera : MonoBehaviour
 {
     public delegate Vector3 GetMousePositionFunc();
@@ -29,12 +29,16 @@ public class UICamera : MonoBehaviour
 
     // Pointer moves (in pixels, since the press) below this are no drag; a release then clicks.
     private const float mouseDragThreshold = 4f;
+    // A second click on the same object within this time (unscaled seconds) is also a double click.
+    private const float doubleClickTime = 0.35f;
 
     // When set, the pointer position comes from here instead of Input.mousePosition.
     public GetMousePositionFunc onGetMousePosition;
 
     private static GameObject mHovered;
     private static GameObject mSelected;
+    private static GameObject mLastClicked;
+    private static float mLastClickTime;
 
     private readonly MouseOrTouch mMouse = new MouseOrTouch();
     private bool mHasPos;
@@ -129,6 +133,10 @@ public class UICamera : MonoBehaviour
                     else if (pressed == hit)
                     {
                         Notify(pressed, "OnClick", null);
+                        if (pressed == mLastClicked && Time.unscaledTime - mLastClickTime < doubleClickTime)
+                            Notify(pressed, "OnDoubleClick", null);
+                        mLastClicked = pressed;
+                        mLastClickTime = Time.unscaledTime;
                     }
                 }
                 mMouse.dragStarted = false;
@@ -163,10 +171,12 @@ public class UICamera : MonoBehaviour
 }
 
 // An item dragged with the pointer: UICamera's drag messages call OnDragDropStart, OnDragDropMove per pointer
-// move, then OnDragDropRelease with the object under the pointer (or null) and OnDragDropEnd.
+// move, then OnDragDropRelease with the object under the pointer (or null) and OnDragDropEnd. A disabled item
+// does not start a drag.
 public class UIDragDropItem : MonoBehaviour
 {
     private Collider mCollider;
+    private bool mDragging;
 
     protected virtual void Awake()
     {
@@ -197,16 +207,20 @@ public class UIDragDropItem : MonoBehaviour
 
     void OnDragStart()
     {
+        if (!enabled) return;
+        mDragging = true;
         OnDragDropStart();
     }
 
     void OnDrag(Vector2 delta)
     {
-        OnDragDropMove(delta);
+        if (mDragging) OnDragDropMove(delta);
     }
 
     void OnDragEnd()
     {
+        if (!mDragging) return;
+        mDragging = false;
         OnDragDropRelease(UICamera.currentTouch != null ? UICamera.currentTouch.current : null);
         OnDragDropEnd();
     }
