@@ -383,6 +383,7 @@ public class UI_TagCloudLabel : UI_Element
 	    {
 	    	_alphaValue = 0.0f;
 	    }
+        SetAlpha(_alphaValue);
     }
 
     public void SetScale(float scale)

@@ -73,10 +73,15 @@ namespace Game.Tests
 			return folder;
 		}
 
-		/// <summary>Loads the first scene with the given GameManager type; persistentDataPath is the given folder or a new one.</summary>
+		/// <summary>
+		/// Loads the first scene with the given GameManager type; persistentDataPath is the given folder or a new one. The
+		/// game's message listeners left by an earlier test (whose scene never ended) go with the old engine.
+		/// </summary>
 		public static T Start<T>(string persistentDataPath = null) where T : GameManager
 		{
 			EngineHost.Reset();
+			Messenger.Cleanup();
+			Messenger.CleanupPermanents();
 			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), persistentDataPath ?? NewDataFolder());
 			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
 			T gameManager = null;

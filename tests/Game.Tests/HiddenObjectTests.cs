@@ -54,6 +54,7 @@ namespace Game.Tests
 			message.replayButton = Child("Replay", message.transform);
 			message.skipButton = Child("Skip", message.transform);
 			RegisterGui(message, "GUI/Windows/Default/Message_Quest");
+			RegisterGui(Element<Menu_Pause>("Menu_Pause", null), "GUI/Menus/Default/Menu_Pause");
 
 			var source = new GameObject("PointSource");
 			source.AddComponent<AudioSourceExtended>();
@@ -75,6 +76,8 @@ namespace Game.Tests
 			var empty = new RowSS[0];
 			if(prefab is UI_Screen)
 				gui.screens = new GUIResources.GUIResourceData(row.Concat(gui.screens?.defaultArray ?? empty).ToArray(), empty, empty);
+			else if(prefab is UI_Menu)
+				gui.menus = new GUIResources.GUIResourceData(row.Concat(gui.menus?.defaultArray ?? empty).ToArray(), empty, empty);
 			else
 				gui.windows = new GUIResources.GUIResourceData(row.Concat(gui.windows?.defaultArray ?? empty).ToArray(), empty, empty);
 		}
@@ -139,7 +142,7 @@ namespace Game.Tests
 			s.hud.hudLayers = new UI_HUD.HUDLayer[0];
 			s.hud.fadeBG = Child("FadeBG", h);
 			s.hud.messageNode = Element<UI_NodeMessage>("Messages", h);
-			s.hud.pause = Element<UI_Button>("Pause", h);
+			s.hud.pause = Element<UI_ButtonAnimatedHideable>("Pause", h);
 			s.hud.diary = Element<UI_Button>("Diary", h);
 			s.hud.hint = Element<UI_Button>("Hint", h);
 			var desk = Element<UI_ObjectsToFindDesk>("Desk", h);
@@ -257,6 +260,7 @@ namespace Game.Tests
 			Transform m = mind.transform;
 			m.localPosition = new Vector3(0f, 0f, 5f);
 			mind.uppercaseOnly = true;
+			mind.sentenceDelay = 0.1f;
 			mind.fadeBG = HiddenObjectScene.Child("FadeBG", m);
 			mind.exitBtn = HiddenObjectScene.Element<UI_Button>("Exit", m);
 			mind.mindPhrases = new[] { "ONE", "TWO", "THREE", "FOUR" };
@@ -316,6 +320,17 @@ namespace Game.Tests
 		public static Vector3 ScreenPoint(Component c)
 		{
 			return GameManager.GUICamera.WorldToScreenPoint(c.transform.position);
+		}
+
+		/// <summary>The Mind screen opened on its own, behind the Steam check, with the phrase set.</summary>
+		public static Screen_Mind Open(string phrase)
+		{
+			Boot.BehindCheck();
+			Register();
+			Screen_Mind mind = GUIManager.OpenScreen<Screen_Mind>(null);
+			mind.SetData(phrase);
+			EngineHost.RunFrames(5);
+			return mind;
 		}
 
 		public static UI_Letter[] Pool(Screen_Mind mind)
@@ -405,6 +420,17 @@ namespace Game.Tests
 			Assert.Equal("M", slots[0].GetLetter().label.text);
 			Assert.Contains(t, MindScreen.Pool(mind));
 
+			// Esc offers the pause menu, with its way to the main menu; closing it goes back to the phrase.
+			Input.SetKey(KeyCode.Escape, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetKey(KeyCode.Escape, false);
+			EngineHost.RunFrames(2);
+			Menu_Pause pause = GUIManager.GetOpenedMenu<Menu_Pause>();
+			Assert.NotNull(pause);
+			pause.OnPressCloseButton();
+			EngineHost.RunFrames(2);
+			Assert.False(GamePause.IsActive());
+
 			// A double click places a letter in the first empty slot; the rest are dragged to theirs.
 			MindScreen.DoubleClick(MindScreen.Pool(mind).First(l => l.Data == 'C'));
 			Assert.Equal('C', open[0].GetLetter().Data);
@@ -470,6 +496,93 @@ namespace Game.Tests
 			end.OnNext();
 			Assert.True(EngineHost.RunUntil(() => SceneManager.Instance() == null, 120));
 			Assert.Empty(EngineHost.Exceptions);
+		}
+	
+		[Fact]
+		public void TheDrawSkipsFoundObjectsListsAGroupOnceAndStrikesItsCaptionWhenAllItsMembersAreFound()
+		{
+			HiddenObjectScene s = Load<SceneManager_FindObjects>(10);
+			s.objects[1].MarkAsFound();
+			HiddenObjectScene.OpenQuestMessage().OnNext();
+			Assert.True(EngineHost.RunUntil(() => s.manager.currentState == GameState.FindObjects_LookingForObjects, 60));
+
+			// Ten asked, three left to draw: the found Key stays out and the group comes once, by its first member.
+			ObjectToFind[] listed = s.manager.GetCurrentObjectsToFind_Base();
+			Assert.Equal(new[] { "Cup", "Hat", "LetterA" }, listed.Select(o => o.name).OrderBy(n => n));
+			Assert.Equal(4, s.manager.GetCurrentObjectsToFind().Length);
+			Assert.Equal(new[] { true, false, true, true, true }, s.objects.Select(o => o.GetComponent<Collider>().enabled));
+			Assert.Null(s.manager.GetNewObjectToFind());
+
+			var desk = s.hud.GetFirstChild<UI_ObjectsToFindDesk>();
+			UI_ObjectToFindCaption group = desk.GetCaption(s.objects[3]);
+			HiddenObjectScene.Click(s.ScreenPoint(s.objects[3]));
+			Assert.False(group.strikethroughLine.activeSelf);
+			Assert.Equal(GameState.FindObjects_LookingForObjects, s.manager.currentState);
+			HiddenObjectScene.Click(s.ScreenPoint(s.objects[4]));
+			Assert.True(group.strikethroughLine.activeSelf);
+			Assert.Equal(GameState.FindObjects_LookingForObjects, s.manager.currentState);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void APhraseGivesBracketedTextPunctuationAndNumbersAndPoolsOnlyTheLettersToPlace()
+		{
+			Screen_Mind mind = MindScreen.Open("Tom's [ok-go], 2 dogs!");
+
+			UI_LetterContainer[] slots = MindScreen.Slots(mind);
+			Assert.Equal("TOMS OK-GO 2 DOGS ", new string(slots.Select(c => c.GetData().ch).ToArray()));
+			Assert.Equal("   '      ,      !", new string(slots.Select(c => c.GetData().left).ToArray()));
+			Assert.Equal("111101101100011110", new string(slots.Select(c => c.GetData().isLetter ? '1' : '0').ToArray()));
+			Assert.Equal("000011111111100001", new string(slots.Select(c => c.IsPredefined() ? '1' : '0').ToArray()));
+			Assert.All(slots, c => Assert.Equal(c.IsPredefined(), !c.IsEmpty() && c.GetLetter().Data == c.GetData().ch));
+			Assert.Equal("DGMOOSST", new string(MindScreen.Pool(mind).Select(l => l.Data).OrderBy(c => c).ToArray()));
+
+			// A given letter cannot be dragged out of its slot.
+			UI_Letter given = slots[5].GetLetter();
+			MindScreen.Drag(given, new Vector3(512f, 100f, 0f));
+			Assert.Same(slots[5], given.container);
+			Assert.Same(given, slots[5].GetLetter());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void AWrongLetterStaysUnsolvedARightOneSendsItBackAndTheSkipPlacesTheRest()
+		{
+			Screen_Mind mind = MindScreen.Open("[A] big cat");
+			int placed = 0;
+			Messenger.AddListener(GameEvent.LetterPlaced.ToString(), () => placed++);
+			UI_LetterContainer b = MindScreen.Slots(mind)[2];
+
+			UI_Letter wrong = MindScreen.Pool(mind).First(l => l.Data == 'C');
+			MindScreen.Drag(wrong, MindScreen.ScreenPoint(b));
+			Assert.Same(wrong, b.GetLetter());
+			Assert.False(b.IsCorrect());
+			Assert.False(mind.sentence.AllCorrect());
+
+			UI_Letter right = MindScreen.Pool(mind).First(l => l.Data == 'B');
+			MindScreen.Drag(right, MindScreen.ScreenPoint(b));
+			Assert.Same(right, b.GetLetter());
+			Assert.True(b.IsCorrect());
+			Assert.Null(wrong.container);
+			Assert.Contains(wrong, MindScreen.Pool(mind));
+			Assert.Equal(2, placed);
+
+			MindScreen.Drag(wrong, MindScreen.ScreenPoint(MindScreen.Slots(mind)[3]));
+			mind.AutoCompletion();
+			Assert.True(mind.sentence.AllCorrect());
+			Assert.Empty(MindScreen.Pool(mind));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void TheTagCloudFadesItsPhrasesWithDepth()
+		{
+			Screen_Mind mind = MindScreen.Open("cat");
+			UI_TagCloudLabel[] labels = mind.phraseSphere.GetComponentsInChildren<UI_TagCloudLabel>();
+			Assert.Equal(2, labels.Length);
+			float radius = mind.phraseSphere.radius;
+			Assert.All(labels, l => Assert.Equal((radius - l.transform.localPosition.z) / (2f * radius), l.GetAlpha(), 3));
+			Assert.Contains(labels, l => l.GetAlpha() < 0.9f);
 		}
 	}
 }
