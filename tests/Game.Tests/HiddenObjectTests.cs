@@ -11,14 +11,12 @@ namespace Game.Tests
 	public class HiddenObjectScene
 	{
 		public const string Name = "Chapter1_FindObjects";
-		public GameObject root;
 		public SceneManager_FindObjects manager;
 		public HUD_FindObjects hud;
-		public ParallaxScript parallax;
 		public Camera mainCamera;
 		public readonly List<ObjectToFind> objects = new List<ObjectToFind>();
 		public GameObject dependent, onFoundTarget;
-		public static AudioClip wrongPlaceClip, foundClip;
+		public static AudioClip wrongPlaceClip;
 
 		public static T Element<T>(string name, Transform parent) where T : UI_Element
 		{
@@ -61,9 +59,7 @@ namespace Game.Tests
 			AudioManager.Instance.pointSourcePrefab = source.AddComponent<PoolInterface>();
 			EngineHost.MakePrefab(source);
 			wrongPlaceClip = AudioClip.Create("SFX_ClickWrongPlace", 4410, 1, 44100, false);
-			foundClip = AudioClip.Create("SFX_FoundObject", 4410, 1, 44100, false);
 			EngineHost.RegisterResource("Audio/SFX/SFX_ClickWrongPlace", wrongPlaceClip);
-			EngineHost.RegisterResource("Audio/SFX/SFX_FoundObject", foundClip);
 			EngineHost.RegisterResource(SceneManager_FindObjects.FOCUS_CAMERA_PATH, new GameObject("Camera_Focus"));
 		}
 
@@ -89,9 +85,9 @@ namespace Game.Tests
 		public static HiddenObjectScene Build<T>(int targetCount) where T : SceneManager_FindObjects
 		{
 			var s = new HiddenObjectScene();
-			s.root = new GameObject("Scene");
-			s.root.SetActive(false);
-			Transform r = s.root.transform;
+			var root = new GameObject("Scene");
+			root.SetActive(false);
+			Transform r = root.transform;
 
 			var cam = Child("Main Camera", r);
 			cam.tag = "MainCamera";
@@ -101,10 +97,10 @@ namespace Game.Tests
 			s.mainCamera.cullingMask = 1 << LayerMask.NameToLayer("Default");
 
 			var px = Child("Parallax", r);
-			s.parallax = px.AddComponent<ParallaxScript>();
+			var parallax = px.AddComponent<ParallaxScript>();
 			var back = Child("Back", px.transform);
 			var front = Child("Front", px.transform);
-			s.parallax.layers = new[]
+			parallax.layers = new[]
 			{
 				new ParallaxScript.ParallaxLayer { layer = back.transform, parallaxOffset = new Vector2(1f, 0.5f) },
 				new ParallaxScript.ParallaxLayer { layer = front.transform, parallaxOffset = new Vector2(2f, 1f) },
@@ -148,7 +144,7 @@ namespace Game.Tests
 			var desk = Element<UI_ObjectsToFindDesk>("Desk", h);
 			desk.grid = desk.gameObject.AddComponent<UIGrid>();
 			desk.captionPrefab = CaptionPrefab();
-			s.root.SetActive(true);
+			root.SetActive(true);
 			return s;
 		}
 
@@ -401,7 +397,7 @@ namespace Game.Tests
 			HiddenObjectScene.OpenQuestMessage().OnNext();
 			Assert.True(EngineHost.RunUntil(() => s.manager.currentState == GameState.FindLetters_MakingWords, 120));
 			Screen_Mind mind = UnityEngine.Object.FindObjectOfType<Screen_Mind>();
-			EngineHost.RunFrames(70);
+			EngineHost.RunFrames(10);
 
 			// Letters became slots; [MY] and the punctuation are given, the pool holds exactly the missing letters.
 			UI_LetterContainer[] slots = MindScreen.Slots(mind);
