@@ -479,7 +479,8 @@ namespace Game.Tests
 
 			List<ObjectToFind> found = s.FindEveryObject();
 			Assert.Equal(GameState.FindObjects_AllObjectsAreFound, s.manager.currentState);
-			Assert.Equal(5, found.Count);
+			// Every candidate was found, so the one left out at first took a found object's caption.
+			Assert.Equal(s.objects.OrderBy(o => o.name), found.OrderBy(o => o.name));
 			Assert.All(found, o => Assert.True(o.isFound));
 			Assert.All(found, o => Assert.Equal(0f, o.idleSprite.GetAlpha()));
 			Assert.All(found, o => Assert.Equal(LayerMask.NameToLayer(ObjectToFind.FOCUSED_LAYER), o.onClickSprite.layer));
