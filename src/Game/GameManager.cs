@@ -879,7 +879,7 @@ namespace Game
 				return;
 			}
 			bool hasStoryAfterScene = instance.scenes.HasStoryAfterScene(SceneID, ProfileManager.ChosenSide);
-			bool needReturnMenu = (instance._currentSceneType == CurrentSceneType.StoryAfter) || 
+			bool needReturnMenu = (instance._currentSceneType == CurrentSceneType.StoryAfter && ProfileManager.LastPlayedScene + 1 < ProfileManager.FinishedScenes) || 
 				(!hasStoryAfterScene && instance._currentSceneType == CurrentSceneType.Playing);
 
 			// FinishedScenes grows only when replaying the frontier scene; replaying an earlier

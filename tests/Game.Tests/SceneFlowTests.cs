@@ -1,0 +1,129 @@
+using System.IO;
+using System.Reflection;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The scenes of Program.SceneOrder as the tests build them, and a started game with a player.</summary>
+	static class Flow
+	{
+		public const string Story = "Chapter1_Story", Find = "Chapter1_FindObjects", MiniGame = "Chapter1_MiniGame";
+
+		/// <summary>Boots behind the check with player Ann (her stats file is the given XML body, if any) and registers the scenes.</summary>
+		public static BehindCheckGameManager Start(string playerStats = null)
+		{
+			string data = Boot.NewDataFolder();
+			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
+			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
+				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			if(playerStats != null)
+				File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"), "<?xml version=\"1.0\"?><PlayerStatistics>" + playerStats + "</PlayerStatistics>");
+			BehindCheckGameManager gameManager = Boot.BehindCheck(data);
+			gameManager.loadingScreenEndDelay = 0.5f;
+			Gui<Screen_Loading>("Screens");
+			EngineHost.RegisterScene(Story, () => Scene<SceneManager_StoryScene>());
+			EngineHost.RegisterScene(Find, () => Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>());
+			EngineHost.RegisterScene(MiniGame, () => Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>());
+			return gameManager;
+		}
+
+		/// <summary>A scene's objects: the main camera with the input dispatcher, and the scene root with its manager.</summary>
+		public static T Scene<T>() where T : SceneManager
+		{
+			var cameraObject = new GameObject("Main Camera");
+			cameraObject.tag = "MainCamera";
+			cameraObject.AddComponent<Camera>().orthographic = true;
+			cameraObject.AddComponent<InputDispatcher>();
+			var root = new GameObject("Scene");
+			T manager = root.AddComponent<T>();
+			manager.sceneRoot = root;
+			return manager;
+		}
+
+		/// <summary>A GUI prefab of the given element type, registered in Resources and in the GameManager's GUIResources table of that kind.</summary>
+		public static GameObject Gui<T>(string kind, System.Action<GameObject> build = null) where T : UI_Element
+		{
+			var go = new GameObject(typeof(T).Name);
+			go.AddComponent<FadableObject>();
+			go.AddComponent<T>();
+			if(build != null)
+				build(go);
+			string path = "GUI/" + kind + "/Default/" + go.name;
+			EngineHost.RegisterResource(path, go);
+			GUIResources resources = Object.FindObjectOfType<GUIResources>();
+			FieldInfo table = typeof(GUIResources).GetField(kind.ToLower());
+			var data = (GUIResources.GUIResourceData)table.GetValue(resources) ?? new GUIResources.GUIResourceData(new RowSS[0], new RowSS[0], new RowSS[0]);
+			data.defaultArray = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(data.defaultArray, new RowSS(typeof(T).ToString(), path)));
+			table.SetValue(resources, data);
+			return go;
+		}
+
+		public static string Path_(string relative) { return Path.Combine(Application.persistentDataPath, relative); }
+
+		/// <summary>Runs frames until the scene is loaded and its manager is ready.</summary>
+		public static void RunUntilReady(string scene)
+		{
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == scene && SceneManager.IsReady(), 200, 0.1f), "scene " + scene + " did not become ready");
+		}
+
+		/// <summary>The player a mini-game's win: its onComplete; a story's continue button: EndScene.</summary>
+		public static void FinishScene()
+		{
+			SceneManager manager = SceneManager.Instance();
+			if(manager is SceneManager_StoryScene)
+				((SceneManager_StoryScene)manager).EndScene();
+			else
+			{
+				var miniGame = (SceneManager_MiniGames)manager;
+				Assert.True(EngineHost.RunUntil(() => miniGame.onComplete != null, 30));
+				miniGame.onComplete();
+			}
+		}
+
+		public static void Set(object target, string field, object value)
+		{
+			for(System.Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if(f != null)
+				{
+					f.SetValue(target, value);
+					return;
+				}
+			}
+			throw new System.MissingFieldException(field);
+		}
+	}
+
+	public class SceneFlowTests
+	{
+		[Fact]
+		public void PlayGoesFromTheMenuThroughStoriesAndScenesBackToTheMenu()
+		{
+			BehindCheckGameManager gameManager = Flow.Start();
+			gameManager.scenes.ScenesOrdered[0].storyAfter = new[] { new GameManager.StoryScene { sceneName = Flow.Story } };
+
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.Story);
+			Assert.Equal(GameManager.CurrentSceneType.StoryBefore, GameManager.currentSceneType);
+			Flow.FinishScene();
+			Flow.RunUntilReady(Flow.Find);
+			Assert.Equal(GameManager.CurrentSceneType.Playing, GameManager.currentSceneType);
+			Flow.FinishScene();
+			Flow.RunUntilReady(Flow.Story);
+			Assert.Equal(GameManager.CurrentSceneType.StoryAfter, GameManager.currentSceneType);
+			Assert.Equal(1, ProfileManager.FinishedScenes);
+			Flow.FinishScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+
+			Assert.Equal(GameManager.CurrentSceneType.MainMenu, GameManager.currentSceneType);
+			Assert.Equal(2, ProfileManager.FinishedScenes);
+			Assert.Contains("<ScenesFinished>2</ScenesFinished>", File.ReadAllText(Flow.Path_("Stats/Players/Ann_Stats.xml")));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+}
