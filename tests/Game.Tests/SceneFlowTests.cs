@@ -60,6 +60,19 @@ namespace Game.Tests
 			return go;
 		}
 
+		/// <summary>An animation clip of the given length (a scene fade).</summary>
+		public static AnimationClip Clip(float length)
+		{
+			var clip = new AnimationClip { name = "Fade" + length, legacy = true };
+			clip.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(length, 0f)));
+			return clip;
+		}
+
+		public static T Load<T>(string relative)
+		{
+			return UsefulBase.SerializationBase.XmlSerialization.Deserialize<T>(File.ReadAllText(Path_(relative)));
+		}
+
 		public static string Path_(string relative) { return Path.Combine(Application.persistentDataPath, relative); }
 
 		/// <summary>Runs frames until the scene is loaded and its manager is ready.</summary>
@@ -106,7 +119,9 @@ namespace Game.Tests
 			gameManager.scenes.ScenesOrdered[0].storyAfter = new[] { new GameManager.StoryScene { sceneName = Flow.Story } };
 
 			GameManager.ToNextScene();
+			Assert.True(Object.FindObjectOfType<Screen_Loading>().isOpened);
 			Flow.RunUntilReady(Flow.Story);
+			Assert.Null(Object.FindObjectOfType<Screen_Loading>());
 			Assert.Equal(GameManager.CurrentSceneType.StoryBefore, GameManager.currentSceneType);
 			Flow.FinishScene();
 			Flow.RunUntilReady(Flow.Find);
@@ -123,6 +138,53 @@ namespace Game.Tests
 			Assert.Equal(GameManager.CurrentSceneType.MainMenu, GameManager.currentSceneType);
 			Assert.Equal(2, ProfileManager.FinishedScenes);
 			Assert.Contains("<ScenesFinished>2</ScenesFinished>", File.ReadAllText(Flow.Path_("Stats/Players/Ann_Stats.xml")));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	
+		[Fact]
+		public void APlayedSceneBeginsRunsCountsItsStatsAndEnds()
+		{
+			BehindCheckGameManager gameManager = Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			gameManager.fadeSceneIn = Flow.Clip(0.5f);
+			gameManager.fadeSceneOut = Flow.Clip(0.5f);
+			AudioClip music = AudioClip.Create("Theme", 44100 * 60, 1, 44100, false);
+			SceneManager_MiniGames miniGame = null;
+			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			{
+				miniGame = Flow.Scene<SceneManager_MiniGames>();
+				miniGame.gameObject.AddComponent<MessagesDataBase>();
+				miniGame.musicClips = new[] { music };
+			});
+			int started = 0, finished = 0;
+			float readyAt = 0f, fadedInAt = 0f;
+			Messenger.AddListener(GameEvent.OnSceneStarted.ToString(), () => started++);
+
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			readyAt = Time.unscaledTime;
+			miniGame.onSceneBeginFinished += () => fadedInAt = Time.unscaledTime;
+			Messenger.AddListener(GameEvent.OnSceneFinished.ToString(), () => finished++);
+			EngineHost.RunFrames(20);
+			Assert.Equal(1, started);
+			Assert.True(fadedInAt - readyAt > 0.3f);
+			Assert.True(MusicManager.isPlaying);
+			Flow.Set(miniGame, "scoreBest", 7);
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+
+			Assert.Equal(1, finished);
+			Assert.False(MusicManager.isPlaying);
+			SceneStats stats = ProfileManager.playerStats.GetSceneStats(1, Flow.MiniGame);
+			Assert.Equal(new[] { 1, 1, 7 }, new[] { stats.nStart, stats.nFinish, stats.bestScore });
+			Assert.True(stats.minTime > 0.3f && stats.minTime == stats.maxTime);
+			string saved = File.ReadAllText(Flow.Path_("Stats/Players/Ann_Stats.xml"));
+			Assert.Contains("StartCount=\"1\" FinishCount=\"1\" BestScore=\"7\" ID=\"1\" Name=\"Chapter1_MiniGame\"", saved);
+
+			Object.Destroy(gameManager.gameObject);
+			EngineHost.Frame(0.1f);
+			PlayerStats final = Flow.Load<PlayerStats>("Stats/Players/Ann_Stats.xml");
+			Assert.True(final.minSessionTime > 0f && final.minSessionTime == final.maxSessionTime);
+			Assert.Equal(stats.minTime, final.minConsumedTime);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
