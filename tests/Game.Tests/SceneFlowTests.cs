@@ -68,6 +68,15 @@ namespace Game.Tests
 			return clip;
 		}
 
+		/// <summary>The achievements the GameManager object's AchievementsManager holds, cached as its Init does.</summary>
+		public static void Achievements(params AchievementsManager.AchievementInfo[] achievements)
+		{
+			var manager = Object.FindObjectOfType<AchievementsManager>();
+			manager.achievements_FinishScene = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<AchievementsManager.Ach_FinishScene>(achievements));
+			manager.achievements_AccumInScene = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<AchievementsManager.Ach_AccumInScene>(achievements));
+			manager.CacheAchArray(achievements);
+		}
+
 		public static T Load<T>(string relative)
 		{
 			return UsefulBase.SerializationBase.XmlSerialization.Deserialize<T>(File.ReadAllText(Path_(relative)));
@@ -185,6 +194,31 @@ namespace Game.Tests
 			PlayerStats final = Flow.Load<PlayerStats>("Stats/Players/Ann_Stats.xml");
 			Assert.True(final.minSessionTime > 0f && final.minSessionTime == final.maxSessionTime);
 			Assert.Equal(stats.minTime, final.minConsumedTime);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	
+		[Fact]
+		public void FinishingASceneOnASideAndQuickCountersAwardAchievementsOnce()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene><CurrentMoral>Good</CurrentMoral>");
+			Flow.Achievements(
+				new AchievementsManager.Ach_FinishScene { apiName = "MINIGAME_GOOD", scene = Flow.MiniGame, side = ChosenSide.Good },
+				new AchievementsManager.Ach_FinishScene { apiName = "MINIGAME_EVIL", scene = Flow.MiniGame, side = ChosenSide.Evil },
+				new AchievementsManager.Ach_AccumInScene { apiName = "THREE_MISSES", itemsKey = "TORPEDOESMISS", targetCount = 3,
+					comparationMode = AchievementsManager.CounterComparationMode.GreaterOrEqual, timeout = 1f });
+
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			for(int i = 0; i < 4; i++)
+			{
+				Messenger.Broadcast<string, int>(GameEvent.OnAccumItem.ToString(), "TORPEDOESMISS", 1);
+				EngineHost.RunFrames(10);
+			}
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+
+			GlobalStats saved = Flow.Load<GlobalStats>("Stats/GlobalStats.xml");
+			Assert.Equal(new[] { "THREE_MISSES", "MINIGAME_GOOD" }, saved.achInfos.ConvertAll(a => a.achID).ToArray());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
