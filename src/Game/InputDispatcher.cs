@@ -215,6 +215,7 @@ public class InputDispatcher : MonoBehaviour
                         ProcessClick();
 
                     CheckClick(now);
+                    _lastClickTime = now;
 					break;
 
                 case TouchPhase.Stationary:

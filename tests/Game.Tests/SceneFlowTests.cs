@@ -60,6 +60,25 @@ namespace Game.Tests
 			return go;
 		}
 
+		/// <summary>A scene object on the Default layer with a collider, at the given position.</summary>
+		public static Clicks Target(Vector3 position)
+		{
+			var go = new GameObject("Target");
+			go.transform.position = position;
+			go.AddComponent<BoxCollider>();
+			return go.AddComponent<Clicks>();
+		}
+
+		/// <summary>The left button pressed and released at a screen point, a frame each.</summary>
+		public static void Click(float x, float y)
+		{
+			Input.SetMousePosition(new Vector3(x, y, 0f));
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, false);
+			EngineHost.Frame(1f / 30f);
+		}
+
 		/// <summary>An animation clip of the given length (a scene fade).</summary>
 		public static AnimationClip Clip(float length)
 		{
@@ -221,5 +240,42 @@ namespace Game.Tests
 			Assert.Equal(new[] { "THREE_MISSES", "MINIGAME_GOOD" }, saved.achInfos.ConvertAll(a => a.achID).ToArray());
 			Assert.Empty(EngineHost.Exceptions);
 		}
+	
+		[Fact]
+		public void ClicksOnASceneObjectReachItAndTheSceneManagersCallbacks()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			Clicks target = null;
+			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			{
+				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
+				target = Flow.Target(new Vector3(0f, 0f, 10f));
+			});
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			var calls = new System.Collections.Generic.List<string>();
+			InputDispatcher.instance.onPressCallback += go => calls.Add("press " + (go ? go.name : ""));
+			InputDispatcher.instance.onReleaseCallback += go => calls.Add("release " + (go ? go.name : ""));
+			InputDispatcher.instance.onClickCallback += go => calls.Add("click " + (go ? go.name : ""));
+
+			Flow.Click(Screen.width / 2, Screen.height / 2);
+			Assert.Equal(new[] { 1, 0 }, new[] { target.clicks, target.doubleClicks });
+			Assert.Equal(new[] { "press Target", "release Target", "click Target" }, calls.ToArray());
+			Flow.Click(Screen.width / 2, Screen.height / 2);
+			Assert.Equal(new[] { 1, 1 }, new[] { target.clicks, target.doubleClicks });
+			EngineHost.RunFrames(10);
+			Flow.Click(10, 10);
+			Assert.Equal(new[] { 1, 1 }, new[] { target.clicks, target.doubleClicks });
+			Assert.Equal("click ", calls[calls.Count - 1]);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+
+	/// <summary>A scene object's receiver of the dispatcher's messages.</summary>
+	public class Clicks : MonoBehaviour
+	{
+		public int clicks, doubleClicks;
+		void OnClick() { clicks++; }
+		void OnDoubleClick() { doubleClicks++; }
 	}
 }
