@@ -79,6 +79,86 @@ namespace Game.Tests
 			EngineHost.Frame(1f / 30f);
 		}
 
+		/// <summary>The pause, settings, diary and plot-card menus as GUI prefabs.</summary>
+		public static void Menus()
+		{
+			Gui<Menu_Pause>("Menus");
+			Gui<Menu_Settings>("Menus", go =>
+			{
+				var menu = go.GetComponent<Menu_Settings>();
+				menu.okBtn = Child(go, "Ok").AddComponent<UI_Button>();
+				menu.cancelBtn = Child(go, "Cancel").AddComponent<UI_Button>();
+				menu.sfxSlider = go.AddComponent<SliderAudioVolume>();
+				menu.musicSlider = Child(go, "Music").AddComponent<SliderAudioVolume>();
+				menu.windowedToggle = go.AddComponent<UIToggle>();
+				menu.sfxSource = Child(go, "Sfx").AddComponent<AudioSourceExtended>();
+				menu.musicSource = Child(go, "MusicSource").AddComponent<AudioSourceExtended>();
+			});
+			Gui<Menu_Diary>("Menus", go =>
+			{
+				var menu = go.GetComponent<Menu_Diary>();
+				menu.questName = Child(go, "Quest").AddComponent<UILabel>();
+				menu.textSheet = Child(go, "Text").AddComponent<MDiary_TextSheet>();
+				menu.textSheet.text = Child(menu.textSheet.gameObject, "Story").AddComponent<UILabel>();
+				menu.photoSheet = Child(go, "Photos").AddComponent<MDiary_PhotoSheet>();
+			});
+			Gui<Menu_PlotCards>("Menus", go =>
+			{
+				go.layer = LayerMask.NameToLayer("GUI");
+				go.AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 1f);
+				UI_PlotCards cards = go.GetComponent<Menu_PlotCards>().cards = go.AddComponent<UI_PlotCards>();
+				cards.oldCard = new UI_PlotCards.Card { root = Child(go, "OldCard") };
+			});
+		}
+
+		/// <summary>A HUD_Base with its pause and diary buttons and a message node, on the GUI layer before the GUI camera.</summary>
+		public static HUD_Base Hud()
+		{
+			var go = new GameObject("HUD");
+			go.layer = LayerMask.NameToLayer("GUI");
+			go.AddComponent<FadableObject>();
+			HUD_Base hud = go.AddComponent<HUD_Base>();
+			hud.pause = Button(go, "Pause", new Vector3(-2f, 0f, 1f));
+			hud.diary = Button(go, "Diary", new Vector3(2f, 0f, 1f));
+			GameObject node = Child(go, "Messages");
+			node.AddComponent<FadableObject>();
+			hud.messageNode = node.AddComponent<UI_NodeMessage>();
+			return hud;
+		}
+
+		static UI_ButtonAnimatedHideable Button(GameObject parent, string name, Vector3 position)
+		{
+			GameObject go = Child(parent, name);
+			go.transform.position = position;
+			go.AddComponent<FadableObject>();
+			go.AddComponent<BoxCollider>();
+			return go.AddComponent<UI_ButtonAnimatedHideable>();
+		}
+
+		static GameObject Child(GameObject parent, string name)
+		{
+			var go = new GameObject(name);
+			go.layer = parent.layer;
+			go.transform.parent = parent.transform;
+			if(parent.GetComponent<UI_Element>() != null && name != "Story")
+				go.AddComponent<FadableObject>();
+			return go;
+		}
+
+		public static void GuiClick(Component target)
+		{
+			Vector3 point = GameManager.GUICamera.WorldToScreenPoint(target.transform.position);
+			Click(point.x, point.y);
+		}
+
+		public static void Key(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetKey(key, false);
+			EngineHost.Frame(1f / 30f);
+		}
+
 		/// <summary>An animation clip of the given length (a scene fade).</summary>
 		public static AnimationClip Clip(float length)
 		{
@@ -267,6 +347,54 @@ namespace Game.Tests
 			Flow.Click(10, 10);
 			Assert.Equal(new[] { 1, 1 }, new[] { target.clicks, target.doubleClicks });
 			Assert.Equal("click ", calls[calls.Count - 1]);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void EscPausesThePauseMenuLeadsOnAndTheDiaryAndPlotCardsOpenAndClose()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			HUD_Base hud = null;
+			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			{
+				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
+				hud = Flow.Hud();
+			});
+			Flow.Menus();
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+
+			Flow.Key(KeyCode.Escape);
+			Menu_Pause pause = GUIManager.GetOpenedMenu<Menu_Pause>();
+			Assert.True(pause != null && hud.isPauseOpened && GamePause.IsActive());
+			Assert.Equal(0f, Time.timeScale);
+			pause.OpenSettingsMenu();
+			Assert.False(pause.IsActive());
+			GUIManager.GetOpenedMenu<Menu_Settings>().OnCancelClicked();
+			Assert.True(pause.IsActive() && GUIManager.GetOpenedMenu<Menu_Settings>() == null);
+			Flow.Key(KeyCode.Escape);
+			Assert.True(GUIManager.GetOpenedMenu<Menu_Pause>() == null && !hud.isPauseOpened);
+			Assert.Equal(1f, Time.timeScale);
+
+			Flow.GuiClick(hud.diary);
+			Menu_Diary diary = GUIManager.GetOpenedMenu<Menu_Diary>();
+			Assert.True(diary != null && hud.isDiaryOpened && !GamePause.IsActive());
+			Assert.True(diary.textSheet.gameObject.activeSelf && !diary.photoSheet.gameObject.activeSelf);
+			Assert.Equal("Chapter1_MiniGame_story", diary.textSheet.text.GetComponent<TextLocalize>().key);
+			diary.OnPressCloseButton();
+			Assert.False(hud.isDiaryOpened);
+
+			Menu_PlotCards cards = GUIManager.GetMenu<Menu_PlotCards>();
+			cards.Set(Menu_PlotCards.ShowMode.Open);
+			GUIManager.OpenMenu(cards, 0, null, null);
+			EngineHost.RunFrames(20);
+			Flow.GuiClick(cards);
+			Assert.Null(GUIManager.GetOpenedMenu<Menu_PlotCards>());
+
+			Flow.GuiClick(hud.pause);
+			GUIManager.GetOpenedMenu<Menu_Pause>().ToMainMenu();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+			Assert.Equal(1f, Time.timeScale);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
