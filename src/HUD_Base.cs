@@ -220,8 +220,8 @@ public class HUD_Base : UI_HUD
 	{
 		base.OnEsc();
 
-		// Escape opens pause when the game is not paused, otherwise it closes the open pause menu.
-		if (!GamePause.IsActive())
+		// Escape opens pause when the pause menu is not open, otherwise it closes the open pause menu.
+		if (!_pauseOpened)
 		{
 			pause.OnClick();
 		}

@@ -397,6 +397,37 @@ namespace Game.Tests
 			Assert.Equal(1f, Time.timeScale);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void EscOverAHelpsPauseStacksThePauseMenuAndQuitLeavesTheSceneUnfinished()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			HUD_Base hud = null;
+			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			{
+				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
+				hud = Flow.Hud();
+			});
+			Flow.Menus();
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+
+			GamePause.SetActive(true);
+			Flow.Key(KeyCode.Escape);
+			Assert.True(hud.isPauseOpened);
+			Flow.Key(KeyCode.Escape);
+			Assert.False(hud.isPauseOpened);
+			Assert.True(GamePause.IsActive() && Time.timeScale == 0f);
+			GamePause.SetActive(false);
+			Assert.Equal(1f, Time.timeScale);
+
+			Flow.GuiClick(hud.pause);
+			GUIManager.GetOpenedMenu<Menu_Pause>().QuitGame();
+			Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100, 0.1f));
+			SceneStats stats = ProfileManager.playerStats.GetSceneStats(1, Flow.MiniGame);
+			Assert.Equal(new[] { 1, 0 }, new[] { stats.nStart, stats.nFinish });
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 
 	/// <summary>A scene object's receiver of the dispatcher's messages.</summary>
