@@ -428,6 +428,65 @@ namespace Game.Tests
 			Assert.Equal(new[] { 1, 0 }, new[] { stats.nStart, stats.nFinish });
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void TheLoadingScreenHoldsALoadedSceneForTheEndDelayAndReloadStartsItAgain()
+		{
+			BehindCheckGameManager gameManager = Flow.Start();
+			gameManager.loadingScreenEndDelay = 1f;
+
+			GameManager.ToNextScene();
+			Assert.True(EngineHost.RunUntil(() => Loading.SceneLoader.IsFinished(), 100));
+			float loadedAt = Time.unscaledTime;
+			Assert.True(Object.FindObjectOfType<Screen_Loading>().isOpened);
+			Assert.Equal(Program.MainMenu, Application.loadedLevelName);
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Flow.Story, 100));
+			Assert.True(Time.unscaledTime - loadedAt >= 1f);
+			Assert.Null(Object.FindObjectOfType<Screen_Loading>());
+
+			Flow.RunUntilReady(Flow.Story);
+			Flow.FinishScene();
+			Flow.RunUntilReady(Flow.Find);
+			SceneManager first = SceneManager.Instance();
+			EngineHost.RunFrames(2);
+			GameManager.ReloadScene();
+			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady() && SceneManager.Instance() != first, 200, 0.1f));
+			Assert.Equal(Flow.Find, Application.loadedLevelName);
+			EngineHost.RunFrames(2);
+			Assert.Equal(2, ProfileManager.playerStats.GetSceneStats(0, Flow.Find).nStart);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void ScenesLoadOnlyUpToTheFrontierAndAReplayReturnsToTheMenu()
+		{
+			BehindCheckGameManager gameManager = Flow.Start("<ScenesFinished>0</ScenesFinished><LastScene>1</LastScene>");
+			GameManager.ToNextScene();
+			EngineHost.RunFrames(30, 0.1f);
+			Assert.True(Loading.SceneLoader.IsNotLoading() && Application.loadedLevelName == Program.MainMenu);
+			Assert.Equal(0, ProfileManager.LastPlayedScene);
+
+			ProfileManager.FinishedScenes = 2;
+			gameManager.scenes.ScenesOrdered[0].storyAfter = new[] { new GameManager.StoryScene { sceneName = Flow.Story } };
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.Story);
+			Flow.FinishScene();
+			Flow.RunUntilReady(Flow.Find);
+			Flow.FinishScene();
+			Flow.RunUntilReady(Flow.Story);
+			Assert.Equal(GameManager.CurrentSceneType.StoryAfter, GameManager.currentSceneType);
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+			Assert.Equal(2, ProfileManager.FinishedScenes);
+
+			ProfileManager.LastPlayedScene = 1;
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+			Assert.Equal(new[] { 2, 1 }, new[] { ProfileManager.FinishedScenes, ProfileManager.LastPlayedScene });
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 
 	/// <summary>A scene object's receiver of the dispatcher's messages.</summary>
