@@ -176,6 +176,13 @@ namespace Game.Tests
 			manager.CacheAchArray(achievements);
 		}
 
+		/// <summary>The achievements the profile manager holds now.</summary>
+		public static string[] Awarded()
+		{
+			var global = (GlobalStats)typeof(ProfileManager).GetField("_globalStats", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ProfileManager.instance);
+			return global.achInfos.ConvertAll(a => a.achID).ToArray();
+		}
+
 		public static T Load<T>(string relative)
 		{
 			return UsefulBase.SerializationBase.XmlSerialization.Deserialize<T>(File.ReadAllText(Path_(relative)));
@@ -485,6 +492,100 @@ namespace Game.Tests
 			Flow.FinishScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
 			Assert.Equal(new[] { 2, 1 }, new[] { ProfileManager.FinishedScenes, ProfileManager.LastPlayedScene });
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void ReplaysKeepTheBestScoreAndTheShortestAndLongestTimes()
+		{
+			Flow.Start("<ScenesFinished>2</ScenesFinished><LastScene>1</LastScene>");
+			foreach(int[] play in new[] { new[] { 7, 10 }, new[] { 3, 40 } })
+			{
+				GameManager.ToNextScene();
+				Flow.RunUntilReady(Flow.MiniGame);
+				Flow.Set(SceneManager.Instance(), "scoreBest", play[0]);
+				EngineHost.RunFrames(play[1]);
+				Flow.FinishScene();
+				Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+			}
+
+			SceneStats stats = Flow.Load<PlayerStats>("Stats/Players/Ann_Stats.xml").sceneStats[0];
+			Assert.Equal(new[] { 2, 2, 7 }, new[] { stats.nStart, stats.nFinish, stats.bestScore });
+			Assert.InRange(stats.maxTime - stats.minTime, 0.9f, 1.1f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void CountersAwardOnlyInsideTheirWindowModeAndScene()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			var atLeast = AchievementsManager.CounterComparationMode.GreaterOrEqual;
+			Flow.Achievements(
+				new AchievementsManager.Ach_AccumInScene { apiName = "SLOW", itemsKey = "A", targetCount = 3, comparationMode = atLeast, timeout = 1f },
+				new AchievementsManager.Ach_AccumInScene { apiName = "SINGLE", itemsKey = "B", targetCount = 2, dontAccum = true },
+				new AchievementsManager.Ach_AccumInScene { apiName = "AT_END", itemsKey = "C", targetCount = 2, comparationMode = atLeast, checkOnFinishScene = true },
+				new AchievementsManager.Ach_AccumInScene { apiName = "ELSEWHERE", itemsKey = "C", targetCount = 1, comparationMode = atLeast,
+					checkSpecifiedScene = true, specifiedScenePrefix = Flow.Find });
+
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			foreach(var item in new[] { ("A", 1), ("B", 1), ("C", 1), ("A", 1), ("B", 1), ("C", 1), ("A", 1), ("B", 2) })
+			{
+				Messenger.Broadcast<string, int>(GameEvent.OnAccumItem.ToString(), item.Item1, item.Item2);
+				EngineHost.RunFrames(9, 0.2f / 3f);
+			}
+			Assert.Equal(new[] { "SINGLE" }, Flow.Awarded());
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+
+			Assert.Equal(new[] { "SINGLE", "AT_END" }, Flow.Load<GlobalStats>("Stats/GlobalStats.xml").achInfos.ConvertAll(a => a.achID).ToArray());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void FastClicksLockTheCursorOnlyWhileAllowedAndADragIsNoClick()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			Clicks target = null;
+			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			{
+				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
+				Object.FindObjectOfType<InputDispatcher>().inactiveTime = 1f;
+				target = Flow.Target(new Vector3(0f, 0f, 10f));
+			});
+			GameManager.ToNextScene();
+			Flow.RunUntilReady(Flow.MiniGame);
+			int released = 0;
+			InputDispatcher.instance.onReleaseCallback += go => released++;
+			System.Action sixClicks = () =>
+			{
+				for(int i = 0; i < 6; i++)
+				{
+					Flow.Click(Screen.width / 2, Screen.height / 2);
+					EngineHost.RunFrames(8);
+				}
+			};
+
+			sixClicks();
+			Assert.False(InputDispatcher.isCursorLocked);
+			InputDispatcher.canLockCursor = true;
+			sixClicks();
+			Assert.True(InputDispatcher.isCursorLocked);
+			Assert.Equal(UI_Cursor.CursorState.Inactive, UI_Cursor.State);
+			EngineHost.RunFrames(30);
+			Assert.False(InputDispatcher.isCursorLocked);
+			Assert.Equal(UI_Cursor.CursorState.Default, UI_Cursor.State);
+
+			int clicks = target.clicks + target.doubleClicks;
+			Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMousePosition(new Vector3(Screen.width / 2 + 10, Screen.height / 2, 0f));
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, false);
+			EngineHost.Frame(1f / 30f);
+			Assert.Equal(13, released);
+			Assert.Equal(clicks, target.clicks + target.doubleClicks);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
