@@ -183,6 +183,11 @@ namespace Game.Tests
 			return global.achInfos.ConvertAll(a => a.achID).ToArray();
 		}
 
+		public static bool Playing(string clip)
+		{
+			return System.Array.Exists(Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name == clip);
+		}
+
 		public static T Load<T>(string relative)
 		{
 			return UsefulBase.SerializationBase.XmlSerialization.Deserialize<T>(File.ReadAllText(Path_(relative)));
@@ -269,7 +274,13 @@ namespace Game.Tests
 				miniGame = Flow.Scene<SceneManager_MiniGames>();
 				miniGame.gameObject.AddComponent<MessagesDataBase>();
 				miniGame.musicClips = new[] { music };
+				miniGame.ambience = "SFX_BreakingNews";
 			});
+			EngineHost.RegisterResource("Audio/SFX/SFX_BreakingNews", AudioClip.Create("Rain", 44100 * 60, 1, 44100, false));
+			var source = new GameObject("PointSource");
+			source.AddComponent<AudioSource>();
+			source.AddComponent<AudioSourceExtended>();
+			AudioManager.Instance.pointSourcePrefab = EngineHost.MakePrefab(source).AddComponent<PoolInterface>();
 			int started = 0, finished = 0;
 			float readyAt = 0f, fadedInAt = 0f;
 			Messenger.AddListener(GameEvent.OnSceneStarted.ToString(), () => started++);
@@ -283,12 +294,13 @@ namespace Game.Tests
 			Assert.Equal(1, started);
 			Assert.True(fadedInAt - readyAt > 0.3f);
 			Assert.True(MusicManager.isPlaying);
+			Assert.True(Flow.Playing("Rain"));
 			Flow.Set(miniGame, "scoreBest", 7);
 			Flow.FinishScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
 
 			Assert.Equal(1, finished);
-			Assert.False(MusicManager.isPlaying);
+			Assert.False(MusicManager.isPlaying || Flow.Playing("Rain"));
 			SceneStats stats = ProfileManager.playerStats.GetSceneStats(1, Flow.MiniGame);
 			Assert.Equal(new[] { 1, 1, 7 }, new[] { stats.nStart, stats.nFinish, stats.bestScore });
 			Assert.True(stats.minTime > 0.3f && stats.minTime == stats.maxTime);
