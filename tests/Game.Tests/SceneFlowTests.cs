@@ -86,8 +86,8 @@ namespace Game.Tests
 			Gui<Menu_Settings>("Menus", go =>
 			{
 				var menu = go.GetComponent<Menu_Settings>();
-				menu.okBtn = Child(go, "Ok").AddComponent<UI_Button>();
-				menu.cancelBtn = Child(go, "Cancel").AddComponent<UI_Button>();
+				menu.okBtn = Element<UI_Button>(go, "Ok");
+				menu.cancelBtn = Element<UI_Button>(go, "Cancel");
 				menu.sfxSlider = go.AddComponent<SliderAudioVolume>();
 				menu.musicSlider = Child(go, "Music").AddComponent<SliderAudioVolume>();
 				menu.windowedToggle = go.AddComponent<UIToggle>();
@@ -100,12 +100,25 @@ namespace Game.Tests
 				menu.questName = Child(go, "Quest").AddComponent<UILabel>();
 				menu.textSheet = Child(go, "Text").AddComponent<MDiary_TextSheet>();
 				menu.textSheet.text = Child(menu.textSheet.gameObject, "Story").AddComponent<UILabel>();
-				menu.photoSheet = Child(go, "Photos").AddComponent<MDiary_PhotoSheet>();
+				MDiary_PhotoSheet sheet = menu.photoSheet = Child(go, "Photos").AddComponent<MDiary_PhotoSheet>();
+				sheet.text = Child(sheet.gameObject, "Story").AddComponent<UILabel>();
+				var photos = new MDiary_Photo[4];
+				for(int i = 0; i < 4; i++)
+				{
+					photos[i] = Child(sheet.gameObject, "Photo" + i).AddComponent<MDiary_Photo>();
+					photos[i].photo = photos[i].gameObject.AddComponent<UISprite>();
+					photos[i].label = Child(photos[i].gameObject, "Story").AddComponent<UILabel>();
+				}
+				sheet.photo1 = photos[0];
+				sheet.photo2 = photos[1];
+				sheet.photo3 = photos[2];
+				sheet.photo4 = photos[3];
 			});
 			Gui<Menu_PlotCards>("Menus", go =>
 			{
 				go.layer = LayerMask.NameToLayer("GUI");
 				go.AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 1f);
+				go.GetComponent<Menu_PlotCards>().openAnimation = Clip(0.5f);
 				UI_PlotCards cards = go.GetComponent<Menu_PlotCards>().cards = go.AddComponent<UI_PlotCards>();
 				cards.oldCard = new UI_PlotCards.Card { root = Child(go, "OldCard") };
 			});
@@ -120,19 +133,16 @@ namespace Game.Tests
 			HUD_Base hud = go.AddComponent<HUD_Base>();
 			hud.pause = Button(go, "Pause", new Vector3(-2f, 0f, 1f));
 			hud.diary = Button(go, "Diary", new Vector3(2f, 0f, 1f));
-			GameObject node = Child(go, "Messages");
-			node.AddComponent<FadableObject>();
-			hud.messageNode = node.AddComponent<UI_NodeMessage>();
+			hud.messageNode = Element<UI_NodeMessage>(go, "Messages");
 			return hud;
 		}
 
 		static UI_ButtonAnimatedHideable Button(GameObject parent, string name, Vector3 position)
 		{
-			GameObject go = Child(parent, name);
-			go.transform.position = position;
-			go.AddComponent<FadableObject>();
-			go.AddComponent<BoxCollider>();
-			return go.AddComponent<UI_ButtonAnimatedHideable>();
+			var button = Element<UI_ButtonAnimatedHideable>(parent, name);
+			button.transform.position = position;
+			button.gameObject.AddComponent<BoxCollider>();
+			return button;
 		}
 
 		static GameObject Child(GameObject parent, string name)
@@ -140,9 +150,14 @@ namespace Game.Tests
 			var go = new GameObject(name);
 			go.layer = parent.layer;
 			go.transform.parent = parent.transform;
-			if(parent.GetComponent<UI_Element>() != null && name != "Story")
-				go.AddComponent<FadableObject>();
 			return go;
+		}
+
+		static T Element<T>(GameObject parent, string name) where T : UI_Element
+		{
+			GameObject go = Child(parent, name);
+			go.AddComponent<FadableObject>();
+			return go.AddComponent<T>();
 		}
 
 		public static void GuiClick(Component target)
@@ -402,11 +417,19 @@ namespace Game.Tests
 			Assert.Equal("Chapter1_MiniGame_story", diary.textSheet.text.GetComponent<TextLocalize>().key);
 			diary.OnPressCloseButton();
 			Assert.False(hud.isDiaryOpened);
+			diary.SetData(System.Array.ConvertAll(new[] { "a", "b", "c", "d" }, n => new SpriteDrawData { spriteName = n }), Menu_Diary.DiaryMode.Photos);
+			GUIManager.OpenMenu(diary);
+			Assert.True(diary.photoSheet.gameObject.activeSelf && !diary.textSheet.gameObject.activeSelf);
+			Assert.Equal("d", diary.photoSheet.photo4.photo.spriteName);
+			Assert.Equal("Chapter1_MiniGame_d", diary.photoSheet.photo4.label.GetComponent<TextLocalize>().key);
+			diary.OnPressCloseButton();
 
 			Menu_PlotCards cards = GUIManager.GetMenu<Menu_PlotCards>();
 			cards.Set(Menu_PlotCards.ShowMode.Open);
 			GUIManager.OpenMenu(cards, 0, null, null);
+			Assert.True(cards.GetComponent<Custom.AnimationExt>().IsPlaying());
 			EngineHost.RunFrames(20);
+			Assert.False(cards.GetComponent<Custom.AnimationExt>().IsPlaying());
 			Flow.GuiClick(cards);
 			Assert.Null(GUIManager.GetOpenedMenu<Menu_PlotCards>());
 
