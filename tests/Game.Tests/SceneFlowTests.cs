@@ -191,11 +191,12 @@ namespace Game.Tests
 			manager.CacheAchArray(achievements);
 		}
 
-		/// <summary>The achievements the profile manager holds now.</summary>
-		public static string[] Awarded()
+		/// <summary>The achievements saved in Stats/GlobalStats.xml (after a save, when now is set).</summary>
+		public static string[] Awarded(bool now = false)
 		{
-			var global = (GlobalStats)typeof(ProfileManager).GetField("_globalStats", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ProfileManager.instance);
-			return global.achInfos.ConvertAll(a => a.achID).ToArray();
+			if(now)
+				ProfileManager.SaveAll();
+			return Load<GlobalStats>("Stats/GlobalStats.xml").achInfos.ConvertAll(a => a.achID).ToArray();
 		}
 
 		public static bool Playing(string clip)
@@ -205,10 +206,10 @@ namespace Game.Tests
 
 		public static T Load<T>(string relative)
 		{
-			return UsefulBase.SerializationBase.XmlSerialization.Deserialize<T>(File.ReadAllText(Path_(relative)));
+			return UsefulBase.SerializationBase.XmlSerialization.Deserialize<T>(File.ReadAllText(DataFile(relative)));
 		}
 
-		public static string Path_(string relative) { return Path.Combine(Application.persistentDataPath, relative); }
+		public static string DataFile(string relative) { return Path.Combine(Application.persistentDataPath, relative); }
 
 		/// <summary>Runs frames until the scene is loaded and its manager is ready.</summary>
 		public static void RunUntilReady(string scene)
@@ -216,7 +217,7 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == scene && SceneManager.IsReady(), 200, 0.1f), "scene " + scene + " did not become ready");
 		}
 
-		/// <summary>The player a mini-game's win: its onComplete; a story's continue button: EndScene.</summary>
+		/// <summary>Ends the current scene as the player does: a mini-game won (its onComplete), a story's continue button (EndScene).</summary>
 		public static void FinishScene()
 		{
 			SceneManager manager = SceneManager.Instance();
@@ -230,18 +231,10 @@ namespace Game.Tests
 			}
 		}
 
-		public static void Set(object target, string field, object value)
+		/// <summary>The current mini-game's best score of this play, as a mini-game keeps it.</summary>
+		public static void Score(int score)
 		{
-			for(System.Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if(f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new System.MissingFieldException(field);
+			typeof(SceneManager_MiniGames).GetField("scoreBest", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SceneManager.Instance(), score);
 		}
 	}
 
@@ -272,10 +265,10 @@ namespace Game.Tests
 
 			Assert.Equal(GameManager.CurrentSceneType.MainMenu, GameManager.currentSceneType);
 			Assert.Equal(2, ProfileManager.FinishedScenes);
-			Assert.Contains("<ScenesFinished>2</ScenesFinished>", File.ReadAllText(Flow.Path_("Stats/Players/Ann_Stats.xml")));
+			Assert.Contains("<ScenesFinished>2</ScenesFinished>", File.ReadAllText(Flow.DataFile("Stats/Players/Ann_Stats.xml")));
 			Assert.Empty(EngineHost.Exceptions);
 		}
-	
+
 		[Fact]
 		public void APlayedSceneBeginsRunsCountsItsStatsAndEnds()
 		{
@@ -310,7 +303,7 @@ namespace Game.Tests
 			Assert.True(fadedInAt - readyAt > 0.3f);
 			Assert.True(MusicManager.isPlaying);
 			Assert.True(Flow.Playing("Rain"));
-			Flow.Set(miniGame, "scoreBest", 7);
+			Flow.Score(7);
 			Flow.FinishScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
 
@@ -319,7 +312,7 @@ namespace Game.Tests
 			SceneStats stats = ProfileManager.playerStats.GetSceneStats(1, Flow.MiniGame);
 			Assert.Equal(new[] { 1, 1, 7 }, new[] { stats.nStart, stats.nFinish, stats.bestScore });
 			Assert.True(stats.minTime > 0.3f && stats.minTime == stats.maxTime);
-			string saved = File.ReadAllText(Flow.Path_("Stats/Players/Ann_Stats.xml"));
+			string saved = File.ReadAllText(Flow.DataFile("Stats/Players/Ann_Stats.xml"));
 			Assert.Contains("StartCount=\"1\" FinishCount=\"1\" BestScore=\"7\" ID=\"1\" Name=\"Chapter1_MiniGame\"", saved);
 
 			Object.Destroy(gameManager.gameObject);
@@ -329,7 +322,7 @@ namespace Game.Tests
 			Assert.Equal(stats.minTime, final.minConsumedTime);
 			Assert.Empty(EngineHost.Exceptions);
 		}
-	
+
 		[Fact]
 		public void FinishingASceneOnASideAndQuickCountersAwardAchievementsOnce()
 		{
@@ -350,11 +343,10 @@ namespace Game.Tests
 			Flow.FinishScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
 
-			GlobalStats saved = Flow.Load<GlobalStats>("Stats/GlobalStats.xml");
-			Assert.Equal(new[] { "THREE_MISSES", "MINIGAME_GOOD" }, saved.achInfos.ConvertAll(a => a.achID).ToArray());
+			Assert.Equal(new[] { "THREE_MISSES", "MINIGAME_GOOD" }, Flow.Awarded());
 			Assert.Empty(EngineHost.Exceptions);
 		}
-	
+
 		[Fact]
 		public void ClicksOnASceneObjectReachItAndTheSceneManagersCallbacks()
 		{
@@ -538,7 +530,7 @@ namespace Game.Tests
 			{
 				GameManager.ToNextScene();
 				Flow.RunUntilReady(Flow.MiniGame);
-				Flow.Set(SceneManager.Instance(), "scoreBest", play[0]);
+				Flow.Score(play[0]);
 				EngineHost.RunFrames(play[1]);
 				Flow.FinishScene();
 				Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
@@ -569,11 +561,11 @@ namespace Game.Tests
 				Messenger.Broadcast<string, int>(GameEvent.OnAccumItem.ToString(), item.Item1, item.Item2);
 				EngineHost.RunFrames(9, 0.2f / 3f);
 			}
-			Assert.Equal(new[] { "SINGLE" }, Flow.Awarded());
+			Assert.Equal(new[] { "SINGLE" }, Flow.Awarded(true));
 			Flow.FinishScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
 
-			Assert.Equal(new[] { "SINGLE", "AT_END" }, Flow.Load<GlobalStats>("Stats/GlobalStats.xml").achInfos.ConvertAll(a => a.achID).ToArray());
+			Assert.Equal(new[] { "SINGLE", "AT_END" }, Flow.Awarded());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
