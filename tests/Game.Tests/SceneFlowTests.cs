@@ -615,6 +615,30 @@ namespace Game.Tests
 			Assert.Equal(clicks, target.clicks + target.doubleClicks);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void ASceneStartedDirectlyRunsAgainAndSavesNothing()
+		{
+			EngineHost.Reset();
+			string data = Boot.NewDataFolder();
+			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), data);
+			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
+			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			{
+				Program.BuildFirstScene<BehindCheckGameManager>();
+				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
+			});
+			Application.LoadLevel(Flow.MiniGame);
+			Flow.RunUntilReady(Flow.MiniGame);
+			SceneManager first = SceneManager.Instance();
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady() && SceneManager.Instance() != first, 200, 0.1f));
+
+			Assert.False(GameManager.StartedCorrectly);
+			Assert.Equal(Flow.MiniGame, Application.loadedLevelName);
+			Assert.Empty(Directory.GetFiles(Path.Combine(data, "Stats", "Players")));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 
 	/// <summary>A scene object's receiver of the dispatcher's messages.</summary>
