@@ -29,6 +29,19 @@ namespace Game.Tests
 			return gameManager;
 		}
 
+		/// <summary>Adds what build makes to the mini-game scene, then plays on from the menu into it (the player's stats lead there).</summary>
+		public static void EnterMiniGame(System.Action<SceneManager_MiniGames> build)
+		{
+			EngineHost.RegisterScene(MiniGame, () =>
+			{
+				var manager = Scene<SceneManager_MiniGames>();
+				manager.gameObject.AddComponent<MessagesDataBase>();
+				build(manager);
+			});
+			GameManager.ToNextScene();
+			RunUntilReady(MiniGame);
+		}
+
 		/// <summary>A scene's objects: the main camera with the input dispatcher, and the scene root with its manager.</summary>
 		public static T Scene<T>() where T : SceneManager
 		{
@@ -276,26 +289,23 @@ namespace Game.Tests
 			gameManager.fadeSceneIn = Flow.Clip(0.5f);
 			gameManager.fadeSceneOut = Flow.Clip(0.5f);
 			AudioClip music = AudioClip.Create("Theme", 44100 * 60, 1, 44100, false);
-			SceneManager_MiniGames miniGame = null;
-			EngineHost.RegisterScene(Flow.MiniGame, () =>
-			{
-				miniGame = Flow.Scene<SceneManager_MiniGames>();
-				miniGame.gameObject.AddComponent<MessagesDataBase>();
-				miniGame.musicClips = new[] { music };
-				miniGame.ambience = "SFX_BreakingNews";
-			});
 			EngineHost.RegisterResource("Audio/SFX/SFX_BreakingNews", AudioClip.Create("Rain", 44100 * 60, 1, 44100, false));
 			var source = new GameObject("PointSource");
 			source.AddComponent<AudioSource>();
 			source.AddComponent<AudioSourceExtended>();
 			AudioManager.Instance.pointSourcePrefab = EngineHost.MakePrefab(source).AddComponent<PoolInterface>();
 			int started = 0, finished = 0;
-			float readyAt = 0f, fadedInAt = 0f;
+			float fadedInAt = 0f;
 			Messenger.AddListener(GameEvent.OnSceneStarted.ToString(), () => started++);
 
-			GameManager.ToNextScene();
-			Flow.RunUntilReady(Flow.MiniGame);
-			readyAt = Time.unscaledTime;
+			SceneManager_MiniGames miniGame = null;
+			Flow.EnterMiniGame(manager =>
+			{
+				miniGame = manager;
+				manager.musicClips = new[] { music };
+				manager.ambience = "SFX_BreakingNews";
+			});
+			float readyAt = Time.unscaledTime;
 			miniGame.onSceneBeginFinished += () => fadedInAt = Time.unscaledTime;
 			Messenger.AddListener(GameEvent.OnSceneFinished.ToString(), () => finished++);
 			EngineHost.RunFrames(20);
@@ -352,13 +362,7 @@ namespace Game.Tests
 		{
 			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
 			Clicks target = null;
-			EngineHost.RegisterScene(Flow.MiniGame, () =>
-			{
-				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
-				target = Flow.Target(new Vector3(0f, 0f, 10f));
-			});
-			GameManager.ToNextScene();
-			Flow.RunUntilReady(Flow.MiniGame);
+			Flow.EnterMiniGame(manager => target = Flow.Target(new Vector3(0f, 0f, 10f)));
 			var calls = new System.Collections.Generic.List<string>();
 			InputDispatcher.instance.onPressCallback += go => calls.Add("press " + (go ? go.name : ""));
 			InputDispatcher.instance.onReleaseCallback += go => calls.Add("release " + (go ? go.name : ""));
@@ -381,14 +385,8 @@ namespace Game.Tests
 		{
 			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
 			HUD_Base hud = null;
-			EngineHost.RegisterScene(Flow.MiniGame, () =>
-			{
-				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
-				hud = Flow.Hud();
-			});
 			Flow.Menus();
-			GameManager.ToNextScene();
-			Flow.RunUntilReady(Flow.MiniGame);
+			Flow.EnterMiniGame(manager => hud = Flow.Hud());
 
 			Flow.Key(KeyCode.Escape);
 			Menu_Pause pause = GUIManager.GetOpenedMenu<Menu_Pause>();
@@ -437,14 +435,8 @@ namespace Game.Tests
 		{
 			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
 			HUD_Base hud = null;
-			EngineHost.RegisterScene(Flow.MiniGame, () =>
-			{
-				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
-				hud = Flow.Hud();
-			});
 			Flow.Menus();
-			GameManager.ToNextScene();
-			Flow.RunUntilReady(Flow.MiniGame);
+			Flow.EnterMiniGame(manager => hud = Flow.Hud());
 
 			GamePause.SetActive(true);
 			Flow.Key(KeyCode.Escape);
@@ -574,14 +566,11 @@ namespace Game.Tests
 		{
 			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
 			Clicks target = null;
-			EngineHost.RegisterScene(Flow.MiniGame, () =>
+			Flow.EnterMiniGame(manager =>
 			{
-				Flow.Scene<SceneManager_MiniGames>().gameObject.AddComponent<MessagesDataBase>();
 				Object.FindObjectOfType<InputDispatcher>().inactiveTime = 1f;
 				target = Flow.Target(new Vector3(0f, 0f, 10f));
 			});
-			GameManager.ToNextScene();
-			Flow.RunUntilReady(Flow.MiniGame);
 			int released = 0;
 			InputDispatcher.instance.onReleaseCallback += go => released++;
 			System.Action sixClicks = () =>
