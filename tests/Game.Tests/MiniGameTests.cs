@@ -119,9 +119,153 @@ namespace Game.Tests
 			return sm.AddComponent<T>();
 		}
 
+		/// <summary>A help container whose tips (text only, no arrow) can be shown and closed, and the tip prefab.</summary>
+		public static void BuildHelps(Transform root, params string[] names)
+		{
+			GameObject container = Go("Helps", root);
+			Go("UI Root", container.transform, typeof(UIRoot), typeof(UIPanel));
+			var helps = container.AddComponent<HelpContainerNGUI>();
+			helps.minLifespan = 0f;
+			foreach(string n in names)
+				helps.elements.Add(new HelpControllerNGUI.HelpElement(n, n, Vector3.zero, HelpDir.None, 0f));
+			GameObject tip = Go("HelpElementNGUI");
+			Go("Arrow", tip.transform);
+			Go("Text", Go("Back", tip.transform, typeof(UISprite)).transform, typeof(UILabel));
+			EngineHost.RegisterResource("GUI/Help/HelpElementNGUI", tip);
+			tip.AddComponent<HelpElementNGUI>();
+		}
+
+		/// <summary>Moves the mouse over a world point as the main camera sees it and runs a frame.</summary>
+		public static void Point(Vector3 world)
+		{
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+			EngineHost.Frame(1f / 30f);
+		}
+
+		/// <summary>Points at the world point, then presses and releases the left button, a frame each.</summary>
+		public static void Click(Vector3 world)
+		{
+			Point(world);
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, false);
+			EngineHost.Frame(1f / 30f);
+		}
+
 		public static Message_Quest Message()
 		{
 			return UnityEngine.Object.FindObjectOfType<Message_Quest>();
+		}
+	}
+
+	/// <summary>The Exchange scene: four share rows with their buttons and texts, the timeline with the events, the clock and the prompt.</summary>
+	public static class ExchangeScene
+	{
+		public static readonly string[] Helps = { "Funds", "Fortune", "Action", "ForecastUp", "Buy", "QuantityAction", "WaitEndDay",
+			"ProfitUp", "FortuneUp", "Events", "EventFlood", "Sell", "OccuredFlood", "Tax", "WatchEvents", "Increase", "SkipDay" };
+
+		public static Vector3 BuyAt(int row) { return new Vector3(-10, 10 - 6 * row, 0); }
+		public static Vector3 SellAt(int row) { return new Vector3(-6, 10 - 6 * row, 0); }
+		public static readonly Vector3 TimeAt = new Vector3(20, -15, 0), YesAt = new Vector3(-3, -15, 0), NoAt = new Vector3(3, -15, 0), ExitAt = new Vector3(-20, -15, 0);
+
+		static ExchangeButton Button(string name, Transform parent, Vector3 at, int num)
+		{
+			BoxCollider box = MiniGameScene.Box(name, parent, at, new Vector3(3, 3, 1));
+			box.gameObject.AddComponent<tk2dSprite>();
+			var button = box.gameObject.AddComponent<ExchangeButton>();
+			button.num = num;
+			return button;
+		}
+
+		static T Text<T>(string name, Transform parent) where T : Component
+		{
+			return MiniGameScene.Go(name, parent).AddComponent<T>();
+		}
+
+		public static SceneManager_Exchange Build()
+		{
+			typeof(ExchangeButton).GetField("onExchangeButtonClickNum", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+			Transform root = MiniGameScene.Go("Scene").transform;
+			MiniGameScene.BuildHelps(root, Helps);
+			var sm = MiniGameScene.BuildCommon<SceneManager_Exchange>(root, typeof(HUD_MiniGame), "Start", "Complete", "Fail");
+			Transform board = MiniGameScene.Go("Board", root).transform;
+			sm.buttonBuys = new ExchangeButton[4];
+			sm.buttonSells = new ExchangeButton[4];
+			sm.quantity = new tk2dTextMesh[4];
+			sm.purshasePrice = new tk2dTextMesh[4];
+			sm.profit = new tk2dTextMesh[4];
+			for(int i = 0; i < 4; i++)
+			{
+				sm.buttonBuys[i] = Button("Buy", board, BuyAt(i), i);
+				sm.buttonSells[i] = Button("Sell", board, SellAt(i), i);
+				sm.quantity[i] = Text<tk2dTextMesh>("Quantity" + i, board);
+				sm.purshasePrice[i] = Text<tk2dTextMesh>("PurchasePrice" + i, board);
+				sm.profit[i] = Text<tk2dTextMesh>("Profit" + i, board);
+			}
+			foreach(string parent in new[] { "YesterdayParent", "TodayParent", "ForecastParent" })
+				MiniGameScene.Go(parent);
+			sm.uiRoot = Text<UIRoot>("UI Root", root);
+			sm.fortuneText = Text<UILabel>("Fortune", board);
+			sm.fundsText = Text<UILabel>("Funds", board);
+			sm.dayNumbText = Text<UILabel>("Day", board);
+			sm.textSpecifyEvent = Text<UILabel>("EventName", board);
+			sm.tickerText = Text<UILabel>("Ticker", board);
+			sm.tickerRightPos = MiniGameScene.Go("TickerRight", board).transform;
+			sm.tickerRightPos.position = new Vector3(25, 18, 0);
+			sm.textChangePosLeft = MiniGameScene.Go("MoneyLeft", board).transform;
+			sm.textChangePosRight = MiniGameScene.Go("MoneyRight", board).transform;
+			sm.textChangePosRight.position = new Vector3(10, 0, 0);
+			sm.cursorObj = MiniGameScene.Go("Cursor", root).transform;
+
+			Transform line = MiniGameScene.Go("MindLine", root).transform;
+			sm.leftMind = MiniGameScene.Go("Left", line);
+			sm.todayMind = MiniGameScene.Go("Today", line);
+			sm.rightMind = MiniGameScene.Go("Right", line);
+			sm.leftMind.transform.position = new Vector3(-20, 15, 0);
+			sm.todayMind.transform.position = new Vector3(0, 15, 0);
+			sm.rightMind.transform.position = new Vector3(20, 15, 0);
+			sm.sinFlow = MiniGameScene.Go("Marker", line).AddComponent<MathAdv.SinFlow>();
+			sm.mindEventsObj = MiniGameScene.Go("MindEvent", line).transform;
+			foreach(ExchangeEventLocalizeInfo e in new ExchangeLocalizeInfo().eventNames)
+				MiniGameScene.Go(e.id, sm.mindEventsObj, typeof(Animation), typeof(tk2dSprite));
+			sm.clock = MiniGameScene.Box("time", root, TimeAt, new Vector3(4, 4, 1)).gameObject.AddComponent<UISprite>();
+
+			sm.exitObj = MiniGameScene.Go("Prompt", root);
+			sm.windowText = Text<UILabel>("Question", sm.exitObj.transform);
+			sm.buttonYes = Button("yes", sm.exitObj.transform, YesAt, -1).gameObject;
+			sm.buttonNo = Button("no", sm.exitObj.transform, NoAt, -1).gameObject;
+			sm.buttonExit = Button("exit", root, ExitAt, -1).gameObject;
+
+			foreach(string icon in new[] { "IconUp", "IconDown" })
+				EngineHost.RegisterResource(icon, MiniGameScene.Go(icon, null, typeof(tk2dTiledSprite)));
+			EngineHost.RegisterResource("TextPrice", MiniGameScene.Go("TextPrice", null, typeof(tk2dTextMesh)));
+			GameObject money = MiniGameScene.Go("MoneyChange");
+			Text<UILabel>("Label", money.transform);
+			EngineHost.RegisterResource("MoneyChange", money);
+			return sm;
+		}
+
+		public static List<ExchangeParametersEvent> Events(SceneManager_Exchange sm)
+		{
+			return (List<ExchangeParametersEvent>)typeof(SceneManager_Exchange).GetField("events", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
+		}
+
+		public static ExchangeAction[] Actions(SceneManager_Exchange sm)
+		{
+			return (ExchangeAction[])typeof(SceneManager_Exchange).GetField("actions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
+		}
+
+		/// <summary>Into the game past the Start message and the tutorial question (yes or no).</summary>
+		public static SceneManager_Exchange Start(bool tutorial)
+		{
+			SceneManager_Exchange sm = null;
+			MiniGameScene.Boot(() => sm = Build());
+			MiniGameScene.Enter();
+			MiniGameScene.Message().OnNext();
+			EngineHost.RunFrames(2);
+			Assert.Equal(MiniGameState.EducationQuest, sm.State);
+			MiniGameScene.Click(tutorial ? YesAt : NoAt);
+			return sm;
 		}
 	}
 
@@ -163,6 +307,50 @@ namespace Game.Tests
 			Console.WriteLine("level " + Application.loadedLevelName + " ready " + SceneManager.IsReady() + " inst " + (SceneManager.Instance() != null) + " msg " + message.isOpened + " exc " + string.Join("\n", EngineHost.Exceptions.Select(e => e.ToString())));
 			Assert.True(ok);
 			Assert.Equal(2, ProfileManager.FinishedScenes);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void TheExchangeTradesSharesDayByDay()
+		{
+			SceneManager_Exchange sm = ExchangeScene.Start(false);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Assert.Equal(1, sm.dayNumb);
+			ExchangeParametersEvent coming = ExchangeScene.Events(sm).Single();
+			EngineHost.RunFrames(15);
+			Assert.True(coming.obj.transform.position.x > sm.todayMind.transform.position.x);
+
+			ExchangeAction share = ExchangeScene.Actions(sm)[0];
+			int price = share.GetPrice();
+			Assert.InRange(price, 20, 39);
+			MiniGameScene.Click(ExchangeScene.BuyAt(0));
+			Assert.Equal(1, share.GetCount());
+			Assert.Equal(200 - price, sm.Funds);
+			Assert.Equal(200, sm.Fortune);
+			Assert.Equal("1K", sm.quantity[0].text);
+
+			// Held down, Buy repeats after 0.7 s; the release buys once more.
+			Input.SetMouseButton(0, true);
+			EngineHost.RunFrames(25);
+			Input.SetMouseButton(0, false);
+			EngineHost.Frame(1f / 30f);
+			Assert.Equal(3, share.GetCount());
+			Assert.Equal(200 - 3 * price, sm.Funds);
+			MiniGameScene.Click(ExchangeScene.SellAt(0));
+			Assert.Equal(2, share.GetCount());
+			Assert.Equal(200 - 2 * price, sm.Funds);
+			Assert.Equal(sm.Funds + 2 * price, sm.Fortune);
+
+			// Clicking the time ends the day; the price rolls and the event comes a day nearer.
+			MiniGameScene.Click(ExchangeScene.TimeAt);
+			Assert.Equal(2, sm.dayNumb);
+			Assert.Equal(price, share.GetPriceYesterday());
+			Assert.Equal(1, coming.dayThere);
+			EngineHost.RunFrames(40);
+			MiniGameScene.Click(ExchangeScene.TimeAt);
+			Assert.Equal(0, coming.dayThere);
+			// On its day the event strikes a third of the way in, with the breaking news on the ticker.
+			Assert.True(EngineHost.RunUntil(() => sm.tickerText.text.StartsWith("Breaking news:"), 200, 0.1f));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
