@@ -269,6 +269,117 @@ namespace Game.Tests
 		}
 	}
 
+	/// <summary>The Fastfood scene: the dish layers, the 3x6 tray, four seats, the TVs, the HUD with its orders and 15 stars.</summary>
+	public static class FastfoodScene
+	{
+		public static readonly string[] Helps = { "NewClient", "IconMood", "Angry", "NewOrder", "FindDishes", "AddStar", "LostClient", "Win1" };
+
+		static GameObject Prefab(string name, params string[] children)
+		{
+			GameObject go = MiniGameScene.Go(name, null, typeof(tk2dSprite));
+			foreach(string path in children)
+			{
+				Transform parent = go.transform;
+				foreach(string part in path.Split('/'))
+					parent = parent.Find(part) ?? MiniGameScene.Go(part, parent).transform;
+			}
+			EngineHost.RegisterResource(name, go);
+			return go;
+		}
+
+		static UI_FoodOrderCaption Caption(Transform parent, int i)
+		{
+			GameObject go = MiniGameScene.Go("Caption" + i, parent, typeof(FadableObject));
+			var caption = go.AddComponent<UI_FoodOrderCaption>();
+			caption.label_caption = MiniGameScene.Go("Label", go.transform).AddComponent<UILabel>();
+			caption.strikethroughLine = MiniGameScene.Go("Line", go.transform);
+			caption.strikethroughLine.AddComponent<Animation>().clip = new AnimationClip { name = "Strike" };
+			return caption;
+		}
+
+		public static SceneManager_Fastfood Build()
+		{
+			Transform root = MiniGameScene.Go("Scene").transform;
+			MiniGameScene.BuildHelps(root, Helps);
+			var sm = MiniGameScene.BuildCommon<SceneManager_Fastfood>(root, typeof(HUD_Fastfood), "Start", "Complete", "Fail");
+			sm.tv = new[] { MiniGameScene.Go("TV", root, typeof(tk2dSprite)) };
+			MiniGameScene.Go("Timer", root, typeof(TM_Timer));
+
+			Transform layers = MiniGameScene.Go("Layers").transform;
+			string[] kinds = { "Main", "Dessert", "Beverages" };
+			for(int type = 0; type < 3; type++)
+			{
+				Transform layer = MiniGameScene.Go(kinds[type], layers).transform;
+				for(int i = 0; i < 11 - type; i++)
+				{
+					BoxCollider dish = MiniGameScene.Box(kinds[type] + i, layer, Vector3.zero, new Vector3(3, 2.5f, 4));
+					dish.gameObject.AddComponent<tk2dTiledSprite>();
+					dish.gameObject.AddComponent<FastfoodDish>();
+				}
+			}
+			Transform grid = MiniGameScene.Go("Grid", layers).transform;
+			for(int x = 0; x < 3; x++)
+				for(int y = 0; y < 6; y++)
+					MiniGameScene.Box("Cell" + x + y, grid, new Vector3(-4 + 4 * x, 4 - 3 * y, 0), new Vector3(3, 2.5f, 1));
+			Transform seats = MiniGameScene.Go("ClientPosition", layers).transform;
+			for(int i = 1; i <= 4; i++)
+			{
+				GameObject seat = MiniGameScene.Go("Client" + i, seats);
+				seat.AddComponent<Animation>().AddClip(new AnimationClip { name = "Head" }, "Head");
+				seat.transform.position = new Vector3(-15 + 10 * i, 14, 0);
+				MiniGameScene.Go("Face", seat.transform, typeof(tk2dSprite));
+			}
+
+			var hud = UnityEngine.Object.FindObjectOfType<HUD_Fastfood>();
+			hud.pause = MiniGameScene.Go("Pause", hud.transform, typeof(FadableObject)).AddComponent<UI_Button>();
+			hud.diary = MiniGameScene.Go("Diary", hud.transform, typeof(FadableObject)).AddComponent<UI_Button>();
+			hud.stars = new UISprite[15];
+			for(int i = 0; i < 15; i++)
+				hud.stars[i] = MiniGameScene.Go("Star" + i, hud.transform).AddComponent<UISprite>();
+			GameObject list = MiniGameScene.Go("Orders", hud.transform, typeof(FadableObject));
+			list.SetActive(false);
+			hud.orders = list.AddComponent<FastfoodOrders>();
+			hud.orders.grid = MiniGameScene.Go("Grid", list.transform).AddComponent<UIGrid>();
+			GameObject note = MiniGameScene.Go("Order", null, typeof(FadableObject));
+			EngineHost.MakePrefab(note);
+			MiniGameScene.Go("Back", note.transform, typeof(UISprite));
+			var order = note.AddComponent<FastfoodOrder>();
+			order.black = MiniGameScene.Go("Black", note.transform).AddComponent<UISprite>();
+			order.numbSprite = MiniGameScene.Go("Number", note.transform).AddComponent<UISprite>();
+			order.ok = MiniGameScene.Go("Ok", note.transform);
+			order.fail = MiniGameScene.Go("Fail", note.transform);
+			order.texts = new[] { Caption(note.transform, 0), Caption(note.transform, 1), Caption(note.transform, 2) };
+			hud.orders.prefab = order;
+			list.SetActive(true);
+
+			Prefab("Hand", "hand/Food").transform.Find("hand").gameObject.AddComponent<tk2dTiledSprite>();
+			Prefab("Eating");
+			Prefab("Payment", "Star/Score", "Star/ScoreHalf");
+			Prefab("NumbOrder", "Digit").AddComponent<tk2dTextMesh>();
+			for(int i = 0; i < 3; i++)
+				Prefab("Emotion" + i);
+			return sm;
+		}
+
+		/// <summary>Past the Start message, for a player who has seen the tips before (the forced ones still show).</summary>
+		public static SceneManager_Fastfood Start()
+		{
+			SceneManager_Fastfood sm = null;
+			MiniGameScene.Boot(() => sm = Build());
+			foreach(string help in Helps)
+				ProfileManager.playerStats.GetHelp(MiniGameScene.Name + "_Help_" + help).show = false;
+			MiniGameScene.Enter();
+			MiniGameScene.Message().OnNext();
+			EngineHost.RunFrames(2);
+			return sm;
+		}
+
+		public static List<FastfoodOrder> Orders(SceneManager_Fastfood sm)
+		{
+			return (List<FastfoodOrder>)typeof(SceneManager_Fastfood).GetField("orders", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
+		}
+	}
+
 	public class MiniGameTests
 	{
 		static FlowMiniGame BuildFlowScene()
@@ -351,6 +462,28 @@ namespace Game.Tests
 			Assert.Equal(0, coming.dayThere);
 			// On its day the event strikes a third of the way in, with the breaking news on the ticker.
 			Assert.True(EngineHost.RunUntil(() => sm.tickerText.text.StartsWith("Breaking news:"), 200, 0.1f));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void FastfoodDinersOrderAndPayForTheirDishes()
+		{
+			SceneManager_Fastfood sm = FastfoodScene.Start();
+			Assert.Equal(MiniGameState.Game, sm.State);
+			// The first diner sits after a second and orders a second later.
+			Assert.True(EngineHost.RunUntil(() => FastfoodScene.Orders(sm).Count == 1, 40, 0.1f));
+			FastfoodOrder order = FastfoodScene.Orders(sm)[0];
+			Assert.Equal(new[] { 0, 1, 2 }, order.eats.Select(e => e.type));
+			foreach(FastfoodEat eat in order.eats.ToArray())
+				MiniGameScene.Click(eat.obj.transform.position);
+			Assert.Empty(order.eats);
+			Assert.All(order.texts, t => Assert.True(t.strikethroughLine.activeSelf));
+			// A second later the diner eats and pays a full star: served at once, its mood is still in the top third.
+			Assert.True(EngineHost.RunUntil(() => sm.GetStarNumb() == 1, 20, 0.1f));
+			UISprite star = (UI_HUD.current as HUD_Fastfood).stars[0];
+			Assert.True(star.gameObject.activeSelf);
+			Assert.Equal("full_star", star.spriteName);
+			Assert.NotNull(GameObject.Find("Eating(Clone)"));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
