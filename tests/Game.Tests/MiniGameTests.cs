@@ -17,10 +17,19 @@ namespace Game.Tests
 		public void Lose() { State = MiniGameState.EndGame; onEnd(); }
 		protected override void Update()
 		{
-			if(State == MiniGameState.Pause)
+			switch(State)
+			{
+			case MiniGameState.Game:
+				if(Input.GetKeyDown(KeyCode.Escape))
+					State = MiniGameState.Pause;
+				break;
+			case MiniGameState.Pause:
 				PauseUpdate();
-			else if(State == MiniGameState.EndGame)
+				break;
+			case MiniGameState.EndGame:
 				EndGameUpdate();
+				break;
+			}
 		}
 		protected override void NoYesClickPause(bool yes)
 		{
@@ -227,7 +236,7 @@ namespace Game.Tests
 			sm.sinFlow = MiniGameScene.Go("Marker", line).AddComponent<MathAdv.SinFlow>();
 			sm.mindEventsObj = MiniGameScene.Go("MindEvent", line).transform;
 			foreach(ExchangeEventLocalizeInfo e in new ExchangeLocalizeInfo().eventNames)
-				MiniGameScene.Go(e.id, sm.mindEventsObj, typeof(Animation), typeof(tk2dSprite));
+				MiniGameScene.Go(e.id, sm.mindEventsObj, typeof(tk2dSprite)).AddComponent<Animation>().AddClip(new AnimationClip { name = "Event" }, "Event");
 			sm.clock = MiniGameScene.Box("time", root, TimeAt, new Vector3(4, 4, 1)).gameObject.AddComponent<UISprite>();
 
 			sm.exitObj = MiniGameScene.Go("Prompt", root);
@@ -382,17 +391,43 @@ namespace Game.Tests
 
 	public class MiniGameTests
 	{
-		static FlowMiniGame BuildFlowScene()
+		static readonly Vector3 YesAt = new Vector3(-5, 0, 0), NoAt = new Vector3(5, 0, 0);
+
+		static FlowMiniGame StartFlow()
 		{
-			var root = MiniGameScene.Go("Scene").transform;
-			return MiniGameScene.BuildCommon<FlowMiniGame>(root, typeof(HUD_MiniGame), "Start", "Complete", "Fail");
+			FlowMiniGame game = null;
+			MiniGameScene.Boot(() =>
+			{
+				var root = MiniGameScene.Go("Scene").transform;
+				MiniGameScene.Box("yes", root, YesAt, new Vector3(4, 4, 1));
+				MiniGameScene.Box("no", root, NoAt, new Vector3(4, 4, 1));
+				game = MiniGameScene.BuildCommon<FlowMiniGame>(root, typeof(HUD_MiniGame), "Start", "Complete", "Fail");
+			});
+			MiniGameScene.Enter();
+			MiniGameScene.Message().OnNext();
+			EngineHost.RunFrames(2);
+			return game;
+		}
+
+		static void Key(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetKey(key, false);
+			EngineHost.Frame(1f / 30f);
+		}
+
+		static void ToMainMenu()
+		{
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 600));
+			Assert.Empty(EngineHost.Exceptions);
 		}
 
 		[Fact]
 		public void TheMiniGameFlowShowsStartThenCompleteOrFailAndGoesOn()
 		{
 			FlowMiniGame game = null;
-			MiniGameScene.Boot(() => game = BuildFlowScene());
+			MiniGameScene.Boot(() => game = MiniGameScene.BuildCommon<FlowMiniGame>(MiniGameScene.Go("Scene").transform, typeof(HUD_MiniGame), "Start", "Complete", "Fail"));
 			MiniGameScene.Enter();
 
 			Message_Quest message = MiniGameScene.Message();
@@ -414,11 +449,79 @@ namespace Game.Tests
 			Assert.True(message.isOpened);
 			Assert.Equal("Complete", message.Data.textKey);
 			message.OnNext();
-			bool ok = EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 600);
-			Console.WriteLine("level " + Application.loadedLevelName + " ready " + SceneManager.IsReady() + " inst " + (SceneManager.Instance() != null) + " msg " + message.isOpened + " exc " + string.Join("\n", EngineHost.Exceptions.Select(e => e.ToString())));
-			Assert.True(ok);
+			ToMainMenu();
 			Assert.Equal(2, ProfileManager.FinishedScenes);
-			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void SkippingAFailedMiniGameEndsItAndCountsTheSkip()
+		{
+			FlowMiniGame game = StartFlow();
+			game.Lose();
+			EngineHost.RunFrames(2);
+			Message_Quest message = MiniGameScene.Message();
+			Assert.True(message.skipButton.activeSelf);
+			Assert.False(message.nextButton.activeSelf);
+			message.OnSkip();
+			ToMainMenu();
+			Assert.Equal(1, ProfileManager.playerStats.skipUsedCount);
+			Assert.Equal(2, ProfileManager.FinishedScenes);
+		}
+
+		[Fact]
+		public void AThirdWinInARowOffersSkipInsteadOfNextAndSkipGoesOn()
+		{
+			FlowMiniGame game = StartFlow();
+			Message_Quest message = null;
+			for(int win = 1; win <= 3; win++)
+			{
+				game.Win();
+				EngineHost.RunFrames(2);
+				message = MiniGameScene.Message();
+				Assert.Equal(win < 3, message.nextButton.activeSelf);
+				Assert.Equal(win == 3, message.skipButton.activeSelf);
+				if(win < 3)
+				{
+					message.OnReplay();
+					EngineHost.RunFrames(2);
+				}
+			}
+			message.OnSkip();
+			ToMainMenu();
+			Assert.Equal(0, ProfileManager.playerStats.skipUsedCount);
+		}
+
+		[Fact]
+		public void ThePausePromptAnswersToArrowsEnterEscapeAndTheMouse()
+		{
+			FlowMiniGame game = StartFlow();
+			Key(KeyCode.Escape);
+			Assert.Equal(MiniGameState.Pause, game.State);
+			Key(KeyCode.Escape);
+			Assert.Equal(MiniGameState.Game, game.State);
+
+			Key(KeyCode.Escape);
+			Key(KeyCode.LeftArrow);
+			Key(KeyCode.RightArrow);
+			Key(KeyCode.Return);
+			Assert.Equal(MiniGameState.Game, game.State);
+
+			Key(KeyCode.Escape);
+			MiniGameScene.Click(NoAt);
+			Assert.Equal(MiniGameState.Game, game.State);
+
+			// The pointer over an answer selects it every frame; away from both, the arrows choose.
+			Input.SetMousePosition(Vector3.zero);
+			Key(KeyCode.Escape);
+			Key(KeyCode.LeftArrow);
+			Key(KeyCode.KeypadEnter);
+			ToMainMenu();
+			Assert.Equal(1, ProfileManager.FinishedScenes);
+
+			game = StartFlow();
+			Key(KeyCode.Escape);
+			MiniGameScene.Click(YesAt);
+			ToMainMenu();
 		}
 
 		[Fact]
