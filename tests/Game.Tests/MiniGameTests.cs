@@ -67,6 +67,9 @@ namespace Game.Tests
 		/// <summary>Boots behind the Steam check with a player who may play the mini-game (scene 1), and registers its scene.</summary>
 		public static BehindCheckGameManager Boot(Action build)
 		{
+			// What the end of a scene clears, for a test that left its scene running.
+			HelpControllerNGUI.Cleanup();
+			Messenger.Cleanup();
 			string data = Tests.Boot.NewDataFolder();
 			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Stats"));
 			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "Stats", "GlobalStats.xml"),
@@ -324,12 +327,13 @@ namespace Game.Tests
 					BoxCollider dish = MiniGameScene.Box(kinds[type] + i, layer, Vector3.zero, new Vector3(3, 2.5f, 4));
 					dish.gameObject.AddComponent<tk2dTiledSprite>();
 					dish.gameObject.AddComponent<FastfoodDish>();
+					dish.gameObject.SetActive(false);
 				}
 			}
 			Transform grid = MiniGameScene.Go("Grid", layers).transform;
 			for(int x = 0; x < 3; x++)
 				for(int y = 0; y < 6; y++)
-					MiniGameScene.Box("Cell" + x + y, grid, new Vector3(-4 + 4 * x, 4 - 3 * y, 0), new Vector3(3, 2.5f, 1));
+					MiniGameScene.Box("Cell" + x + y, grid, new Vector3(-5 + 5 * x, 4 - 3.5f * y, 0), new Vector3(3, 2.5f, 1));
 			Transform seats = MiniGameScene.Go("ClientPosition", layers).transform;
 			for(int i = 1; i <= 4; i++)
 			{
@@ -381,6 +385,30 @@ namespace Game.Tests
 			MiniGameScene.Message().OnNext();
 			EngineHost.RunFrames(2);
 			return sm;
+		}
+
+		/// <summary>A tip blocks clicks for a second of real time; then a click anywhere closes it.</summary>
+		public static void CloseHelp(SceneManager_Fastfood sm)
+		{
+			EngineHost.RunFrames(32);
+			MiniGameScene.Click(new Vector3(0, -18, 0));
+			Assert.NotEqual(MiniGameState.Help, sm.State);
+		}
+
+		/// <summary>Serves the first waiting order whose dishes are all on the tray; false when there is none.</summary>
+		public static bool ServeOne(SceneManager_Fastfood sm)
+		{
+			FastfoodOrder order = Orders(sm).FirstOrDefault(o => o.eats.Count == 3 && o.eats.All(e => e.Cell != null));
+			if(order == null)
+				return false;
+			foreach(FastfoodEat eat in order.eats.ToArray())
+			{
+				if(sm.State == MiniGameState.Help)
+					CloseHelp(sm);
+				MiniGameScene.Click(eat.obj.transform.position);
+			}
+			Assert.Empty(order.eats);
+			return true;
 		}
 
 		public static List<FastfoodOrder> Orders(SceneManager_Fastfood sm)
@@ -587,6 +615,35 @@ namespace Game.Tests
 			Assert.True(star.gameObject.activeSelf);
 			Assert.Equal("full_star", star.spriteName);
 			Assert.NotNull(GameObject.Find("Eating(Clone)"));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void FastfoodIsWonAfterFifteenStarsAndReplayStartsAfresh()
+		{
+			SceneManager_Fastfood sm = FastfoodScene.Start();
+			for(int frame = 0; frame < 600 && sm.State != MiniGameState.EndGame; frame++)
+			{
+				if(sm.State == MiniGameState.Help)
+					FastfoodScene.CloseHelp(sm);
+				if(!FastfoodScene.ServeOne(sm))
+					EngineHost.Frame(0.5f);
+			}
+			Assert.Equal(15, sm.GetStarNumb());
+			HUD_Fastfood hud = (HUD_Fastfood)UI_HUD.current;
+			Assert.All(hud.stars, star => Assert.Equal("full_star", star.spriteName));
+			EngineHost.RunFrames(2);
+			Message_Quest message = MiniGameScene.Message();
+			Assert.Equal("Complete", message.Data.textKey);
+
+			message.OnReplay();
+			EngineHost.RunFrames(2);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Assert.Equal(0, sm.GetStarNumb());
+			Assert.All(hud.stars, star => Assert.False(star.gameObject.activeSelf));
+			Assert.Empty(FastfoodScene.Orders(sm));
+			Assert.Equal(15, 18 - sm.GetEmptyCells().Count);
+			Assert.True(EngineHost.RunUntil(() => FastfoodScene.Orders(sm).Count == 1, 40, 0.1f));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
