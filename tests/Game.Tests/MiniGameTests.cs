@@ -387,9 +387,10 @@ namespace Game.Tests
 			return sm;
 		}
 
-		/// <summary>A tip blocks clicks for a second of real time; then a click anywhere closes it.</summary>
+		/// <summary>Waits for a tip; it blocks clicks for a second of real time, then a click anywhere closes it.</summary>
 		public static void CloseHelp(SceneManager_Fastfood sm)
 		{
+			Assert.True(EngineHost.RunUntil(() => sm.State == MiniGameState.Help, 60));
 			EngineHost.RunFrames(32);
 			MiniGameScene.Click(new Vector3(0, -18, 0));
 			Assert.NotEqual(MiniGameState.Help, sm.State);
@@ -619,6 +620,69 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FastfoodRatesByMoodAndADinerWhoLeavesCostsAStar()
+		{
+			SceneManager_Fastfood sm = FastfoodScene.Start();
+			Assert.True(EngineHost.RunUntil(() => FastfoodScene.Orders(sm).Count == 1, 40, 0.1f));
+			FastfoodOrder order = FastfoodScene.Orders(sm)[0];
+			FastfoodClient diner = order.client;
+			Assert.Equal(2, diner.GetStar());
+			// Waiting drains the mood below two thirds: the diner now pays half a star.
+			Assert.True(EngineHost.RunUntil(() => diner.GetStar() == 1, 60, 1f));
+			foreach(FastfoodEat eat in order.eats.ToArray())
+				MiniGameScene.Click(eat.obj.transform.position);
+			Assert.True(EngineHost.RunUntil(() => sm.GetStarNumb() == 1, 20, 0.1f));
+			UISprite star = ((HUD_Fastfood)UI_HUD.current).stars[0];
+			Assert.Equal("half_star", star.spriteName);
+			FastfoodScene.CloseHelp(sm);
+			// The next diner, never served, runs out of patience and leaves: the newest star drops a step.
+			Assert.True(EngineHost.RunUntil(() => star.spriteName != "half_star", 100, 1f));
+			Assert.Equal("empty_star", star.spriteName);
+			Assert.Equal(1, sm.GetStarNumb());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void WrongDishClicksLockTheInputForAWhile()
+		{
+			SceneManager_Fastfood sm = FastfoodScene.Start();
+			Assert.True(EngineHost.RunUntil(() => FastfoodScene.Orders(sm).Count == 1, 40, 0.1f));
+			FastfoodOrder order = FastfoodScene.Orders(sm)[0];
+			List<FastfoodEat> wrong = sm.GetEmptyEats();
+
+			// Two wrong clicks within a second lock the input for the dispatcher's inactive time.
+			MiniGameScene.Click(wrong[0].obj.transform.position);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			MiniGameScene.Click(wrong[1].obj.transform.position);
+			Assert.Equal(MiniGameState.Throw, sm.State);
+			Assert.Equal(UI_Cursor.CursorState.Inactive, UI_Cursor.State);
+			MiniGameScene.Click(order.eats[0].obj.transform.position);
+			Assert.Equal(3, order.eats.Count);
+			EngineHost.RunFrames(8, 0.5f);
+			Assert.Equal(MiniGameState.Throw, sm.State);
+			EngineHost.RunFrames(2, 0.5f);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Assert.Equal(UI_Cursor.CursorState.Default, UI_Cursor.State);
+
+			// Spread out, the third wrong click in a row locks; a right click between them starts the row again.
+			MiniGameScene.Click(wrong[0].obj.transform.position);
+			EngineHost.RunFrames(3, 0.5f);
+			MiniGameScene.Click(wrong[1].obj.transform.position);
+			EngineHost.RunFrames(3, 0.5f);
+			MiniGameScene.Click(order.eats[0].obj.transform.position);
+			Assert.Equal(2, order.eats.Count);
+			EngineHost.RunFrames(3, 0.5f);
+			MiniGameScene.Click(wrong[0].obj.transform.position);
+			EngineHost.RunFrames(3, 0.5f);
+			MiniGameScene.Click(wrong[1].obj.transform.position);
+			EngineHost.RunFrames(3, 0.5f);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			MiniGameScene.Click(wrong[2].obj.transform.position);
+			Assert.Equal(MiniGameState.Throw, sm.State);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void FastfoodIsWonAfterFifteenStarsAndReplayStartsAfresh()
 		{
 			SceneManager_Fastfood sm = FastfoodScene.Start();
@@ -627,7 +691,7 @@ namespace Game.Tests
 				if(sm.State == MiniGameState.Help)
 					FastfoodScene.CloseHelp(sm);
 				if(!FastfoodScene.ServeOne(sm))
-					EngineHost.Frame(0.5f);
+					EngineHost.Frame(1f);
 			}
 			Assert.Equal(15, sm.GetStarNumb());
 			HUD_Fastfood hud = (HUD_Fastfood)UI_HUD.current;
