@@ -295,7 +295,7 @@ namespace Game
 		{
 			for(int i = 0; i < icon.Length; i++)
 			{
-				MonoBehaviour.Destroy(icon[i]);
+				MonoBehaviour.Destroy(icon[i].gameObject);
 			}
 			
 			if(priceForecastText != null) MonoBehaviour.Destroy(priceForecastText.gameObject);

@@ -262,6 +262,26 @@ namespace Game.Tests
 			return (List<ExchangeParametersEvent>)typeof(SceneManager_Exchange).GetField("events", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
 		}
 
+		/// <summary>Ends the day by clicking the time once more than 1.2 s of it has passed.</summary>
+		public static void NextDay(SceneManager_Exchange sm)
+		{
+			int day = sm.dayNumb;
+			EngineHost.RunFrames(3, 0.5f);
+			MiniGameScene.Click(TimeAt);
+			Assert.Equal(day + 1, sm.dayNumb);
+		}
+
+		public static T Field<T>(object target, string name)
+		{
+			return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+		}
+
+		/// <summary>The trend arrows on the board: yesterday's, today's and the forecast's of each share.</summary>
+		public static List<GameObject> Arrows(SceneManager_Exchange sm)
+		{
+			return Actions(sm).SelectMany(a => Field<tk2dTiledSprite[]>(a, "icon")).Select(icon => icon.gameObject).ToList();
+		}
+
 		public static ExchangeAction[] Actions(SceneManager_Exchange sm)
 		{
 			return (ExchangeAction[])typeof(SceneManager_Exchange).GetField("actions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
@@ -594,6 +614,102 @@ namespace Game.Tests
 			Assert.Equal(0, coming.dayThere);
 			// On its day the event strikes a third of the way in, with the breaking news on the ticker.
 			Assert.True(EngineHost.RunUntil(() => sm.tickerText.text.StartsWith("Breaking news:"), 200, 0.1f));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void ExchangePricesRollWithinTheirBounds()
+		{
+			SceneManager_Exchange sm = ExchangeScene.Start(false);
+			ExchangeAction[] shares = ExchangeScene.Actions(sm);
+			int[][] bands = { new[] { 20, 39 }, new[] { 50, 119 }, new[] { 80, 199 }, new[] { 150, 449 } };
+			for(int i = 0; i < 4; i++)
+				Assert.InRange(ExchangeScene.Field<int>(shares[i], "startPrice"), bands[i][0], bands[i][1]);
+			for(int day = 2; day <= 13; day++)
+			{
+				ExchangeScene.NextDay(sm);
+				foreach(ExchangeAction share in shares)
+				{
+					int start = ExchangeScene.Field<int>(share, "startPrice");
+					int price = share.GetPrice(), yesterday = share.GetPriceYesterday(), forecast = share.GetPriceForecast();
+					// Today's price is yesterday's forecast (at most 10 % off yesterday's price) moved by at most 5 %, within half to five times the start.
+					Assert.InRange(price, start / 2, start * 5);
+					Assert.InRange(price, yesterday * 0.9f * 0.95f - 1, yesterday * 1.1f * 1.05f + 1);
+					Assert.InRange(forecast, price * 0.9f - 1, price * 1.1f + 1);
+					Assert.InRange(forecast, start / 2, start * 5);
+				}
+			}
+			// Without a trade there is no tax, and the fortune stays in the game's range.
+			Assert.Equal(200, sm.Funds);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void TheExchangeTaxesFromDayFourOnceThePlayerHasTradedAndPausesOnExit()
+		{
+			SceneManager_Exchange sm = ExchangeScene.Start(false);
+			ExchangeScene.NextDay(sm);
+			EngineHost.RunFrames(4, 0.5f);
+			MiniGameScene.Click(ExchangeScene.BuyAt(0));
+			Assert.Equal(1, ExchangeScene.Actions(sm)[0].GetCount());
+			MiniGameScene.Click(ExchangeScene.SellAt(0));
+			Assert.Equal(0, ExchangeScene.Actions(sm)[0].GetCount());
+			Assert.Equal(200, sm.Funds);
+			ExchangeScene.NextDay(sm);
+			Assert.Equal(200, sm.Funds);
+			// Day 4 takes 10 % of the fortune.
+			ExchangeScene.NextDay(sm);
+			Assert.Equal(180, sm.Funds);
+			Assert.Equal(180, sm.Fortune);
+
+			MiniGameScene.Click(ExchangeScene.ExitAt);
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Assert.True(sm.exitObj.activeSelf);
+			Assert.Equal("Exit to the main menu?", sm.windowText.text);
+			MiniGameScene.Click(ExchangeScene.NoAt);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Assert.False(sm.exitObj.activeSelf);
+			MiniGameScene.Click(ExchangeScene.ExitAt);
+			MiniGameScene.Click(ExchangeScene.YesAt);
+			ToMainMenu();
+			Assert.Equal(1, ProfileManager.FinishedScenes);
+		}
+
+		[Fact]
+		public void TheExchangeIsWonAtAFortuneOf1000AndLostBelow100()
+		{
+			SceneManager_Exchange sm = ExchangeScene.Start(false);
+			EngineHost.RunFrames(2, 0.5f);
+			sm.Funds = 999;
+			ExchangeScene.NextDay(sm);
+			EngineHost.RunFrames(4, 0.5f);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			sm.Funds = 1000;
+			ExchangeScene.NextDay(sm);
+			EngineHost.RunFrames(4, 0.5f);
+			Assert.Equal(MiniGameState.EndGame, sm.State);
+			Message_Quest message = MiniGameScene.Message();
+			Assert.Equal("Complete", message.Data.textKey);
+
+			// Replay clears the board: the old arrows go with their shares.
+			List<GameObject> arrows = ExchangeScene.Arrows(sm);
+			message.OnReplay();
+			EngineHost.RunFrames(2);
+			Assert.Equal(MiniGameState.EducationQuest, sm.State);
+			Assert.Equal(200, sm.Funds);
+			Assert.All(arrows, arrow => Assert.True(arrow == null));
+			MiniGameScene.Click(ExchangeScene.NoAt);
+			EngineHost.RunFrames(2, 0.5f);
+			sm.Funds = 100;
+			ExchangeScene.NextDay(sm);
+			EngineHost.RunFrames(4, 0.5f);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			sm.Funds = 99;
+			ExchangeScene.NextDay(sm);
+			EngineHost.RunFrames(4, 0.5f);
+			Assert.Equal(MiniGameState.EndGame, sm.State);
+			Assert.Equal("Fail", MiniGameScene.Message().Data.textKey);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
