@@ -713,6 +713,49 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
+		static void AwaitHelp(string name)
+		{
+			Assert.True(EngineHost.RunUntil(() => HelpControllerNGUI.currentElement != null && HelpControllerNGUI.currentElement.name == name
+				&& SceneManager.Instance<SceneManager_Exchange>().State == MiniGameState.Help, 120));
+		}
+
+		[Fact]
+		public void TheExchangeTutorialWalksThroughShortDaysWithTips()
+		{
+			SceneManager_Exchange sm = ExchangeScene.Start(true);
+			Assert.True(sm.education);
+			Assert.Equal("Flood", ExchangeScene.Events(sm).Single().name);
+			Vector3 away = new Vector3(0, -18, 0);
+			foreach(string tip in new[] { "Funds", "Fortune", "Action", "ForecastUp" })
+			{
+				AwaitHelp(tip);
+				MiniGameScene.Click(away);
+			}
+			// The Buy tip stays until two shares of the first row are bought.
+			AwaitHelp("Buy");
+			MiniGameScene.Click(away);
+			MiniGameScene.Click(ExchangeScene.BuyAt(0));
+			Assert.Equal("Buy", HelpControllerNGUI.currentElement.name);
+			MiniGameScene.Click(ExchangeScene.BuyAt(0));
+			Assert.Equal(2, ExchangeScene.Actions(sm)[0].GetCount());
+			foreach(string tip in new[] { "QuantityAction", "WaitEndDay" })
+			{
+				AwaitHelp(tip);
+				MiniGameScene.Click(away);
+			}
+			Assert.Equal(MiniGameState.Game, sm.State);
+
+			// Through day 3 the buttons stay off and the time cannot be clicked away; the days last a quarter.
+			EngineHost.RunFrames(3, 0.5f);
+			MiniGameScene.Click(ExchangeScene.BuyAt(0));
+			MiniGameScene.Click(ExchangeScene.TimeAt);
+			Assert.Equal(2, ExchangeScene.Actions(sm)[0].GetCount());
+			Assert.Equal(1, sm.dayNumb);
+			Assert.True(EngineHost.RunUntil(() => sm.dayNumb == 2, 8, 0.5f));
+			AwaitHelp("ProfitUp");
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
 		[Fact]
 		public void FastfoodDinersOrderAndPayForTheirDishes()
 		{
