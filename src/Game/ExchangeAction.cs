@@ -311,7 +311,7 @@ namespace Game
 		/// </summary>
 		public void ChangeDay()
 		{
-			ex.StartCoroutine(ChangeIcon(0, priceYesterday - priceBeforYesterday > 0f));
+			ex.StartCoroutine(ChangeIcon(0, price - priceYesterday > 0f));
 			
 			if(type == 0  && ex.dayNumb <= 1)
 			{

@@ -625,11 +625,19 @@ namespace Game.Tests
 			int[][] bands = { new[] { 20, 39 }, new[] { 50, 119 }, new[] { 80, 199 }, new[] { 150, 449 } };
 			for(int i = 0; i < 4; i++)
 				Assert.InRange(ExchangeScene.Field<int>(shares[i], "startPrice"), bands[i][0], bands[i][1]);
-			for(int day = 2; day <= 13; day++)
+			// The first row's first forecast is a fixed +5; from day 3 every row follows the rule.
+			ExchangeScene.NextDay(sm);
+			for(int day = 3; day <= 14; day++)
 			{
 				ExchangeScene.NextDay(sm);
+				EngineHost.RunFrames(3, 0.5f);
 				foreach(ExchangeAction share in shares)
 				{
+					// Each arrow shows its column's change: yesterday's, today's and the forecast's.
+					float before = ExchangeScene.Field<float>(share, "priceBeforYesterday"), last = ExchangeScene.Field<float>(share, "priceYesterday");
+					float now = ExchangeScene.Field<float>(share, "price"), next = ExchangeScene.Field<float>(share, "priceForecast");
+					tk2dTiledSprite[] arrows = ExchangeScene.Field<tk2dTiledSprite[]>(share, "icon");
+					Assert.Equal(new[] { last > before, now > last, next > now }.Select(up => up ? "Up" : "Down"), arrows.Select(a => a.name));
 					int start = ExchangeScene.Field<int>(share, "startPrice");
 					int price = share.GetPrice(), yesterday = share.GetPriceYesterday(), forecast = share.GetPriceForecast();
 					// Today's price is yesterday's forecast (at most 10 % off yesterday's price) moved by at most 5 %, within half to five times the start.
