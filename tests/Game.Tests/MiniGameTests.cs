@@ -89,8 +89,8 @@ namespace Game.Tests
 			EngineHost.RunFrames(2);
 		}
 
-		/// <summary>The main camera (layer Default only), the input dispatcher and a HUD whose message node holds Message_Quest windows.</summary>
-		public static T BuildCommon<T>(Transform root, Type hudType, params string[] messageKeys) where T : SceneManager_MiniGames
+		/// <summary>The main camera (layer Default only), the input dispatcher, a HUD whose message node holds Message_Quest windows and the Start, Complete and Fail messages.</summary>
+		public static T BuildCommon<T>(Transform root, Type hudType) where T : SceneManager_MiniGames
 		{
 			GameObject cam = Go("Main Camera", root);
 			cam.tag = "MainCamera";
@@ -121,7 +121,7 @@ namespace Game.Tests
 			ui.messageNode = Go("Messages", hud.transform, typeof(FadableObject)).AddComponent<UI_NodeMessage>();
 
 			var db = Go("Messages", root).AddComponent<MessagesDataBase>();
-			db.questMessages = messageKeys.Select(k => new MessageDataMap_Quest
+			db.questMessages = new[] { "Start", "Complete", "Fail" }.Select(k => new MessageDataMap_Quest
 			{
 				key = k,
 				message = new MessageData_Quest { textKey = k, buttonActive = k == "Start" ? Message_Quest.ButtonActive.Next : k == "Fail" ? Message_Quest.ButtonActive.ReplayAndSkip : Message_Quest.ButtonActive.NextAndReplay }
@@ -196,10 +196,11 @@ namespace Game.Tests
 
 		public static SceneManager_Exchange Build()
 		{
+			// The share buttons' event is static: a scene a previous test left running would still hold it (its end unhooks it).
 			typeof(ExchangeButton).GetField("onExchangeButtonClickNum", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 			Transform root = MiniGameScene.Go("Scene").transform;
 			MiniGameScene.BuildHelps(root, Helps);
-			var sm = MiniGameScene.BuildCommon<SceneManager_Exchange>(root, typeof(HUD_MiniGame), "Start", "Complete", "Fail");
+			var sm = MiniGameScene.BuildCommon<SceneManager_Exchange>(root, typeof(HUD_MiniGame));
 			Transform board = MiniGameScene.Go("Board", root).transform;
 			sm.buttonBuys = new ExchangeButton[4];
 			sm.buttonSells = new ExchangeButton[4];
@@ -259,7 +260,7 @@ namespace Game.Tests
 
 		public static List<ExchangeParametersEvent> Events(SceneManager_Exchange sm)
 		{
-			return (List<ExchangeParametersEvent>)typeof(SceneManager_Exchange).GetField("events", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
+			return Field<List<ExchangeParametersEvent>>(sm, "events");
 		}
 
 		/// <summary>Ends the day by clicking the time once more than 1.2 s of it has passed.</summary>
@@ -284,7 +285,7 @@ namespace Game.Tests
 
 		public static ExchangeAction[] Actions(SceneManager_Exchange sm)
 		{
-			return (ExchangeAction[])typeof(SceneManager_Exchange).GetField("actions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
+			return Field<ExchangeAction[]>(sm, "actions");
 		}
 
 		/// <summary>Into the game past the Start message and the tutorial question (yes or no).</summary>
@@ -333,7 +334,7 @@ namespace Game.Tests
 		{
 			Transform root = MiniGameScene.Go("Scene").transform;
 			MiniGameScene.BuildHelps(root, Helps);
-			var sm = MiniGameScene.BuildCommon<SceneManager_Fastfood>(root, typeof(HUD_Fastfood), "Start", "Complete", "Fail");
+			var sm = MiniGameScene.BuildCommon<SceneManager_Fastfood>(root, typeof(HUD_Fastfood));
 			sm.tv = new[] { MiniGameScene.Go("TV", root, typeof(tk2dSprite)) };
 			MiniGameScene.Go("Timer", root, typeof(TM_Timer));
 
@@ -434,7 +435,7 @@ namespace Game.Tests
 
 		public static List<FastfoodOrder> Orders(SceneManager_Fastfood sm)
 		{
-			return (List<FastfoodOrder>)typeof(SceneManager_Fastfood).GetField("orders", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sm);
+			return ExchangeScene.Field<List<FastfoodOrder>>(sm, "orders");
 		}
 	}
 
@@ -450,7 +451,7 @@ namespace Game.Tests
 				var root = MiniGameScene.Go("Scene").transform;
 				MiniGameScene.Box("yes", root, YesAt, new Vector3(4, 4, 1));
 				MiniGameScene.Box("no", root, NoAt, new Vector3(4, 4, 1));
-				game = MiniGameScene.BuildCommon<FlowMiniGame>(root, typeof(HUD_MiniGame), "Start", "Complete", "Fail");
+				game = MiniGameScene.BuildCommon<FlowMiniGame>(root, typeof(HUD_MiniGame));
 			});
 			MiniGameScene.Enter();
 			MiniGameScene.Message().OnNext();
@@ -476,7 +477,7 @@ namespace Game.Tests
 		public void TheMiniGameFlowShowsStartThenCompleteOrFailAndGoesOn()
 		{
 			FlowMiniGame game = null;
-			MiniGameScene.Boot(() => game = MiniGameScene.BuildCommon<FlowMiniGame>(MiniGameScene.Go("Scene").transform, typeof(HUD_MiniGame), "Start", "Complete", "Fail"));
+			MiniGameScene.Boot(() => game = MiniGameScene.BuildCommon<FlowMiniGame>(MiniGameScene.Go("Scene").transform, typeof(HUD_MiniGame)));
 			MiniGameScene.Enter();
 
 			Message_Quest message = MiniGameScene.Message();
