@@ -354,7 +354,7 @@ namespace Game.Tests
 			Transform grid = MiniGameScene.Go("Grid", layers).transform;
 			for(int x = 0; x < 3; x++)
 				for(int y = 0; y < 6; y++)
-					MiniGameScene.Box("Cell" + x + y, grid, new Vector3(-5 + 5 * x, 4 - 3.5f * y, 0), new Vector3(3, 2.5f, 1));
+					MiniGameScene.Box("Cell" + x + y, grid, new Vector3(-8 + 8 * x, 10 - 5.5f * y, 0), new Vector3(3, 2.5f, 1));
 			Transform seats = MiniGameScene.Go("ClientPosition", layers).transform;
 			for(int i = 1; i <= 4; i++)
 			{
@@ -413,7 +413,7 @@ namespace Game.Tests
 		{
 			Assert.True(EngineHost.RunUntil(() => sm.State == MiniGameState.Help, 60));
 			EngineHost.RunFrames(32);
-			MiniGameScene.Click(new Vector3(0, -18, 0));
+			MiniGameScene.Click(new Vector3(20, -18, 0));
 			Assert.NotEqual(MiniGameState.Help, sm.State);
 		}
 
@@ -581,7 +581,7 @@ namespace Game.Tests
 			Assert.Equal(MiniGameState.Game, sm.State);
 			Assert.Equal(1, sm.dayNumb);
 			ExchangeParametersEvent coming = ExchangeScene.Events(sm).Single();
-			EngineHost.RunFrames(15);
+			Assert.True(EngineHost.RunUntil(() => sm.buttonBuys[0].Active, 40));
 			Assert.True(coming.obj.transform.position.x > sm.todayMind.transform.position.x);
 
 			ExchangeAction share = ExchangeScene.Actions(sm)[0];
@@ -659,7 +659,7 @@ namespace Game.Tests
 		{
 			SceneManager_Exchange sm = ExchangeScene.Start(false);
 			ExchangeScene.NextDay(sm);
-			EngineHost.RunFrames(4, 0.5f);
+			Assert.True(EngineHost.RunUntil(() => sm.buttonBuys[0].Active, 10, 0.5f));
 			MiniGameScene.Click(ExchangeScene.BuyAt(0));
 			Assert.Equal(1, ExchangeScene.Actions(sm)[0].GetCount());
 			MiniGameScene.Click(ExchangeScene.SellAt(0));
