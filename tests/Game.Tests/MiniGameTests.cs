@@ -147,17 +147,10 @@ namespace Game.Tests
 			tip.AddComponent<HelpElementNGUI>();
 		}
 
-		/// <summary>Moves the mouse over a world point as the main camera sees it and runs a frame.</summary>
-		public static void Point(Vector3 world)
-		{
-			Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-			EngineHost.Frame(1f / 30f);
-		}
-
-		/// <summary>Points at the world point, then presses and releases the left button, a frame each.</summary>
+		/// <summary>Presses the left button over the world point (as the main camera sees it) and releases it, a frame each.</summary>
 		public static void Click(Vector3 world)
 		{
-			Point(world);
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
 			Input.SetMouseButton(0, true);
 			EngineHost.Frame(1f / 30f);
 			Input.SetMouseButton(0, false);
@@ -396,10 +389,10 @@ namespace Game.Tests
 		}
 
 		/// <summary>Past the Start message, for a player who has seen the tips before (the forced ones still show).</summary>
-		public static SceneManager_Fastfood Start()
+		public static SceneManager_Fastfood Start(params SceneManager_Fastfood.AddStarsForScene[] bonus)
 		{
 			SceneManager_Fastfood sm = null;
-			MiniGameScene.Boot(() => sm = Build());
+			MiniGameScene.Boot(() => (sm = Build()).addStarsInfo = bonus);
 			foreach(string help in Helps)
 				ProfileManager.playerStats.GetHelp(MiniGameScene.Name + "_Help_" + help).show = false;
 			MiniGameScene.Enter();
@@ -850,10 +843,13 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
-		[Fact]
-		public void FastfoodIsWonAfterFifteenStarsAndReplayStartsAfresh()
+		[Theory]
+		[InlineData(10, "Complete")]
+		[InlineData(11, "Fail")]
+		public void FastfoodEndsAfterFifteenStarsByTheFullOnesAndReplayStartsAfresh(int bonusStars, string outcome)
 		{
-			SceneManager_Fastfood sm = FastfoodScene.Start();
+			// The scene asks for 5 full stars plus its bonus: 15 full stars make 15 or 16.
+			SceneManager_Fastfood sm = FastfoodScene.Start(new SceneManager_Fastfood.AddStarsForScene { scenePrefix = MiniGameScene.Name, addStars = bonusStars });
 			for(int frame = 0; frame < 600 && sm.State != MiniGameState.EndGame; frame++)
 			{
 				if(sm.State == MiniGameState.Help)
@@ -866,7 +862,7 @@ namespace Game.Tests
 			Assert.All(hud.stars, star => Assert.Equal("full_star", star.spriteName));
 			EngineHost.RunFrames(2);
 			Message_Quest message = MiniGameScene.Message();
-			Assert.Equal("Complete", message.Data.textKey);
+			Assert.Equal(outcome, message.Data.textKey);
 
 			message.OnReplay();
 			EngineHost.RunFrames(2);
