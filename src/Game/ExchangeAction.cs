@@ -295,7 +295,7 @@ namespace Game
 		{
 			for(int i = 0; i < icon.Length; i++)
 			{
-				MonoBehaviour.Destroy(icon[i]);
+				MonoBehaviour.Destroy(icon[i].gameObject);
 			}
 			
 			if(priceForecastText != null) MonoBehaviour.Destroy(priceForecastText.gameObject);
@@ -311,7 +311,7 @@ namespace Game
 		/// </summary>
 		public void ChangeDay()
 		{
-			ex.StartCoroutine(ChangeIcon(0, priceYesterday - priceBeforYesterday > 0f));
+			ex.StartCoroutine(ChangeIcon(0, price - priceYesterday > 0f));
 			
 			if(type == 0  && ex.dayNumb <= 1)
 			{
