@@ -298,6 +298,13 @@ namespace Game.Tests
 	/// <summary>The Fastfood scene: the dish layers, the 3x6 tray, four seats, the TVs, the HUD with its orders and 15 stars.</summary>
 	public static class FastfoodScene
 	{
+		/// <summary>A click on the tray, the player's next one coming after the double-click time.</summary>
+		public static void ClickDish(Vector3 world)
+		{
+			MiniGameScene.Click(world);
+			EngineHost.RunFrames(8);
+		}
+
 		public static readonly string[] Helps = { "NewClient", "IconMood", "Angry", "NewOrder", "FindDishes", "AddStar", "LostClient", "Win1" };
 
 		static GameObject Prefab(string name, params string[] children)
@@ -406,7 +413,7 @@ namespace Game.Tests
 		{
 			Assert.True(EngineHost.RunUntil(() => sm.State == MiniGameState.Help, 60));
 			EngineHost.RunFrames(32);
-			MiniGameScene.Click(new Vector3(20, -18, 0));
+			FastfoodScene.ClickDish(new Vector3(20, -18, 0));
 			Assert.NotEqual(MiniGameState.Help, sm.State);
 		}
 
@@ -420,7 +427,7 @@ namespace Game.Tests
 			{
 				if(sm.State == MiniGameState.Help)
 					CloseHelp(sm);
-				MiniGameScene.Click(eat.obj.transform.position);
+				FastfoodScene.ClickDish(eat.obj.transform.position);
 			}
 			Assert.Empty(order.eats);
 			return true;
@@ -768,7 +775,7 @@ namespace Game.Tests
 			FastfoodOrder order = FastfoodScene.Orders(sm)[0];
 			Assert.Equal(new[] { 0, 1, 2 }, order.eats.Select(e => e.type));
 			foreach(FastfoodEat eat in order.eats.ToArray())
-				MiniGameScene.Click(eat.obj.transform.position);
+				FastfoodScene.ClickDish(eat.obj.transform.position);
 			Assert.Empty(order.eats);
 			Assert.All(order.texts, t => Assert.True(t.strikethroughLine.activeSelf));
 			// A second later the diner eats and pays a full star: served at once, its mood is still in the top third.
@@ -791,7 +798,7 @@ namespace Game.Tests
 			// Waiting drains the mood below two thirds: the diner now pays half a star.
 			Assert.True(EngineHost.RunUntil(() => diner.GetStar() == 1, 60, 1f));
 			foreach(FastfoodEat eat in order.eats.ToArray())
-				MiniGameScene.Click(eat.obj.transform.position);
+				FastfoodScene.ClickDish(eat.obj.transform.position);
 			Assert.True(EngineHost.RunUntil(() => sm.GetStarNumb() == 1, 20, 0.1f));
 			UISprite star = ((HUD_Fastfood)UI_HUD.current).stars[0];
 			Assert.Equal("half_star", star.spriteName);
@@ -812,12 +819,12 @@ namespace Game.Tests
 			List<FastfoodEat> wrong = sm.GetEmptyEats();
 
 			// Two wrong clicks within a second lock the input for the dispatcher's inactive time.
-			MiniGameScene.Click(wrong[0].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[0].obj.transform.position);
 			Assert.Equal(MiniGameState.Game, sm.State);
-			MiniGameScene.Click(wrong[1].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[1].obj.transform.position);
 			Assert.Equal(MiniGameState.Throw, sm.State);
 			Assert.Equal(UI_Cursor.CursorState.Inactive, UI_Cursor.State);
-			MiniGameScene.Click(order.eats[0].obj.transform.position);
+			FastfoodScene.ClickDish(order.eats[0].obj.transform.position);
 			Assert.Equal(3, order.eats.Count);
 			EngineHost.RunFrames(8, 0.5f);
 			Assert.Equal(MiniGameState.Throw, sm.State);
@@ -826,19 +833,19 @@ namespace Game.Tests
 			Assert.Equal(UI_Cursor.CursorState.Default, UI_Cursor.State);
 
 			// Spread out, the third wrong click in a row locks; a right click between them starts the row again.
-			MiniGameScene.Click(wrong[0].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[0].obj.transform.position);
 			EngineHost.RunFrames(3, 0.5f);
-			MiniGameScene.Click(wrong[1].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[1].obj.transform.position);
 			EngineHost.RunFrames(3, 0.5f);
-			MiniGameScene.Click(order.eats[0].obj.transform.position);
+			FastfoodScene.ClickDish(order.eats[0].obj.transform.position);
 			Assert.Equal(2, order.eats.Count);
 			EngineHost.RunFrames(3, 0.5f);
-			MiniGameScene.Click(wrong[0].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[0].obj.transform.position);
 			EngineHost.RunFrames(3, 0.5f);
-			MiniGameScene.Click(wrong[1].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[1].obj.transform.position);
 			EngineHost.RunFrames(3, 0.5f);
 			Assert.Equal(MiniGameState.Game, sm.State);
-			MiniGameScene.Click(wrong[2].obj.transform.position);
+			FastfoodScene.ClickDish(wrong[2].obj.transform.position);
 			Assert.Equal(MiniGameState.Throw, sm.State);
 			Assert.Empty(EngineHost.Exceptions);
 		}
