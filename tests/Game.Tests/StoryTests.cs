@@ -158,5 +158,102 @@ namespace Game.Tests
 			Assert.Equal(GameManager.CurrentSceneType.Playing, GameManager.currentSceneType);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		static AudioSourceExtended Source(GameObject parent, string name)
+		{
+			var source = Fx.Add<AudioSourceExtended>(parent, name);
+			source.GetComponent<AudioSource>().playOnAwake = false;
+			return source;
+		}
+
+		static AudioClip Sound(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
+
+		static float MusicVolume(AudioClip clip)
+		{
+			foreach(MusicASE source in UnityEngine.Object.FindObjectsOfType<MusicASE>())
+			{
+				if(source.audioClip == clip && source.isPlaying)
+					return source.Volume;
+			}
+			return -1f;
+		}
+
+		/// <summary>
+		/// A cut scene: the base clip (on the scene manager, whose events pause it at 1 s and 2 s and start the rain
+		/// track) ends the scene at 4 s; two text lines with voices; the HUD's finishing clip.
+		/// </summary>
+		static SceneManager_CutScene BuildCutScene(out HUD_CutScene hud)
+		{
+			Fx.SceneBase();
+			GameObject smObject = Fx.Obj("SceneManager");
+			Animation baseAnim = smObject.AddComponent<Animation>();
+			SceneManager_CutScene sm = smObject.AddComponent<SceneManager_CutScene>();
+			sm.baseAnimation = new SceneManager_CutScene.AnimInfo { anim = baseAnim,
+				clip = Fx.Clip("Base", 4f, (0.1f, "PlayAdditionalTrack", "Rain"), (1f, "PauseAnimation", null), (2f, "PauseAnimation", null)) };
+			sm.textKeys = new[] { "Line1", "Line2" };
+			sm.voice = new[] { Sound("Voice1", 2f), Sound("Voice2", 2f) };
+			sm.voiceSource = Source(smObject, "Voice");
+			sm.orderedTracks = new[] { Sound("Theme", 60f), Sound("Theme2", 60f) };
+			sm.additionalTracks = new[] { new SceneManager_CutScene.TrackKeyValue { key = "Rain",
+				value = new SceneManager_CutScene.TrackInfo { source = Source(smObject, "RainSource"), clip = Sound("Rain", 30f) } } };
+
+			GameObject hudObject = Fx.Obj("HUD_CutScene");
+			hud = hudObject.AddComponent<HUD_CutScene>();
+			hud.textDelay = 0.2f;
+			hud.typewriter = Fx.Add<Typewriter>(hudObject, "Text");
+			hud.typewriter.gameObject.AddComponent<UI_ElementSimple>();
+			hud.typewriter.charsPerSecond = 20f;
+			hud.continueBtn = Fx.Button<UI_Button>(hudObject, "Continue", 2f, -2f);
+			hud.skipBtn = Fx.Button<UI_Button>(hudObject, "Skip", -2f, -2f);
+			Animation outro = Fx.Add<Animation>(hudObject, "Outro");
+			hud.animOnFinish = new HUD_CutScene.AnimInfo { anim = outro, clips = new[] { new HUD_CutScene.ClipInfo { clip = Fx.Clip("Outro", 0.5f) } } };
+			return sm;
+		}
+
+		static void CutSceneTexts()
+		{
+			Fx.Texts("Chapter1_Story_Line1", "Line one.", "Chapter1_Story_Line2", "The second line is a long one.");
+		}
+
+		[Fact]
+		public void TheCutSceneVoicesEachLineOverDuckedMusicAndContinueLeadsToTheEnd()
+		{
+			Fx.StartWithPlayer();
+			CutSceneTexts();
+			HUD_CutScene hud = null;
+			SceneManager_CutScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildCutScene(out hud));
+			Fx.Enter<SceneManager_CutScene>("Chapter1_Story");
+			UILabel text = hud.typewriter.GetComponent<UILabel>();
+
+			Assert.True(EngineHost.RunUntil(() => hud.continueBtn.isOpened, 60));
+			Assert.True(sm.IsPaused());
+			Assert.Equal("Line one.", text.text);
+			Assert.True(sm.voiceSource.isPlaying && sm.voiceSource.audioClip == sm.voice[0]);
+			Assert.Equal(0.7f, MusicVolume(sm.orderedTracks[0]), 2);
+			Assert.True(sm.additionalTracks[0].value.source.isPlaying);
+
+			Fx.Seconds(0.1f);
+			Fx.Click(hud.continueBtn.gameObject);
+			Assert.False(sm.IsPaused());
+			Assert.False(sm.voiceSource.isPlaying);
+			Assert.True(EngineHost.RunUntil(() => sm.voiceSource.isPlaying, 30));
+			Assert.Same(sm.voice[1], sm.voiceSource.audioClip);
+			Assert.True(MusicVolume(sm.orderedTracks[1]) > 0f);
+
+			// Fast-forward: the whole line at once, and the clips at fastForwardSpeed reach the next pause (0.8 s of clip) in a few frames.
+			Fx.Seconds(0.1f);
+			Assert.NotEqual("The second line is a long one.", text.text);
+			hud.ShowTextImmediate();
+			Assert.Equal("The second line is a long one.", text.text);
+			Assert.True(EngineHost.RunUntil(() => hud.continueBtn.isOpened, 8));
+			Assert.Same(sm.voice[1], sm.voiceSource.audioClip);
+
+			Fx.Seconds(0.1f);
+			Fx.Click(hud.continueBtn.gameObject);
+			Assert.True(hud.animOnFinish.anim["Outro"].enabled);
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Chapter1_FindObjects", 150));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
