@@ -106,5 +106,110 @@ namespace Game.Tests
 			Assert.Contains("ID=\"Chapter1_FindObjects_Help_Door\" NeedShow=\"false\"", saved);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		/// <summary>Enters the chapter's first playable scene straight from the main menu (its story left out of the scene data).</summary>
+		static T EnterPlaying<T>(BehindCheckGameManager gm, string scene, Func<T> build) where T : SceneManager
+		{
+			gm.scenes.ScenesOrdered[0].storyBefore = null;
+			EngineHost.RegisterScene(scene, () => build());
+			return Fx.Enter<T>(scene);
+		}
+
+		static ObjectToFind Otf(GameObject parent, string name, float x)
+		{
+			GameObject go = Fx.Obj(name, parent, x, 0f);
+			go.AddComponent<BoxCollider>();
+			ObjectToFind otf = go.AddComponent<ObjectToFind>();
+			otf.caption = name;
+			otf.idleSprite = Fx.Obj("Idle", go, x, 0f);
+			otf.onClickSprite = Fx.Obj("OnClick", go, x, 0f);
+			otf.onClickSprite.AddComponent<UIPlayAnimation>();
+			return otf;
+		}
+
+		/// <summary>
+		/// A hidden-object scene: parallax root, timer, quests (Q1, Q2), the objects Cup and Key, no messages, and the HUD
+		/// with pause, diary and the hint board (filling in 1 s).
+		/// </summary>
+		static SceneManager_FindObjects BuildFindScene(out HintBoard hint)
+		{
+			Fx.SceneBase();
+			EngineHost.RegisterResource("Prefabs/Camera_Focus", new GameObject("Camera_Focus"));
+			GameObject layers = Fx.Obj("Layers");
+			ParallaxScript parallax = layers.AddComponent<ParallaxScript>();
+			parallax.useParallax = false;
+			Fx.Obj("Timer").AddComponent<TM_Timer>();
+			QuestManager quests = Fx.Obj("Quests").AddComponent<QuestManager>();
+			quests.quests = new[] { new QuestManager.QuestData { key = "Q1" }, new QuestManager.QuestData { key = "Q2" } };
+			quests.defaultState = new TM_QuestStateData { value = "Q1" };
+			Otf(layers, "Cup", -3f);
+			Otf(layers, "Key", 3f);
+			Fx.Obj("Messages").AddComponent<MessagesDataBase>();
+			SceneManager_FindObjects sm = Fx.Obj("SceneManager").AddComponent<SceneManager_FindObjects>();
+			sm.sceneRoot = layers;
+
+			GameObject hudObject = Fx.Obj("HUD_FindObjects");
+			HUD_FindObjects hud = hudObject.AddComponent<HUD_FindObjects>();
+			hud.fadeBG = Fx.Obj("FadeBG", hudObject);
+			hud.messageNode = Fx.Add<UI_NodeMessage>(hudObject, "Messages");
+			hud.pause = Fx.Button<UI_Button>(hudObject, "Pause", -4f, 3f);
+			hud.diary = Fx.Button<UI_Button>(hudObject, "Diary", -3f, 3f);
+			hint = Fx.Button<HintBoard>(hudObject, "Hint", 4f, 3f);
+			hint.fillTime = 1f;
+			hint.changeAlphaTime = 0.5f;
+			hint.hintDelay = 0.2f;
+			hint.hintSimulationTime = 0.5f;
+			hint.hintProgress = Fx.Add<UIProgressBar>(hint.gameObject, "Progress");
+			hint.hintProgressFocused = Fx.Add<UIProgressBar>(hint.gameObject, "ProgressFocused");
+			hint.hintFocusedAlpha = Fx.Add<AnimatedAlpha>(hint.gameObject, "Focused");
+			hint.hintProgressFocusedAlpha = Fx.Add<AnimatedAlpha>(hint.gameObject, "ProgressFocusedAlpha");
+			hint.particleEffect = Fx.Add<ParticleSystem>(hint.gameObject, "Particles");
+			GameObject effect = new GameObject("HintEffect");
+			effect.SetActive(false);
+			hint.hintEffect = effect.AddComponent<HintEffect>();
+			EngineHost.MakePrefab(effect);
+			effect.SetActive(true);
+			hud.hint = hint;
+			return sm;
+		}
+
+		[Fact]
+		public void AFullHintBarShowsAnObjectStillToFindAndCountsTheUse()
+		{
+			BehindCheckGameManager gm = Fx.StartWithPlayer();
+			HintBoard hint = null;
+			SceneManager_FindObjects sm = EnterPlaying(gm, "Chapter1_FindObjects", () => BuildFindScene(out hint));
+			Assert.True(EngineHost.RunUntil(() => SceneManager.GetState() == GameState.FindObjects_LookingForObjects, 30));
+			ObjectToFind[] objects = sm.GetCurrentObjectsToFind();
+			Assert.Equal(2, objects.Length);
+			objects[0].MarkAsFound();
+			Transform hinted = null;
+			bool hintOut = false;
+			Messenger.AddListener<Transform>(GameEvent.OnHintIn.ToString(), t => hinted = t);
+			Messenger.AddListener(GameEvent.OnHintOut.ToString(), () => hintOut = true);
+
+			Fx.Seconds(0.5f);
+			Assert.InRange(hint.hintProgress.value, 0.3f, 0.7f);
+			Fx.Click(hint.gameObject);
+			Assert.Null(hinted);
+			Assert.Equal(0, ProfileManager.playerStats.helpUsedCount);
+
+			// It fills in 0.05 s steps, each waiting whole frames.
+			Assert.True(EngineHost.RunUntil(() => hint.hintProgress.value > 0.99f, 20));
+			Fx.Seconds(0.1f);
+			Fx.Click(hint.gameObject);
+			Assert.Same(objects[1].transform, hinted);
+			Assert.Equal(1, ProfileManager.playerStats.helpUsedCount);
+			Assert.True(hint.hintProgress.value < 0.2f);
+
+			Fx.Seconds(0.25f);
+			HintEffect effect = UnityEngine.Object.FindObjectOfType<HintEffect>();
+			Assert.Equal(objects[1].transform.position, effect.transform.position);
+			Assert.False(hintOut);
+			Fx.Seconds(0.5f);
+			Assert.True(hintOut);
+			Assert.False(effect.gameObject.activeSelf);
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
