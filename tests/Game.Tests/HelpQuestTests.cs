@@ -131,6 +131,8 @@ namespace Game.Tests
 		/// A hidden-object scene: parallax root, timer, quests (Q1, Q2), the objects Cup and Key, no messages, and the HUD
 		/// with pause, diary and the hint board (filling in 1 s).
 		/// </summary>
+		static MessagesDataBase messages;
+
 		static SceneManager_FindObjects BuildFindScene(out HintBoard hint)
 		{
 			Fx.SceneBase();
@@ -144,7 +146,7 @@ namespace Game.Tests
 			quests.defaultState = new TM_QuestStateData { value = "Q1" };
 			Otf(layers, "Cup", -3f);
 			Otf(layers, "Key", 3f);
-			Fx.Obj("Messages").AddComponent<MessagesDataBase>();
+			messages = Fx.Obj("Messages").AddComponent<MessagesDataBase>();
 			SceneManager_FindObjects sm = Fx.Obj("SceneManager").AddComponent<SceneManager_FindObjects>();
 			sm.sceneRoot = layers;
 
@@ -209,6 +211,74 @@ namespace Game.Tests
 			Fx.Seconds(0.5f);
 			Assert.True(hintOut);
 			Assert.False(effect.gameObject.activeSelf);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		/// <summary>The quest message window prefab (icons Info and BadOutcome, buttons Next, Replay and Skip), closing in 0.3 s.</summary>
+		static void RegisterQuestMessage()
+		{
+			GameObject prefab = new GameObject("Message_Quest");
+			prefab.SetActive(false);
+			Message_Quest message = prefab.AddComponent<Message_Quest>();
+			message.smoothDisappear = true;
+			message.closeLifespan = 0.3f;
+			message.textLabel = Fx.Add<UILabel>(prefab, "Text");
+			message.icoTypeMapping = new[]
+			{
+				new Message_Quest.IcoTypeMapping { type = MessageData_Quest.IcoType.Info, go = Fx.Obj("Info", prefab) },
+				new Message_Quest.IcoTypeMapping { type = MessageData_Quest.IcoType.BadOutcome, go = Fx.Obj("Bad", prefab) }
+			};
+			message.nextButton = Fx.Obj("Next", prefab);
+			message.replayButton = Fx.Obj("Replay", prefab);
+			message.skipButton = Fx.Obj("Skip", prefab);
+			EngineHost.RegisterResource("GUI/Windows/Default/Message_Quest", prefab);
+			prefab.SetActive(true);
+			GameManager.instance.GetComponent<GUIResources>().windows = new GUIResources.GUIResourceData(
+				new[] { new RowSS("Message_Quest", "GUI/Windows/Default/Message_Quest") }, new RowSS[0], new RowSS[0]);
+		}
+
+		static MessageDataMap_Quest QuestMessage(string key, MessageData_Quest.IcoType icon, Message_Quest.ButtonActive buttons)
+		{
+			return new MessageDataMap_Quest { key = key, message = new MessageData_Quest { textKey = key, icoType = icon, buttonActive = buttons } };
+		}
+
+		[Fact]
+		public void TheStartMessageShowsItsIconTextAndButtonsAndTheSearchBeginsWhenItsCloseEnds()
+		{
+			BehindCheckGameManager gm = Fx.StartWithPlayer();
+			Fx.Texts("Chapter1_FindObjects_Start", "Find what was lost.");
+			RegisterQuestMessage();
+			HintBoard hint;
+			SceneManager_FindObjects sm = EnterPlaying(gm, "Chapter1_FindObjects", () =>
+			{
+				SceneManager_FindObjects scene = BuildFindScene(out hint);
+				messages.questMessages = new[] { QuestMessage("Start", MessageData_Quest.IcoType.Info, Message_Quest.ButtonActive.NextAndReplay) };
+				// The key is to be found only in quest Q2.
+				var condition = new ObjectToFindCondition { timeIntervals = { 0 }, quests = { new TM_QuestStateData { value = "Q2" } } };
+				scene.objectsToFindSettings = new[] { new ObjectToFindSpecialSetting { keyName = "Key", enabledCondition = new[] { condition } } };
+				return scene;
+			});
+
+			Message_Quest message = null;
+			Assert.True(EngineHost.RunUntil(() => (message = UnityEngine.Object.FindObjectOfType<Message_Quest>()) != null, 10));
+			Assert.Equal("Find what was lost.", message.textLabel.text);
+			Assert.True(message.icoTypeMapping[0].go.activeSelf);
+			Assert.False(message.icoTypeMapping[1].go.activeSelf);
+			Assert.True(message.nextButton.activeSelf && message.replayButton.activeSelf);
+			Assert.False(message.skipButton.activeSelf);
+
+			message.OnNext();
+			Fx.Seconds(0.2f);
+			Assert.Equal(GameState.SceneStarted, SceneManager.GetState());
+			Assert.True(EngineHost.RunUntil(() => SceneManager.GetState() == GameState.FindObjects_LookingForObjects, 10));
+			Assert.False(message.isOpened);
+
+			ObjectToFind key = Array.Find(QuestManager.otfAll, o => o.name == "Key");
+			Assert.True(QuestManager.TestQuest("Q1"));
+			Assert.False(key.Evaluate());
+			sm.ChangeQuestState("Q2");
+			Assert.True(QuestManager.TestQuest("Q2"));
+			Assert.True(key.Evaluate());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
