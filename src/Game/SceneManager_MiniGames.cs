@@ -344,12 +344,12 @@ namespace Game
 				if (gameCompleted && !messageShown)
 				{
 					messageShown = true;
-					// Not awaited: the loop keeps watching while the message is open. Next ends
-					// the flow, and replay restarts without leaving.
+					// Not awaited: the loop keeps watching while the message is open. Next or
+					// Skip ends the flow, and replay restarts without leaving.
 					StartCoroutine(ShowQMsg("Complete",
 								           () => { messageShown = false;
 											stopProcess = true; },
-					               null,
+					               () => { messageShown = false; stopProcess = true; },
 					               () => { messageShown = false;
 											Replay(); }));
 

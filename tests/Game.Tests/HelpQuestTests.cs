@@ -281,5 +281,48 @@ namespace Game.Tests
 			Assert.True(key.Evaluate());
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void AMiniGameCompletedThreeTimesInARowCanBeSkippedAndEnds()
+		{
+			// G12: the third Complete in a row shows Skip instead of Next; Skip must end the mini-game like Next.
+			string data = Boot.NewDataFolder();
+			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
+			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
+				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"),
+				"<?xml version=\"1.0\"?><PlayerStatistics><ScenesFinished>1</ScenesFinished><LastScene>1</LastScene></PlayerStatistics>");
+			Fx.StartWithPlayer(data);
+			RegisterQuestMessage();
+			EngineHost.RegisterScene("Chapter1_MiniGame", () =>
+			{
+				Fx.SceneBase();
+				Fx.Obj("Messages").AddComponent<MessagesDataBase>().questMessages =
+					new[] { QuestMessage("Complete", MessageData_Quest.IcoType.Info, Message_Quest.ButtonActive.NextAndReplay) };
+				Fx.Obj("SceneManager").AddComponent<SceneManager_MiniGames>();
+				GameObject hud = Fx.Obj("HUD_MiniGame");
+				hud.AddComponent<HUD_MiniGame>().messageNode = Fx.Add<UI_NodeMessage>(hud, "Messages");
+			});
+			SceneManager_MiniGames sm = Fx.Enter<SceneManager_MiniGames>("Chapter1_MiniGame");
+			Assert.True(EngineHost.RunUntil(() => sm.onComplete != null, 10));
+
+			Message_Quest message = null;
+			for(int showing = 1; showing <= 3; showing++)
+			{
+				sm.onComplete();
+				Assert.True(EngineHost.RunUntil(() => (message = UnityEngine.Object.FindObjectOfType<Message_Quest>()) != null, 10));
+				Assert.Equal(showing < 3, message.nextButton.activeSelf);
+				Assert.Equal(showing == 3, message.skipButton.activeSelf);
+				if(showing < 3)
+				{
+					message.OnReplay();
+					Assert.True(EngineHost.RunUntil(() => !message.isOpened, 30));
+					Fx.Seconds(0.1f);
+				}
+			}
+			message.OnSkip();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName != "Chapter1_MiniGame", 300));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
