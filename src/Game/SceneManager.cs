@@ -91,13 +91,13 @@ namespace Game
         {
             // The stored "show" flag is the inverse of isShown. PostprocessHelp writes it back the
             // same inverted way, so these two must stay symmetric.
-            help.isShown = !ProfileManager.playerStats.GetHelp(help.uniqueID).show;
+            if (ProfileManager.HasPlayer) help.isShown = !ProfileManager.playerStats.GetHelp(help.uniqueID).show;
         }
 
         // сохранить статус флагов подсказки
         private static void PostprocessHelp(HelpControllerNGUI.HelpElement help)
         {
-            ProfileManager.playerStats.GetHelp(help.uniqueID).show = !help.isShown;
+            if (ProfileManager.HasPlayer) ProfileManager.playerStats.GetHelp(help.uniqueID).show = !help.isShown;
         }
 
         // активация сцены. вызывается когда сцена уже загружена

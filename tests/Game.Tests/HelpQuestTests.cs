@@ -324,5 +324,31 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName != "Chapter1_MiniGame", 300));
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void TipsShowInASceneStartedDirectlyWithNoProfile()
+		{
+			// G13: with no profile there is nothing to read or save the tips' showing from, but the scene still runs.
+			EngineHost.Reset();
+			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), Boot.NewDataFolder());
+			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
+			TipsScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () =>
+			{
+				Program.BuildFirstScene<BehindCheckGameManager>();
+				sm = BuildTipsScene();
+			});
+			Application.LoadLevel("Chapter1_Story");
+			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady(), 60));
+			Assert.False(ProfileManager.HasPlayer);
+
+			sm.Tips(new[] { "Lamp" }, false, 0f, new Func<bool>[] { () => true });
+			Assert.True(EngineHost.RunUntil(() => ShownTip() != null, 5));
+			Assert.True(EngineHost.RunUntil(() => ShownTip() == null, 45));
+			sm.EndScene();
+			Assert.True(EngineHost.RunUntil(() => !SceneManager.IsReady(), 30));
+			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady(), 60));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
