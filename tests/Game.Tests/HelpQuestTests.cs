@@ -330,6 +330,7 @@ namespace Game.Tests
 		{
 			// G13: with no profile there is nothing to read or save the tips' showing from, but the scene still runs.
 			EngineHost.Reset();
+			Messenger.Cleanup();
 			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), Boot.NewDataFolder());
 			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
 			TipsScene sm = null;
@@ -346,8 +347,7 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => ShownTip() != null, 5));
 			Assert.True(EngineHost.RunUntil(() => ShownTip() == null, 45));
 			sm.EndScene();
-			Assert.True(EngineHost.RunUntil(() => !SceneManager.IsReady(), 30));
-			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady(), 60));
+			Assert.True(EngineHost.RunUntil(() => !SceneManager.HelpRegistered("Lamp"), 60));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
