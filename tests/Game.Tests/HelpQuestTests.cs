@@ -350,5 +350,35 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => !SceneManager.HelpRegistered("Lamp"), 60));
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void ATipTheProfileHasSeenIsLeftOutUnlessForced()
+		{
+			string data = Boot.NewDataFolder();
+			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
+			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
+				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"),
+				"<?xml version=\"1.0\"?><PlayerStatistics><HelpsStatistics><Help ID=\"Chapter1_FindObjects_Help_Lamp\" NeedShow=\"false\" /></HelpsStatistics></PlayerStatistics>");
+			Fx.StartWithPlayer(data);
+			TipsScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
+			Fx.Enter<TipsScene>("Chapter1_Story");
+			Assert.True(SceneManager.HelpIsShown("Lamp"));
+			Assert.False(SceneManager.HelpIsShown("Door"));
+			Assert.True(SceneManager.HelpIsShown("Window"));
+
+			sm.Tips(new[] { "Lamp", "Door" }, false, 0f, new Func<bool>[] { () => true, () => true });
+			EngineHost.Frame(1f / 30f);
+			Assert.Equal("Door", HelpControllerNGUI.currentElement.name);
+			Assert.True(EngineHost.RunUntil(() => ShownTip() == null, 45));
+
+			sm.Tips(new[] { "Lamp" }, true, 0f, new Func<bool>[] { () => true });
+			EngineHost.Frame(1f / 30f);
+			Assert.Equal("Lamp", HelpControllerNGUI.currentElement.name);
+			sm.EndScene();
+			Assert.True(EngineHost.RunUntil(() => !SceneManager.HelpRegistered("Lamp"), 60));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }

@@ -255,5 +255,30 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Chapter1_FindObjects", 150));
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void SkipStopsTheVoiceTracksAndClipsAndEndsTheCutSceneOnce()
+		{
+			Fx.StartWithPlayer();
+			CutSceneTexts();
+			HUD_CutScene hud = null;
+			SceneManager_CutScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildCutScene(out hud));
+			Fx.Enter<SceneManager_CutScene>("Chapter1_Story");
+			int ends = 0;
+			sm.onCutsceneEnd = () => ends++;
+			Assert.True(EngineHost.RunUntil(() => hud.skipBtn.isOpened, 60));
+			Fx.Seconds(0.1f);
+			Assert.True(sm.voiceSource.isPlaying && sm.additionalTracks[0].value.source.isPlaying);
+
+			Fx.Click(hud.skipBtn.gameObject);
+			Assert.Equal(1, ends);
+			Assert.False(sm.voiceSource.isPlaying);
+			Assert.False(sm.additionalTracks[0].value.source.isPlaying);
+			Assert.False(sm.baseAnimation.anim["Base"].enabled);
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Chapter1_FindObjects", 150));
+			Assert.Equal(1, ends);
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
