@@ -380,5 +380,49 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => !SceneManager.HelpRegistered("Lamp"), 60));
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void TheHintCountsOnlyDuringTheSearchAndPrefersTheSetTarget()
+		{
+			BehindCheckGameManager gm = Fx.StartWithPlayer();
+			RegisterQuestMessage();
+			HintBoard hint = null;
+			SceneManager_FindObjects sm = EnterPlaying(gm, "Chapter1_FindObjects", () =>
+			{
+				SceneManager_FindObjects scene = BuildFindScene(out hint);
+				messages.questMessages = new[] { QuestMessage("Start", MessageData_Quest.IcoType.Info, Message_Quest.ButtonActive.Next) };
+				return scene;
+			});
+			Transform hinted = null;
+			Messenger.AddListener<Transform>(GameEvent.OnHintIn.ToString(), t => hinted = t);
+
+			// Full while the start message is still open: the click is not taken.
+			Assert.True(EngineHost.RunUntil(() => hint.hintProgress.value > 0.99f, 60));
+			Fx.Seconds(0.1f);
+			Fx.Click(hint.gameObject);
+			Assert.Null(hinted);
+			Assert.Equal(0, ProfileManager.playerStats.helpUsedCount);
+
+			UnityEngine.Object.FindObjectOfType<Message_Quest>().OnNext();
+			Assert.True(EngineHost.RunUntil(() => SceneManager.GetState() == GameState.FindObjects_LookingForObjects, 30));
+			ObjectToFind[] objects = sm.GetCurrentObjectsToFind();
+			objects[0].MarkAsFound();
+			hint.SetTargetObject(objects[0]);
+			Fx.Click(hint.gameObject);
+			Assert.Same(objects[0].transform, hinted);
+			Assert.Equal(1, ProfileManager.playerStats.helpUsedCount);
+
+			// With every object found and no target, a full bar is emptied but shows nothing and counts no use.
+			hinted = null;
+			hint.SetTargetObject(null);
+			objects[1].MarkAsFound();
+			Assert.True(EngineHost.RunUntil(() => hint.hintProgress.value > 0.99f, 60));
+			Fx.Seconds(0.1f);
+			Fx.Click(hint.gameObject);
+			Assert.Null(hinted);
+			Assert.True(hint.hintProgress.value < 0.2f);
+			Assert.Equal(1, ProfileManager.playerStats.helpUsedCount);
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
