@@ -198,8 +198,8 @@ public class HintBoard : UI_ButtonAnimated {
 
     protected override void OnClickEnd() {
         // Blocks input before the base handler runs, so a second click can't retrigger during the
-        // click animation.
-        _blocked = true;
+        // click animation, unless the refill has already ended.
+        _blocked = _fillProgress != null;
         base.OnClickEnd();
     }
 

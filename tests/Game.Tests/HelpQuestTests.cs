@@ -424,5 +424,30 @@ namespace Game.Tests
 			Assert.Equal(1, ProfileManager.playerStats.helpUsedCount);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void AHintBarQuickerThanItsPressClipStillTakesTheNextClick()
+		{
+			// G45: the press clip (0.6 s) ends after the refill (0.4 s), and the bar must not stay blocked.
+			BehindCheckGameManager gm = Fx.StartWithPlayer();
+			HintBoard hint = null;
+			EnterPlaying(gm, "Chapter1_FindObjects", () =>
+			{
+				SceneManager_FindObjects scene = BuildFindScene(out hint);
+				hint.fillTime = 0.4f;
+				hint.changeAlphaTime = 0.2f;
+				hint.onClick = Fx.Clip("Press", 0.6f);
+				return scene;
+			});
+			Assert.True(EngineHost.RunUntil(() => SceneManager.GetState() == GameState.FindObjects_LookingForObjects, 30));
+			for(int use = 1; use <= 2; use++)
+			{
+				Assert.True(EngineHost.RunUntil(() => hint.hintProgress.value > 0.99f, 60));
+				Fx.Seconds(0.7f);
+				Fx.Click(hint.gameObject);
+				Assert.Equal(use, ProfileManager.playerStats.helpUsedCount);
+			}
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
