@@ -194,7 +194,7 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>As the engine's serializer does for a new component: null serialized strings, arrays, lists and serializable classes become empty values.</summary>
+		/// <summary>As the engine's serializer does for a new component: null serialized strings, arrays (not of object, which the engine does not serialize), lists and serializable classes become empty values.</summary>
 		internal static void FillDefaults(object target, int depth = 0)
 		{
 			if(depth > 7)
@@ -209,7 +209,7 @@ namespace UnityEngine
 					object value = null;
 					if(type == typeof(string))
 						value = "";
-					else if(type.IsArray && type.GetArrayRank() == 1)
+					else if(type.IsArray && type.GetArrayRank() == 1 && type.GetElementType() != typeof(object))
 						value = Array.CreateInstance(type.GetElementType(), 0);
 					else if(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 						value = Activator.CreateInstance(type);

@@ -449,5 +449,54 @@ namespace Game.Tests
 			}
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void TheRiddleListStepsWithAPauseBetweenPressesAndShowsFoundOfTotal()
+		{
+			Fx.StartWithPlayer();
+			Fx.Texts("Chapter1_Story_Riddle", "What has keys but opens no lock?", "RiddleStat", "{#number_of_found} of {#total}");
+			GameObject prefab = new GameObject("Message_RiddleList");
+			prefab.SetActive(false);
+			Message_RiddleList window = prefab.AddComponent<Message_RiddleList>();
+			window.textFadeTime = 0.5f;
+			window.textLabel = Fx.Add<UILabel>(prefab, "Text");
+			window.statLabel = Fx.Add<UILabel>(prefab, "Stat");
+			window.statLabel.gameObject.AddComponent<TextLocalize>().key = "RiddleStat";
+			window.icoTypeMapping = new[] { new Message_RiddleList.IcoTypeMapping { type = MessageData_RiddleList.IcoType.Question, go = Fx.Obj("Question", prefab) } };
+			window.nextButton = Fx.Obj("Next", prefab);
+			window.prevButton = Fx.Obj("Prev", prefab);
+			EngineHost.RegisterResource("GUI/Windows/Default/Message_RiddleList", prefab);
+			prefab.SetActive(true);
+			GameManager.instance.GetComponent<GUIResources>().windows = new GUIResources.GUIResourceData(
+				new[] { new RowSS("Message_RiddleList", "GUI/Windows/Default/Message_RiddleList") }, new RowSS[0], new RowSS[0]);
+			HUD_StoryScene hud = null;
+			EngineHost.RegisterScene("Chapter1_Story", () =>
+			{
+				hud = StoryTests.BuildStoryScene();
+				hud.messageNode = Fx.Add<UI_NodeMessage>(hud.gameObject, "Messages");
+			});
+			Fx.Enter<SceneManager_StoryScene>("Chapter1_Story");
+
+			var data = new MessageData_RiddleList { textKey = "Riddle", icoType = MessageData_RiddleList.IcoType.Question, buttonActive = Message_RiddleList.ButtonActive.Next };
+			var riddles = (Message_RiddleList)hud.messageNode.ShowMessage(data);
+			int next = 0, prev = 0;
+			riddles.onNext += () => next++;
+			riddles.onPrev += () => prev++;
+			riddles.UpdateStat(1, 3);
+			Assert.Equal("What has keys but opens no lock?", riddles.textLabel.text);
+			Assert.Equal("1 of 3", riddles.statLabel.text);
+			Assert.True(riddles.icoTypeMapping[0].go.activeSelf);
+			Assert.True(riddles.nextButton.activeSelf);
+			Assert.False(riddles.prevButton.activeSelf);
+
+			riddles.OnNext();
+			riddles.OnPrev();
+			Assert.Equal(1, next);
+			Assert.Equal(0, prev);
+			Fx.Seconds(0.5f);
+			riddles.OnPrev();
+			Assert.Equal(1, prev);
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }

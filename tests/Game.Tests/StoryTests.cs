@@ -107,7 +107,7 @@ namespace Game.Tests
 	{
 		const string Story = "Long ago. The town slept.";
 
-		static HUD_StoryScene BuildStoryScene()
+		internal static HUD_StoryScene BuildStoryScene()
 		{
 			Fx.SceneBase();
 			Fx.Obj("SceneManager").AddComponent<SceneManager_StoryScene>();
