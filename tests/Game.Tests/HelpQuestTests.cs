@@ -498,5 +498,53 @@ namespace Game.Tests
 			Assert.Equal(1, prev);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		static void Prefab<T>(string path) where T : Component
+		{
+			GameObject prefab = new GameObject(path);
+			prefab.AddComponent<T>();
+			EngineHost.RegisterResource(path, prefab);
+		}
+
+		[Fact]
+		public void The2DToolkitTipsShowInTheOrderGivenEachAfterTheOneBeforeCloses()
+		{
+			Fx.StartWithPlayer();
+			Prefab<Animation>("GUI/Help/HelpElementArrow");
+			((GameObject)Resources.Load("GUI/Help/HelpElementArrow")).GetComponent<Animation>().AddClip(Fx.Clip("Arrow", 1f), "Arrow");
+			Prefab<tk2dTiledSprite>("GUI/Help/HelpElementBack");
+			Prefab<tk2dTextMesh>("GUI/Help/HelpText");
+			GameObject tips = Fx.Obj("Tips");
+			HelpControllerTK controller = tips.AddComponent<HelpControllerTK>();
+			HelpElementTK first = Fx.Add<HelpElementTK>(tips, "A", 10f, 0f);
+			first.name = "First";
+			first.text = "Drag the sail";
+			first.dir = HelpDir.Left;
+			HelpElementTK second = Fx.Add<HelpElementTK>(tips, "B", 10f, 0f);
+			second.name = "Second";
+			second.text = "Fire!";
+			second.dir = HelpDir.None;
+			EngineHost.Frame(1f / 30f);
+
+			int shown = 0, closed = 0;
+			controller.Show(() => shown++, () => closed++, "First", "Second");
+			Assert.Equal("First", controller.GetShowName());
+			Assert.Equal(3, first.transform.childCount);
+			Assert.Equal("Drag the sail", first.GetComponentInChildren<tk2dTextMesh>().text);
+			Assert.Equal(90f, first.transform.GetChild(0).localEulerAngles.z, 3);
+			Assert.Equal(1, shown);
+
+			controller.Close();
+			Assert.Equal(0, first.transform.childCount);
+			Assert.Equal(1, closed);
+			Assert.Equal(string.Empty, controller.GetShowName());
+			Fx.Seconds(0.4f);
+			Assert.Equal(string.Empty, controller.GetShowName());
+			Fx.Seconds(0.2f);
+			Assert.Equal("Second", controller.GetShowName());
+			Assert.Equal(2, second.transform.childCount);
+			Assert.Equal(2, shown);
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
