@@ -546,5 +546,20 @@ namespace Game.Tests
 			Assert.Equal(2, shown);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void ATipStillWaitingForItsDelayIsDroppedWhenTheSceneEnds()
+		{
+			Fx.StartWithPlayer();
+			TipsScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
+			Fx.Enter<TipsScene>("Chapter1_Story");
+			sm.Tips(new[] { "Lamp" }, false, 1f);
+			sm.EndScene();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Chapter1_FindObjects", 300));
+			Fx.Seconds(1f);
+			Assert.Null(ShownTip());
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
