@@ -217,12 +217,10 @@ namespace Game.Tests
 		/// <summary>The quest message window prefab (icons Info and BadOutcome, buttons Next, Replay and Skip), closing in 0.3 s.</summary>
 		static void RegisterQuestMessage()
 		{
-			GameObject prefab = new GameObject("Message_Quest");
-			prefab.SetActive(false);
-			Message_Quest message = prefab.AddComponent<Message_Quest>();
+			Message_Quest message = Fx.Window<Message_Quest>();
 			message.smoothDisappear = true;
 			message.closeLifespan = 0.3f;
-			message.textLabel = Fx.Add<UILabel>(prefab, "Text");
+			GameObject prefab = message.gameObject;
 			message.icoTypeMapping = new[]
 			{
 				new Message_Quest.IcoTypeMapping { type = MessageData_Quest.IcoType.Info, go = Fx.Obj("Info", prefab) },
@@ -231,10 +229,6 @@ namespace Game.Tests
 			message.nextButton = Fx.Obj("Next", prefab);
 			message.replayButton = Fx.Obj("Replay", prefab);
 			message.skipButton = Fx.Obj("Skip", prefab);
-			EngineHost.RegisterResource("GUI/Windows/Default/Message_Quest", prefab);
-			prefab.SetActive(true);
-			GameManager.instance.GetComponent<GUIResources>().windows = new GUIResources.GUIResourceData(
-				new[] { new RowSS("Message_Quest", "GUI/Windows/Default/Message_Quest") }, new RowSS[0], new RowSS[0]);
 		}
 
 		static MessageDataMap_Quest QuestMessage(string key, MessageData_Quest.IcoType icon, Message_Quest.ButtonActive buttons)
@@ -451,24 +445,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheRiddleListStepsWithAPauseBetweenPressesAndShowsFoundOfTotal()
+		public void TheRiddleListStepsWithAPauseBetweenPressesAndTheInventoryChoiceClosesOnAClick()
 		{
 			Fx.StartWithPlayer();
 			Fx.Texts("Chapter1_Story_Riddle", "What has keys but opens no lock?", "RiddleStat", "{#number_of_found} of {#total}");
-			GameObject prefab = new GameObject("Message_RiddleList");
-			prefab.SetActive(false);
-			Message_RiddleList window = prefab.AddComponent<Message_RiddleList>();
+			Message_RiddleList window = Fx.Window<Message_RiddleList>();
+			GameObject prefab = window.gameObject;
 			window.textFadeTime = 0.5f;
-			window.textLabel = Fx.Add<UILabel>(prefab, "Text");
 			window.statLabel = Fx.Add<UILabel>(prefab, "Stat");
 			window.statLabel.gameObject.AddComponent<TextLocalize>().key = "RiddleStat";
 			window.icoTypeMapping = new[] { new Message_RiddleList.IcoTypeMapping { type = MessageData_RiddleList.IcoType.Question, go = Fx.Obj("Question", prefab) } };
 			window.nextButton = Fx.Obj("Next", prefab);
 			window.prevButton = Fx.Obj("Prev", prefab);
-			EngineHost.RegisterResource("GUI/Windows/Default/Message_RiddleList", prefab);
-			prefab.SetActive(true);
-			GameManager.instance.GetComponent<GUIResources>().windows = new GUIResources.GUIResourceData(
-				new[] { new RowSS("Message_RiddleList", "GUI/Windows/Default/Message_RiddleList") }, new RowSS[0], new RowSS[0]);
+			Message_InventoryChoice choice = Fx.Window<Message_InventoryChoice>();
+			choice.gameObject.layer = LayerMask.NameToLayer("GUI");
+			choice.gameObject.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 1f);
 			HUD_StoryScene hud = null;
 			EngineHost.RegisterScene("Chapter1_Story", () =>
 			{
@@ -496,6 +487,13 @@ namespace Game.Tests
 			Fx.Seconds(0.5f);
 			riddles.OnPrev();
 			Assert.Equal(1, prev);
+
+			// The inventory choice closes on a click anywhere on it.
+			var ask = new MessageData_InventoryChoice { textKey = "Use", invObject = "Key" };
+			var asked = (Message_InventoryChoice)hud.messageNode.ShowMessage(ask);
+			Assert.Equal("Chapter1_Story_Use", asked.textLabel.text);
+			Fx.Click(asked.gameObject);
+			Assert.False(asked.isOpened);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Game;
 using UnityEngine;
@@ -26,6 +27,21 @@ namespace Game.Tests
 			gui.menus = gui.huds = gui.screens = new GUIResources.GUIResourceData(new RowSS[0], new RowSS[0], new RowSS[0]);
 			gui.windows = new GUIResources.GUIResourceData(new RowSS[0], new RowSS[0], new RowSS[0]);
 			return gm;
+		}
+
+		/// <summary>A message window prefab under GUI/Windows/Default, listed in the GUI resources with the others so made.</summary>
+		public static T Window<T>() where T : UI_Message
+		{
+			GameObject prefab = new GameObject(typeof(T).Name);
+			prefab.SetActive(false);
+			T window = prefab.AddComponent<T>();
+			window.textLabel = Add<UILabel>(prefab, "Text");
+			string path = "GUI/Windows/Default/" + typeof(T).Name;
+			EngineHost.RegisterResource(path, prefab);
+			prefab.SetActive(true);
+			GUIResources.GUIResourceData windows = GameManager.instance.GetComponent<GUIResources>().windows;
+			windows.defaultArray = new List<RowSS>(windows.defaultArray) { new RowSS(typeof(T).Name, path) }.ToArray();
+			return window;
 		}
 
 		public static void Texts(params string[] keyValues)
