@@ -296,5 +296,33 @@ namespace Game.Tests
 			Assert.Equal(1, ends);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void OnlyTheIntroClipsForTheChaptersSceneRunAndTheLongestOfTheirDelaysHoldsTheText()
+		{
+			Fx.StartWithPlayer();
+			HUD_StoryScene hud = null;
+			EngineHost.RegisterScene("Chapter1_Story", () =>
+			{
+				hud = BuildStoryScene();
+				Animation intro = hud.delayedAnimations[0].anim;
+				// Conditions name the playable scene the story belongs to, not the story scene itself.
+				hud.delayedAnimations[0].clips = new[]
+				{
+					new HUD_StoryScene.ClipInfo { clip = Fx.Clip("Short", 1f), typewriterDelay = 0.3f, scenesCondition = new[] { "Chapter1_FindObjects" } },
+					new HUD_StoryScene.ClipInfo { clip = Fx.Clip("Long", 1f), typewriterDelay = 0.6f, scenesCondition = new[] { "Chapter1_MiniGame", "Chapter1_FindObjects" } },
+					new HUD_StoryScene.ClipInfo { clip = Fx.Clip("Other", 1f), typewriterDelay = 2f, scenesCondition = new[] { "Chapter1_Story" } }
+				};
+			});
+			Fx.Enter<SceneManager_StoryScene>("Chapter1_Story");
+			Animation anim = hud.delayedAnimations[0].anim;
+			Assert.True(anim["Long"].enabled);
+			Assert.Null(anim["Other"]);
+			Fx.Seconds(0.5f);
+			Assert.False(hud.typewriter.gameObject.activeSelf);
+			Fx.Seconds(0.2f);
+			Assert.True(hud.typewriter.gameObject.activeSelf);
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
