@@ -57,10 +57,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheScenesTipsShowInTurnAndTheirShowingIsSavedWithThePlayer()
 		{
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			string data = Fx.PlayerData();
 			Fx.StartWithPlayer(data);
 			Fx.Texts("Chapter1_FindObjects_Help_Lamp", "Light {0} lamps", "Chapter1_FindObjects_Help_Door", "Open the door");
 			TipsScene sm = null;
@@ -280,13 +277,7 @@ namespace Game.Tests
 		public void AMiniGameCompletedThreeTimesInARowCanBeSkippedAndEnds()
 		{
 			// G12: the third Complete in a row shows Skip instead of Next; Skip must end the mini-game like Next.
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"),
-				"<?xml version=\"1.0\"?><PlayerStatistics><ScenesFinished>1</ScenesFinished><LastScene>1</LastScene></PlayerStatistics>");
-			Fx.StartWithPlayer(data);
+			Fx.StartWithPlayer(Fx.PlayerData("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>"));
 			RegisterQuestMessage();
 			EngineHost.RegisterScene("Chapter1_MiniGame", () =>
 			{
@@ -348,13 +339,7 @@ namespace Game.Tests
 		[Fact]
 		public void ATipTheProfileHasSeenIsLeftOutUnlessForced()
 		{
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"),
-				"<?xml version=\"1.0\"?><PlayerStatistics><HelpsStatistics><Help ID=\"Chapter1_FindObjects_Help_Lamp\" NeedShow=\"false\" /></HelpsStatistics></PlayerStatistics>");
-			Fx.StartWithPlayer(data);
+			Fx.StartWithPlayer(Fx.PlayerData("<HelpsStatistics><Help ID=\"Chapter1_FindObjects_Help_Lamp\" NeedShow=\"false\" /></HelpsStatistics>"));
 			TipsScene sm = null;
 			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
 			Fx.Enter<TipsScene>("Chapter1_Story");
