@@ -355,8 +355,8 @@ public class PoolInterface : MonoBehaviour
         Transform instance;
         if (forceSpawn)
         {
-            // forceSpawn turns off limits and culling on the shared PrefabPool for good; the flag
-            // is never restored afterwards.
+            // forceSpawn turns off limits and culling on the shared PrefabPool until the forced
+            // instance is despawned.
             PrefabPool prefabPool = spawnPool.prefabPools[prefab.name];
 
             prefabPool.limitInstances = false;
@@ -457,6 +457,8 @@ public class PoolInterface : MonoBehaviour
             if (prefab)
             {
                 PrefabPool prefabPool = instance.pool.prefabPools[prefab.name];
+                prefabPool.limitInstances = instance.poolSettings.limitInstances;
+                prefabPool.cullDespawned = instance.poolSettings.cullDespawned;
             }
 
             instance.forceSpawned = false;

@@ -103,18 +103,18 @@ public class UI_Button : UI_Element {
 
 	protected virtual void OnHoverEnd() {
 		_ready = true;
-		
-		// Hover callbacks fire only on a change of state.
+
+		if(onHoverCallback != null) {
+			onHoverCallback(_lastIsOver);
+		}
+
+		// A hover state that changed meanwhile is handled again.
 		if(_isOver == _lastIsOver) {
 			return;
 		}
 		_lastIsOver = _isOver;
 		if(CanListenOnHover() && CheckHoverOnHoverEnd) {
 			OnHoverHandler(_isOver);
-		}
-
-		if(onHoverCallback != null) {
-			onHoverCallback(_isOver);
 		}
 	}
 

@@ -1,0 +1,461 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityStandardAssets.ImageEffects;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The shared parts behind the Steam check: audio, pooling, fading, UI elements and lists, triggers, inventory data, animated helpers.</summary>
+	public class SharedPartsTests
+	{
+		const float Dt = 1f / 30f;
+
+		static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
+
+		/// <summary>AudioManager's point-source prefab: an AudioSourceExtended on a PointSound pool.</summary>
+		static PoolInterface PointSourcePrefab()
+		{
+			var go = new GameObject("PointSource");
+			go.AddComponent<AudioSource>().playOnAwake = false;
+			go.AddComponent<AudioSourceExtended>();
+			go.AddComponent<PoolInterface>().poolType = PoolInterface.PoolType.PointSound;
+			return EngineHost.MakePrefab(go).GetComponent<PoolInterface>();
+		}
+
+		static AudioSource Source(string name) { return GameObject.Find(name).GetComponent<AudioSource>(); }
+
+		/// <summary>An object of the GUI layer under the UI root, in front of the GUI camera.</summary>
+		static GameObject Gui(string name, Transform parent = null)
+		{
+			var go = new GameObject(name);
+			go.layer = LayerMask.NameToLayer("GUI");
+			go.transform.parent = parent ?? GUIManager.guiRoot.transform;
+			go.transform.localPosition = parent == null ? new Vector3(0f, 0f, 10f) : Vector3.zero;
+			return go;
+		}
+
+		static void Click(bool down) { Input.SetMouseButton(0, down); EngineHost.Frame(Dt); }
+
+		[Fact]
+		public void MusicCrossfadesSoundsComeFromThePoolAndPauseAndVolumesApply()
+		{
+			Boot.BehindCheck();
+			AudioManager.Instance.pointSourcePrefab = PointSourcePrefab();
+			EngineHost.RegisterResource("Audio/SFX/SFX_FoundObject", Clip("SFX_FoundObject", 0.5f));
+			AudioClip a = Clip("MenuA", 6f), b = Clip("MenuB", 6f);
+			MusicManager music = MusicManager.Instance;
+			music.specifiedClipsArray = new[] { new MusicManager.SpecifiedClips { name = "Menu", audioClips = new[] { a, b } } };
+			foreach(MusicASE source in Object.FindObjectsOfType<MusicASE>())
+				source.fadeOnGamePause = true;
+			AudioManager.MasterVolume = 0.5f;
+			AudioManager.MusicVolume = 0.8f;
+			AudioManager.SfxVolume = 0.5f;
+
+			music.Play("Menu", true, 0f);
+			EngineHost.Frame(Dt);
+			AudioSource first = Source("Music_1"), second = Source("Music_0");
+			Assert.True(first.isPlaying && !second.isPlaying);
+			Assert.Equal(0.4f, first.volume, 3);
+
+			// Before the end the next track of the group starts on the other source; a different one fades in over the fading first.
+			EngineHost.RunUntil(() => second.isPlaying, 300);
+			Assert.True(first.isPlaying && first.time > 5.7f);
+			AudioClip firstClip = first.clip;
+			EngineHost.Frame(Dt);
+			if(second.clip != firstClip)
+				Assert.True(first.volume < 0.4f && second.volume < first.volume);
+			EngineHost.RunFrames(50);
+			Assert.False(first.isPlaying);
+			Assert.Contains(second.clip, new[] { a, b });
+
+			AudioSourceExtended sound = AudioSourceExtended.Play(new Vector3(1f, 2f, 0f), "SFX_FoundObject");
+			AudioSource point = sound.GetComponent<AudioSource>();
+			Assert.True(point.isPlaying);
+			Assert.Equal(new Vector3(1f, 2f, 0f), sound.transform.position);
+			Assert.Equal(0.25f, point.volume, 3);
+
+			// The pause pauses the sound and ducks the music that fades on pause.
+			float musicVolume = second.volume;
+			GamePause.SetActive(true);
+			EngineHost.RunFrames(2);
+			Assert.False(point.isPlaying);
+			Assert.True(second.isPlaying);
+			Assert.Equal(musicVolume * 0.15f, second.volume, 3);
+			GamePause.SetActive(false);
+			EngineHost.RunFrames(2);
+			Assert.True(point.isPlaying);
+
+			EngineHost.RunFrames(20);
+			Assert.False(sound.gameObject.activeSelf);
+			Assert.Contains(sound.transform, PoolInterface.GetDespawned(AudioManager.Instance.pointSourcePrefab));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		static PoolInterface PooledPrefab(bool limit)
+		{
+			var go = new GameObject("Spark");
+			PoolInterface pi = go.AddComponent<PoolInterface>();
+			pi.poolSettings.limitInstances = limit;
+			pi.poolSettings.limitAmount = 2;
+			pi.poolSettings.limitFIFO = false;
+			pi.poolSettings.spawnedLifespan = 0.5f;
+			var particles = new GameObject("Particles");
+			particles.transform.parent = go.transform;
+			particles.AddComponent<ParticleSystem>();
+			return EngineHost.MakePrefab(go).GetComponent<PoolInterface>();
+		}
+
+		[Fact]
+		public void ThePoolSpawnsDespawnsAndReusesWithParticlesRestarted()
+		{
+			Boot.BehindCheck();
+			PoolInterface prefab = PooledPrefab(false);
+
+			Transform one = PoolInterface.Spawn(prefab, new Vector3(1f, 0f, 0f), Quaternion.identity);
+			Transform two = PoolInterface.Spawn(prefab, true);
+			Assert.Equal(new[] { one, two }, PoolInterface.GetSpawned(prefab));
+			Assert.Equal(new Vector3(1f, 0f, 0f), one.position);
+			ParticleSystem particles = one.GetComponentInChildren<ParticleSystem>();
+			Assert.True(particles.isPlaying);
+
+			// The lifespan despawns the second; a timed despawn of the first is reset by a newer one.
+			PoolInterface.Despawn(one.GetComponent<PoolInterface>(), 0.2f);
+			PoolInterface.Despawn(one.GetComponent<PoolInterface>(), 1f);
+			EngineHost.RunFrames(18);
+			Assert.False(two.gameObject.activeSelf);
+			Assert.True(one.gameObject.activeSelf);
+			EngineHost.RunFrames(14);
+			Assert.False(one.gameObject.activeSelf);
+			Assert.False(particles.isPlaying);
+			Assert.Equal(2, PoolInterface.GetDespawned(prefab).Count);
+
+			Transform again = PoolInterface.Spawn(prefab, false);
+			Assert.Contains(again, new[] { one, two });
+			Assert.True(again.gameObject.activeSelf && again.GetComponentInChildren<ParticleSystem>().isPlaying);
+			PoolInterface.DespawnAll(prefab);
+			Assert.Empty(PoolInterface.GetSpawned(prefab));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void ALimitedPoolRefusesBeyondItsLimitAndAForcedSpawnLiftsItOnlyForItself()
+		{
+			Boot.BehindCheck();
+			PoolInterface prefab = PooledPrefab(true);
+
+			Assert.Equal(2, PoolInterface.AvailableToSpawnCount(prefab));
+			PoolInterface.Spawn(prefab, false);
+			PoolInterface.Spawn(prefab, false);
+			Assert.Equal(0, PoolInterface.AvailableToSpawnCount(prefab));
+			Assert.Null(PoolInterface.Spawn(prefab, false));
+
+			Transform forced = PoolInterface.Spawn(prefab, false, true);
+			Assert.NotNull(forced);
+			Assert.Equal(3, PoolInterface.GetSpawned(prefab).Count);
+			PoolInterface.Despawn(forced.GetComponent<PoolInterface>());
+
+			// The despawned one is reused, and then the limit holds again.
+			Assert.Same(forced, PoolInterface.Spawn(prefab, false));
+			Assert.Null(PoolInterface.Spawn(prefab, false));
+			Assert.Equal(3, PoolInterface.GetSpawned(prefab).Count);
+		}
+
+		[Fact]
+		public void FadingAnObjectFadesEverythingUnderItAndNestedFadersMultiply()
+		{
+			Boot.BehindCheck();
+			var root = new GameObject("Window");
+			UIWidget widget = new GameObject("Label").AddComponent<UILabel>();
+			widget.transform.parent = root.transform;
+			var panelObject = new GameObject("Panel");
+			panelObject.transform.parent = root.transform;
+			UIPanel panel = panelObject.AddComponent<UIPanel>();
+			tk2dSprite sprite = new GameObject("Sprite").AddComponent<tk2dSprite>();
+			sprite.transform.parent = root.transform;
+			sprite.color = new Color(1f, 0f, 0f, 0.6f);
+			tk2dTextMesh text = new GameObject("Text").AddComponent<tk2dTextMesh>();
+			text.transform.parent = root.transform;
+			ParticleSystem particles = new GameObject("Sparks").AddComponent<ParticleSystem>();
+			particles.transform.parent = root.transform;
+			particles.GetComponent<Renderer>().material.SetColor("_TintColor", new Color(1f, 1f, 1f, 1f));
+			var inner = new GameObject("Inner");
+			inner.transform.parent = root.transform;
+			UISprite innerSprite = inner.AddComponent<UISprite>();
+
+			inner.SetAlpha(0.5f);
+			root.TweenAlpha(0.2f, 1f);
+			EngineHost.RunFrames(15);
+			float half = root.GetAlpha();
+			Assert.InRange(half, 0.45f, 0.75f);
+			Assert.Equal(half, widget.alpha, 3);
+			EngineHost.RunFrames(20);
+
+			Assert.Equal(0.2f, root.GetAlpha(), 3);
+			Assert.Equal(0.2f, widget.alpha, 3);
+			Assert.Equal(0.2f, panel.alpha, 3);
+			Assert.Equal(0.12f, sprite.color.a, 3);
+			Assert.Equal(1f, sprite.color.r);
+			Assert.Equal(0.2f, text.color.a, 3);
+			Assert.Equal(0.2f, particles.GetComponent<Renderer>().material.GetColor("_TintColor").a, 3);
+			Assert.Equal(0.1f, innerSprite.alpha, 3);
+			Assert.Equal(0.5f, inner.GetAlpha(), 3);
+
+			root.SetAlpha(1f);
+			Assert.Equal(0.6f, sprite.color.a, 3);
+			Assert.Equal(0.5f, innerSprite.alpha, 3);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void AButtonOpensWithAFadeAndTakesClicksHoversAndKeysOnlyWhileActive()
+		{
+			Boot.BehindCheck();
+			GameObject go = Gui("OkButton");
+			go.AddComponent<BoxCollider>();
+			UISprite look = Gui("Look", go.transform).AddComponent<UISprite>();
+			UI_Button button = go.AddComponent<UI_Button>();
+			button.smoothAppear = button.smoothDisappear = true;
+			button.openLifespan = button.closeLifespan = 0.5f;
+			button.triggerKeys = new UI_Button.KeyInfo(new[] { KeyCode.Return });
+			var events = new List<string>();
+			button.onClickCallback = () => events.Add("click");
+			button.onHoverCallback = over => events.Add("hover " + over);
+			button.Init();
+			go.SetActive(false);
+
+			button.onOpenFinished = () => events.Add("opened");
+			button.Open();
+			Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
+			Click(true);
+			Click(false);
+			Assert.InRange(look.alpha, 0.01f, 0.99f);
+			EngineHost.RunFrames(20);
+			Assert.Equal(1f, look.alpha);
+			Click(true);
+			Click(false);
+			Input.SetMousePosition(Vector3.zero);
+			EngineHost.Frame(Dt);
+			Input.SetKey(KeyCode.Return, true);
+			EngineHost.Frame(Dt);
+			Input.SetKey(KeyCode.Return, false);
+			EngineHost.Frame(Dt);
+			Assert.Equal(new[] { "opened", "click", "hover False", "click" }, events.Where(e => e != "hover True"));
+			Assert.Contains("hover True", events);
+
+			events.Clear();
+			button.SetActive(false);
+			Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
+			Click(true);
+			Click(false);
+			Input.SetKey(KeyCode.Return, true);
+			EngineHost.Frame(Dt);
+			Input.SetKey(KeyCode.Return, false);
+			EngineHost.Frame(Dt);
+			Assert.Empty(events);
+
+			button.SetActive(true);
+			button.onCloseFinished = () => events.Add("closed");
+			button.Close();
+			EngineHost.RunFrames(20);
+			Assert.False(button.isOpened);
+			Assert.Equal(0f, look.alpha);
+			Assert.Equal(new[] { "closed" }, events);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		/// <summary>A profiles list in a vertical scroll view (cells of 100 units), its caption prefab a dragged entry with a label.</summary>
+		static UI_ProfilesList ProfilesList(out UIScrollView scrollView)
+		{
+			GameObject listObject = Gui("ProfilesList");
+			listObject.SetActive(false);
+			listObject.transform.localScale = new Vector3(0.01f, 0.01f, 1f);
+			GameObject view = Gui("View", listObject.transform);
+			view.AddComponent<UIPanel>().clipRect = new Rect { x = -200f, y = -150f, width = 400f, height = 300f };
+			scrollView = view.AddComponent<UIScrollView>();
+			scrollView.movement = UIScrollView.Movement.Vertical;
+			UIGrid grid = Gui("Grid", view.transform).AddComponent<UIGrid>();
+			grid.cellHeight = 100f;
+			grid.transform.localPosition = new Vector3(0f, 100f, 0f);
+
+			var caption = new GameObject("Caption");
+			caption.layer = LayerMask.NameToLayer("GUI");
+			caption.AddComponent<BoxCollider>().size = new Vector3(300f, 90f, 1f);
+			caption.AddComponent<UIDragScrollView>();
+			Gui("Name", caption.transform).AddComponent<UILabel>();
+			UI_ProfileCaption prefab = caption.AddComponent<UI_ProfileCaption>();
+			prefab.labelName = caption.GetComponentInChildren<UILabel>();
+			EngineHost.MakePrefab(caption);
+
+			UI_ProfilesList list = listObject.AddComponent<UI_ProfilesList>();
+			list.grid = grid;
+			list.scrollView = scrollView;
+			list.profileCaptionPrefab = prefab;
+			list.rows = 10;
+			listObject.SetActive(true);
+			return list;
+		}
+
+		[Fact]
+		public void AListBuildsOneEntryPerProfileAndSnapsToTheNearestAfterADrag()
+		{
+			string data = Boot.NewDataFolder();
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Stats"));
+			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "Stats", "GlobalStats.xml"),
+				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /><Player Name=\"Bob\" /><Player Name=\"Cid\" /><Player Name=\"Dee\" /></Players></GlobalStatistics>");
+			Boot.BehindCheck(data);
+			UIScrollView scrollView;
+			UI_ProfilesList list = ProfilesList(out scrollView);
+			list.Init();
+			string selected = null;
+			list.onProfileSelectedCallback = name => selected = name;
+
+			list.SetObjects();
+			list.Open();
+			EngineHost.Frame(Dt);
+			Assert.Equal(new[] { "Ann", "Bob", "Cid", "Dee" }, list.CurrentElements.Select(e => ((UI_ProfileCaption)e).data));
+			Assert.True(list.CurrentElements.All(e => e.isOpened));
+			Assert.Equal("Bob", list.CurrentElements[1].GetComponentInChildren<UILabel>().text);
+
+			// Drag the list up by 1.3 entries (world units: one entry is 1), then let go: it springs to a whole entry.
+			float pixelsPerUnit = Screen.height / 10f;
+			Vector3 start = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
+			Input.SetMousePosition(start);
+			Click(true);
+			for(int i = 1; i <= 13; i++)
+			{
+				Input.SetMousePosition(start + new Vector3(0f, i * 0.1f * pixelsPerUnit, 0f));
+				EngineHost.Frame(Dt);
+			}
+			Click(false);
+			EngineHost.RunFrames(60);
+			float y = scrollView.transform.localPosition.y;
+			Assert.Equal(System.Math.Round(y), y, 3);
+			Assert.InRange(y, 1f, 2f);
+
+			// A click on a caption selects its profile.
+			Input.SetMousePosition(start);
+			EngineHost.Frame(Dt);
+			Click(true);
+			Click(false);
+			Assert.NotNull(selected);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		class Door : TriggerScript
+		{
+			public int opened;
+			protected override void onActivate(GameObject picker) { opened++; }
+		}
+
+		[Fact]
+		public void ATriggerActsAfterThePlayerEntersAndAOnceOnlyOneRemovesItself()
+		{
+			Boot.BehindCheck();
+			var player = new GameObject("Player") { tag = "Player" };
+			player.AddComponent<BoxCollider>();
+			player.transform.position = new Vector3(10f, 0f, 0f);
+			var zone = new GameObject("Zone");
+			zone.AddComponent<BoxCollider>().isTrigger = true;
+			Door door = zone.AddComponent<Door>();
+			door.activationType = TriggerScript.TriggerActivationType.TriggerEnter;
+			var exit = new GameObject("Exit");
+			exit.transform.position = new Vector3(20f, 0f, 0f);
+			exit.AddComponent<BoxCollider>().isTrigger = true;
+			Door leave = exit.AddComponent<Door>();
+			leave.activationType = TriggerScript.TriggerActivationType.TriggerExit;
+			leave.triggerOnce = false;
+			EngineHost.Frame(Dt);
+
+			player.transform.position = Vector3.zero;
+			EngineHost.RunFrames(6);
+			Assert.Equal(0, door.opened);
+			EngineHost.RunFrames(6);
+			Assert.Equal(1, door.opened);
+			EngineHost.RunFrames(3);
+			Assert.True(zone == null);
+
+			for(int visit = 0; visit < 2; visit++)
+			{
+				player.transform.position = new Vector3(20f, 0f, 0f);
+				EngineHost.RunFrames(2);
+				player.transform.position = new Vector3(30f, 0f, 0f);
+				EngineHost.RunFrames(20);
+			}
+			Assert.Equal(2, leave.opened);
+			Assert.True(exit.GetComponent<Collider>().enabled);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void TheInventoryHoldsItemsByTheScenesGroup()
+		{
+			BehindCheckGameManager gameManager = Boot.BehindCheck();
+			DataBase dataBase = gameManager.GetComponent<DataBase>();
+			dataBase.inventoryData = gameManager.gameObject.AddComponent<TalviTra.InventoryData>();
+			TalviTra.InventoryData inventory = DataBase.GetInventoryData();
+			string group = TalviTra.Tools.GetGroupName();
+
+			TalviTra.Item key = inventory.AddItem(group, "Key", "key", "", Vector3.zero);
+			inventory.AddItem(group, "Map", "map", "map_shadow", Vector3.one);
+			inventory.AddItem("Other", "Key", "key", "", Vector3.zero);
+			Assert.Same(key, inventory.AddItem(group, "Key", "other", "", Vector3.zero));
+
+			Assert.Equal(new[] { "Key", "Map" }, inventory.GetItems(group).Select(i => i.label));
+			Assert.Equal(group, key.groupName);
+			Assert.True(inventory.Contains(group, "Map"));
+			inventory.RemoveItem(group, "Key");
+			Assert.False(inventory.Contains(group, "Key"));
+			Assert.False(key.HasGroup());
+			Assert.True(inventory.Contains("Other", "Key"));
+			inventory.RemoveItem("Other", 0);
+			Assert.Empty(inventory.GetItems("Other"));
+			Assert.Null(inventory.GetItems("Missing"));
+		}
+
+		static AnimationCurve Line(float from, float to) { return new AnimationCurve(new Keyframe(0f, from, to - from, to - from), new Keyframe(1f, to, to - from, to - from)); }
+
+		[Fact]
+		public void AnimatedHelpersPassTheirValueWhileTheAnimationPlays()
+		{
+			Boot.BehindCheck();
+			var go = new GameObject("Animated");
+			go.SetActive(false);
+			var clip = new AnimationClip { name = "Show", legacy = true };
+			clip.SetCurve("", typeof(AnimatedAlphaTk2d), "alpha", Line(0f, 1f));
+			clip.SetCurve("", typeof(AnimatedSlider), "sliderValue", Line(0f, 0.5f));
+			clip.SetCurve("", typeof(AnimateColorCorrectionCurves), "red", Line(1f, 2f));
+			clip.SetCurve("", typeof(AnimateShader_CustomRefraction), "refractionIntensity", Line(0f, 0.8f));
+			Animation animation = go.AddComponent<Animation>();
+			animation.clip = clip;
+			animation.playAutomatically = false;
+			tk2dSprite sprite = go.AddComponent<tk2dSprite>();
+			go.AddComponent<AnimatedAlphaTk2d>();
+			UIProgressBar bar = go.AddComponent<UIProgressBar>();
+			go.AddComponent<AnimatedSlider>();
+			go.AddComponent<Camera>();
+			ColorCorrectionCurves curves = go.AddComponent<ColorCorrectionCurves>();
+			curves.redChannel = Line(0f, 1f);
+			go.AddComponent<AnimateColorCorrectionCurves>();
+			var material = new Material((Shader)null);
+			go.AddComponent<MeshRenderer>().sharedMaterial = material;
+			go.AddComponent<AnimateShader_CustomRefraction>();
+			go.SetActive(true);
+
+			animation.Play();
+			EngineHost.RunFrames(15);
+			System.Console.WriteLine("DBG " + animation.isPlaying + " " + go.GetComponent<AnimatedAlphaTk2d>().alpha + " " + go.GetComponent<AnimatedSlider>().sliderValue+ " " + sprite.color);
+			Assert.InRange(sprite.color.a, 0.3f, 0.7f);
+			Assert.InRange(bar.value, 0.15f, 0.35f);
+			Assert.InRange(curves.redChannel[1].value, 1.3f, 1.7f);
+			Assert.InRange(material.GetFloat("_RefractionIntensity"), 0.25f, 0.55f);
+			EngineHost.RunFrames(20);
+			Assert.False(animation.isPlaying);
+			Assert.Equal(1f, sprite.color.a);
+			Assert.Equal(0.5f, bar.value);
+			Assert.Equal(2f, curves.redChannel[1].value);
+			Assert.Equal(0.8f, material.GetFloat("_RefractionIntensity"), 3);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+}
