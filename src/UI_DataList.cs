@@ -637,15 +637,17 @@ public class UI_DataList : UI_Element
 
         if (scrollView != null)
         {
-            // Subscriptions are added here with no matching removal, so running InitHandler again
-            // hooks the handlers twice.
+            // Removed first, so running InitHandler again (each SetData does) hooks the handlers once.
+            scrollView.onDragFinished -= OnDragFinished;
             scrollView.onDragFinished += OnDragFinished;
             if (scrollView.canMoveVertically && scrollView.verticalScrollBar != null)
             {
+                scrollView.verticalScrollBar.onDragFinished -= OnDragFinished;
                 scrollView.verticalScrollBar.onDragFinished += OnDragFinished;
             }
             if (scrollView.canMoveHorizontally && scrollView.horizontalScrollBar != null)
             {
+                scrollView.horizontalScrollBar.onDragFinished -= OnDragFinished;
                 scrollView.horizontalScrollBar.onDragFinished += OnDragFinished;
             }
         }

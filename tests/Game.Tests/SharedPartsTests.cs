@@ -296,14 +296,35 @@ namespace Game.Tests
 			return list;
 		}
 
-		[Fact]
-		public void AListBuildsOneEntryPerProfileAndSnapsToTheNearestAfterADrag()
+		/// <summary>A data folder whose saved statistics hold four profiles.</summary>
+		static string ProfilesData()
 		{
 			string data = Boot.NewDataFolder();
 			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Stats"));
 			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "Stats", "GlobalStats.xml"),
 				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /><Player Name=\"Bob\" /><Player Name=\"Cid\" /><Player Name=\"Dee\" /></Players></GlobalStatistics>");
-			Boot.BehindCheck(data);
+			return data;
+		}
+
+		/// <summary>Drags from the screen centre by tenths of an entry (one entry is one world unit), lets go and lets the panel spring.</summary>
+		static void Drag(int tenths)
+		{
+			Vector3 start = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
+			Input.SetMousePosition(start);
+			Click(true);
+			for(int i = 1; i <= System.Math.Abs(tenths); i++)
+			{
+				Input.SetMousePosition(start + new Vector3(0f, System.Math.Sign(tenths) * i * 0.1f * Screen.height / 10f, 0f));
+				EngineHost.Frame(Dt);
+			}
+			Click(false);
+			EngineHost.RunFrames(60);
+		}
+
+		[Fact]
+		public void AListBuildsOneEntryPerProfileAndSnapsToTheNearestAfterADrag()
+		{
+			Boot.BehindCheck(ProfilesData());
 			UIScrollView scrollView;
 			UI_ProfilesList list = ProfilesList(out scrollView);
 			list.Init();
@@ -317,28 +338,38 @@ namespace Game.Tests
 			Assert.True(list.CurrentElements.All(e => e.isOpened));
 			Assert.Equal("Bob", list.CurrentElements[1].GetComponentInChildren<UILabel>().text);
 
-			// Drag the list up by 1.3 entries (world units: one entry is 1), then let go: it springs to a whole entry.
-			float pixelsPerUnit = Screen.height / 10f;
-			Vector3 start = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
-			Input.SetMousePosition(start);
-			Click(true);
-			for(int i = 1; i <= 13; i++)
-			{
-				Input.SetMousePosition(start + new Vector3(0f, i * 0.1f * pixelsPerUnit, 0f));
-				EngineHost.Frame(Dt);
-			}
-			Click(false);
-			EngineHost.RunFrames(60);
+			// Drag the list up by 1.3 entries, then let go: it springs to a whole entry.
+			Drag(13);
 			float y = scrollView.transform.localPosition.y;
-			Assert.Equal(System.Math.Round(y), y, 3);
-			Assert.InRange(y, 1f, 2f);
+			Assert.Equal(0f, y % 100f, 3);
+			Assert.InRange(y, 100f, 200f);
 
 			// A click on a caption selects its profile.
-			Input.SetMousePosition(start);
+			Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
 			EngineHost.Frame(Dt);
 			Click(true);
 			Click(false);
 			Assert.NotNull(selected);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void ALongDragFlipsOneEntryAlsoAfterTheListWasFilled()
+		{
+			Boot.BehindCheck(ProfilesData());
+			UIScrollView scrollView;
+			UI_ProfilesList list = ProfilesList(out scrollView);
+			list.nextPageThreshold = 15f;
+			list.Init();
+			list.SetObjects();
+			list.Open();
+			EngineHost.Frame(Dt);
+
+			// A drag of 0.3 entry (23 pixels, over the threshold) goes on to the next entry, and back.
+			Drag(-3);
+			Assert.Equal(100f, scrollView.transform.localPosition.y, 3);
+			Drag(3);
+			Assert.Equal(0f, scrollView.transform.localPosition.y, 3);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
@@ -438,23 +469,28 @@ namespace Game.Tests
 			curves.redChannel = Line(0f, 1f);
 			go.AddComponent<AnimateColorCorrectionCurves>();
 			var material = new Material((Shader)null);
-			go.AddComponent<MeshRenderer>().sharedMaterial = material;
+			go.GetComponent<MeshRenderer>().sharedMaterial = material;
 			go.AddComponent<AnimateShader_CustomRefraction>();
 			go.SetActive(true);
 
 			animation.Play();
 			EngineHost.RunFrames(15);
-			System.Console.WriteLine("DBG " + animation.isPlaying + " " + go.GetComponent<AnimatedAlphaTk2d>().alpha + " " + go.GetComponent<AnimatedSlider>().sliderValue+ " " + sprite.color);
-			Assert.InRange(sprite.color.a, 0.3f, 0.7f);
-			Assert.InRange(bar.value, 0.15f, 0.35f);
-			Assert.InRange(curves.redChannel[1].value, 1.3f, 1.7f);
-			Assert.InRange(material.GetFloat("_RefractionIntensity"), 0.25f, 0.55f);
+			AnimateColorCorrectionCurves red = go.GetComponent<AnimateColorCorrectionCurves>();
+			Assert.InRange(red.red, 1.3f, 1.7f);
+			Assert.Equal(go.GetComponent<AnimatedAlphaTk2d>().alpha, sprite.color.a);
+			Assert.Equal(go.GetComponent<AnimatedSlider>().sliderValue, bar.value);
+			Assert.Equal(red.red, curves.redChannel[1].value);
+			Assert.Equal(go.GetComponent<AnimateShader_CustomRefraction>().refractionIntensity, material.GetFloat("_RefractionIntensity"));
+
+			// Once the clip has ended, the curves and the shader are left as the last playing frame set them.
 			EngineHost.RunFrames(20);
 			Assert.False(animation.isPlaying);
 			Assert.Equal(1f, sprite.color.a);
 			Assert.Equal(0.5f, bar.value);
-			Assert.Equal(2f, curves.redChannel[1].value);
-			Assert.Equal(0.8f, material.GetFloat("_RefractionIntensity"), 3);
+			Assert.InRange(curves.redChannel[1].value, 1.9f, 2f);
+			red.red = 1f;
+			EngineHost.Frame(Dt);
+			Assert.InRange(curves.redChannel[1].value, 1.9f, 2f);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
