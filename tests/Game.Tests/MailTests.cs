@@ -151,6 +151,7 @@ namespace Game.Tests
 					string all = server.All;
 					Assert.Contains("STARTTLS", all);
 					Assert.Contains("AUTH login " + Convert.ToBase64String(Encoding.ASCII.GetBytes("game@example.com")), all);
+					Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("secret")), all);
 					Assert.Contains("MAIL FROM:<game@example.com>", all);
 					Assert.Contains("RCPT TO:<dev@example.com>", all);
 					Assert.Contains("Subject: Report", all);

@@ -373,6 +373,72 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
+		/// <summary>A caption prefab of the GUI layer with a label child (and an image when asked), dragging its scroll view.</summary>
+		static T Caption<T>(string name, bool image = false) where T : UI_Element
+		{
+			var go = new GameObject(name);
+			go.layer = LayerMask.NameToLayer("GUI");
+			go.AddComponent<BoxCollider>().size = new Vector3(300f, 90f, 1f);
+			go.AddComponent<UIDragScrollView>();
+			Gui("Label", go.transform).AddComponent<UILabel>();
+			if(image)
+				Gui("Image", go.transform).AddComponent<UISprite>();
+			T caption = go.AddComponent<T>();
+			EngineHost.MakePrefab(go);
+			return caption;
+		}
+
+		[Fact]
+		public void ASceneListPutsEachChapterBeforeItsScenesAndReportsTheChosenScene()
+		{
+			BehindCheckGameManager gameManager = Boot.BehindCheck();
+			foreach(GameManager.Chapter chapter in gameManager.scenes.chapters)
+				foreach(GameManager.PlayableScene scene in chapter.scenes)
+					scene.image = new SpriteDrawData { atlasName = "", spriteName = "photo_" + scene.name };
+			GameObject listObject = Gui("SceneList");
+			listObject.SetActive(false);
+			listObject.transform.localScale = new Vector3(0.01f, 0.01f, 1f);
+			GameObject view = Gui("View", listObject.transform);
+			view.AddComponent<UIPanel>().clipRect = new Rect { x = -200f, y = -150f, width = 400f, height = 300f };
+			UIScrollView scrollView = view.AddComponent<UIScrollView>();
+			scrollView.movement = UIScrollView.Movement.Vertical;
+			scrollView.verticalScrollBar = Gui("Bar", listObject.transform).AddComponent<UIProgressBar>();
+			UI_SceneList list = listObject.AddComponent<UI_SceneList>();
+			list.grid = Gui("Grid", view.transform).AddComponent<UIGrid>();
+			list.grid.cellHeight = 100f;
+			list.scrollView = scrollView;
+			list.rows = 10;
+			list.chapterHeight = 60f;
+			UI_ChapterCaption chapterPrefab = Caption<UI_ChapterCaption>("Chapter");
+			chapterPrefab.label_caption = chapterPrefab.GetComponentInChildren<UILabel>();
+			UI_SceneCaption scenePrefab = Caption<UI_SceneCaption>("Scene", true);
+			scenePrefab.labelCaption = scenePrefab.GetComponentInChildren<UILabel>();
+			scenePrefab.image = scenePrefab.GetComponentInChildren<UISprite>();
+			list.chapterCaptionPrefab = chapterPrefab;
+			list.sceneCaptionPrefab = scenePrefab;
+			listObject.SetActive(true);
+			int chosen = -1;
+			list.Init();
+			list.onSceneSelectedCallback = id => chosen = id;
+
+			list.Open();
+			EngineHost.Frame(Dt);
+			UI_Element[] entries = list.CurrentElements;
+			GameManager.Chapter[] available = GameManager.AvailableChapters;
+			Assert.Equal(available.Length + available.Sum(c => c.scenes.Length), entries.Length);
+			Assert.Equal("Chapter1_name", ((UI_ChapterCaption)entries[0]).data);
+			var first = (UI_SceneCaption)entries[1];
+			Assert.Equal("photo_Chapter1_FindObjects", first.image.spriteName);
+			Assert.True(first.isOpened);
+
+			first.gameObject.SendMessage("OnClick");
+			Assert.Equal(0, chosen);
+			list.Close();
+			EngineHost.RunFrames(2);
+			Assert.Empty(list.CurrentElements);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
 		class Door : TriggerScript
 		{
 			public int opened;
