@@ -439,6 +439,110 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
+		[Fact]
+		public void APastDeskShowsTheItemsOverTheirIconsAndAClickedOneCloses()
+		{
+			Boot.BehindCheck();
+			var holder = new GameObject("Collection");
+			holder.SetActive(false);
+			tk2dSpriteCollectionData collection = holder.AddComponent<tk2dSpriteCollectionData>();
+			collection.spriteDefinitions = new[]
+			{
+				new tk2dSpriteDefinition { name = "key", boundsData = new[] { Vector3.zero, new Vector3(2f, 1f, 0f) } },
+				new tk2dSpriteDefinition { name = "map", boundsData = new[] { Vector3.zero, new Vector3(2f, 3f, 0f) } },
+			};
+			holder.AddComponent<CollectionHolder>().collection = collection;
+			holder.SetActive(true);
+			GameObject deskObject = Gui("Desk");
+			deskObject.SetActive(false);
+			deskObject.AddComponent<UIPanel>();
+			UI_ChangePastDesk desk = deskObject.AddComponent<UI_ChangePastDesk>();
+			desk.grid = Gui("Grid", deskObject.transform).AddComponent<UIGrid>();
+			desk.grid.cellWidth = 5f;
+			desk.itemPositionShift = new Vector2(0f, 1f);
+			var itemObject = new GameObject("Item");
+			itemObject.AddComponent<BoxCollider>();
+			UI_InventoryItem prefab = itemObject.AddComponent<UI_InventoryItem>();
+			prefab.sprite = Gui("Icon", itemObject.transform).AddComponent<tk2dSprite>();
+			prefab.shadow = Gui("Shadow", itemObject.transform).AddComponent<tk2dSprite>();
+			desk.objectToFindCaptionPrefab = (UI_InventoryItem)EngineHost.MakePrefab(itemObject).GetComponent<UI_InventoryItem>();
+			deskObject.SetActive(true);
+			var clicked = new List<TalviTra.Item>();
+			Messenger.AddListener<TalviTra.Item>(GameEvent.UI_OnClickInventoryItem.ToString(), clicked.Add);
+			TalviTra.Item key = new TalviTra.Item("Key", 0, "key", "", Vector3.zero), map = new TalviTra.Item("Map", 1, "map", "key", Vector3.one);
+			desk.Init();
+
+			desk.SetObjects(new[] { key, map });
+			desk.Open();
+			EngineHost.Frame(Dt);
+			var items = desk.CurrentElements.Cast<UI_InventoryItem>().ToArray();
+			Assert.Equal(new[] { key, map }, items.Select(i => i.data));
+			Assert.Equal(new Vector3(0f, 1.5f, 0f), items[0].transform.localPosition);
+			Assert.Equal(new Vector3(5f, 2.5f, 0f), items[1].transform.localPosition);
+			Assert.Equal(new Vector3(2f, 3f, 0f), items[1].GetComponent<BoxCollider>().size);
+
+			items[1].gameObject.SendMessage("OnClick");
+			Assert.Equal(new[] { map }, clicked);
+			desk.onObjectClick(map);
+			EngineHost.Frame(Dt);
+			Assert.False(items[1].isOpened);
+			Assert.True(items[0].isOpened);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void AToggleSwitchesItsLookAHideableHidesAfterAClickAndAScreenCompletesOnce()
+		{
+			Boot.BehindCheck();
+			GameObject toggleObject = Gui("Toggle");
+			UI_ButtonToggle toggle = toggleObject.AddComponent<UI_ButtonToggle>();
+			toggle.onActivated = Gui("On", toggleObject.transform);
+			UISprite onLook = toggle.onActivated.AddComponent<UISprite>();
+			toggle.tweenTime = 0.1f;
+			GameObject hideObject = Gui("Hint");
+			UI_ButtonAnimatedHideable hideable = hideObject.AddComponent<UI_ButtonAnimatedHideable>();
+			hideable.hideGameEvent = UI_ButtonAnimatedHideable.HideGameEvent.OnClick;
+			GameObject screenObject = Gui("Screen");
+			screenObject.AddComponent<BoxCollider>();
+			UI_Screen screen = screenObject.AddComponent<UI_Screen>();
+			foreach(UI_Element element in new UI_Element[] { toggle, hideable, screen })
+			{
+				element.Init();
+				element.Open();
+			}
+			EngineHost.Frame(Dt);
+			Assert.Equal(0f, onLook.alpha);
+
+			toggleObject.SendMessage("OnClick");
+			EngineHost.RunFrames(5);
+			Assert.True(toggle.IsActivated);
+			Assert.Equal(1f, onLook.alpha);
+			toggleObject.SendMessage("OnClick");
+			EngineHost.RunFrames(5);
+			Assert.False(toggle.IsActivated);
+			Assert.Equal(0f, onLook.alpha);
+
+			int clicks = 0;
+			hideable.onClickCallback = () => clicks++;
+			hideObject.SendMessage("OnClick");
+			hideObject.SendMessage("OnClick");
+			Assert.True(hideable.IsHidden);
+			Assert.Equal(1, clicks);
+			hideable.Unhide();
+			hideObject.SendMessage("OnClick");
+			Assert.Equal(2, clicks);
+
+			int completed = 0;
+			screen.onComplete = () => completed++;
+			screen.onComplete_ArgElement = element => completed += element == screen ? 10 : 100;
+			screen.TurnComplete();
+			screen.TurnComplete();
+			Assert.Equal(11, completed);
+			Assert.False(screen.IsActive());
+			Assert.False(screenObject.GetComponent<BoxCollider>().enabled);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
 		class Door : TriggerScript
 		{
 			public int opened;
