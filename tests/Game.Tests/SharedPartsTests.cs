@@ -139,6 +139,42 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AReusedPooledObjectPlaysARandomClipOfItsOwnOnEachSpawn()
+		{
+			Boot.BehindCheck();
+			PoolInterface prefab = PooledPrefab(false);
+			var crackle = new GameObject("Crackle");
+			crackle.transform.parent = prefab.transform;
+			crackle.AddComponent<AudioSource>().playOnAwake = false;
+			RandomClipASE random = crackle.AddComponent<RandomClipASE>();
+			AudioClip one = Clip("Crackle1", 0.2f), two = Clip("Crackle2", 0.2f);
+			random.audioClips = new[] { one, two };
+			prefab.gameObject.AddComponent<PlayASEOnSpawned>().audioSources = new AudioSourceExtended[] { random };
+			EngineHost.MakePrefab(prefab.gameObject);
+
+			// A fresh instance has not started (its sources are not initialised) when OnSpawned comes: it is silent once.
+			Transform first = PoolInterface.Spawn(prefab, false);
+			EngineHost.Frame(Dt);
+			Assert.False(first.GetComponentInChildren<RandomClipASE>().isPlaying);
+			PoolInterface.Despawn(first.GetComponent<PoolInterface>());
+
+			for(int spawn = 0; spawn < 2; spawn++)
+			{
+				Transform spark = PoolInterface.Spawn(prefab, false);
+				Assert.Same(first, spark);
+				EngineHost.Frame(Dt);
+				RandomClipASE sound = spark.GetComponentInChildren<RandomClipASE>();
+				Assert.True(sound.isPlaying);
+				Assert.Contains(sound.audioClip, new[] { one, two });
+				EngineHost.RunFrames(10);
+				Assert.False(sound.isPlaying);
+				PoolInterface.Despawn(spark.GetComponent<PoolInterface>());
+			}
+			Assert.Single(PoolInterface.GetDespawned(prefab));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void ALimitedPoolRefusesBeyondItsLimitAndAForcedSpawnLiftsItOnlyForItself()
 		{
 			Boot.BehindCheck();
