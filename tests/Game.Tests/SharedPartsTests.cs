@@ -374,18 +374,17 @@ namespace Game.Tests
 			Assert.True(list.CurrentElements.All(e => e.isOpened));
 			Assert.Equal("Bob", list.CurrentElements[1].GetComponentInChildren<UILabel>().text);
 
-			// Drag the list up by 1.3 entries, then let go: it springs to a whole entry.
+			// Drag the list up by 1.3 entries, then let go: it springs to the nearest, the second, at the centre.
 			Drag(13);
-			float y = scrollView.transform.localPosition.y;
-			Assert.Equal(0f, y % 100f, 3);
-			Assert.InRange(y, 100f, 200f);
+			Assert.Equal(100f, scrollView.transform.localPosition.y, 3);
 
-			// A click on a caption selects its profile.
+			// A click on the caption at the centre selects its profile.
 			Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
 			EngineHost.Frame(Dt);
 			Click(true);
 			Click(false);
-			Assert.NotNull(selected);
+			Assert.Equal("Bob", selected);
+			Assert.False(list.CurrentElements[1].IsActive());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
