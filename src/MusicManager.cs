@@ -137,7 +137,8 @@ public class MusicManager : MonoBehaviour
 
 	private void Check()
 	{
-		if (GameManager.appPaused)
+		// A source paused with the game has not ended, so nothing is scheduled until it resumes.
+		if (GameManager.appPaused || _activeSource.isPaused)
 		{
 			return;
 		}

@@ -92,6 +92,25 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
+		[Fact]
+		public void MusicThatPausesWithTheGameStaysPausedUntilThePauseEnds()
+		{
+			Boot.BehindCheck();
+			MusicManager.Instance.PlayDelayed(new[] { Clip("Theme", 6f) }, true, 0f, 0f);
+			EngineHost.RunFrames(30);
+			AudioSource[] sources = { Source("Music_0"), Source("Music_1") };
+			Assert.Single(sources, s => s.isPlaying);
+
+			GamePause.SetActive(true);
+			EngineHost.RunFrames(10);
+			Assert.DoesNotContain(sources, s => s.isPlaying);
+			GamePause.SetActive(false);
+			EngineHost.RunFrames(2);
+			AudioSource playing = Assert.Single(sources, s => s.isPlaying);
+			Assert.InRange(playing.time, 1f, 1.2f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
 		static PoolInterface PooledPrefab(bool limit)
 		{
 			var go = new GameObject("Spark");
