@@ -276,6 +276,7 @@ public abstract class TM_Curve<T, KeyFrameT> where KeyFrameT : TM_KeyFrame<T>, n
 				break;
 			}
 		}
+		k = keyframes[ i];
 
 		// The last key's duration is tiny when looping, so the blend back to the first key happens
 		// almost at once.

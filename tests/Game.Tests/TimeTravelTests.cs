@@ -158,5 +158,138 @@ namespace Game.Tests
 			Assert.Equal(Color.black, skySprite.color);
 			Assert.Empty(EngineHost.Exceptions);
 		}
+			[Fact]
+		public void TimeChangesCarryAcrossIntervalBoundariesAndStopAtTheEdges()
+		{
+			Start();
+			TM_Timer timer = Timer(1);
+			Quests("Q1");
+			var entered = new List<string>();
+			Messenger.AddListener(TM_Event.TM_ChangeInterval.ToString(), () => entered.Add(timer.gameplayInterval + "@" + timer.intervalTime.ToString("0.0")));
+			TM_Timer.Init();
+			EngineHost.Frame(Dt);
+			timer.intervalTime = 0.5f;
+			entered.Clear();
+
+			Assert.True(RunTimeChange(TimeType.Past));
+			// Going back, the overshoot below 0 is carried to the end of the previous interval; at the first one time holds at 0.
+			Assert.True(entered.Count == 1, string.Join(",", entered));
+			Assert.StartsWith("0@0.", entered[0]);
+			Assert.NotEqual("0@0.0", entered[0]);
+			Assert.Equal(0, timer.gameplayInterval);
+			Assert.InRange(timer.intervalTime, 0f, 1f);
+			Assert.False(timer.onTransition);
+
+			entered.Clear();
+			Assert.True(RunTimeChange(TimeType.Present));
+			Assert.Equal(new[] { "1@0.0", "2@0.0" }, entered.ConvertAll(e => e.Substring(0, 2) + "0.0"));
+			Assert.Equal(2, timer.gameplayInterval);
+			Assert.True(timer.transitionForward);
+
+			// Already at the last interval the forward run ends there; time then loops within it again.
+			Assert.True(RunTimeChange(TimeType.Present));
+			Assert.Equal(2, timer.gameplayInterval);
+			int loops = timer.intervalLoops;
+			EngineHost.RunFrames(30, Dt);
+			Assert.Equal(2, timer.gameplayInterval);
+			Assert.True(timer.intervalLoops > loops);
+			Assert.InRange(timer.intervalTime, 0f, 1f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void CurvesStepOrBlendKeysAndHoldOrLoopAtTheEnd()
+		{
+			Func<TM_Curve_Float> curve = () => new TM_Curve_Float { keyframes = new[] {
+				new TM_KeyFrame_Float { value = 0f, duration = 1f }, new TM_KeyFrame_Float { value = 10f, duration = 1f }, new TM_KeyFrame_Float { value = 20f, duration = 1f } } };
+			TM_Curve_Float byDuration = curve();
+			byDuration.ApplyKeyframes(true, TM_WrapMode.Repeat);
+			Assert.Equal(new[] { 0f, 1f, 2f }, Array.ConvertAll(byDuration.keyframes, k => k.time));
+			Assert.Equal(5f, byDuration.GetValueAtTime(0.5f, true, TM_WrapMode.Clamp));
+			Assert.Equal(20f, byDuration.GetValueAtTime(2.5f, true, TM_WrapMode.Clamp));
+			Assert.Equal(20f, byDuration.GetValueAtTime(9f, false, TM_WrapMode.Clamp));
+			// Looping, the last key blends back towards the first, and time past the end starts over.
+			Assert.Equal(10f, byDuration.GetValueAtTime(2.5f, true, TM_WrapMode.Repeat));
+			Assert.Equal(15f, byDuration.GetValueAtTime(4.5f, true, TM_WrapMode.Repeat));
+			Assert.Equal(10f, byDuration.GetValueAtTime(4.5f, false, TM_WrapMode.Repeat));
+			Assert.Equal(2, byDuration.GetKeyFrameAtTime(2.5f, TM_WrapMode.Repeat).index);
+
+			// By time, keys are sorted and each lasts until the next; a looping track's last key is only a moment long.
+			TM_Curve_Float byTime = curve();
+			byTime.keyframes[0].time = 2f;
+			byTime.keyframes[2].time = 1f;
+			byTime.ApplyKeyframes(false, TM_WrapMode.Repeat);
+			Assert.Equal(new[] { 10f, 20f, 0f }, Array.ConvertAll(byTime.keyframes, k => k.value));
+			Assert.Equal(new[] { 1f, 1f, TM_Curve_Float.LAST_FRAME_MIN_DURATION }, Array.ConvertAll(byTime.keyframes, k => k.duration));
+			Assert.Equal(15f, byTime.GetValueAtTime(0.5f, true, TM_WrapMode.Repeat));
+		}
+
+		[Fact]
+		public void AnAppliedItemPicksTheOutcomeItTriggersAndTheOutcomeSetsTheCards()
+		{
+			Start();
+			var good = new[] { new SpriteDrawData { atlasName = "Cards", spriteName = "good" } };
+			var bad = new[] { new SpriteDrawData { atlasName = "Cards", spriteName = "bad" } };
+			Transform bridge = new GameObject("Bridge").transform;
+			Make<Outcomes>("Outcomes", o => typeof(Outcomes).GetField("outcomes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, new[]
+			{
+				new QuestOutcome { questState = State("Bad"), triggerObject = "", cards = bad },
+				new QuestOutcome { questState = State("Good"), triggerObject = "Rope", appliedObject = bridge, cards = good },
+			}));
+			Outcomes.Init();
+			Assert.Same(bad, Outcomes.currentOutcomeSprites);
+
+			QuestOutcome outcome;
+			Assert.False(Outcomes.OnObjectClick(new TalviTra.Item { label = "Stone" }, out outcome));
+			Assert.Null(outcome);
+			Assert.True(Outcomes.OnObjectClick(new TalviTra.Item { label = "Rope" }, out outcome));
+			Assert.Equal("Good", outcome.questState.value);
+			Assert.Same(bridge, Outcomes.GetAppliedObject("Good"));
+			Assert.Null(Outcomes.GetAppliedObject("Other"));
+			Outcomes.SetOutcome("Good");
+			Assert.Same(good, Outcomes.currentOutcomeSprites);
+			Outcomes.SetOutcome("Other");
+			Assert.Same(good, Outcomes.currentOutcomeSprites);
+
+			// Found objects become inventory items: a second find counts, the desk takes them once, and spent items are left out.
+			var rope = new TalviTra.Item { label = "Rope", count = 0 };
+			TalviTra.InventoryRuntime.AddItem(rope);
+			TalviTra.InventoryRuntime.AddItem(rope);
+			TalviTra.InventoryRuntime.AddItem(new TalviTra.Item { label = "Stone" });
+			TalviTra.InventoryRuntime.GetItems()[1].count = 0;
+			TalviTra.Item[] desk = SceneManager_PastChanging.GetInventoryItems();
+			Assert.Equal(new[] { "Rope" }, Array.ConvertAll(desk, i => i.label));
+			Assert.Equal(2, desk[0].count);
+			Assert.Equal(0, rope.count);
+			Assert.Empty(SceneManager_PastChanging.GetInventoryItems());
+		}
+
+		[Fact]
+		public void TheSideIsDecidedByTheQuestStateGoodFirst()
+		{
+			Start();
+			Quests("Start", "Good1", "Evil1", "Good2");
+			var scene = new GameObject("Scene");
+			scene.SetActive(false);
+			SceneManager_Final final = scene.AddComponent<SceneManager_Final>();
+			final.goodStates = new[] { State("Good1"), State("Good2") };
+			final.evilStates = new[] { State("Evil1"), State("Good2") };
+			final.turnQuest = new[]
+			{
+				new SceneManager_Final.TurnQuest { inState = State("Start"), outState = State("Good1"), objectNames = new[] { "Dove" } },
+				new SceneManager_Final.TurnQuest { inState = State("Start"), outState = State("Evil1"), objectNames = new[] { "Knife" } },
+			};
+
+			Assert.Equal(ChosenSide.Neutral, final.GoodOrEvil());
+			Assert.Equal(ChosenSide.Good, final.IsGoodOrEvilObject("Dove"));
+			Assert.Equal(ChosenSide.Evil, final.IsGoodOrEvilObject("Knife"));
+			Assert.Equal(ChosenSide.Neutral, final.IsGoodOrEvilObject("Cup"));
+			QuestManager.ChangeQuestState("Evil1");
+			Assert.Equal(ChosenSide.Evil, final.GoodOrEvil());
+			Assert.Equal(ChosenSide.Evil, final.IsGoodOrEvilObject("Dove"));
+			QuestManager.ChangeQuestState("Good2");
+			Assert.Equal(ChosenSide.Good, final.GoodOrEvil());
+			Assert.Equal(ChosenSide.Evil, final.GoodOrEvil("Evil1"));
+		}
 	}
 }
