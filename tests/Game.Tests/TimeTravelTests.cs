@@ -72,6 +72,195 @@ namespace Game.Tests
 			return done;
 		}
 
+		// ---- A find-objects scene, built as its scene file would hold it ----
+
+		static T Ui<T>(string name, Transform parent, Action<T> set = null) where T : Component
+		{
+			T c = Make(name, set, parent);
+			c.gameObject.layer = LayerMask.NameToLayer("GUI");
+			return c;
+		}
+
+		static GameObject Prefab<T>(string path, Action<T> set = null) where T : UI_Element
+		{
+			GameObject go = Ui(typeof(T).Name, null, set).gameObject;
+			EngineHost.MakePrefab(go);
+			EngineHost.RegisterResource(path, go);
+			return go;
+		}
+
+		/// <summary>The GUI prefabs the scenes open (registered by type name, as GUIResources.Refresh finds them).</summary>
+		static void GuiPrefabs(params Tuple<Type, string>[] extra)
+		{
+			var rows = new List<RowSS>();
+			rows.Add(new RowSS(typeof(Window_TimeEffect).ToString(), "GUI/Windows/Default/Window_TimeEffect"));
+			Prefab<Window_TimeEffect>("GUI/Windows/Default/Window_TimeEffect");
+			rows.Add(new RowSS(typeof(Message_RiddleList).ToString(), "GUI/Windows/Default/Message_RiddleList"));
+			Prefab<Message_RiddleList>("GUI/Windows/Default/Message_RiddleList", m =>
+			{
+				m.textFadeTime = 0.1f;
+				m.textLabel = Ui<UILabel>("Text", m.transform);
+				m.statLabel = Ui<UILabel>("Stat", m.transform);
+				Add<TextLocalize>(m.statLabel.gameObject, t => t.key = "Riddles_Stat");
+				m.nextButton = Ui<BoxCollider>("Next", m.transform).gameObject;
+				m.prevButton = Ui<BoxCollider>("Prev", m.transform).gameObject;
+				m.icoTypeMapping = new[] { new Message_RiddleList.IcoTypeMapping { type = MessageData_RiddleList.IcoType.Question, go = new GameObject("Question") },
+					new Message_RiddleList.IcoTypeMapping { type = MessageData_RiddleList.IcoType.Accept, go = new GameObject("Accept") } };
+			});
+			UnityEngine.Object.FindObjectOfType<GUIResources>().windows = new GUIResources.GUIResourceData(rows.ToArray(), new RowSS[0], new RowSS[0]);
+			var focus = new GameObject("Camera_Focus");
+			EngineHost.MakePrefab(focus);
+			EngineHost.RegisterResource(SceneManager_FindObjects.FOCUS_CAMERA_PATH, focus);
+		}
+
+		/// <summary>An object to find: a collider, its idle sprite and its photo (shown on click) as children.</summary>
+		static ObjectToFind Otf(string name, string caption, Transform parent)
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent;
+			go.AddComponent<BoxCollider>();
+			var idle = new GameObject(name + "_idle");
+			idle.transform.parent = go.transform;
+			idle.AddComponent<tk2dSprite>();
+			var photo = new GameObject(name + "_photo");
+			photo.transform.parent = go.transform;
+			photo.AddComponent<tk2dSprite>();
+			photo.AddComponent<BoxCollider>();
+			photo.AddComponent<Animation>();
+			photo.AddComponent<UIPlayAnimation>();
+			return Add<ObjectToFind>(go, o =>
+			{
+				o.caption = caption;
+				o.type = OTFType.Default;
+				o.idleSprite = idle;
+				o.onClickSprite = photo;
+				o.hideFocusAfterAnimation = false;
+			});
+		}
+
+		/// <summary>The objects every find-objects scene holds: camera, timer, quests, messages, parallax and input.</summary>
+		static GameObject FindObjectsScene<T>(Action<T> set, params string[] quests) where T : SceneManager_FindObjects
+		{
+			var camera = Make<Camera>("Main Camera", c => { c.orthographic = true; c.orthographicSize = 10; });
+			camera.gameObject.tag = "MainCamera";
+			Timer(2);
+			Make<QuestManager>("Quests", q =>
+			{
+				q.quests = Array.ConvertAll(quests, k => new QuestManager.QuestData { key = k, outState = State(""), items = new string[0] });
+				q.defaultState = State(quests[0]);
+				q.lastState = State(quests[quests.Length - 1]);
+			});
+			Make<MessagesDataBase>("Messages", m => { m.questMessages = new MessageDataMap_Quest[0]; m.invChoiceMessages = new MessageDataMap_InventoryChoice[0]; });
+			Make<InputDispatcher>("Input");
+			var root = Make<ParallaxScript>("SceneRoot", p => { p.useParallax = false; p.layers = new ParallaxScript.ParallaxLayer[0]; }).gameObject;
+			var effectCamera = Make<Camera>("TimeEffectCamera");
+			Make<T>("Scene", m =>
+			{
+				m.sceneRoot = root;
+				m.objectsToFindSettings = new ObjectToFindSpecialSetting[0];
+				set(m);
+			});
+			return root;
+		}
+
+		static T Hud<T>(Action<T> set) where T : HUD_FindObjects
+		{
+			return Ui<T>("HUD", GUIManager.guiRoot, h =>
+			{
+				h.fadeBG = Ui<tk2dSprite>("FadeBG", h.transform).gameObject;
+				h.messageNode = Ui<UI_NodeMessage>("Messages", h.transform);
+				h.pause = Ui<UI_Button>("Pause", h.transform);
+				h.diary = Ui<UI_Button>("Diary", h.transform);
+				set(h);
+			});
+		}
+
+		static AnimationClip Clip(string name) { return new AnimationClip { name = name }; }
+
+		static bool Run(Func<bool> until) { return EngineHost.RunUntil(until, 600, Dt); }
+
+		[Fact]
+		public void TheHillGoesToThePastAndPosesOneRiddleAtATimeUntilAllAreSolved()
+		{
+			Start();
+			GuiPrefabs();
+			ObjectToFind lamp = null, key = null;
+			SceneManager_Hill hill = null;
+			HUD_Hill hud = null;
+			EngineHost.RegisterScene("Hill", () =>
+			{
+				GameObject root = FindObjectsScene<SceneManager_Hill>(m =>
+				{
+					hill = m;
+					m.hasTimeRewindAtBeginning = true;
+					m.timeEffectCamera = GameObject.Find("TimeEffectCamera").GetComponent<Camera>();
+					m.timeEffectCameraAnimationIn = Clip("In");
+					m.timeEffectCameraAnimationOut = Clip("Out");
+					m.onOtfHide = Clip("Hide");
+				}, "Q");
+				lamp = Otf("Lamp", "Riddle_Lamp", root.transform);
+				key = Otf("Key", "Riddle_Key", root.transform);
+				hud = Hud<HUD_Hill>(h =>
+				{
+					h.hint = Ui<HintBoard>("Hint", h.transform, b =>
+					{
+						b.hintProgress = Ui<UIProgressBar>("Progress", b.transform);
+						b.hintProgressFocused = Ui<UIProgressBar>("ProgressFocused", b.transform);
+						b.hintFocusedAlpha = Ui<AnimatedAlpha>("Focused", b.transform);
+						b.hintProgressFocusedAlpha = Ui<AnimatedAlpha>("ProgressFocusedAlpha", b.transform);
+					});
+					h.riddleNode = Ui<UI_NodeMessage>("Riddles", h.transform);
+				});
+			});
+			bool ended = false;
+			Application.LoadLevel("Hill");
+			hill.onPostprocessFinished += () => ended = true;
+
+			Assert.True(Run(() => hill.currentState == GameState.FindObjects_LookingForObjects));
+			Assert.Equal(0, TM_Timer.self.gameplayInterval);
+			var riddles = hud.riddleNode.GetComponentInChildren<Message_RiddleList>();
+			Func<string> riddle = () => riddles.Data.TextKey;
+			// The riddles come in the scene's (random) order: one is open, the other blocked.
+			Assert.True(Run(() => !lamp.isBlocked || !key.isBlocked));
+			ObjectToFind first = lamp.isBlocked ? key : lamp, second = first == lamp ? key : lamp;
+			Assert.Equal("Hill_" + first.caption, riddle());
+			Assert.True(second.isBlocked);
+
+			riddles.OnNext();
+			Assert.True(Run(() => !second.isBlocked));
+			Assert.Equal("Hill_" + second.caption, riddle());
+			Assert.True(first.isBlocked);
+			EngineHost.RunFrames(4, Dt);
+			riddles.OnPrev();
+			Assert.True(Run(() => !first.isBlocked));
+			Assert.Equal("Hill_" + first.caption, riddle());
+
+			second.SendMessage("OnClick");
+			Assert.False(second.isFound);
+			first.SendMessage("OnClick");
+			Assert.True(first.isFound);
+			Assert.True(Run(() => riddle() == "Hill_" + first.caption + "_solved"));
+			Assert.Equal(new object[] { 1, 2 }, riddles.statLabel.GetComponent<TextLocalize>().args);
+			first.onClickAnimationComplete();
+			Assert.True(first.onClickSprite.activeInHierarchy);
+			InputDispatcher.instance.onPressCallback(null);
+			Assert.True(Run(() => !second.isBlocked));
+			Assert.Equal("Hill_" + second.caption, riddle());
+			Assert.True(first.onClickSprite.activeInHierarchy);
+
+			second.SendMessage("OnClick");
+			second.onClickAnimationComplete();
+			Assert.True(Run(() => riddle() == "Hill_" + second.caption + "_solved"));
+			Assert.Equal(new object[] { 2, 2 }, riddles.statLabel.GetComponent<TextLocalize>().args);
+			EngineHost.RunFrames(10, Dt);
+			Assert.False(ended);
+			InputDispatcher.instance.onPressCallback(null);
+			Run(() => ended);
+			Assert.Equal(GameState.FindObjects_AllObjectsAreFound, hill.currentState);
+			Assert.True(ended);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
 		[Fact]
 		public void TheTimelineLoopsInItsIntervalTravelsToThePastAndBackAndTheSceneFollows()
 		{
