@@ -31,11 +31,18 @@ namespace Game.Tests
 			return Add(go, set);
 		}
 
-		static void Start()
+		static void Start(bool withPlayer = false)
 		{
 			Messenger.Cleanup();
 			Messenger.CleanupPermanents();
-			Boot.BehindCheck();
+			string data = Boot.NewDataFolder();
+			if(withPlayer)
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Stats"));
+				System.IO.File.WriteAllText(System.IO.Path.Combine(data, "Stats", "GlobalStats.xml"),
+					"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			}
+			Boot.BehindCheck(data);
 		}
 
 		/// <summary>A timer of three one-second intervals, starting in the given one, fast to change.</summary>
@@ -107,6 +114,17 @@ namespace Game.Tests
 				m.icoTypeMapping = new[] { new Message_RiddleList.IcoTypeMapping { type = MessageData_RiddleList.IcoType.Question, go = new GameObject("Question") },
 					new Message_RiddleList.IcoTypeMapping { type = MessageData_RiddleList.IcoType.Accept, go = new GameObject("Accept") } };
 			});
+			rows.Add(new RowSS(typeof(Message_Quest).ToString(), "GUI/Windows/Default/Message_Quest"));
+			Prefab<Message_Quest>("GUI/Windows/Default/Message_Quest", m =>
+			{
+				m.textLabel = Ui<UILabel>("Text", m.transform);
+				m.nextButton = Ui<BoxCollider>("Next", m.transform).gameObject;
+				m.replayButton = Ui<BoxCollider>("Replay", m.transform).gameObject;
+				m.skipButton = Ui<BoxCollider>("Skip", m.transform).gameObject;
+				m.icoTypeMapping = new Message_Quest.IcoTypeMapping[0];
+			});
+			rows.Add(new RowSS(typeof(Message_InventoryChoice).ToString(), "GUI/Windows/Default/Message_InventoryChoice"));
+			Prefab<Message_InventoryChoice>("GUI/Windows/Default/Message_InventoryChoice", m => m.textLabel = Ui<UILabel>("Text", m.transform));
 			UnityEngine.Object.FindObjectOfType<GUIResources>().windows = new GUIResources.GUIResourceData(rows.ToArray(), new RowSS[0], new RowSS[0]);
 			var focus = new GameObject("Camera_Focus");
 			EngineHost.MakePrefab(focus);
@@ -152,6 +170,7 @@ namespace Game.Tests
 			});
 			Make<MessagesDataBase>("Messages", m => { m.questMessages = new MessageDataMap_Quest[0]; m.invChoiceMessages = new MessageDataMap_InventoryChoice[0]; });
 			Make<InputDispatcher>("Input");
+			Make<GameplayTime>("GameplayTime");
 			var root = Make<ParallaxScript>("SceneRoot", p => { p.useParallax = false; p.layers = new ParallaxScript.ParallaxLayer[0]; }).gameObject;
 			var effectCamera = Make<Camera>("TimeEffectCamera");
 			Make<T>("Scene", m =>
@@ -171,6 +190,13 @@ namespace Game.Tests
 				h.messageNode = Ui<UI_NodeMessage>("Messages", h.transform);
 				h.pause = Ui<UI_Button>("Pause", h.transform);
 				h.diary = Ui<UI_Button>("Diary", h.transform);
+				h.hint = Ui<HintBoard>("Hint", h.transform, b =>
+				{
+					b.hintProgress = Ui<UIProgressBar>("Progress", b.transform);
+					b.hintProgressFocused = Ui<UIProgressBar>("ProgressFocused", b.transform);
+					b.hintFocusedAlpha = Ui<AnimatedAlpha>("Focused", b.transform);
+					b.hintProgressFocusedAlpha = Ui<AnimatedAlpha>("ProgressFocusedAlpha", b.transform);
+				});
 				set(h);
 			});
 		}
@@ -202,13 +228,6 @@ namespace Game.Tests
 				key = Otf("Key", "Riddle_Key", root.transform);
 				hud = Hud<HUD_Hill>(h =>
 				{
-					h.hint = Ui<HintBoard>("Hint", h.transform, b =>
-					{
-						b.hintProgress = Ui<UIProgressBar>("Progress", b.transform);
-						b.hintProgressFocused = Ui<UIProgressBar>("ProgressFocused", b.transform);
-						b.hintFocusedAlpha = Ui<AnimatedAlpha>("Focused", b.transform);
-						b.hintProgressFocusedAlpha = Ui<AnimatedAlpha>("ProgressFocusedAlpha", b.transform);
-					});
 					h.riddleNode = Ui<UI_NodeMessage>("Riddles", h.transform);
 				});
 			});
@@ -258,6 +277,116 @@ namespace Game.Tests
 			Run(() => ended);
 			Assert.Equal(GameState.FindObjects_AllObjectsAreFound, hill.currentState);
 			Assert.True(ended);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		/// <summary>The list of objects to find on the HUD, with its caption prefab.</summary>
+		static UI_ObjectsToFindDesk Desk(Transform hud)
+		{
+			var caption = Ui<UI_ObjectToFindCaption>("Caption", null, c =>
+			{
+				c.label_caption = Ui<UILabel>("Label", c.transform);
+				c.background = Ui<UISprite>("Background", c.transform);
+				var line = Ui<UISprite>("Line", c.transform).gameObject;
+				line.AddComponent<Animation>().clip = Clip("Strike");
+				c.strikethroughLine = line;
+			});
+			EngineHost.MakePrefab(caption.gameObject);
+			return Ui<UI_ObjectsToFindDesk>("Desk", hud, d => { d.grid = Ui<UIGrid>("Grid", d.transform); d.captionPrefab = caption; });
+		}
+
+		static MessageDataMap_Quest QuestMessage(string key)
+		{
+			return new MessageDataMap_Quest { key = key, message = new MessageData_Quest { textKey = key } };
+		}
+
+		/// <summary>Presses Next on the quest messages as they come, recording their keys, until the condition holds.</summary>
+		static List<string> ReadMessages(UI_HUD hud, Func<bool> until)
+		{
+			var read = new List<string>();
+			Run(() =>
+			{
+				foreach(Message_Quest m in hud.messageNode.GetComponentsInChildren<Message_Quest>())
+				{
+					if(m.isOpened && m.onNext != null && !read.Contains(m.Data.TextKey))
+					{
+						read.Add(m.Data.TextKey);
+						m.OnNext();
+					}
+				}
+				return until();
+			});
+			return read;
+		}
+
+		[Fact]
+		public void TheFinalDecisionTakesASideSwapsTheCaptionsAndPlaysThatEnding()
+		{
+			Start(withPlayer: true);
+			GuiPrefabs();
+			var objects = new Dictionary<string, ObjectToFind>();
+			SceneManager_Final final = null;
+			HUD_Final hud = null;
+			GameObject sun = null, storm = null;
+			EngineHost.RegisterScene("Final", () =>
+			{
+				GameObject root = FindObjectsScene<SceneManager_Final>(m =>
+				{
+					final = m;
+					m.goodStates = new[] { State("Good1"), State("Good2") };
+					m.evilStates = new[] { State("Evil1"), State("Evil2") };
+					Func<string, string, string, SceneManager_Final.TurnQuest> turn = (from, to, name) =>
+						new SceneManager_Final.TurnQuest { inState = State(from), outState = State(to), objectNames = new[] { name } };
+					m.turnQuest = new[] { turn("Start", "Good1", "Dove"), turn("Start", "Evil1", "Knife"), turn("Good1", "Good2", "Olive"), turn("Evil1", "Evil2", "Skull") };
+					m.nextStateDelay = 0.1f;
+					m.waitTimeAfterEnd = 0.2f;
+					m.focusOnEndingGood = m.focusOnEndingEvil = new GameObject("Focus").transform;
+					sun = new GameObject("Sun");
+					storm = new GameObject("Storm");
+					m.showOnEnd = new[] { new SceneManager_Final.ShowOnEnd { inState = State("Good2"), fadeTime = 0.2f, objects = new[] { sun } },
+						new SceneManager_Final.ShowOnEnd { inState = State("Evil2"), fadeTime = 0.2f, objects = new[] { storm } } };
+				}, "Start", "Good1", "Evil1", "Good2", "Evil2");
+				var messages = UnityEngine.Object.FindObjectOfType<MessagesDataBase>();
+				messages.questMessages = new[] { QuestMessage("EndForGood"), QuestMessage("EndForEvil"), QuestMessage("FinalMessageGood"), QuestMessage("FinalMessageEvil") };
+				messages.invChoiceMessages = new[] { new MessageDataMap_InventoryChoice { key = "Good", message = new MessageData_InventoryChoice { textKey = "SideGood" } },
+					new MessageDataMap_InventoryChoice { key = "Evil", message = new MessageData_InventoryChoice { textKey = "SideEvil" } } };
+				foreach(string name in new[] { "Dove", "Knife", "Olive", "Skull" })
+				{
+					objects[name] = Otf(name, name, root.transform);
+					objects[name].type = OTFType.Item;
+				}
+				hud = Hud<HUD_Final>(h =>
+				{
+					h.sideChosenMessageNode = Ui<UI_NodeMessage>("Side", h.transform);
+					Desk(h.transform);
+				});
+			});
+			bool ended = false;
+			Application.LoadLevel("Final");
+			final.onPostprocessFinished += () => ended = true;
+			var desk = hud.GetComponentInChildren<UI_ObjectsToFindDesk>();
+			Func<string[]> captions = () => Array.ConvertAll(desk.CurrentElements, e => ((UI_ObjectToFindCaption)e).Data.name);
+
+			Assert.True(Run(() => final.currentState == GameState.FindObjects_LookingForObjects));
+			Assert.Equal(new[] { "Dove", "Knife" }, captions());
+			Assert.Equal(Color.green, ((UI_ObjectToFindCaption)desk.CurrentElements[0]).label_caption.color);
+			Assert.Equal(Color.red, ((UI_ObjectToFindCaption)desk.CurrentElements[1]).label_caption.color);
+
+			objects["Dove"].SendMessage("OnClick");
+			Assert.True(Run(() => QuestManager.TestQuest("Good1")));
+			Assert.True(Run(() => captions()[1] == "Olive"));
+			Assert.Equal(ChosenSide.Good, ProfileManager.ChosenSide);
+			var side = hud.sideChosenMessageNode.GetComponentInChildren<Message_InventoryChoice>();
+			Assert.Equal("Final_SideGood", side.Data.TextKey);
+			Assert.True(side.isOpened);
+
+			objects["Olive"].SendMessage("OnClick");
+			List<string> read = ReadMessages(hud, () => ended);
+			Assert.True(ended);
+			Assert.Equal(new[] { "Final_EndForGood", "Final_FinalMessageGood" }, read);
+			Assert.Equal(1f, sun.GetAlpha());
+			Assert.Equal(0f, storm.GetAlpha());
+			Assert.Equal(ChosenSide.Good, final.GoodOrEvil());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
