@@ -126,6 +126,15 @@ namespace Game.Tests
 			rows.Add(new RowSS(typeof(Message_InventoryChoice).ToString(), "GUI/Windows/Default/Message_InventoryChoice"));
 			Prefab<Message_InventoryChoice>("GUI/Windows/Default/Message_InventoryChoice", m => m.textLabel = Ui<UILabel>("Text", m.transform));
 			UnityEngine.Object.FindObjectOfType<GUIResources>().windows = new GUIResources.GUIResourceData(rows.ToArray(), new RowSS[0], new RowSS[0]);
+			Prefab<Menu_PlotCards>("GUI/Menus/Default/Menu_PlotCards", m =>
+			{
+				m.cards = Ui<UI_PlotCards>("Cards", m.transform, c => c.cards = new[] { new UI_PlotCards.Card { root = Ui<UISprite>("Card", c.transform).gameObject } });
+				m.cards.cards[0].photo = m.cards.cards[0].root.GetComponent<UISprite>();
+				m.cards.oldCard = new UI_PlotCards.Card { photo = Ui<UISprite>("OldCard", m.cards.transform) };
+				m.cards.oldCard.root = m.cards.oldCard.photo.gameObject;
+			});
+			UnityEngine.Object.FindObjectOfType<GUIResources>().menus = new GUIResources.GUIResourceData(
+				new[] { new RowSS(typeof(Menu_PlotCards).ToString(), "GUI/Menus/Default/Menu_PlotCards") }, new RowSS[0], new RowSS[0]);
 			var focus = new GameObject("Camera_Focus");
 			EngineHost.MakePrefab(focus);
 			EngineHost.RegisterResource(SceneManager_FindObjects.FOCUS_CAMERA_PATH, focus);
@@ -387,6 +396,126 @@ namespace Game.Tests
 			Assert.Equal(1f, sun.GetAlpha());
 			Assert.Equal(0f, storm.GetAlpha());
 			Assert.Equal(ChosenSide.Good, final.GoodOrEvil());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		static SpriteDrawData[] Card(string sprite) { return new[] { new SpriteDrawData { atlasName = "Cards", spriteName = sprite } }; }
+
+		static QuestManager.QuestData Quest(string key, string outState, params string[] items)
+		{
+			return new QuestManager.QuestData { key = key, outState = State(outState), items = items };
+		}
+
+		[Fact]
+		public void ThePastIsChangedWithFoundItemsUntilTheGoodOutcome()
+		{
+			Start();
+			GuiPrefabs();
+			var objects = new Dictionary<string, ObjectToFind>();
+			SceneManager_PastChanging scene = null;
+			HUD_PastChanging hud = null;
+			GameObject flowers = null;
+			EngineHost.RegisterScene("PastChanging", () =>
+			{
+				GameObject root = FindObjectsScene<SceneManager_PastChanging>(m =>
+				{
+					scene = m;
+					m.targetCount = 1;
+					m.timeEffectCamera = GameObject.Find("TimeEffectCamera").GetComponent<Camera>();
+					m.timeEffectCameraAnimationIn = Clip("In");
+					m.timeEffectCameraAnimationOut = Clip("Out");
+					m.focusOnEnding = new GameObject("Focus").transform;
+					m.waitTimeAfterEnd = 0.2f;
+					flowers = new GameObject("Flowers");
+					m.showOnEnd = new[] { new SceneManager_PastChanging.ShowOnEnd { fadeTime = 0.2f, objects = new[] { flowers } } };
+				}, "Start");
+				UnityEngine.Object.FindObjectOfType<QuestManager>().quests = new[]
+					{ Quest("Start", "Past1"), Quest("Past1", "", "Cup", "Stone"), Quest("Bad", "Past2"), Quest("Past2", "", "Rope"), Quest("Good", "") };
+				Make<Outcomes>("Outcomes", o => typeof(Outcomes).GetField("outcomes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, new[]
+				{
+					new QuestOutcome { questState = State("Start"), triggerObject = "", cards = Card("start") },
+					new QuestOutcome { questState = State("Bad"), triggerObject = "Stone", cards = Card("bad") },
+					new QuestOutcome { questState = State("Good"), triggerObject = "Rope", cards = Card("good") },
+				}));
+				var sprites = Make<tk2dSpriteCollectionData>("Items", c => c.spriteDefinitions = new[] { new tk2dSpriteDefinition { name = "item" } });
+				Make<CollectionHolder>("CollectionHolder", c => c.collection = sprites);
+				var inventory = Make<TalviTra.InventoryData>("Inventory", d => typeof(TalviTra.InventoryData).GetField("_itemGroups", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(d, new TalviTra.ItemGroup[0]));
+				TalviTra.ItemGroup group = inventory.AddGroup("PastChanging");
+				foreach(string item in new[] { "Cup", "Stone", "Rope" })
+					group.AddItem(item, "item", "item", Vector3.zero);
+				UnityEngine.Object.FindObjectOfType<DataBase>().inventoryData = inventory;
+				UnityEngine.Object.FindObjectOfType<MessagesDataBase>().invChoiceMessages = new[] { new MessageDataMap_InventoryChoice { key = "Cup",
+					message = new MessageData_InventoryChoice { textKey = "Cup_Useless", invObject = "Cup" } } };
+				objects["Vase"] = Otf("Vase", "Vase", root.transform);
+				foreach(string item in new[] { "Cup", "Stone", "Rope" })
+				{
+					objects[item] = Otf(item, item, root.transform);
+					objects[item].type = OTFType.Quest;
+					objects[item].invItemIdName = item;
+				}
+				hud = Hud<HUD_PastChanging>(h =>
+				{
+					h.photo = Ui<UI_ButtonAnimatedHideable>("Photo", h.transform, b => { b.onHide = Clip("Hide"); b.onUnhide = Clip("Unhide"); });
+					h.watch = Ui<UI_Button>("Watch", h.transform);
+					h.itemSelectedMessageNode = Ui<UI_NodeMessage>("ItemMessages", h.transform);
+					h.openInventoryDelay = 0f;
+					Desk(h.transform);
+					Ui<UIPanel>("Inventory", h.transform, p =>
+					{
+						var item = Ui<UI_InventoryItem>("Item", null, i => { i.sprite = Ui<tk2dSprite>("Sprite", i.transform); i.shadow = Ui<tk2dSprite>("Shadow", i.transform); i.gameObject.AddComponent<BoxCollider>(); });
+						EngineHost.MakePrefab(item.gameObject);
+						Add<UI_ChangePastDesk>(p.gameObject, d => { d.grid = Ui<UIGrid>("Grid", d.transform); d.objectToFindCaptionPrefab = item; });
+					});
+				});
+			});
+			bool ended = false;
+			Application.LoadLevel("PastChanging");
+			scene.onPostprocessFinished += () => ended = true;
+			Func<Menu_PlotCards> cards = () => GUIManager.GetOpenedMenu<Menu_PlotCards>();
+			Func<string> card = () => cards().cards.cards[0].photo.spriteName;
+			var inventory = hud.GetComponentInChildren<UI_ChangePastDesk>(true);
+			Func<string, UI_InventoryItem> item = label => Array.Find(inventory.GetComponentsInChildren<UI_InventoryItem>(), i => i.data.label == label);
+			Func<GameState, bool> inState = state => Run(() => scene.currentState == state);
+
+			// In the present: find the ordinary object, then the plot cards show the default outcome.
+			Assert.True(inState(GameState.FindObjects_LookingForObjects));
+			Assert.Equal(2, TM_Timer.self.gameplayInterval);
+			objects["Vase"].SendMessage("OnClick");
+			Assert.True(Run(() => cards() != null));
+			Assert.Equal("start", card());
+			Assert.True(Run(() => { if(cards() != null) cards().SendMessage("OnClick"); return TM_Timer.self.onTransition; }));
+
+			// In the past: the quest objects are found and become the inventory; an item without an outcome only shows its message.
+			Assert.True(inState(GameState.FindObjects_LookingForObjects));
+			Assert.Equal(0, TM_Timer.self.gameplayInterval);
+			Assert.Equal("Past1", QuestManager.GetCurrentQuestValue());
+			objects["Cup"].SendMessage("OnClick");
+			objects["Stone"].SendMessage("OnClick");
+			Assert.True(inState(GameState.PastChanging_ChangePast));
+			Assert.True(Run(() => item("Stone") != null && item("Cup") != null));
+			item("Cup").SendMessage("OnClick");
+			var message = hud.itemSelectedMessageNode.GetComponentInChildren<Message_InventoryChoice>();
+			Assert.Equal("PastChanging_Cup_Useless", message.Data.TextKey);
+			Assert.True(message.isOpened);
+			Assert.Equal("Past1", QuestManager.GetCurrentQuestValue());
+			item("Stone").SendMessage("OnClick");
+			Assert.Equal("Bad", QuestManager.GetCurrentQuestValue());
+
+			// Back in the present the cards show the bad outcome; the second visit starts from it.
+			Assert.True(Run(() => cards() != null && TM_Timer.self.gameplayInterval == 2));
+			Assert.Equal("bad", card());
+			Assert.True(Run(() => { if(cards() != null) cards().SendMessage("OnClick"); return QuestManager.GetCurrentQuestValue() == "Past2"; }));
+			Assert.True(Run(() => TM_Timer.self.gameplayInterval == 0 && scene.currentState == GameState.FindObjects_LookingForObjects));
+			objects["Rope"].SendMessage("OnClick");
+			Assert.True(Run(() => item("Rope") != null));
+			Assert.Null(item("Stone"));
+			item("Rope").SendMessage("OnClick");
+			Assert.Equal("Good", QuestManager.GetCurrentQuestValue());
+			Assert.True(Run(() => cards() != null && TM_Timer.self.gameplayInterval == 2));
+			Assert.Equal("good", card());
+			Assert.True(Run(() => { if(cards() != null) cards().SendMessage("OnClick"); return ended; }));
+			Assert.Equal(GameState.Ending, scene.currentState);
+			Assert.Equal(1f, flowers.GetAlpha());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
