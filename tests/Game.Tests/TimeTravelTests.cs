@@ -286,6 +286,7 @@ namespace Game.Tests
 			Run(() => ended);
 			Assert.Equal(GameState.FindObjects_AllObjectsAreFound, hill.currentState);
 			Assert.True(ended);
+			Assert.True(Run(() => SceneManager.Instance() == null));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
@@ -390,12 +391,12 @@ namespace Game.Tests
 			Assert.True(side.isOpened);
 
 			objects["Olive"].SendMessage("OnClick");
-			List<string> read = ReadMessages(hud, () => ended);
-			Assert.True(ended);
-			Assert.Equal(new[] { "Final_EndForGood", "Final_FinalMessageGood" }, read);
-			Assert.Equal(1f, sun.GetAlpha());
+			List<string> read = ReadMessages(hud, () => final.currentState == GameState.Ending && sun.GetAlpha() == 1f);
 			Assert.Equal(0f, storm.GetAlpha());
-			Assert.Equal(ChosenSide.Good, final.GoodOrEvil());
+			read.AddRange(ReadMessages(hud, () => ended));
+			Assert.True(Run(() => SceneManager.Instance() == null));
+			Assert.Equal(new[] { "Final_EndForGood", "Final_FinalMessageGood" }, read);
+			Assert.Equal(ChosenSide.Good, ProfileManager.ChosenSide);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
@@ -513,9 +514,8 @@ namespace Game.Tests
 			Assert.Equal("Good", QuestManager.GetCurrentQuestValue());
 			Assert.True(Run(() => cards() != null && TM_Timer.self.gameplayInterval == 2));
 			Assert.Equal("good", card());
-			Assert.True(Run(() => { if(cards() != null) cards().SendMessage("OnClick"); return ended; }));
-			Assert.Equal(GameState.Ending, scene.currentState);
-			Assert.Equal(1f, flowers.GetAlpha());
+			Assert.True(Run(() => { if(cards() != null) cards().SendMessage("OnClick"); return scene.currentState == GameState.Ending && flowers.GetAlpha() == 1f; }));
+			Assert.True(Run(() => ended && SceneManager.Instance() == null));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
