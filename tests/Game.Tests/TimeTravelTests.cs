@@ -97,7 +97,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The GUI prefabs the scenes open (registered by type name, as GUIResources.Refresh finds them).</summary>
-		static void GuiPrefabs(params Tuple<Type, string>[] extra)
+		static void GuiPrefabs()
 		{
 			var rows = new List<RowSS>();
 			rows.Add(new RowSS(typeof(Window_TimeEffect).ToString(), "GUI/Windows/Default/Window_TimeEffect"));
