@@ -147,7 +147,7 @@ public class FadableObject : MonoBehaviour
 	/// Moves AlphaSelf to alpha over fadeTime seconds after delay, then calls onComplete with this
 	/// GameObject. A fadeTime of zero or below sets the alpha at once. A new tween replaces a running
 	/// one, whose onComplete is then not called. The clock is that of the UI element the object
-	/// belongs to, otherwise scaled time.
+	/// belongs to, otherwise unscaled time (the mini-games fade their prompts in while timeScale is 0).
 	/// </summary>
 	public void TweenAlpha(float alpha, float fadeTime, float delay = 0f, Action<GameObject> onComplete = null)
 	{
@@ -199,7 +199,7 @@ public class FadableObject : MonoBehaviour
 	float DeltaTime()
 	{
 		if (_clockOwner == null)
-			return Time.deltaTime;
+			return Time.unscaledDeltaTime;
 
 		switch (_clockOwner.timeMode)
 		{

@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The arcade mini-games (BattleSpace, SeaFight) and the darts placement, each in a scene built in code.</summary>
+	public class MiniGameArcadeTests
+	{
+		const string Scene = "Chapter1_MiniGame";
+		static readonly Vector3 ScreenCentre = new Vector3(512f, 384f, 0f);
+
+		// Fixtures ---------------------------------------------------------------------------------------------
+
+		static GameObject Obj(string name, Transform parent = null, float x = 0f, float y = 0f, float z = 0f)
+		{
+			var go = new GameObject(name);
+			if(parent != null)
+				go.transform.parent = parent;
+			go.transform.position = new Vector3(x, y, z);
+			return go;
+		}
+
+		static GameObject Box(GameObject go, float w, float h, float d = 1f)
+		{
+			go.AddComponent<BoxCollider>().size = new Vector3(w, h, d);
+			return go;
+		}
+
+		static GameObject Sprite(GameObject go, int order = 0)
+		{
+			go.AddComponent<tk2dTiledSprite>().SortingOrder = order;
+			return go;
+		}
+
+		static GameObject Prefab(string path, GameObject go)
+		{
+			EngineHost.RegisterResource(path, go);
+			return go;
+		}
+
+		static AudioSourceExtended Sound(string name, Transform parent)
+		{
+			var go = Obj(name, parent);
+			go.AddComponent<AudioSource>().playOnAwake = false;
+			AudioSourceExtended sound = go.AddComponent<AudioSourceExtended>();
+			sound.audioClip = AudioClip.Create(name, 4410, 1, 44100, false);
+			return sound;
+		}
+
+		static GameObject[] Objs(string name, int count, Transform parent)
+		{
+			var list = new GameObject[count];
+			for(int i = 0; i < count; i++)
+				list[i] = Obj(name + i, parent);
+			return list;
+		}
+
+		/// <summary>What every mini-game scene holds besides its manager: the main camera, the input dispatcher, the quest messages (none: each is passed at once) and the helps, already seen by this player.</summary>
+		static Transform CommonScene(params string[] helps)
+		{
+			var root = Obj("Scene").transform;
+			var cam = Obj("Main Camera", root, 0f, 0f, -10f);
+			cam.tag = "MainCamera";
+			Camera camera = cam.AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.orthographicSize = 20f;
+			Obj("Input", root).AddComponent<InputDispatcher>();
+			Obj("Messages", root).AddComponent<MessagesDataBase>().questMessages = new MessageDataMap_Quest[0];
+			var helpObject = Obj("Helps", root);
+			HelpContainerNGUI container = helpObject.AddComponent<HelpContainerNGUI>();
+			foreach(string help in helps)
+			{
+				var element = new HelpControllerNGUI.HelpElement(help, help) { uniqueID = "Help_" + help };
+				container.elements.Add(element);
+				ProfileManager.playerStats.GetHelp(element.uniqueID).show = false;
+			}
+			var helpRoot = Obj("UI Root", helpObject.transform);
+			helpRoot.AddComponent<UIRoot>();
+			helpRoot.AddComponent<UIPanel>();
+			return root;
+		}
+
+		static void SetCommon(SceneManager_MiniGames sm, Transform root)
+		{
+			sm.exitObj = Sprite(Obj("ExitPrompt", root));
+			sm.buttonYes = Box(Obj("yes", root, -6f, -30f, -1f), 4f, 2f);
+			sm.buttonNo = Box(Obj("no", root, 6f, -30f, -1f), 4f, 2f);
+			sm.gameOverObj = Obj("GameOver", root);
+			sm.buttonExit = Obj("ExitButton", root);
+			sm.scoreText = Obj("Score", root).AddComponent<tk2dTextMesh>();
+			sm.scoreBestText = Obj("Best", root).AddComponent<tk2dTextMesh>();
+		}
+
+		static T Load<T>(Vector3 mouse, Func<T> build) where T : SceneManager_MiniGames
+		{
+			string data = Boot.NewDataFolder();
+			Directory.CreateDirectory(Path.Combine(data, "Stats"));
+			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
+				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			Boot.BehindCheck(data);
+			HelpControllerNGUI.Cleanup();
+			Input.SetMousePosition(mouse);
+			T sm = null;
+			EngineHost.RegisterScene(Scene, () => sm = build());
+			Application.LoadLevel(Scene);
+			bool ok = EngineHost.RunUntil(() => SceneManager.IsReady() && sm.State == MiniGameState.Game, 300);
+			if(!ok) throw new Exception("DEBUG " + SceneManager.IsReady() + " " + (sm == null ? "null" : sm.State.ToString()) + " " + string.Join("\n", EngineHost.Exceptions));
+			return sm;
+		}
+
+		static void Press(KeyCode key, int frames = 1)
+		{
+			Input.SetKey(key, true);
+			EngineHost.RunFrames(frames);
+			Input.SetKey(key, false);
+			EngineHost.Frame(1f / 30f);
+		}
+
+		// BattleSpace ------------------------------------------------------------------------------------------
+
+		static SceneManager_BattleSpace BuildBattleSpace()
+		{
+			Transform root = CommonScene("FirstController", "Fire", "Score", "Exit");
+			// The ship comes first: its Start registers it, and the manager's first frame places it.
+			var ship = Box(Obj("ship", root), 2f, 2f).AddComponent<BattleSpaceShip>();
+			ship.shipLeft = Obj("ShipLeft", ship.transform);
+			ship.shipForward = Obj("ShipForward", ship.transform);
+			ship.shipRight = Obj("ShipRight", ship.transform);
+			ship.shipLeft.SetActive(false);
+			ship.shipRight.SetActive(false);
+			ship.ejectionLeft = Obj("EjectionLeft", ship.transform);
+			ship.ejectionForward = Obj("EjectionForward", ship.transform);
+			ship.ejectionRight = Obj("EjectionRight", ship.transform);
+			ship.shellStartPosLeft1 = ship.shellStartPosForward1 = ship.shellStartPosRight1 = Obj("Gun1", ship.transform, -0.5f, 1.6f);
+			ship.shellStartPosLeft2 = ship.shellStartPosForward2 = ship.shellStartPosRight2 = Obj("Gun2", ship.transform, 0.5f, 1.6f);
+
+			var sm = Obj("SceneManager", root).AddComponent<SceneManager_BattleSpace>();
+			SetCommon(sm, root);
+			sm.barriers = Objs("Barrier", 4, root);
+			foreach(GameObject barrier in sm.barriers)
+				barrier.transform.position = new Vector3(60f, -100f, 0f);
+			sm.space = Objs("Space", 2, root);
+			sm.lifeObjs = Objs("Life", 3, root);
+			sm.joystickObjs = Objs("Joystick", 2, root);
+			sm.buttonFire = Obj("Fire", root);
+			sm.buttonStart = Obj("Start", root);
+			sm.topSpacePos = Obj("TopSpace", root, 0f, 40f).transform;
+			sm.downSpacePos = Obj("DownSpace", root, 0f, -40f).transform;
+			sm.leftPos = Obj("Left", root, -5f).transform;
+			sm.rightPos = Obj("Right", root, 5f).transform;
+			sm.topPos = Obj("Top", root, 0f, 15f).transform;
+			sm.downPos = Obj("Down", root, 0f, -17f).transform;
+			sm.onStart = Sound("OnStart", root);
+			sm.onDanger = Sound("OnDanger", root);
+			sm.onGameOver = Sound("OnGameOver", root);
+
+			Prefab("Shell", Box(Obj("Shell"), 0.2f, 0.6f)).AddComponent<BattleSpaceShell>();
+			Prefab("EnemyShell", Box(Obj("EnemyShell"), 0.2f, 0.6f)).AddComponent<BattleSpaceEnemyShell>();
+			var explosion = Prefab("Explosion", Obj("Explosion"));
+			explosion.AddComponent<BattleSpaceExplosion>();
+			Objs("Frame", 3, explosion.transform);
+			var fragments = Prefab("Fragments", Obj("Fragments"));
+			fragments.AddComponent<BattleSpaceFragment>();
+			Objs("Piece", 4, fragments.transform);
+			for(int type = 1; type <= 2; type++)
+				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 12f, 1f)).AddComponent<BattleSpaceAsteroid>();
+			var enemy = Box(Obj("Enemy"), 2.7f, 2f).AddComponent<BattleSpaceEnemyShip>();
+			enemy.shipLeft = Obj("EnemyLeft", enemy.transform);
+			enemy.shipRight = Obj("EnemyRight", enemy.transform);
+			enemy.shipForward = Obj("EnemyForward", enemy.transform);
+			foreach(GameObject side in new[] { enemy.shipLeft, enemy.shipRight, enemy.shipForward })
+			{
+				foreach(GameObject part in Objs("Part", 2, side.transform))
+					Sprite(part);
+			}
+			enemy.ejectionLeft = Obj("EjectionLeft", enemy.transform);
+			enemy.ejectionRight = Obj("EjectionRight", enemy.transform);
+			enemy.ejectionForward = Obj("EjectionForward", enemy.transform);
+			enemy.shellStartPos = Obj("Gun", enemy.transform, 0f, -1.6f);
+			Prefab("Enemy", enemy.gameObject);
+			return sm;
+		}
+
+		[Fact]
+		public void BattleSpaceShipMovesShootsAnAsteroidAndLosesALifeWhenHit()
+		{
+			SceneManager_BattleSpace sm = Load(ScreenCentre, BuildBattleSpace);
+			BattleSpaceShip ship = SceneManager_BattleSpace.ship;
+
+			Press(KeyCode.RightArrow, 30);
+			Assert.Equal(5f, ship.transform.position.x, 3);
+
+			BattleSpaceAsteroid.CreateAsteroid();
+			EngineHost.Frame(1f / 30f);
+			GameObject asteroid = GameObject.Find("Asteroids").transform.GetChild(0).gameObject;
+			asteroid.transform.position = ship.transform.position + Vector3.up * 25f;
+			int type = asteroid.name == "1Asteroid" ? 1 : 2;
+			Input.SetKey(KeyCode.Space, true);
+			Assert.True(EngineHost.RunUntil(() => asteroid == null, 60));
+			Input.SetKey(KeyCode.Space, false);
+			EngineHost.Frame(1f / 30f);
+			Assert.Equal(100 * type, sm.Score);
+			Assert.NotNull(GameObject.Find("Fragments(Clone)"));
+
+			BattleSpaceEnemyShell.CreateShell(ship.transform.position + Vector3.up * 4f);
+			EngineHost.RunFrames(10);
+			Assert.Equal(2, sm.Life);
+			Assert.False(sm.lifeObjs[2].activeSelf);
+			Assert.True(sm.lifeObjs[1].activeSelf);
+			Assert.Equal(1, GameObject.Find("Explosions").transform.childCount);
+			Assert.False(ship.GetComponent<BoxCollider>().enabled);
+
+			Press(KeyCode.Escape);
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(sm.exitObj.activeSelf);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		// SeaFight ---------------------------------------------------------------------------------------------
+
+		static readonly Vector3 OverSea = new Vector3(512f, 100f, 0f);
+
+		/// <summary>Seven lines whose hit points lie on the ship lane under the sea, 4 apart; ships as wide as the view (shipWidth 26) or without a collider (0).</summary>
+		static SceneManager_SeaFight BuildSeaFight(float shipWidth)
+		{
+			Transform root = CommonScene("FirstController", "EnemyShip", "Fire", "Score", "DontDestroy", "Exit");
+			Transform sea = Obj("sea", Obj("Layers", root).transform).transform;
+			Sprite(Box(Obj("Background", root, 0f, 0f, 10f), 200f, 200f, 22f));
+			Box(Obj("Exit", root, 20f, 17f, -2f), 4f, 4f);
+			var sm = Obj("SceneManager", root).AddComponent<SceneManager_SeaFight>();
+			SetCommon(sm, root);
+			sm.seaObj = sea.gameObject;
+			sm.leftObj = Obj("Left", sea, -12f);
+			sm.rightObj = Obj("Right", sea, 12f);
+			sm.explosionObjs = Objs("Explosion", 7, root);
+			sm.lines = new SeaFightLine[7];
+			for(int i = 0; i < 7; i++)
+				sm.lines[i] = new SeaFightLine { lineObjs = Objs("Line", 7, root), hitPoint = Obj("HitPoint", sea, (i - 3) * 4f) };
+			sm.blackOut = Obj("BlackOut", root);
+			sm.light = Obj("Light", root);
+			sm.launchObj = Obj("Launch", root);
+			sm.strip = Obj("Strip", root);
+
+			Objs("Lamp", 1, Prefab("Torpeda", Obj("Torpeda")).transform);
+			Objs("Mark", 2, Prefab("Hit", Obj("Hit")).transform);
+			for(int type = 1; type <= 4; type++)
+			{
+				GameObject ship = Sprite(Obj("Ship" + type), 1);
+				if(shipWidth > 0f)
+					Box(ship, shipWidth, 2f);
+				Prefab("Ship" + type, ship);
+			}
+			return sm;
+		}
+
+		[Fact]
+		public void SeaFightPeriscopePansFiresAtAShipAndPauses()
+		{
+			SceneManager_SeaFight sm = Load(OverSea, () => BuildSeaFight(26f));
+			Transform sea = sm.seaObj.transform;
+
+			Assert.True(EngineHost.RunUntil(() => sea.childCount > 9, 60));
+			string ship = sea.GetChild(sea.childCount - 1).name;
+			Press(KeyCode.Space);
+			EngineHost.RunFrames(75);
+			int[] points = { 0, 300, 200, 0, 0 };
+			Assert.Equal(points[ship[4] - '0'], sm.Score);
+
+			Input.SetMousePosition(OverSea + Vector3.right * 100f);
+			EngineHost.RunFrames(40);
+			Assert.Equal(-4f, sea.position.x, 3);
+			Press(KeyCode.LeftArrow, 40);
+			Assert.Equal(0f, sea.position.x, 3);
+
+			Press(KeyCode.Escape);
+			EngineHost.RunFrames(10);
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Assert.Equal(1f, sm.exitObj.GetAlpha());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+}
