@@ -210,6 +210,8 @@ namespace Game
 			//Joystic End
 
 			timeSpawnEnemy =10f;
+			barrierSpeed = 3f;
+			level = 1;
 
 			barrierActive = 0;
 			coroutines.Add(StartCoroutine(AsteroidSpawn()));

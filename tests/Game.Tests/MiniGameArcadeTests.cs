@@ -95,7 +95,7 @@ namespace Game.Tests
 			sm.scoreBestText = Obj("Best", root).AddComponent<tk2dTextMesh>();
 		}
 
-		static T Load<T>(Vector3 mouse, Func<T> build) where T : SceneManager_MiniGames
+		static T Load<T>(Vector3 mouse, Func<T> build, bool play = true) where T : SceneManager_MiniGames
 		{
 			string data = Boot.NewDataFolder();
 			Directory.CreateDirectory(Path.Combine(data, "Stats"));
@@ -107,9 +107,19 @@ namespace Game.Tests
 			T sm = null;
 			EngineHost.RegisterScene(Scene, () => sm = build());
 			Application.LoadLevel(Scene);
-			bool ok = EngineHost.RunUntil(() => SceneManager.IsReady() && sm.State == MiniGameState.Game, 300);
+			bool ok = EngineHost.RunUntil(() => SceneManager.IsReady() && (!play || sm.State == MiniGameState.Game), 300);
 			if(!ok) throw new Exception("DEBUG " + SceneManager.IsReady() + " " + (sm == null ? "null" : sm.State.ToString()) + " " + string.Join("\n", EngineHost.Exceptions));
 			return sm;
+		}
+
+		/// <summary>Replaces the flow's outcome callbacks with a record of the outcome.</summary>
+		static Func<string> Outcome(SceneManager_MiniGames sm)
+		{
+			string outcome = null;
+			sm.onComplete = () => outcome = "Complete";
+			sm.onEnd = () => outcome = "Fail";
+			sm.onClose = () => outcome = "Close";
+			return () => { string o = outcome; outcome = null; return o; };
 		}
 
 		static void Press(KeyCode key, int frames = 1)
@@ -167,7 +177,7 @@ namespace Game.Tests
 			fragments.AddComponent<BattleSpaceFragment>();
 			Objs("Piece", 4, fragments.transform);
 			for(int type = 1; type <= 2; type++)
-				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 12f, 1f)).AddComponent<BattleSpaceAsteroid>();
+				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 12f, 30f)).AddComponent<BattleSpaceAsteroid>();
 			var enemy = Box(Obj("Enemy"), 2.7f, 2f).AddComponent<BattleSpaceEnemyShip>();
 			enemy.shipLeft = Obj("EnemyLeft", enemy.transform);
 			enemy.shipRight = Obj("EnemyRight", enemy.transform);
@@ -191,28 +201,34 @@ namespace Game.Tests
 			SceneManager_BattleSpace sm = Load(ScreenCentre, BuildBattleSpace);
 			BattleSpaceShip ship = SceneManager_BattleSpace.ship;
 
-			Press(KeyCode.RightArrow, 30);
+			Press(KeyCode.RightArrow, 24);
 			Assert.Equal(5f, ship.transform.position.x, 3);
 
-			BattleSpaceAsteroid.CreateAsteroid();
-			EngineHost.Frame(1f / 30f);
-			GameObject asteroid = GameObject.Find("Asteroids").transform.GetChild(0).gameObject;
-			asteroid.transform.position = ship.transform.position + Vector3.up * 25f;
-			int type = asteroid.name == "1Asteroid" ? 1 : 2;
-			Input.SetKey(KeyCode.Space, true);
-			Assert.True(EngineHost.RunUntil(() => asteroid == null, 60));
-			Input.SetKey(KeyCode.Space, false);
-			EngineHost.Frame(1f / 30f);
-			Assert.Equal(100 * type, sm.Score);
-			Assert.NotNull(GameObject.Find("Fragments(Clone)"));
-
 			BattleSpaceEnemyShell.CreateShell(ship.transform.position + Vector3.up * 4f);
-			EngineHost.RunFrames(10);
+			EngineHost.RunFrames(6);
 			Assert.Equal(2, sm.Life);
 			Assert.False(sm.lifeObjs[2].activeSelf);
 			Assert.True(sm.lifeObjs[1].activeSelf);
 			Assert.Equal(1, GameObject.Find("Explosions").transform.childCount);
 			Assert.False(ship.GetComponent<BoxCollider>().enabled);
+
+			// While the ship blinks, an asteroid (tall enough to stay in the line of fire) falls through it; tapping fires faster.
+			BattleSpaceAsteroid.CreateAsteroid();
+			EngineHost.Frame(1f / 30f);
+			GameObject asteroid = GameObject.Find("Asteroids").transform.GetChild(0).gameObject;
+			asteroid.transform.position = ship.transform.position + Vector3.up * 17f;
+			int type = asteroid.name == "1Asteroid" ? 1 : 2;
+			for(int frame = 0; frame < 60 && asteroid != null; frame++)
+			{
+				Input.SetKey(KeyCode.Space, frame % 2 == 0);
+				EngineHost.Frame(1f / 30f);
+			}
+			Input.SetKey(KeyCode.Space, false);
+			EngineHost.Frame(1f / 30f);
+			Assert.True(asteroid == null);
+			Assert.Equal(100 * type, sm.Score);
+			Assert.Equal(2, sm.Life);
+			Assert.NotNull(GameObject.Find("Fragments(Clone)"));
 
 			Press(KeyCode.Escape);
 			Assert.Equal(MiniGameState.Pause, sm.State);
@@ -281,6 +297,121 @@ namespace Game.Tests
 			EngineHost.RunFrames(10);
 			Assert.Equal(MiniGameState.Pause, sm.State);
 			Assert.Equal(1f, sm.exitObj.GetAlpha());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		/// <summary>Barrier speed in units per second, from one frame of a barrier that is not the current one.</summary>
+		static float BarrierSpeed(SceneManager_BattleSpace sm)
+		{
+			float y = sm.barriers[0].transform.position.y;
+			EngineHost.Frame(0.1f);
+			return (y - sm.barriers[0].transform.position.y) / 0.1f;
+		}
+
+		[Fact]
+		public void BattleSpaceEvery3000PointsALifeAndALevelEvery4000AnEvent()
+		{
+			SceneManager_BattleSpace.level = 4;
+			SceneManager_BattleSpace sm = Load(ScreenCentre, BuildBattleSpace);
+			int gained = 0;
+			Messenger.AddListener<string, int>(GameEvent.OnAccumItem.ToString(), (key, value) => gained += key == "STARSHIPPOINTS" ? value : 0);
+			Assert.Equal(1, SceneManager_BattleSpace.level);
+			Assert.Equal(3f, BarrierSpeed(sm), 3);
+			sm.Life = 2;
+
+			sm.Score = 2900;
+			Assert.Equal(2, sm.Life);
+			sm.Score = 3100;
+			Assert.Equal(3, sm.Life);
+			Assert.Equal(2, SceneManager_BattleSpace.level);
+			Assert.Equal(4f, BarrierSpeed(sm), 3);
+			Assert.Equal(BattleSpaceEvent.None, sm.eventType);
+
+			sm.Score = 4100;
+			Assert.NotEqual(BattleSpaceEvent.None, sm.eventType);
+			Assert.Equal(2, SceneManager_BattleSpace.level);
+			foreach(int score in new[] { 5900, 6100, 8900, 9100, 11900, 12100 })
+				sm.Score = score;
+			Assert.Equal(3, sm.Life);
+			Assert.Equal(5, SceneManager_BattleSpace.level);
+			Assert.Equal(6f, BarrierSpeed(sm), 3);
+			Assert.Equal(12100, gained);
+			Assert.Equal(12100, sm.GetScore());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void BattleSpaceEndsCompleteAboveTheThresholdThatDropsPerReplayAndReplayResets()
+		{
+			SceneManager_BattleSpace sm = Load(ScreenCentre, BuildBattleSpace);
+			Func<string> outcome = Outcome(sm);
+			sm.Score = 3100;
+			BattleSpaceAsteroid.CreateAsteroid();
+			BattleSpaceEnemyShip.CreateEnemyShip();
+			EngineHost.Frame(1f / 30f);
+
+			sm.Score = 5000;
+			sm.Life = 0;
+			Assert.Equal("Fail", outcome());
+			Assert.Equal(MiniGameState.EndGame, sm.State);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(sm.gameOverObj.activeSelf);
+			EngineHost.RunFrames(13);
+			Assert.False(sm.gameOverObj.activeSelf);
+
+			sm.Replay();
+			EngineHost.Frame(1f / 30f);
+			Assert.Equal(1, sm.ReplaysCount);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Assert.Equal(0, sm.Score);
+			Assert.Equal(3, sm.Life);
+			Assert.All(sm.lifeObjs, life => Assert.True(life.activeSelf));
+			Assert.Null(GameObject.Find("Asteroids"));
+			Assert.Null(GameObject.Find("EnemyShips"));
+			Assert.Equal(-10f, SceneManager_BattleSpace.ship.transform.position.y, 3);
+			Assert.Equal(1, SceneManager_BattleSpace.level);
+			Assert.Equal(3f, BarrierSpeed(sm), 3);
+
+			sm.Score = 4001;
+			sm.Life = 0;
+			Assert.Equal("Complete", outcome());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		// Darts ------------------------------------------------------------------------------------------------
+
+		[Fact]
+		public void DartsBalloonAndPaperArePlacedOnTheirCellsUnderTheContainers()
+		{
+			SceneManager_BallonDarts sm = Load(ScreenCentre, () =>
+			{
+				Transform root = CommonScene();
+				Transform cells = Obj("Cells", Obj("Layers", root).transform).transform;
+				for(int x = 0; x < 3; x++)
+					for(int y = 0; y < 3; y++)
+						Obj("Cell" + x + y, cells, x * 3f, y * 3f);
+				var darts = Obj("SceneManager", root).AddComponent<SceneManager_BallonDarts>();
+				darts.ballonObj = Obj("Balloons", root);
+				darts.paperObj = Obj("Papers", root);
+				foreach(DartsBalloonColor color in new[] { DartsBalloonColor.Blue, DartsBalloonColor.Lilac })
+					Obj(color + "Art", Prefab("Balloon" + color, Obj("Balloon" + color)).transform);
+				Obj("RabbitArt", Prefab("PaperRabbit", Obj("PaperRabbit")).transform);
+				return darts;
+			}, false);
+
+			var balloon = new DartsBalloon(2, 1, DartsBalloonColor.Lilac);
+			var paper = new DartsPaper(1, 2, DartsPaperType.Rabbit);
+
+			Assert.Equal("BallonLilac", balloon.obj.name);
+			Assert.Equal("LilacArt", balloon.obj.transform.GetChild(0).name);
+			Assert.Same(sm.ballonObj.transform, balloon.obj.transform.parent);
+			Assert.Equal(new Vector3(6f, 3f, 0f), balloon.obj.transform.position);
+			Assert.Equal("PaperRabbit", paper.obj.name);
+			Assert.Equal("RabbitArt", paper.obj.transform.GetChild(0).name);
+			Assert.Same(sm.paperObj.transform, paper.obj.transform.parent);
+			Assert.Equal(new Vector3(3f, 6f, 0f), paper.obj.transform.position);
+			Assert.True(paper.CheckPaper(1, 2));
+			Assert.False(paper.CheckPaper(2, 1));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
