@@ -80,7 +80,7 @@ namespace Game
                 // accepted set.
                 bool left = ((currentPos - value) > 0);
 
-                StartCoroutine(MovePeriscope(left));
+                StartCoroutine("MovePeriscope", left);
             }
         }
 
@@ -116,9 +116,10 @@ namespace Game
                         Time.timeScale = 0.0f;
                         UI_Cursor.UnlockCursor(false);
                         UI_Cursor.enable = true;
-                        // The string overload only stops coroutines started by name; these were
-                        // started from IEnumerator instances.
+                        // The string overload only stops coroutines started by name, as the pan is;
+                        // a pan cut short must not leave the periscope locked.
                         StopCoroutine("MovePeriscope");
+                        rotation = false;
                         StopCoroutine("LaunchActivate");
                         break;
 
@@ -237,7 +238,7 @@ namespace Game
                     shipTypes.Add(i);
 
             UI_Cursor.enable = false;
-            exitName = "exit";
+            exitName = "Exit";
             State = MiniGameState.Game;
 
             // Only the first round, not replays, shows the controls help.

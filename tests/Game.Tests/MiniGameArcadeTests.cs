@@ -107,9 +107,16 @@ namespace Game.Tests
 			T sm = null;
 			EngineHost.RegisterScene(Scene, () => sm = build());
 			Application.LoadLevel(Scene);
-			bool ok = EngineHost.RunUntil(() => SceneManager.IsReady() && (!play || sm.State == MiniGameState.Game), 300);
-			if(!ok) throw new Exception("DEBUG " + SceneManager.IsReady() + " " + (sm == null ? "null" : sm.State.ToString()) + " " + string.Join("\n", EngineHost.Exceptions));
+			Assert.True(EngineHost.RunUntil(() => SceneManager.IsReady() && (!play || sm.State == MiniGameState.Game), 300));
 			return sm;
+		}
+
+		static void Click()
+		{
+			Input.SetMouseButton(0, true);
+			EngineHost.Frame(1f / 30f);
+			Input.SetMouseButton(0, false);
+			EngineHost.Frame(1f / 30f);
 		}
 
 		/// <summary>Replaces the flow's outcome callbacks with a record of the outcome.</summary>
@@ -374,6 +381,67 @@ namespace Game.Tests
 
 			sm.Score = 4001;
 			sm.Life = 0;
+			Assert.Equal("Complete", outcome());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void SeaFightSevenTorpedoesWithACooldownThenTheRoundEndsOnTheThreshold()
+		{
+			SceneManager_SeaFight sm = Load(OverSea, () => BuildSeaFight(0f));
+			Func<string> outcome = Outcome(sm);
+			int misses = 0;
+			Messenger.AddListener<string, int>(GameEvent.OnAccumItem.ToString(), (key, value) => misses += key == "TORPEDOESMISS" ? value : 0);
+			Transform sea = sm.seaObj.transform;
+			var exitButton = new Vector3(896f, 710f, 0f);
+
+			Input.SetMousePosition(exitButton);
+			Click();
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Press(KeyCode.Return);
+			Assert.Equal(MiniGameState.Game, sm.State);
+			Input.SetMousePosition(OverSea);
+
+			Press(KeyCode.Space);
+			Press(KeyCode.Return);
+			EngineHost.RunFrames(31, 0.1f);
+			Assert.Equal(1, misses);
+			Click();
+			for(int i = 0; i < 5; i++)
+			{
+				EngineHost.RunFrames(31, 0.1f);
+				Press(KeyCode.Return);
+			}
+			EngineHost.RunFrames(36, 0.1f);
+			Assert.Equal(7, misses);
+			Assert.Null(outcome());
+
+			// The round ends 2 s after the last torpedo, here in the middle of a pan.
+			sm.Score = 990;
+			Press(KeyCode.LeftArrow);
+			EngineHost.RunFrames(5, 0.1f);
+			Assert.Equal("Fail", outcome());
+			Assert.Equal(MiniGameState.EndGame, sm.State);
+
+			Input.SetMousePosition(exitButton);
+			Click();
+			EngineHost.RunFrames(10);
+			Assert.Equal(1f, sm.exitObj.GetAlpha());
+
+			Input.SetMousePosition(OverSea);
+			sm.Replay();
+			EngineHost.RunFrames(40);
+			Assert.Equal(0f, sea.position.x);
+			Press(KeyCode.RightArrow, 40);
+			Assert.Equal(-4f, sea.position.x, 3);
+			sm.Score = 1000;
+			for(int i = 0; i < 7; i++)
+			{
+				Press(KeyCode.Space);
+				EngineHost.RunFrames(31, 0.1f);
+			}
+			EngineHost.RunFrames(20, 0.1f);
+			Assert.Equal(14, misses);
 			Assert.Equal("Complete", outcome());
 			Assert.Empty(EngineHost.Exceptions);
 		}
