@@ -184,8 +184,8 @@ namespace Game.Tests
 			fragments.AddComponent<BattleSpaceFragment>();
 			Objs("Piece", 4, fragments.transform);
 			for(int type = 1; type <= 2; type++)
-				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 12f, 30f)).AddComponent<BattleSpaceAsteroid>();
-			var enemy = Box(Obj("Enemy"), 2.7f, 2f).AddComponent<BattleSpaceEnemyShip>();
+				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 20f, 30f)).AddComponent<BattleSpaceAsteroid>();
+			var enemy = Box(Obj("Enemy"), 12f, 2f).AddComponent<BattleSpaceEnemyShip>();
 			enemy.shipLeft = Obj("EnemyLeft", enemy.transform);
 			enemy.shipRight = Obj("EnemyRight", enemy.transform);
 			enemy.shipForward = Obj("EnemyForward", enemy.transform);
@@ -344,6 +344,40 @@ namespace Game.Tests
 			Assert.Equal(6f, BarrierSpeed(sm), 3);
 			Assert.Equal(12100, gained);
 			Assert.Equal(12100, sm.GetScore());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		static BattleSpaceEnemyShip NewEnemy()
+		{
+			BattleSpaceEnemyShip.CreateEnemyShip();
+			Transform ships = GameObject.Find("EnemyShips").transform;
+			EngineHost.Frame(1f / 30f);
+			return ships.GetChild(ships.childCount - 1).GetComponent<BattleSpaceEnemyShip>();
+		}
+
+		[Fact]
+		public void BattleSpaceEnemyShipsScore300OnlyWhenShotDown()
+		{
+			SceneManager_BattleSpace sm = Load(ScreenCentre, BuildBattleSpace);
+			Transform ship = SceneManager_BattleSpace.ship.transform;
+
+			BattleSpaceEnemyShip ram = NewEnemy();
+			ram.transform.position = ship.position + Vector3.up * 1.5f;
+			EngineHost.Frame(1f / 30f);
+			Assert.True(ram == null);
+			Assert.Equal(2, sm.Life);
+			Assert.Equal(0, sm.Score);
+
+			// The enemy (wide enough to stay in the line of fire) comes down from above while the ship blinks.
+			BattleSpaceEnemyShip enemy = NewEnemy();
+			enemy.transform.position = new Vector3(enemy.transform.position.x, 10f, 0f);
+			for(int frame = 0; frame < 90 && enemy != null; frame++)
+			{
+				Input.SetKey(KeyCode.Space, frame % 2 == 0);
+				EngineHost.Frame(1f / 30f);
+			}
+			Assert.True(enemy == null);
+			Assert.Equal(300, sm.Score);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
