@@ -87,8 +87,8 @@ namespace Game.Tests
 		static void SetCommon(SceneManager_MiniGames sm, Transform root)
 		{
 			sm.exitObj = Sprite(Obj("ExitPrompt", root));
-			sm.buttonYes = Box(Obj("yes", root, -6f, -30f, -1f), 4f, 2f);
-			sm.buttonNo = Box(Obj("no", root, 6f, -30f, -1f), 4f, 2f);
+			sm.buttonYes = Obj("yes", root);
+			sm.buttonNo = Obj("no", root);
 			sm.gameOverObj = Obj("GameOver", root);
 			sm.buttonExit = Obj("ExitButton", root);
 			sm.scoreText = Obj("Score", root).AddComponent<tk2dTextMesh>();
@@ -184,7 +184,7 @@ namespace Game.Tests
 			fragments.AddComponent<BattleSpaceFragment>();
 			Objs("Piece", 4, fragments.transform);
 			for(int type = 1; type <= 2; type++)
-				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 20f, 30f)).AddComponent<BattleSpaceAsteroid>();
+				Prefab(type + "Asteroids", Box(Obj(type + "Asteroids"), 20f, 40f)).AddComponent<BattleSpaceAsteroid>();
 			var enemy = Box(Obj("Enemy"), 12f, 2f).AddComponent<BattleSpaceEnemyShip>();
 			enemy.shipLeft = Obj("EnemyLeft", enemy.transform);
 			enemy.shipRight = Obj("EnemyRight", enemy.transform);
@@ -210,6 +210,11 @@ namespace Game.Tests
 
 			Press(KeyCode.RightArrow, 24);
 			Assert.Equal(5f, ship.transform.position.x, 3);
+			Input.SetMousePosition(ScreenCentre + Vector3.left * 40f);
+			EngineHost.Frame(1f / 30f);
+			Assert.InRange(ship.transform.position.x, 4.5f, 4.9f);
+			Assert.True(ship.shipLeft.activeSelf);
+			Assert.False(ship.shipForward.activeSelf);
 
 			BattleSpaceEnemyShell.CreateShell(ship.transform.position + Vector3.up * 4f);
 			EngineHost.RunFrames(6);
@@ -223,7 +228,7 @@ namespace Game.Tests
 			BattleSpaceAsteroid.CreateAsteroid();
 			EngineHost.Frame(1f / 30f);
 			GameObject asteroid = GameObject.Find("Asteroids").transform.GetChild(0).gameObject;
-			asteroid.transform.position = ship.transform.position + Vector3.up * 17f;
+			asteroid.transform.position = ship.transform.position + Vector3.up * 22f;
 			int type = asteroid.name == "1Asteroid" ? 1 : 2;
 			for(int frame = 0; frame < 60 && asteroid != null; frame++)
 			{
@@ -436,18 +441,22 @@ namespace Game.Tests
 			Assert.Equal(MiniGameState.Game, sm.State);
 			Input.SetMousePosition(OverSea);
 
+			// Each torpedo misses 2.8 s after it leaves (0.2 s frames); the cooldown is 3 s.
+			Func<int, bool> landed = count => EngineHost.RunUntil(() => misses == count, 20, 0.2f);
 			Press(KeyCode.Space);
 			Press(KeyCode.Return);
-			EngineHost.RunFrames(31, 0.1f);
+			Assert.True(landed(1));
+			EngineHost.RunFrames(2, 0.2f);
 			Assert.Equal(1, misses);
 			Click();
-			for(int i = 0; i < 5; i++)
+			for(int count = 2; count < 7; count++)
 			{
-				EngineHost.RunFrames(31, 0.1f);
+				Assert.True(landed(count));
+				EngineHost.RunFrames(2, 0.2f);
 				Press(KeyCode.Return);
 			}
-			EngineHost.RunFrames(36, 0.1f);
-			Assert.Equal(7, misses);
+			Assert.True(landed(7));
+			EngineHost.RunFrames(8, 0.2f);
 			Assert.Null(outcome());
 
 			// The round ends 2 s after the last torpedo, here in the middle of a pan.
@@ -469,12 +478,13 @@ namespace Game.Tests
 			Press(KeyCode.RightArrow, 40);
 			Assert.Equal(-4f, sea.position.x, 3);
 			sm.Score = 1000;
-			for(int i = 0; i < 7; i++)
+			for(int count = 8; count <= 14; count++)
 			{
 				Press(KeyCode.Space);
-				EngineHost.RunFrames(31, 0.1f);
+				Assert.True(landed(count));
+				EngineHost.RunFrames(2, 0.2f);
 			}
-			EngineHost.RunFrames(20, 0.1f);
+			EngineHost.RunFrames(10, 0.2f);
 			Assert.Equal(14, misses);
 			Assert.Equal("Complete", outcome());
 			Assert.Empty(EngineHost.Exceptions);
