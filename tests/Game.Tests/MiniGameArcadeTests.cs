@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Game;
 using UnityEngine;
@@ -102,6 +101,7 @@ namespace Game.Tests
 			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
 				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
 			Boot.BehindCheck(data);
+			// The help registry is static and the previous test's scene never ended.
 			HelpControllerNGUI.Cleanup();
 			Input.SetMousePosition(mouse);
 			T sm = null;
@@ -125,7 +125,6 @@ namespace Game.Tests
 			string outcome = null;
 			sm.onComplete = () => outcome = "Complete";
 			sm.onEnd = () => outcome = "Fail";
-			sm.onClose = () => outcome = "Close";
 			return () => { string o = outcome; outcome = null; return o; };
 		}
 
@@ -249,69 +248,6 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
-		// SeaFight ---------------------------------------------------------------------------------------------
-
-		static readonly Vector3 OverSea = new Vector3(512f, 100f, 0f);
-
-		/// <summary>Seven lines whose hit points lie on the ship lane under the sea, 4 apart; ships as wide as the view (shipWidth 26) or without a collider (0).</summary>
-		static SceneManager_SeaFight BuildSeaFight(float shipWidth)
-		{
-			Transform root = CommonScene("FirstController", "EnemyShip", "Fire", "Score", "DontDestroy", "Exit");
-			Transform sea = Obj("sea", Obj("Layers", root).transform).transform;
-			Sprite(Box(Obj("Background", root, 0f, 0f, 10f), 200f, 200f, 22f));
-			Box(Obj("Exit", root, 20f, 17f, -2f), 4f, 4f);
-			var sm = Obj("SceneManager", root).AddComponent<SceneManager_SeaFight>();
-			SetCommon(sm, root);
-			sm.seaObj = sea.gameObject;
-			sm.leftObj = Obj("Left", sea, -12f);
-			sm.rightObj = Obj("Right", sea, 12f);
-			sm.explosionObjs = Objs("Explosion", 7, root);
-			sm.lines = new SeaFightLine[7];
-			for(int i = 0; i < 7; i++)
-				sm.lines[i] = new SeaFightLine { lineObjs = Objs("Line", 7, root), hitPoint = Obj("HitPoint", sea, (i - 3) * 4f) };
-			sm.blackOut = Obj("BlackOut", root);
-			sm.light = Obj("Light", root);
-			sm.launchObj = Obj("Launch", root);
-			sm.strip = Obj("Strip", root);
-
-			Objs("Lamp", 1, Prefab("Torpeda", Obj("Torpeda")).transform);
-			Objs("Mark", 2, Prefab("Hit", Obj("Hit")).transform);
-			for(int type = 1; type <= 4; type++)
-			{
-				GameObject ship = Sprite(Obj("Ship" + type), 1);
-				if(shipWidth > 0f)
-					Box(ship, shipWidth, 2f);
-				Prefab("Ship" + type, ship);
-			}
-			return sm;
-		}
-
-		[Fact]
-		public void SeaFightPeriscopePansFiresAtAShipAndPauses()
-		{
-			SceneManager_SeaFight sm = Load(OverSea, () => BuildSeaFight(26f));
-			Transform sea = sm.seaObj.transform;
-
-			Assert.True(EngineHost.RunUntil(() => sea.childCount > 9, 60));
-			string ship = sea.GetChild(sea.childCount - 1).name;
-			Press(KeyCode.Space);
-			EngineHost.RunFrames(75);
-			int[] points = { 0, 300, 200, 0, 0 };
-			Assert.Equal(points[ship[4] - '0'], sm.Score);
-
-			Input.SetMousePosition(OverSea + Vector3.right * 100f);
-			EngineHost.RunFrames(40);
-			Assert.Equal(-4f, sea.position.x, 3);
-			Press(KeyCode.LeftArrow, 40);
-			Assert.Equal(0f, sea.position.x, 3);
-
-			Press(KeyCode.Escape);
-			EngineHost.RunFrames(10);
-			Assert.Equal(MiniGameState.Pause, sm.State);
-			Assert.Equal(1f, sm.exitObj.GetAlpha());
-			Assert.Empty(EngineHost.Exceptions);
-		}
-
 		/// <summary>Barrier speed in units per second, from one frame of a barrier that is not the current one.</summary>
 		static float BarrierSpeed(SceneManager_BattleSpace sm)
 		{
@@ -323,7 +259,7 @@ namespace Game.Tests
 		[Fact]
 		public void BattleSpaceEvery3000PointsALifeAndALevelEvery4000AnEvent()
 		{
-			SceneManager_BattleSpace.level = 4;
+			SceneManager_BattleSpace.level = 4;  // left from an earlier visit
 			SceneManager_BattleSpace sm = Load(ScreenCentre, BuildBattleSpace);
 			int gained = 0;
 			Messenger.AddListener<string, int>(GameEvent.OnAccumItem.ToString(), (key, value) => gained += key == "STARSHIPPOINTS" ? value : 0);
@@ -421,6 +357,71 @@ namespace Game.Tests
 			sm.Score = 4001;
 			sm.Life = 0;
 			Assert.Equal("Complete", outcome());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		// SeaFight ---------------------------------------------------------------------------------------------
+
+		static readonly Vector3 OverSea = new Vector3(512f, 100f, 0f);
+
+		/// <summary>Seven lines whose hit points lie on the ship lane under the sea, 4 apart; ships as wide as the view (shipWidth 26) or without a collider (0).</summary>
+		static SceneManager_SeaFight BuildSeaFight(float shipWidth)
+		{
+			Transform root = CommonScene("FirstController", "EnemyShip", "Fire", "Score", "DontDestroy", "Exit");
+			Transform sea = Obj("sea", Obj("Layers", root).transform).transform;
+			Sprite(Box(Obj("Background", root, 0f, 0f, 10f), 200f, 200f, 22f));
+			Box(Obj("Exit", root, 20f, 17f, -2f), 4f, 4f);
+			var sm = Obj("SceneManager", root).AddComponent<SceneManager_SeaFight>();
+			SetCommon(sm, root);
+			sm.seaObj = sea.gameObject;
+			sm.leftObj = Obj("Left", sea, -12f);
+			sm.rightObj = Obj("Right", sea, 12f);
+			sm.explosionObjs = Objs("Explosion", 7, root);
+			sm.lines = new SeaFightLine[7];
+			for(int i = 0; i < 7; i++)
+				sm.lines[i] = new SeaFightLine { lineObjs = Objs("Line", 7, root), hitPoint = Obj("HitPoint", sea, (i - 3) * 4f) };
+			sm.blackOut = Obj("BlackOut", root);
+			sm.light = Obj("Light", root);
+			sm.launchObj = Obj("Launch", root);
+			sm.strip = Obj("Strip", root);
+
+			Objs("Lamp", 1, Prefab("Torpeda", Obj("Torpeda")).transform);
+			Objs("Mark", 2, Prefab("Hit", Obj("Hit")).transform);
+			for(int type = 1; type <= 4; type++)
+			{
+				GameObject ship = Sprite(Obj("Ship" + type), 1);
+				if(shipWidth > 0f)
+					Box(ship, shipWidth, 2f);
+				Prefab("Ship" + type, ship);
+			}
+			return sm;
+		}
+
+		[Fact]
+		public void SeaFightPeriscopePansFiresAtAShipAndPauses()
+		{
+			SceneManager_SeaFight sm = Load(OverSea, () => BuildSeaFight(26f));
+			Transform sea = sm.seaObj.transform;
+
+			// The first ship comes 1 s in (the sea holds Left, Right and the seven hit points before it).
+			Assert.True(EngineHost.RunUntil(() => sea.childCount > 9, 60));
+			string ship = sea.GetChild(sea.childCount - 1).name;
+			sm.Score = 500;
+			Press(KeyCode.Space);
+			EngineHost.RunFrames(75);
+			int[] scores = { 0, 800, 700, 200, 100 };
+			Assert.Equal(scores[ship[4] - '0'], sm.Score);
+
+			Input.SetMousePosition(OverSea + Vector3.right * 100f);
+			EngineHost.RunFrames(40);
+			Assert.Equal(-4f, sea.position.x, 3);
+			Press(KeyCode.LeftArrow, 40);
+			Assert.Equal(0f, sea.position.x, 3);
+
+			Press(KeyCode.Escape);
+			EngineHost.RunFrames(10);
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Assert.Equal(1f, sm.exitObj.GetAlpha());
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
