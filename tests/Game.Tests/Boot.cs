@@ -73,6 +73,18 @@ namespace Game.Tests
 			return folder;
 		}
 
+		/// <summary>A new data folder with the player Ann selected, and her saved statistics when given.</summary>
+		public static string PlayerData(string playerStats = null)
+		{
+			string data = NewDataFolder();
+			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
+			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
+				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
+			if(playerStats != null)
+				File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"), "<?xml version=\"1.0\"?><PlayerStatistics>" + playerStats + "</PlayerStatistics>");
+			return data;
+		}
+
 		/// <summary>
 		/// Loads the first scene with the given GameManager type; persistentDataPath is the given folder or a new one. The
 		/// game's message listeners left by an earlier test (whose scene never ended) go with the old engine.

@@ -57,7 +57,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheScenesTipsShowInTurnAndTheirShowingIsSavedWithThePlayer()
 		{
-			string data = Fx.PlayerData();
+			string data = Boot.PlayerData();
 			Fx.StartWithPlayer(data);
 			Fx.Texts("Chapter1_FindObjects_Help_Lamp", "Light {0} lamps", "Chapter1_FindObjects_Help_Door", "Open the door");
 			TipsScene sm = null;
@@ -277,7 +277,7 @@ namespace Game.Tests
 		public void AMiniGameCompletedThreeTimesInARowCanBeSkippedAndEnds()
 		{
 			// G12: the third Complete in a row shows Skip instead of Next; Skip must end the mini-game like Next.
-			Fx.StartWithPlayer(Fx.PlayerData("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>"));
+			Fx.StartWithPlayer(Boot.PlayerData("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>"));
 			RegisterQuestMessage();
 			EngineHost.RegisterScene("Chapter1_MiniGame", () =>
 			{
@@ -339,7 +339,7 @@ namespace Game.Tests
 		[Fact]
 		public void ATipTheProfileHasSeenIsLeftOutUnlessForced()
 		{
-			Fx.StartWithPlayer(Fx.PlayerData("<HelpsStatistics><Help ID=\"Chapter1_FindObjects_Help_Lamp\" NeedShow=\"false\" /></HelpsStatistics>"));
+			Fx.StartWithPlayer(Boot.PlayerData("<HelpsStatistics><Help ID=\"Chapter1_FindObjects_Help_Lamp\" NeedShow=\"false\" /></HelpsStatistics>"));
 			TipsScene sm = null;
 			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
 			Fx.Enter<TipsScene>("Chapter1_Story");

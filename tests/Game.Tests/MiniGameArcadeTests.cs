@@ -96,11 +96,7 @@ namespace Game.Tests
 
 		static T Load<T>(Vector3 mouse, Func<T> build, bool play = true) where T : SceneManager_MiniGames
 		{
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			Boot.BehindCheck(data);
+			Boot.BehindCheck(Boot.PlayerData());
 			// The help registry is static and the previous test's scene never ended.
 			HelpControllerNGUI.Cleanup();
 			Input.SetMousePosition(mouse);

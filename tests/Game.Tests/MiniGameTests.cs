@@ -70,11 +70,7 @@ namespace Game.Tests
 			// What the end of a scene clears, for a test that left its scene running.
 			HelpControllerNGUI.Cleanup();
 			Messenger.Cleanup();
-			string data = Tests.Boot.NewDataFolder();
-			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Stats"));
-			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			BehindCheckGameManager gm = Tests.Boot.BehindCheck(data);
+			BehindCheckGameManager gm = Tests.Boot.BehindCheck(Tests.Boot.PlayerData());
 			ProfileManager.FinishedScenes = 1;
 			ProfileManager.LastPlayedScene = 1;
 			EngineHost.RegisterScene(Name, build);

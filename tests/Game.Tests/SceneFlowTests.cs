@@ -14,13 +14,7 @@ namespace Game.Tests
 		/// <summary>Boots behind the check with player Ann (her stats file is the given XML body, if any) and registers the scenes.</summary>
 		public static BehindCheckGameManager Start(string playerStats = null)
 		{
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			if(playerStats != null)
-				File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"), "<?xml version=\"1.0\"?><PlayerStatistics>" + playerStats + "</PlayerStatistics>");
-			BehindCheckGameManager gameManager = Boot.BehindCheck(data);
+			BehindCheckGameManager gameManager = Boot.BehindCheck(Boot.PlayerData(playerStats));
 			gameManager.loadingScreenEndDelay = 0.5f;
 			Gui<Screen_Loading>("Screens");
 			EngineHost.RegisterScene(Story, () => Scene<SceneManager_StoryScene>());

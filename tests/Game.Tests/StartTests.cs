@@ -19,12 +19,7 @@ namespace Game.Tests
 		[Fact]
 		public void BehindTheCheckTheBootStartsEverySubsystem()
 		{
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-
-			BehindCheckGameManager gameManager = Boot.BehindCheck(data);
+			BehindCheckGameManager gameManager = Boot.BehindCheck(Boot.PlayerData());
 
 			Assert.False(EngineHost.QuitRequested);
 			Assert.Equal(GameManager.CurrentSceneType.MainMenu, GameManager.currentSceneType);

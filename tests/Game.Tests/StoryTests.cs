@@ -10,22 +10,10 @@ namespace Game.Tests
 	/// <summary>Scene fixtures of issue 12: objects, clips with events, clicks through the GUI camera.</summary>
 	public static class Fx
 	{
-		/// <summary>A data folder with the player Ann selected, and her saved statistics when given.</summary>
-		public static string PlayerData(string playerStats = null)
-		{
-			string data = Boot.NewDataFolder();
-			Directory.CreateDirectory(Path.Combine(data, "Stats", "Players"));
-			File.WriteAllText(Path.Combine(data, "Stats", "GlobalStats.xml"),
-				"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			if(playerStats != null)
-				File.WriteAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"), "<?xml version=\"1.0\"?><PlayerStatistics>" + playerStats + "</PlayerStatistics>");
-			return data;
-		}
-
 		/// <summary>Starts behind the check with the player Ann selected and no loading-screen wait.</summary>
 		public static BehindCheckGameManager StartWithPlayer(string data = null)
 		{
-			BehindCheckGameManager gm = Boot.BehindCheck(data ?? PlayerData());
+			BehindCheckGameManager gm = Boot.BehindCheck(data ?? Boot.PlayerData());
 			gm.loadingScreenEndDelay = 0f;
 			// What the editor's GUIResources.Refresh stores: no GUI prefabs but the windows given.
 			GUIResources gui = gm.GetComponent<GUIResources>();

@@ -35,14 +35,7 @@ namespace Game.Tests
 		{
 			Messenger.Cleanup();
 			Messenger.CleanupPermanents();
-			string data = Boot.NewDataFolder();
-			if(withPlayer)
-			{
-				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Stats"));
-				System.IO.File.WriteAllText(System.IO.Path.Combine(data, "Stats", "GlobalStats.xml"),
-					"<?xml version=\"1.0\"?><GlobalStatistics><Players><Player Name=\"Ann\" /></Players><CurrentPlayer Name=\"Ann\" /></GlobalStatistics>");
-			}
-			Boot.BehindCheck(data);
+			Boot.BehindCheck(withPlayer ? Boot.PlayerData() : Boot.NewDataFolder());
 		}
 
 		/// <summary>A timer of three one-second intervals, starting in the given one, fast to change.</summary>
