@@ -92,9 +92,10 @@ namespace Game.Tests
 		public static T Start<T>(string persistentDataPath = null) where T : GameManager
 		{
 			EngineHost.Reset();
-			// As in a new run: no listeners left by the scene of an earlier test.
+			// As in a new run: no listeners or help registrations left by the scene of an earlier test.
 			Messenger.Cleanup();
 			Messenger.CleanupPermanents();
+			HelpControllerNGUI.Cleanup();
 			EngineHost.SetDataPaths(Path.Combine(Program.FindRoot(), "src"), persistentDataPath ?? NewDataFolder());
 			EngineHost.BuildScenes.AddRange(Program.SceneOrder);
 			T gameManager = null;

@@ -97,8 +97,6 @@ namespace Game.Tests
 		static T Load<T>(Vector3 mouse, Func<T> build, bool play = true) where T : SceneManager_MiniGames
 		{
 			Boot.BehindCheck(Boot.PlayerData());
-			// The help registry is static and the previous test's scene never ended.
-			HelpControllerNGUI.Cleanup();
 			Input.SetMousePosition(mouse);
 			T sm = null;
 			EngineHost.RegisterScene(Scene, () => sm = build());

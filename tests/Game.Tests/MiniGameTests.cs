@@ -67,9 +67,6 @@ namespace Game.Tests
 		/// <summary>Boots behind the Steam check with a player who may play the mini-game (scene 1), and registers its scene.</summary>
 		public static BehindCheckGameManager Boot(Action build)
 		{
-			// What the end of a scene clears, for a test that left its scene running.
-			HelpControllerNGUI.Cleanup();
-			Messenger.Cleanup();
 			BehindCheckGameManager gm = Tests.Boot.BehindCheck(Tests.Boot.PlayerData());
 			ProfileManager.FinishedScenes = 1;
 			ProfileManager.LastPlayedScene = 1;

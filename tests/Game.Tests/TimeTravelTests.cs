@@ -33,8 +33,6 @@ namespace Game.Tests
 
 		static void Start(bool withPlayer = false)
 		{
-			Messenger.Cleanup();
-			Messenger.CleanupPermanents();
 			Boot.BehindCheck(withPlayer ? Boot.PlayerData() : Boot.NewDataFolder());
 		}
 
