@@ -2,7 +2,7 @@
 /// One letter tile of the phrase puzzle. Dragging is done by the DragLetter on the same object;
 /// container is the slot holding the letter, null while the letter lies in the pool.
 /// </summary>
-public class UI_Letter : UI_Element, IDataApplyable<char>
+public class UI_Letter : UI_ElementSimple, IDataApplyable<char>
 {
     public enum State
     {
@@ -60,11 +60,4 @@ public class UI_Letter : UI_Element, IDataApplyable<char>
         if (onDoubleClick != null)
             onDoubleClick(this);
     }
-
-    protected override void InitHandler() { }
-    protected override void OpenHandler() { }
-    protected override void CloseHandler() { }
-    protected override void SetActiveHandler(bool active) { }
-    protected override void OnClickHandler() { }
-    protected override void OnHoverHandler(bool isOver) { }
 }

@@ -3,7 +3,7 @@
 /// the others wait for a letter from the pool. Every placement is announced with
 /// GameEvent.LetterPlaced, which Screen_Mind uses to check the phrase.
 /// </summary>
-public class UI_LetterContainer : UI_Element, IDataApplyable<UI_LetterContainer.CharInfo>
+public class UI_LetterContainer : UI_ElementSimple, IDataApplyable<UI_LetterContainer.CharInfo>
 {
     /// <summary>
     /// The expected character ch; left and right are shown beside it, e.g. an apostrophe or a
@@ -121,11 +121,4 @@ public class UI_LetterContainer : UI_Element, IDataApplyable<UI_LetterContainer.
         if (state == State.BackHide)
             back.SetActive(false);
     }
-
-    protected override void InitHandler() { }
-    protected override void OpenHandler() { }
-    protected override void CloseHandler() { }
-    protected override void SetActiveHandler(bool active) { }
-    protected override void OnClickHandler() { }
-    protected override void OnHoverHandler(bool isOver) { }
 }

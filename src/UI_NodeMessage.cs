@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// HUD slot that hosts message windows, one per message type, created under it on first use.
 /// </summary>
-public class UI_NodeMessage : UI_Element {
+public class UI_NodeMessage : UI_ElementSimple {
 
   // PROPS & FIELDS /////////////////////////////////////////////////////////////////////////////////
 
@@ -40,11 +40,5 @@ public class UI_NodeMessage : UI_Element {
 
   // HANDLERS ///////////////////////////////////////////////////////////////////////////////////////
 
-  protected override void InitHandler() { }
-  protected override void OpenHandler() { }
-  protected override void CloseHandler() { }
-  protected override void SetActiveHandler(bool active) { }
-  protected override void OnClickHandler() { }
-  protected override void OnHoverHandler(bool isOver) { }
 
 }
