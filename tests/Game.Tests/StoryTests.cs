@@ -219,20 +219,24 @@ namespace Game.Tests
 			return sm;
 		}
 
-		static void CutSceneTexts()
+		/// <summary>Boots with a player and enters the cut scene with its two text lines.</summary>
+		static SceneManager_CutScene EnterCutScene(out HUD_CutScene hud)
 		{
+			Fx.StartWithPlayer();
 			Fx.Texts("Chapter1_Story_Line1", "Line one.", "Chapter1_Story_Line2", "The second line is a long one.");
+			HUD_CutScene builtHud = null;
+			SceneManager_CutScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildCutScene(out builtHud));
+			Fx.Enter<SceneManager_CutScene>("Chapter1_Story");
+			hud = builtHud;
+			return sm;
 		}
 
 		[Fact]
 		public void TheCutSceneVoicesEachLineOverDuckedMusicAndContinueLeadsToTheEnd()
 		{
-			Fx.StartWithPlayer();
-			CutSceneTexts();
-			HUD_CutScene hud = null;
-			SceneManager_CutScene sm = null;
-			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildCutScene(out hud));
-			Fx.Enter<SceneManager_CutScene>("Chapter1_Story");
+			HUD_CutScene hud;
+			SceneManager_CutScene sm = EnterCutScene(out hud);
 			UILabel text = hud.typewriter.GetComponent<UILabel>();
 
 			Assert.True(EngineHost.RunUntil(() => hud.continueBtn.isOpened, 60));
@@ -268,12 +272,8 @@ namespace Game.Tests
 		[Fact]
 		public void SkipStopsTheVoiceTracksAndClipsAndEndsTheCutSceneOnce()
 		{
-			Fx.StartWithPlayer();
-			CutSceneTexts();
-			HUD_CutScene hud = null;
-			SceneManager_CutScene sm = null;
-			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildCutScene(out hud));
-			Fx.Enter<SceneManager_CutScene>("Chapter1_Story");
+			HUD_CutScene hud;
+			SceneManager_CutScene sm = EnterCutScene(out hud);
 			int ends = 0;
 			sm.onCutsceneEnd = () => ends++;
 			Assert.True(EngineHost.RunUntil(() => hud.skipBtn.isOpened, 60));
