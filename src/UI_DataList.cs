@@ -527,6 +527,9 @@ public class UI_DataList : UI_Element
             {
                 UI_Element element = array[i];
                 RemoveElement(element);
+                // Destroy waits for the end of the frame, so the entry leaves the grid now and the
+                // Init below does not gather it again.
+                element.transform.parent = null;
                 element.DestroySelf();
             }
         }

@@ -86,11 +86,12 @@ public class UI_TagCloud : UI_Element
 
         _setDirectionCoroutine = StartCoroutine(SetDirection());
         _playingCoroutine = StartCoroutine(Playing());
+        _updateDataCoroutine = StartCoroutine(UpdateDataRoutine());
     }
 
     public void Stop()
     {
-        // Both coroutines exit on their next pass once the flag is false.
+        // The coroutines exit on their next pass once the flag is false.
         _isPlaying = false;
 
         foreach (var label in labels)

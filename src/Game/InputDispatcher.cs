@@ -209,12 +209,14 @@ public class InputDispatcher : MonoBehaviour
                     float now = Time.unscaledTime;
 
                     // This must read the previous click time before CheckClick overwrites it.
-                    if (now - _lastClickTime < DOUBLECLICK_INTERVAL)
-                        ProcessDoubleClick();
-                    else
-                        ProcessClick();
-
-                    CheckClick(now);
+                    bool isDoubleClick = now - _lastClickTime < DOUBLECLICK_INTERVAL;
+                    if (CheckClick(now))
+                    {
+                        if (isDoubleClick)
+                            ProcessDoubleClick();
+                        else
+                            ProcessClick();
+                    }
                     _lastClickTime = now;
 					break;
 

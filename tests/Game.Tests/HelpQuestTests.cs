@@ -211,8 +211,8 @@ namespace Game.Tests
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
-		/// <summary>The quest message window prefab (icons Info and BadOutcome, buttons Next, Replay and Skip), closing in 0.3 s.</summary>
-		static void RegisterQuestMessage()
+		/// <summary>The quest message window prefab (icons Info and BadOutcome, buttons Next, Replay and Skip), closing in 0.3 s; gives its text label.</summary>
+		static UILabel RegisterQuestMessage()
 		{
 			Message_Quest message = Fx.Window<Message_Quest>();
 			message.smoothDisappear = true;
@@ -226,6 +226,7 @@ namespace Game.Tests
 			message.nextButton = Fx.Obj("Next", prefab);
 			message.replayButton = Fx.Obj("Replay", prefab);
 			message.skipButton = Fx.Obj("Skip", prefab);
+			return message.textLabel;
 		}
 
 		static MessageDataMap_Quest QuestMessage(string key, MessageData_Quest.IcoType icon, Message_Quest.ButtonActive buttons)
@@ -237,8 +238,11 @@ namespace Game.Tests
 		public void TheStartMessageShowsItsIconTextAndButtonsAndTheSearchBeginsWhenItsCloseEnds()
 		{
 			BehindCheckGameManager gm = Fx.StartWithPlayer();
-			Fx.Texts("Chapter1_FindObjects_Start", "Find what was lost.");
-			RegisterQuestMessage();
+			Fx.Texts("Chapter1_FindObjects_Start", "Find what was lost. Look in the house.");
+			// Two lines of twelve glyphs a page.
+			UILabel label = RegisterQuestMessage();
+			label.overflowMethod = UILabel.Overflow.ClampContent;
+			label.height = 32;
 			HintBoard hint;
 			SceneManager_FindObjects sm = EnterPlaying(gm, "Chapter1_FindObjects", () =>
 			{
@@ -258,6 +262,10 @@ namespace Game.Tests
 			Assert.True(message.nextButton.activeSelf && message.replayButton.activeSelf);
 			Assert.False(message.skipButton.activeSelf);
 
+			// Next shows the second page; Next on the last page closes.
+			message.OnNext();
+			Assert.Equal("Look in the house.", message.textLabel.text);
+			Assert.True(message.isOpened);
 			message.OnNext();
 			Fx.Seconds(0.2f);
 			Assert.Equal(GameState.SceneStarted, SceneManager.GetState());

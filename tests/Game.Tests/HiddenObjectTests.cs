@@ -580,6 +580,12 @@ namespace Game.Tests
 			float radius = mind.phraseSphere.radius;
 			Assert.All(labels, l => Assert.Equal((radius - l.transform.localPosition.z) / (2f * radius), l.GetAlpha(), 3));
 			Assert.Contains(labels, l => l.GetAlpha() < 0.9f);
+
+			// Every updateDataInterval the labels close and open again on new phrases.
+			bool closed = false;
+			labels[0].onCloseFinished += () => closed = true;
+			Assert.True(EngineHost.RunUntil(() => closed, 200));
+			Assert.All(labels, l => Assert.True(l.isOpened));
 		}
 	}
 }

@@ -579,9 +579,12 @@ namespace Game.Tests
 			sixClicks();
 			Assert.False(InputDispatcher.isCursorLocked);
 			InputDispatcher.canLockCursor = true;
+			int unlocked = target.clicks;
 			sixClicks();
 			Assert.True(InputDispatcher.isCursorLocked);
 			Assert.Equal(UI_Cursor.CursorState.Inactive, UI_Cursor.State);
+			// The click that locks and the one after it reach no object.
+			Assert.Equal(unlocked + 4, target.clicks);
 			EngineHost.RunFrames(30);
 			Assert.False(InputDispatcher.isCursorLocked);
 			Assert.Equal(UI_Cursor.CursorState.Default, UI_Cursor.State);

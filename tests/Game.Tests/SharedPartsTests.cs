@@ -404,6 +404,11 @@ namespace Game.Tests
 			Click(false);
 			Assert.Equal("Bob", selected);
 			Assert.False(list.CurrentElements[1].IsActive());
+
+			// Filled again, it holds just the new captions, each wired to the selection.
+			list.SetObjects();
+			Assert.Equal(new[] { "Ann", "Bob", "Cid", "Dee" }, list.CurrentElements.Select(e => ((UI_ProfileCaption)e).data));
+			Assert.All(list.CurrentElements, e => Assert.NotNull(((UI_ProfileCaption)e).onProfileSelectedCallback));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 

@@ -1,4 +1,5 @@
 // Stand-in for NGUI (the UI package): widgets, labels, sprites and textures, only what the game's scripts call.
+// A clamped label lays out its text with a fixed glyph size from fontSize (see processedText); nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -177,10 +178,46 @@ public class UILabel : UIWidget
         set { mText = value ?? ""; }
     }
 
-    // The text as laid out; no font metrics here, so the whole text fits on one page.
+    // The text as laid out. With a positive size and ClampContent, words wrap into lines of glyphs
+    // fontSize/2 wide (the wrapping space becomes a newline, a longer word is broken) and only the
+    // lines fontSize high that fit in the height are kept; otherwise the whole text.
     public string processedText
     {
-        get { return mText; }
+        get
+        {
+            int glyph = mFontSize / 2;
+            if (mOverflow != Overflow.ClampContent || mWidth <= 0 || mHeight <= 0 || glyph <= 0) return mText;
+            int perLine = System.Math.Max(1, mWidth / glyph), lines = mHeight / mFontSize;
+            var sb = new System.Text.StringBuilder();
+            int line = 0, start = 0, lastSpace = -1;
+            foreach (char c in mText)
+            {
+                bool full = c != '\n' && sb.Length - start == perLine;
+                if (c == '\n' || (full && c == ' '))
+                {
+                    if (++line >= lines) break;
+                    sb.Append('\n');
+                    start = sb.Length;
+                    lastSpace = -1;
+                    continue;
+                }
+                if (full)
+                {
+                    if (++line >= lines)
+                    {
+                        if (lastSpace >= 0) sb.Length = lastSpace;
+                        break;
+                    }
+                    if (lastSpace >= 0) sb[lastSpace] = '\n';
+                    else sb.Append('\n');
+                    start = lastSpace >= 0 ? lastSpace + 1 : sb.Length;
+                    lastSpace = -1;
+                }
+                if (c == ' ') lastSpace = sb.Length;
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
     }
 
     public UIFont bitmapFont
