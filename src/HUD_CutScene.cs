@@ -145,6 +145,8 @@ public class HUD_CutScene : UI_HUD
         if (SetNextText())
         {
             // Next text starts after textDelay; the scene manager continues at once either way.
+            // The typewriter stays off until then, so a fast-forward sees the start as pending.
+            typewriter.enabled = false;
             Waiter.Run(this.gameObject, WAIT_FOR_TEXT_START, textDelay, Game.GameManager.Time, Game.GameManager.DeltaTime, null, DelayedText);
         }
         else

@@ -30,7 +30,7 @@ public class HUD_Final : HUD_FindObjects
 	{
 		UI_ObjectToFindCaption cap = element as UI_ObjectToFindCaption;
         // Objects that are neither good nor evil keep their current colours.
-        ChosenSide cs = _sceneManager.IsGoodOrEvilObject(cap.Data.caption);
+        ChosenSide cs = _sceneManager.IsGoodOrEvilObject(cap.Data.name);
         if (cs == ChosenSide.Good)
 		{
 			cap.BGColor = goodColor;

@@ -602,8 +602,7 @@ public static class HelpControllerNGUI
 	}
 
 	/// <summary>
-	/// delayBeforeShow is accepted but not passed on, and the element's Show shows the tip
-	/// immediately.
+	/// Shows the named tip after delayBeforeShow.
 	/// </summary>
 	public static void Show(string name, 
 	                        Transform target, 
@@ -615,9 +614,9 @@ public static class HelpControllerNGUI
 	{
 		HelpElement element = _elements[name];
 		element.SetData(target, dir);
-		element.SetData(onShow, onClose, checkClose);
+		element.SetData(delayBeforeShow, onShow, onClose, checkClose);
 		
-		element.Show();
+		element.ShowDelayed();
 	}
 
 	public static void Show(string name, 
@@ -630,9 +629,9 @@ public static class HelpControllerNGUI
 	{
 		HelpElement element = _elements[name];
 		element.SetData(position, dir);
-		element.SetData(onShow, onClose, checkClose);
+		element.SetData(delayBeforeShow, onShow, onClose, checkClose);
 		
-		element.Show();
+		element.ShowDelayed();
 	}
 
 	public static bool IsShowing(string name)

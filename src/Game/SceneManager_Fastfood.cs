@@ -292,16 +292,8 @@ namespace Game
 
 				if (timeGame <= 0f)
 				{
-					// The timeout uses score against a fixed 10, while the 15-star end in ShowStar
-					// uses full stars against MIN_STARS_TO_WIN plus the scene bonus.
-					if (score >= 10)
 					// если мы набрали больше минипорога звезд, то мы победили.
-					{
-						onComplete();
-					}
-					else
-						onEnd();
-
+					EndByFullStars();
 				}
 
 
@@ -469,25 +461,29 @@ namespace Game
 				// Fifteen results, one per star sprite, end the game at once whatever time
 				// remains.
 				if (currentStar == 15)
-				{
-					// The count is made by sprite name, so stars later downgraded by lost clients
-					// no longer count as full.
-					float j = 0f;
-
-					foreach (var p in stars)
-						if (p.spriteName == "full_star")
-							j++;
-
-					if (j >= MIN_STARS_TO_WIN + _addStars)
-					{
-						onComplete();
-					}
-					else
-						onEnd();
-
-					State = MiniGameState.EndGame;
-				}
+					EndByFullStars();
 			}
+		}
+
+		// Wins with at least MIN_STARS_TO_WIN plus the scene bonus full stars, and ends the game.
+		void EndByFullStars()
+		{
+			// The count is made by sprite name, so stars later downgraded by lost clients
+			// no longer count as full; stars hidden since a replay are not counted.
+			float j = 0f;
+
+			foreach (var p in stars)
+				if (p.gameObject.activeSelf && p.spriteName == "full_star")
+					j++;
+
+			if (j >= MIN_STARS_TO_WIN + _addStars)
+			{
+				onComplete();
+			}
+			else
+				onEnd();
+
+			State = MiniGameState.EndGame;
 		}
 		#endregion
 

@@ -96,6 +96,12 @@ namespace Game.Tests
 			Assert.Null(ShownTip());
 			Assert.True(finished);
 
+			// A tip shown by name waits for its delay too.
+			HelpControllerNGUI.Show("Door", Vector3.zero, HelpDir.None, 0.5f);
+			askedAt = Time.unscaledTime;
+			Assert.True(EngineHost.RunUntil(() => ShownTip() != null, 60));
+			Assert.InRange(Time.unscaledTime - askedAt, 0.49f, 0.55f);
+
 			sm.EndScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Chapter1_FindObjects", 300));
 			string saved = File.ReadAllText(Path.Combine(data, "Stats", "Players", "Ann_Stats.xml"));

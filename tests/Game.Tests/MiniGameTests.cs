@@ -872,6 +872,12 @@ namespace Game.Tests
 			Assert.Empty(FastfoodScene.Orders(sm));
 			Assert.Equal(15, 18 - sm.GetEmptyCells().Count);
 			Assert.True(EngineHost.RunUntil(() => FastfoodScene.Orders(sm).Count == 1, 40, 0.1f));
+
+			// The ten minutes run out with no full star: the game is lost and ends.
+			EngineHost.Frame(600f);
+			Assert.Equal(MiniGameState.EndGame, sm.State);
+			EngineHost.RunFrames(2);
+			Assert.Equal("Fail", MiniGameScene.Message().Data.textKey);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}

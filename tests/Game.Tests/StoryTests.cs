@@ -188,8 +188,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A cut scene: the base clip (on the scene manager, whose events pause it at 1 s and 2 s and start the rain
-		/// track) ends the scene at 4 s; two text lines with voices; the HUD's finishing clip.
+		/// A cut scene: the base clip (on the scene manager, whose events pause it at 1 s, 2 s and 3 s and start the rain
+		/// track) ends the scene at 4 s; three text lines with voices; the HUD's finishing clip.
 		/// </summary>
 		static SceneManager_CutScene BuildCutScene(out HUD_CutScene hud)
 		{
@@ -198,9 +198,9 @@ namespace Game.Tests
 			Animation baseAnim = smObject.AddComponent<Animation>();
 			SceneManager_CutScene sm = smObject.AddComponent<SceneManager_CutScene>();
 			sm.baseAnimation = new SceneManager_CutScene.AnimInfo { anim = baseAnim,
-				clip = Fx.Clip("Base", 4f, (0.1f, "PlayAdditionalTrack", "Rain"), (1f, "PauseAnimation", null), (2f, "PauseAnimation", null)) };
-			sm.textKeys = new[] { "Line1", "Line2" };
-			sm.voice = new[] { Sound("Voice1", 2f), Sound("Voice2", 2f) };
+				clip = Fx.Clip("Base", 4f, (0.1f, "PlayAdditionalTrack", "Rain"), (1f, "PauseAnimation", null), (2f, "PauseAnimation", null), (3f, "PauseAnimation", null)) };
+			sm.textKeys = new[] { "Line1", "Line2", "Line3" };
+			sm.voice = new[] { Sound("Voice1", 2f), Sound("Voice2", 2f), Sound("Voice3", 2f) };
 			sm.voiceSource = Source(smObject, "Voice");
 			sm.orderedTracks = new[] { Sound("Theme", 60f), Sound("Theme2", 60f) };
 			sm.additionalTracks = new[] { new SceneManager_CutScene.TrackKeyValue { key = "Rain",
@@ -219,11 +219,11 @@ namespace Game.Tests
 			return sm;
 		}
 
-		/// <summary>Boots with a player and enters the cut scene with its two text lines.</summary>
+		/// <summary>Boots with a player and enters the cut scene with its three text lines.</summary>
 		static SceneManager_CutScene EnterCutScene(out HUD_CutScene hud)
 		{
 			Fx.StartWithPlayer();
-			Fx.Texts("Chapter1_Story_Line1", "Line one.", "Chapter1_Story_Line2", "The second line is a long one.");
+			Fx.Texts("Chapter1_Story_Line1", "Line one.", "Chapter1_Story_Line2", "Line two.", "Chapter1_Story_Line3", "The third line is a long one.");
 			HUD_CutScene builtHud = null;
 			SceneManager_CutScene sm = null;
 			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildCutScene(out builtHud));
@@ -250,17 +250,28 @@ namespace Game.Tests
 			Fx.Click(hud.continueBtn.gameObject);
 			Assert.False(sm.IsPaused());
 			Assert.False(sm.voiceSource.isPlaying);
-			Assert.True(EngineHost.RunUntil(() => sm.voiceSource.isPlaying, 30));
+			// Fast-forward before the line starts: it shows once, at once, with its own voice.
+			hud.ShowTextImmediate();
+			Assert.Equal("Line two.", text.text);
 			Assert.Same(sm.voice[1], sm.voiceSource.audioClip);
+			Fx.Seconds(0.4f);
+			Assert.Equal("Line two.", text.text);
+			Assert.Same(sm.voice[1], sm.voiceSource.audioClip);
+			Assert.True(EngineHost.RunUntil(() => hud.continueBtn.isOpened, 8));
+
+			Fx.Seconds(0.1f);
+			Fx.Click(hud.continueBtn.gameObject);
+			Assert.True(EngineHost.RunUntil(() => sm.voiceSource.isPlaying, 30));
+			Assert.Same(sm.voice[2], sm.voiceSource.audioClip);
 			Assert.True(MusicVolume(sm.orderedTracks[1]) > 0f);
 
 			// Fast-forward: the whole line at once, and the clips at fastForwardSpeed reach the next pause (0.8 s of clip) in a few frames.
 			Fx.Seconds(0.1f);
-			Assert.NotEqual("The second line is a long one.", text.text);
+			Assert.NotEqual("The third line is a long one.", text.text);
 			hud.ShowTextImmediate();
-			Assert.Equal("The second line is a long one.", text.text);
+			Assert.Equal("The third line is a long one.", text.text);
 			Assert.True(EngineHost.RunUntil(() => hud.continueBtn.isOpened, 8));
-			Assert.Same(sm.voice[1], sm.voiceSource.audioClip);
+			Assert.Same(sm.voice[2], sm.voiceSource.audioClip);
 
 			Fx.Seconds(0.1f);
 			Fx.Click(hud.continueBtn.gameObject);

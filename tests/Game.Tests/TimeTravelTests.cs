@@ -353,7 +353,7 @@ namespace Game.Tests
 					new MessageDataMap_InventoryChoice { key = "Evil", message = new MessageData_InventoryChoice { textKey = "SideEvil" } } };
 				foreach(string name in new[] { "Dove", "Knife", "Olive", "Skull" })
 				{
-					objects[name] = Otf(name, name, root.transform);
+					objects[name] = Otf(name, name + "_Caption", root.transform);
 					objects[name].type = OTFType.Item;
 				}
 				hud = Hud<HUD_Final>(h =>
