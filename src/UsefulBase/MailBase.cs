@@ -33,7 +33,7 @@ namespace UsefulBase
 			SmtpClient SmtpServer = new SmtpClient(smtpServerAddress);
 			SmtpServer.Port = 2525;
 			SmtpServer.Credentials = new NetworkCredential(from, password) as ICredentialsByHost;
-			SmtpServer.Timeout = 10;
+			SmtpServer.Timeout = 10000;
 			SmtpServer.EnableSsl = true;
 			
 			try {

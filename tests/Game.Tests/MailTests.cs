@@ -66,7 +66,7 @@ namespace Game.Tests
 						Action<string> send = reply => { byte[] b = Encoding.ASCII.GetBytes(reply + "\r\n"); stream.Write(b, 0, b.Length); };
 						send("220 loopback");
 						string line;
-						while((line = ReadLine(client, reader)) != null)
+						while((line = reader.ReadLine()) != null)
 						{
 							lock(Received)
 								Received.Add(line);
@@ -87,7 +87,7 @@ namespace Game.Tests
 							else if(line == "DATA")
 							{
 								send("354 end with .");
-								while((line = ReadLine(client, reader)) != null && line != ".")
+								while((line = reader.ReadLine()) != null && line != ".")
 									lock(Received)
 										Received.Add(line);
 								reply = "250 queued";
@@ -97,14 +97,6 @@ namespace Game.Tests
 					}
 					catch(Exception) { }
 				}
-			}
-
-			/// <summary>Acknowledges at once (Linux), so the client's last small write does not wait for a delayed ACK.</summary>
-			static string ReadLine(TcpClient client, StreamReader reader)
-			{
-				if(OperatingSystem.IsLinux())
-					client.Client.SetRawSocketOption(6, 12, BitConverter.GetBytes(1));
-				return reader.ReadLine();
 			}
 
 			public string All { get { lock(Received) return string.Join("\n", Received); } }
@@ -121,19 +113,6 @@ namespace Game.Tests
 			return new[] { log, save };
 		}
 
-		/// <summary>
-		/// The code's timeout is 10 ms, which a cold or busy TLS exchange overruns (SmtpException, code 4): tries go on
-		/// for at most 5 s until the expected code comes.
-		/// </summary>
-		static int SendUntil(int expected, string to, string[] attachments)
-		{
-			int code = -1;
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while(code != expected && clock.ElapsedMilliseconds < 5000)
-				code = MailBase.SendMessage("Report", "What happened", attachments, "game@example.com", "secret", "127.0.0.1", to);
-			return code;
-		}
-
 		static RemoteCertificateValidationCallback AcceptAny = (sender, cert, chain, errors) => true;
 
 		[Fact]
@@ -146,7 +125,7 @@ namespace Game.Tests
 				{
 					string[] files = Attachments();
 
-					Assert.Equal(0, SendUntil(0, "dev@example.com", files));
+					Assert.Equal(0, MailBase.SendMessage("Report", "What happened", files, "game@example.com", "secret", "127.0.0.1", "dev@example.com"));
 
 					string all = server.All;
 					Assert.Contains("STARTTLS", all);
@@ -171,10 +150,11 @@ namespace Game.Tests
 		{
 			string[] files = Attachments();
 
-			// MailBase sets no certificate check of its own: a self-signed certificate is refused unless the caller accepts it.
+			// MailBase sets no certificate check of its own: a self-signed certificate is refused unless the caller accepts it
+			// (an AuthenticationException, not an SmtpException).
 			using(var server = new LoopbackSmtp())
 			{
-				Assert.Equal(4, MailBase.SendMessage("Report", "Body", files, "game@example.com", "secret", "127.0.0.1", "dev@example.com"));
+				Assert.Equal(5, MailBase.SendMessage("Report", "Body", files, "game@example.com", "secret", "127.0.0.1", "dev@example.com"));
 				Assert.DoesNotContain("MAIL FROM:<game@example.com>", server.All);
 			}
 
@@ -182,7 +162,7 @@ namespace Game.Tests
 			try
 			{
 				using(var server = new LoopbackSmtp(line => line.StartsWith("RCPT") ? "550 no such user" : null))
-					Assert.Equal(3, SendUntil(3, "dev@example.com, qa@example.com", files));
+					Assert.Equal(3, MailBase.SendMessage("Report", "Body", files, "game@example.com", "secret", "127.0.0.1", "dev@example.com, qa@example.com"));
 				using(var server = new LoopbackSmtp(line => line.StartsWith("MAIL") ? "553 sender refused" : null))
 					Assert.Equal(4, MailBase.SendMessage("Report", "Body", files, "game@example.com", "secret", "127.0.0.1", "dev@example.com"));
 			}

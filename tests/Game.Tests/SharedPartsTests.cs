@@ -168,18 +168,16 @@ namespace Game.Tests
 			RandomClipASE random = crackle.AddComponent<RandomClipASE>();
 			AudioClip one = Clip("Crackle1", 0.2f), two = Clip("Crackle2", 0.2f);
 			random.audioClips = new[] { one, two };
+			random.randomMode = RandomClipASE.RandomMode.OnPlay;
 			prefab.gameObject.AddComponent<PlayASEOnSpawned>().audioSources = new AudioSourceExtended[] { random };
 			EngineHost.MakePrefab(prefab.gameObject);
 
-			// A fresh instance has not started (its sources are not initialised) when OnSpawned comes: it is silent once.
-			Transform first = PoolInterface.Spawn(prefab, false);
-			EngineHost.Frame(Dt);
-			Assert.False(first.GetComponentInChildren<RandomClipASE>().isPlaying);
-			PoolInterface.Despawn(first.GetComponent<PoolInterface>());
-
-			for(int spawn = 0; spawn < 2; spawn++)
+			// The first spawn, of an instance that has not started yet, plays as well.
+			Transform first = null;
+			for(int spawn = 0; spawn < 3; spawn++)
 			{
 				Transform spark = PoolInterface.Spawn(prefab, false);
+				first = first ?? spark;
 				Assert.Same(first, spark);
 				EngineHost.Frame(Dt);
 				RandomClipASE sound = spark.GetComponentInChildren<RandomClipASE>();
