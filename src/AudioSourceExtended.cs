@@ -281,22 +281,22 @@ public class AudioSourceExtended : MonoBehaviour
         Boolean useGamePause,
         Boolean fadeOnGamePause)
     {
-        // Spawns a pooled point source; nonlooping ones are despawned after the clip length, on
-        // unscaled time when time scale is ignored or the pause only fades.
+        // Spawns a pooled point source; nonlooping ones are despawned after the clip length at this
+        // pitch, on unscaled time when time scale is ignored or the pause only fades.
         Transform sourceT = PoolInterface.Spawn(AudioManager.Instance.pointSourcePrefab, pos, Quaternion.identity);
         if (!loop)
-            PoolInterface.Despawn(sourceT.GetComponent<PoolInterface>(), clip.length, !useTimeScale || (useGamePause && fadeOnGamePause));
+            PoolInterface.Despawn(sourceT.GetComponent<PoolInterface>(), clip.length / Mathf.Abs(pitch), !useTimeScale || (useGamePause && fadeOnGamePause));
         AudioSourceExtended ase = sourceT.GetComponent<AudioSourceExtended>();
         ase.useTimeScaleListening = useTimeScale;
         ase.fadeOnGamePause = fadeOnGamePause;
         ase.useGamePauseListening = useGamePause;
         ase.Init();
         ase.Set(clip, pitch, loop);
-        // Volume is reset before BaseVolume so an earlier local volume from a reused pooled object
-        // does not carry over.
+        // Volume is reset so an earlier local volume from a reused pooled object does not carry
+        // over; BaseVolume is set after Play, whose lookup by clip name would replace it.
         ase.Volume = 1.0f;
-        ase.BaseVolume = baseVolume;
         ase.Play();
+        ase.BaseVolume = baseVolume;
         return ase;
     }
 

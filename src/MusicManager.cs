@@ -250,6 +250,8 @@ public class MusicManager : MonoBehaviour
 			{
 				_nextClip = _audioClipsList[Random.Range(0, _audioClipsList.Count)];
 			}
+			// The old source fades out while the next clip fades in on the other one.
+			_activeSource.Stop(fadeInDuration);
 			PlayNextClip(fadeInDuration);
 		}
 
@@ -296,8 +298,9 @@ public class MusicManager : MonoBehaviour
 		// A null clip queues nothing. The checker will then pick from the last clip list if that
 		// list is not empty.
 		_nextClip = audioClip;
-		if (fadeInDuration > 0)
+		if (fadeInDuration > 0 && _nextClip != null)
 		{
+			_activeSource.Stop(fadeInDuration);
 			PlayNextClip(fadeInDuration);
 		}
 

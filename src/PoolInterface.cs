@@ -446,6 +446,8 @@ public class PoolInterface : MonoBehaviour
 
             if (GetPrefab(instance) == null)
             {
+                // Not one of the pool's own: unlinked again so the next despawn also falls back.
+                instance.pool = null;
                 FakeDespawn(instance);
                 return;
             }

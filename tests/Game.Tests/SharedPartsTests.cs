@@ -89,6 +89,26 @@ namespace Game.Tests
 			EngineHost.RunFrames(20);
 			Assert.False(sound.gameObject.activeSelf);
 			Assert.Contains(sound.transform, PoolInterface.GetDespawned(AudioManager.Instance.pointSourcePrefab));
+
+			// A base volume given to Play holds; a sound slowed to a longer length plays to its end.
+			AudioSourceExtended quiet = AudioSourceExtended.Play(Vector3.zero, Clip("Knock", 0.5f), 0.5f, 1f, false, true, true, false);
+			Assert.Equal(0.125f, quiet.GetComponent<AudioSource>().volume, 3);
+			AudioSourceExtended slow = AudioSourceExtended.Play(Vector3.zero, "SFX_FoundObject", 1f, false, true, true, false, 1f);
+			EngineHost.RunFrames(20);
+			Assert.True(slow.gameObject.activeSelf && slow.GetComponent<AudioSource>().isPlaying);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void ANewTrackFadingInFadesTheOldOneOut()
+		{
+			Boot.BehindCheck();
+			MusicManager.Instance.Play(new[] { Clip("Theme", 6f) }, true, 0f);
+			EngineHost.Frame(Dt);
+			MusicManager.Instance.Play(new[] { Clip("Storm", 6f) }, false, 0.5f);
+			EngineHost.RunFrames(30);
+			AudioSource playing = Assert.Single(new[] { Source("Music_0"), Source("Music_1") }, s => s.isPlaying);
+			Assert.Equal("Storm", playing.clip.name);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
@@ -154,6 +174,13 @@ namespace Game.Tests
 			Assert.True(again.gameObject.activeSelf && again.GetComponentInChildren<ParticleSystem>().isPlaying);
 			PoolInterface.DespawnAll(prefab);
 			Assert.Empty(PoolInterface.GetSpawned(prefab));
+
+			// A scene object outside the pool is deactivated by each despawn, also after a fake spawn.
+			PoolInterface door = new GameObject("Door").AddComponent<PoolInterface>();
+			PoolInterface.Despawn(door);
+			PoolInterface.FakeSpawn(door, Vector3.zero, Quaternion.identity);
+			PoolInterface.Despawn(door);
+			Assert.False(door.gameObject.activeSelf);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
