@@ -21,22 +21,23 @@ namespace UsefulBase
 		public static int SendMessage(string subject, string body, string[] attachments, string from, string password, string smtpServerAddress, string to)
 		{
 			MailMessage mail = new MailMessage();
-			mail.From = new MailAddress(from);
-			mail.To.Add(to);
-			mail.Subject = subject;
-			mail.Body = body;
-			
-			for (int i = 0; i < attachments.Length; i++) {
-				mail.Attachments.Add(new Attachment(attachments[i]));
-			}
-			
-			SmtpClient SmtpServer = new SmtpClient(smtpServerAddress);
-			SmtpServer.Port = 2525;
-			SmtpServer.Credentials = new NetworkCredential(from, password) as ICredentialsByHost;
-			SmtpServer.Timeout = 10000;
-			SmtpServer.EnableSsl = true;
-			
+			SmtpClient SmtpServer = null;
 			try {
+				mail.From = new MailAddress(from);
+				mail.To.Add(to);
+				mail.Subject = subject;
+				mail.Body = body;
+				
+				for (int i = 0; i < attachments.Length; i++) {
+					mail.Attachments.Add(new Attachment(attachments[i]));
+				}
+				
+				SmtpServer = new SmtpClient(smtpServerAddress);
+				SmtpServer.Port = 2525;
+				SmtpServer.Credentials = new NetworkCredential(from, password) as ICredentialsByHost;
+				SmtpServer.Timeout = 10000;
+				SmtpServer.EnableSsl = true;
+				
 				SmtpServer.Send(mail);
 				return 0;
 			} catch (ArgumentNullException e) {
@@ -54,6 +55,11 @@ namespace UsefulBase
 			} catch (Exception e) {
 				Debug.LogException(e);
 				return 5;
+			} finally {
+				// Disposing the message closes its attachment files.
+				mail.Dispose();
+				if (SmtpServer != null)
+					SmtpServer.Dispose();
 			}
 		}
 	}

@@ -137,6 +137,8 @@ namespace Game.Tests
 					Assert.Contains("name=output_log.txt", all);
 					Assert.Contains("name=GlobalStats.xml", all);
 					Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("log line")), all);
+					// The attachment files are closed again.
+					using(new FileStream(files[0], FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
 				}
 			}
 			finally
@@ -170,6 +172,10 @@ namespace Game.Tests
 			{
 				ServicePointManager.ServerCertificateValidationCallback = null;
 			}
+
+			// A missing attachment and a malformed sender, found before any connection.
+			Assert.Equal(5, MailBase.SendMessage("Report", "Body", new[] { files[0] + ".gone" }, "game@example.com", "secret", "127.0.0.1", "dev@example.com"));
+			Assert.Equal(5, MailBase.SendMessage("Report", "Body", files, "game", "secret", "127.0.0.1", "dev@example.com"));
 
 			// No server address at all.
 			Assert.Equal(5, MailBase.SendMessage("Report", "Body", files, "game@example.com", "secret", "", "dev@example.com"));
