@@ -212,16 +212,16 @@ namespace Game
 		{
 			string fullPath = root + "/" + filePath;
 			Debug.Log("Save file: " + fullPath);
+			// Ensures the folders exist and creates an empty temporary file beside the old one,
+			// which WriteAllText then overwrites; a failed write leaves the old file as it was.
+			CreatePath(root, (filePath + ".tmp").Split(DIRECTORY_SEPARATOR));
+			File.WriteAllText(fullPath + ".tmp", data, Encoding.UTF8);
 			if (File.Exists(fullPath))
 			{
-				// The old file is deleted before the new text is written, so a failed write leaves
-				// no file at all.
+				// The old file is deleted only once the new text is written in full.
 				File.Delete(fullPath);
 			}
-			// Ensures the folders exist and creates an empty file, which WriteAllText then
-			// overwrites.
-			CreatePath(root, filePath.Split(DIRECTORY_SEPARATOR));
-			File.WriteAllText(fullPath, data, Encoding.UTF8);
+			File.Move(fullPath + ".tmp", fullPath);
 		}
 		#endregion
 
