@@ -62,7 +62,7 @@ public class DataBase : MonoBehaviour
                 return pq.qualityLevel;
         }
 
-        Debug.LogWarning("A quality settings for target platform " + Application.platform + " was not found.");
+        Debug.LogWarning("A quality settings for target platform " + platform + " was not found.");
         return 0;
     }
 
