@@ -38,6 +38,8 @@ public abstract class UI_Element : MonoBehaviour {
   /// </summary>
   List<UI_Element> _inherits;
   UI_Element _master;
+  /// <summary>Dependents that DoClose closed and that have not finished closing yet.</summary>
+  int _inheritsClosing;
 
   bool _isInitialized;
   protected bool _isOver;
@@ -302,11 +304,11 @@ public abstract class UI_Element : MonoBehaviour {
   }
   //.......................................................................
   void OnInheritClosed(UI_Element inherit) {
-    // Closes once every dependent has removed itself via RemoveInherit in its own DoClose.
+    // Closes once every dependent closed by DoClose has finished closing.
     lock (_inherits) {
       inherit.onCloseFinished_ArgElement -= OnInheritClosed;
       // DoClose here bypasses Close, so _closing set by the original Close call is still true.
-      if (_inherits.Count == 0) DoClose();
+      if (--_inheritsClosing == 0) DoClose();
     }
   }
   //.......................................................................
@@ -321,10 +323,11 @@ public abstract class UI_Element : MonoBehaviour {
     }
     _targetAlphaOnClose = alphaOnClose;
 
-    // With dependents pending, this element's own close is deferred until OnInheritClosed sees the
-    // list empty.
+    // With dependents pending, this element's own close is deferred until OnInheritClosed has
+    // heard each of them finish.
     if (_inherits.Count > 0) {
       lock (_inherits) {
+        _inheritsClosing = _inherits.Count;
         // Iterates a copy because each dependent's close may remove itself from _inherits during
         // the loop.
         foreach (var inherit in _inherits.ToArray()) {
@@ -341,7 +344,7 @@ public abstract class UI_Element : MonoBehaviour {
       gameObject.SendMessage("OnUiElementClose", this, SendMessageOptions.DontRequireReceiver);
       Messenger.Broadcast(ElementEvent.Element_Close.ToString(), this);
 
-      // Leaving the master's list is what lets a master waiting in OnInheritClosed proceed.
+      // Leaves the master's list as the close begins; a master waits for its end in OnInheritClosed.
       if (_master != null) _master.RemoveInherit(this);
 
       if (smoothDisappear) {

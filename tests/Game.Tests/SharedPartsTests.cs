@@ -308,8 +308,21 @@ namespace Game.Tests
 			Assert.Empty(events);
 
 			button.SetActive(true);
+			// Two dependents fading out over 0.2 and 0.4 s close first; the button starts closing after both.
+			Input.SetMousePosition(Vector3.zero);
+			for(int i = 1; i <= 2; i++)
+			{
+				UI_Button tip = Gui("Tip" + i).AddComponent<UI_Button>();
+				tip.smoothDisappear = true;
+				tip.closeLifespan = 0.2f * i;
+				tip.Init();
+				tip.Open();
+				button.AddInherit(tip);
+			}
 			button.onCloseFinished = () => events.Add("closed");
 			button.Close();
+			EngineHost.RunFrames(9);
+			Assert.Equal(1f, look.alpha);
 			EngineHost.RunFrames(20);
 			Assert.False(button.isOpened);
 			Assert.Equal(0f, look.alpha);
