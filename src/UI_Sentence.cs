@@ -83,7 +83,7 @@ public class UI_Sentence : UI_DataList
                 cur_col.size = size + Vector3.right * (size.x * 0.5f);
                 cur_col.center = center + Vector3.left * (size.x * 0.25f);
             }
-            else
+            else if(rightPrecomputed)
             {
                 cur_col.size = size + Vector3.right * (size.x * 0.5f);
                 cur_col.center = center + Vector3.right * (size.x * 0.25f);

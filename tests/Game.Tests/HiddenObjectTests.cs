@@ -533,6 +533,9 @@ namespace Game.Tests
 			Assert.Equal("000011111111100001", new string(slots.Select(c => c.IsPredefined() ? '1' : '0').ToArray()));
 			Assert.All(slots, c => Assert.Equal(c.IsPredefined(), !c.IsEmpty() && c.GetLetter().Data == c.GetData().ch));
 			Assert.Equal("DGMOOSST", new string(MindScreen.Pool(mind).Select(l => l.Data).OrderBy(c => c).ToArray()));
+			// An empty slot between empty ones keeps its collider; one before a given letter widens towards it.
+			Assert.Equal(0.9f, slots[1].GetComponent<BoxCollider>().size.x, 3);
+			Assert.Equal(0.225f, slots[3].GetComponent<BoxCollider>().center.x, 3);
 
 			// A given letter cannot be dragged out of its slot.
 			UI_Letter given = slots[5].GetLetter();
