@@ -152,13 +152,14 @@ public class UI_DataList : UI_Element
         // Determine the closest child
         float min = float.MaxValue;
         UnityEngine.Transform closest = null;
-        // closestIdx indexes the filtered list including inactive entries; closestValidIdx counts
-        // only the active ones.
+        // Both index the filtered list, which holds only active entries.
         int closestIdx = 0; // for ElementList optimization
         int closestValidIdx = 0; // for ElementList optimization
 
         System.Collections.Generic.List<UnityEngine.Transform> elements = grid.GetChildList();
         ValidateElements(ref elements);
+        // Inactive entries are left out, so paging below steps to the next active entry.
+        elements.RemoveAll(t => !t.gameObject.activeInHierarchy);
 
         int count = elements.Count;
         int validIdx = 0;
@@ -186,7 +187,8 @@ public class UI_DataList : UI_Element
         // Page flipping needs an active touch and a previous snap target.
         if (nextPageThreshold > 0f && UICamera.currentTouch != null && _centeredObject != null)
         {
-            if (_centeredObject.transform == (elements != null ? elements[closestIdx] : thisTransform.GetChild(closestIdx)))
+            // closest is elements[closestIdx], or null when no entry is active.
+            if (_centeredObject.transform == closest)
             {
                 UnityEngine.Vector3 totalDelta = UICamera.currentTouch.totalDelta;
                 // Rotates the drag into this object's frame so x and y follow the list axes.
@@ -216,9 +218,6 @@ public class UI_DataList : UI_Element
                     {
                         if (elements != null)
                         {
-                            // closestValidIdx is used to index elements even though inactive
-                            // entries were skipped when counting it, so it matches list positions
-                            // only when every element is active.
                             if (closestValidIdx > 0)
                                 closest = elements[closestValidIdx - 1];
                             else
@@ -586,7 +585,7 @@ public class UI_DataList : UI_Element
             SetData(dataArray, listNodePrefab);
 
             // UI_List를 처음 세팅하는 상황과 똑같으므로 SetData와 처리방식을 통일함
-            foreach (UI_Element element in array)
+            foreach (UI_Element element in CurrentElements)
             {
                 addedList.Add(element.GetComponent<U>());
             }

@@ -440,6 +440,15 @@ namespace Game.Tests
 			Assert.Equal(100f, scrollView.transform.localPosition.y, 3);
 			Drag(3);
 			Assert.Equal(0f, scrollView.transform.localPosition.y, 3);
+
+			// Paging steps over an inactive entry: back from the second stays there, forward goes to the third.
+			list.CurrentElements[0].gameObject.SetActive(false);
+			Drag(-3);
+			Assert.Equal(100f, scrollView.transform.localPosition.y, 3);
+			Drag(3);
+			Assert.Equal(100f, scrollView.transform.localPosition.y, 3);
+			Drag(-3);
+			Assert.Equal(200f, scrollView.transform.localPosition.y, 3);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
