@@ -61,7 +61,7 @@ public class UI_SceneList : UI_DataList
         {
             if (elements[i].GetComponent<Game.UI_ChapterCaption>())
             {
-                elements.RemoveAt(i);
+                elements.RemoveAt(i--);
             }
         }
     }
