@@ -218,15 +218,19 @@ public class HUD_StartScene : UI_HUD
 	{
 		// Uses the placeholder text when no player is selected.
 		profilesBtn.GetComponent<LabelsContainer>().SetText(profileWelcomePlayer, new string[]{"profile_name"}, new object[]{ProfileManager.HasPlayer ? ProfileManager.CurrentPlayerName : TextInterface.Get(profileEmptyPlayer)});
-		// An open scene list is closed and reopened so it redraws for the new player. The handler
-		// is added again on each call and never removed here, so it builds up.
+		// An open scene list is closed and reopened so it redraws for the new player. The reopen
+		// is subscribed once, however often the player changes before the close finishes.
 		if (chapters.isOpened)
 		{
-			chapters.sceneList.onCloseFinished += delegate {
-					chapters.sceneList.Open();
-				};
+			chapters.sceneList.onCloseFinished -= ReopenSceneList;
+			chapters.sceneList.onCloseFinished += ReopenSceneList;
 			chapters.sceneList.Close();
 		}
+	}
+
+	void ReopenSceneList()
+	{
+		chapters.sceneList.Open();
 	}
 
 	void OnProfileInputOk_ThenFoldIn(DialogWindow dialog)

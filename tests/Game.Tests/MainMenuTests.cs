@@ -401,9 +401,20 @@ namespace Game.Tests
 			Assert.True(window.IsFoldedIn);
 
 			// Selecting Ann in the list, then deleting her with confirmation: Bob remains and is selected.
+			// Changes of player while the chapters are open redraw their fading scene list once.
+			UI_SceneList scenes = s.hud.chapters.sceneList;
+			scenes.smoothDisappear = true;
+			scenes.closeLifespan = 0.2f;
+			StartScene.Click(s.chapters);
+			int entries = scenes.CurrentElements.Length;
 			StartScene.Click(s.profilesBtn);
-			Game.UI_ProfileCaption ann = window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().Single(c => c.data == "Ann");
+			Game.UI_ProfileCaption[] captions = window.profilesList.CurrentElements.Cast<Game.UI_ProfileCaption>().ToArray();
+			Game.UI_ProfileCaption ann = captions.Single(c => c.data == "Ann");
 			StartScene.Click(ann);
+			StartScene.Click(captions.Single(c => c.data == "Bob"));
+			StartScene.Click(ann);
+			StartScene.Wait(0.3f);
+			Assert.Equal(entries, scenes.CurrentElements.Length);
 			Assert.Equal("Ann", ProfileManager.CurrentPlayerName);
 			StartScene.Click(window.deleteBtn);
 			dialog = StartScene.Opened<DialogWindowNormal>();
