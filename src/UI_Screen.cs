@@ -20,22 +20,24 @@ public class UI_Screen : UI_Window
     public ScreenMode screenMode;
 
     /// <summary>
-    /// Each callback is cleared after calling, so it fires at most once per assignment.
+    /// Each callback is cleared before calling, so it fires at most once per assignment.
     /// </summary>
     protected void Complete()
     {
         SetActive(false);
         if(onComplete != null)
         {
-            onComplete();
-            // Cleared after the call; a callback assigned inside the call is erased too.
+            UI_Delegates.VoidDelegate complete = onComplete;
+            // Cleared before the call, so a callback assigned inside the call is kept.
             onComplete = null;
+            complete();
         }
 
         if(onComplete_ArgElement != null)
         {
-            onComplete_ArgElement(this);
+            UI_Delegates.VoidElementDelegate completeArg = onComplete_ArgElement;
             onComplete_ArgElement = null;
+            completeArg(this);
         }
     }
 
