@@ -325,7 +325,9 @@ public class UI_TagCloud : UI_Element
 
     protected override void CloseHandler()
     {
-        // Stopping is put off until the close finishes; each close adds another subscription.
+        // Stopping is put off until the close finishes; subscribed once, also when a reopen cut a
+        // close short.
+        onCloseFinished -= Stop;
         onCloseFinished += Stop;
     }
 
@@ -436,12 +438,13 @@ public class UI_TagCloudLabel : UI_Element
         _targetRotation = _currentRotation + direction;
         // The rotation applied this frame is direction times deltaTime, added onto the current
         // position on every call.
-        _currentRotation = _targetRotation * Time.deltaTime;
+        Vector3 step = direction * Time.deltaTime;
+        _currentRotation += step;
 
         var tr = transform;
-        tr.localPosition = tr.localPosition.ApplyRotationMatrix(_currentRotation.x, VectorMath.Axis.X);
-        tr.localPosition = tr.localPosition.ApplyRotationMatrix(_currentRotation.y, VectorMath.Axis.Y);
-        tr.localPosition = tr.localPosition.ApplyRotationMatrix(_currentRotation.z, VectorMath.Axis.Z);
+        tr.localPosition = tr.localPosition.ApplyRotationMatrix(step.x, VectorMath.Axis.X);
+        tr.localPosition = tr.localPosition.ApplyRotationMatrix(step.y, VectorMath.Axis.Y);
+        tr.localPosition = tr.localPosition.ApplyRotationMatrix(step.z, VectorMath.Axis.Z);
 
         SetScale();
     }
