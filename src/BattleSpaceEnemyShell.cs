@@ -24,7 +24,7 @@ public class BattleSpaceEnemyShell : MonoBehaviour {
 		if (Physics.Raycast(ray, out hit, Time.deltaTime * speed)) {
 			// Moved to one step above the hit point, so the move below lands it exactly on the
 			// surface.
-			transform.position = hit.point - Vector3.up * Time.deltaTime * speed;
+			transform.position = hit.point + Vector3.up * Time.deltaTime * speed;
 		}
 		transform.position += Vector3.down * Time.deltaTime * speed;
 		if (transform.position.y < -40)

@@ -97,15 +97,15 @@ public class BattleSpaceEnemyShip : MonoBehaviour
         }
     }
 	/// <summary>
-	/// Once life reaches zero further writes are ignored, so an object already destroyed never
-	/// explodes or scores twice.
+	/// Once life reaches zero or below further writes are ignored, so an object already destroyed
+	/// never explodes or scores twice.
 	/// </summary>
 	public int Life
 	{
         get { return life; }
         set 
 		{
-			if (life == 0)
+			if (life <= 0)
 			{
 				return;
 			}

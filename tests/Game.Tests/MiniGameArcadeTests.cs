@@ -208,6 +208,21 @@ namespace Game.Tests
 			Assert.InRange(ship.transform.position.x, 4.5f, 4.9f);
 			Assert.True(ship.shipLeft.activeSelf);
 			Assert.False(ship.shipForward.activeSelf);
+			// With the pointer resting at the screen edge the keys still move the ship.
+			Input.SetMousePosition(new Vector3(10f, 384f, 0f));
+			EngineHost.Frame(1f / 30f);
+			float x = ship.transform.position.x;
+			Press(KeyCode.LeftArrow, 6);
+			Assert.True(ship.transform.position.x < x - 1f);
+			Input.SetMousePosition(ScreenCentre);
+			EngineHost.Frame(1f / 30f);
+
+			// A falling shell that finds a thin plate within its next step stops on it.
+			GameObject plate = Box(Obj("Plate", null, -15f, 0f), 4f, 0.1f);
+			GameObject shell = BattleSpaceEnemyShell.CreateShell(new Vector3(-15f, 0.5f, 0f));
+			EngineHost.RunFrames(3);
+			Assert.True(shell == null);
+			UnityEngine.Object.Destroy(plate);
 
 			BattleSpaceEnemyShell.CreateShell(ship.transform.position + Vector3.up * 4f);
 			EngineHost.RunFrames(6);
