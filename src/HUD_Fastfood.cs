@@ -53,8 +53,10 @@ public class HUD_Fastfood : HUD_Base
 		if (id == diary.GetInstanceID())
 			GamePause.SetActive(true);
 
-		// Must be read before switching to Pause, or Pause would be cached and restored.
-		_lastNotPauseStateCached = SceneManager.Instance<SceneManager_Fastfood>().State;
+		// Must be read before switching to Pause, or Pause would be cached and restored; a menu
+		// opened over the other keeps the state cached by the first.
+		if (SceneManager.Instance<SceneManager_Fastfood>().State != MiniGameState.Pause)
+			_lastNotPauseStateCached = SceneManager.Instance<SceneManager_Fastfood>().State;
 
 		SceneManager.Instance<SceneManager_Fastfood>().State = MiniGameState.Pause;
 	}

@@ -34,7 +34,7 @@ namespace Game
 					eat.obj.SetActive(false);
 					eat = value;
 				}
-				else
+				else if(value != null)
 				{
 					eat = value;
 					eat.obj.SetActive(true);

@@ -195,7 +195,8 @@ namespace Game
 			foreach (var p in tv)
 				p.SetAlpha(0f);
 
-			StartCoroutine(TV());
+			// Started by name so Replay can stop it before it starts again here.
+			StartCoroutine("TV");
 		}
 
 		public override void SetData()
@@ -222,6 +223,7 @@ namespace Game
 
 			if (spawnEatCoroutine != null)
 				StopCoroutine(spawnEatCoroutine);
+			StopCoroutine("TV");
 
 			replayCount++;
 
@@ -232,8 +234,11 @@ namespace Game
 					if (q.Cell != null)
 						q.Cell.Eat = null;
 					q.Order = null;
+					// Out of the hand of a spawn stopped mid-animation, which goes below.
+					q.obj.transform.parent = null;
 					q.obj.SetActive(false);
 				}
+			Destroy(GameObject.Find("Hand(Clone)"));
 
 			// удаляем клиентов
 			foreach (var p in clients)

@@ -382,8 +382,9 @@ namespace Game
 		}
 		protected override bool ShowSkipButton_Technical()
 		{
-			// Skip is offered only while playing or paused.
-			return (state == MiniGameState.Game || state == MiniGameState.Pause);
+			// Skip is offered only while playing or paused, once the flow has set onComplete after
+			// the start message.
+			return onComplete != null && (state == MiniGameState.Game || state == MiniGameState.Pause);
 		}
 		protected override void OnSkip_Technical()
 		{

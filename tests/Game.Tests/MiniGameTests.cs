@@ -358,8 +358,8 @@ namespace Game.Tests
 			}
 
 			var hud = UnityEngine.Object.FindObjectOfType<HUD_Fastfood>();
-			hud.pause = MiniGameScene.Go("Pause", hud.transform, typeof(FadableObject)).AddComponent<UI_Button>();
-			hud.diary = MiniGameScene.Go("Diary", hud.transform, typeof(FadableObject)).AddComponent<UI_Button>();
+			hud.pause = MiniGameScene.Go("Pause", hud.transform, typeof(FadableObject)).AddComponent<UI_ButtonAnimatedHideable>();
+			hud.diary = MiniGameScene.Go("Diary", hud.transform, typeof(FadableObject)).AddComponent<UI_ButtonAnimatedHideable>();
 			hud.stars = new UISprite[15];
 			for(int i = 0; i < 15; i++)
 				hud.stars[i] = MiniGameScene.Go("Star" + i, hud.transform).AddComponent<UISprite>();
@@ -870,6 +870,7 @@ namespace Game.Tests
 			Assert.Equal(0, sm.GetStarNumb());
 			Assert.All(hud.stars, star => Assert.False(star.gameObject.activeSelf));
 			Assert.Empty(FastfoodScene.Orders(sm));
+			sm.GetEmptyCells()[0].Eat = null;  // clearing an empty cell leaves it empty
 			Assert.Equal(15, 18 - sm.GetEmptyCells().Count);
 			Assert.True(EngineHost.RunUntil(() => FastfoodScene.Orders(sm).Count == 1, 40, 0.1f));
 
@@ -878,6 +879,52 @@ namespace Game.Tests
 			Assert.Equal(MiniGameState.EndGame, sm.State);
 			EngineHost.RunFrames(2);
 			Assert.Equal("Fail", MiniGameScene.Message().Data.textKey);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		/// <summary>Calls the scene's technical-skip method of that name (the offer or the skip itself).</summary>
+		static object Technical(SceneManager_Fastfood sm, string method)
+		{
+			return typeof(SceneManager_Fastfood).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(sm, null);
+		}
+
+		[Fact]
+		public void FastfoodOffersSkipOnlyOnceTheGameRunsAndSkipCompletesIt()
+		{
+			SceneManager_Fastfood sm = null;
+			MiniGameScene.Boot(() => sm = FastfoodScene.Build());
+			MiniGameScene.Enter();
+			Flow.Menus();
+			// The pause menu opened over the Start message pauses a game that has no outcome to skip to yet.
+			Flow.Key(KeyCode.Escape);
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Assert.False((bool)Technical(sm, "ShowSkipButton_Technical"));
+			Flow.Key(KeyCode.Escape);
+			MiniGameScene.Message().OnNext();
+			EngineHost.RunFrames(2);
+			Assert.True((bool)Technical(sm, "ShowSkipButton_Technical"));
+			Technical(sm, "OnSkip_Technical");
+			EngineHost.RunFrames(2);
+			Assert.Equal("Complete", MiniGameScene.Message().Data.textKey);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void FastfoodPauseOverTheDiaryResumesTheGameWhenBothClose()
+		{
+			SceneManager_Fastfood sm = FastfoodScene.Start();
+			Flow.Menus();
+			HUD_Fastfood hud = (HUD_Fastfood)UI_HUD.current;
+			// The diary pauses the game; Esc opens the pause menu over it, and closing both plays on.
+			hud.diary.OnClick();
+			Assert.Equal(MiniGameState.Pause, sm.State);
+			Flow.Key(KeyCode.Escape);
+			Assert.True(hud.isPauseOpened && hud.isDiaryOpened);
+			Flow.Key(KeyCode.Escape);
+			GUIManager.GetOpenedMenu<Menu_Diary>().OnPressCloseButton();
+			EngineHost.RunFrames(2);
+			Assert.False(hud.isPauseOpened || hud.isDiaryOpened);
+			Assert.Equal(MiniGameState.Game, sm.State);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
