@@ -245,7 +245,7 @@ namespace Game
 		
 		/// <summary>
 		/// Re-clamps today's price after a trade or event, then recomputes the forecast from it and
-		/// swaps an arrow icon when its name no longer matches the forecast direction.
+		/// swaps today's or the forecast's arrow icon when its name no longer matches its direction.
 		/// </summary>
 		void BuySell()
 		{
@@ -256,7 +256,7 @@ namespace Game
 			priceForecast = Mathf.Clamp(priceForecast, startPrice / 2, startPrice*5);
 			priceForecastText.text = "$" + GetPriceForecast();
 
-			if(icon[1].name != ((priceForecast - price > 0)?"Up":"Down"))
+			if(icon[1].name != ((price - priceYesterday > 0)?"Up":"Down"))
 			{
 				GameObject g;
 				if(GetPrice() - GetPriceYesterday() > 0)
@@ -268,6 +268,7 @@ namespace Game
 					g = MonoBehaviour.Instantiate(Resources.Load<GameObject>("IconDown")) as GameObject;
 				}
 				g.transform.position = icon[1].transform.position;
+				g.name = GetPrice() - GetPriceYesterday() > 0 ? "Up" : "Down";
 				
 				MonoBehaviour.Destroy(icon[1].gameObject);
 				icon[1] = g.GetComponent<tk2dTiledSprite>();
@@ -285,6 +286,7 @@ namespace Game
 					g = MonoBehaviour.Instantiate(Resources.Load<GameObject>("IconDown")) as GameObject;
 				}
 				g.transform.position = icon[2].transform.position;
+				g.name = GetPriceForecast() - GetPrice() > 0 ? "Up" : "Down";
 		
 				MonoBehaviour.Destroy(icon[2].gameObject);
 				icon[2] = g.GetComponent<tk2dTiledSprite>();
@@ -368,7 +370,7 @@ namespace Game
 		{
 			float p = GetPercentEvent(ev);
 			
-			if(GetPrice() != (Mathf.RoundToInt(price * p)) && p != 0)
+			if(GetPrice() != (Mathf.RoundToInt(price + price * p)) && p != 0)
 			{
 				ex.StartCoroutine(FlashingText(p > 0));
 			}

@@ -73,7 +73,8 @@ namespace Game
 				parent.State == MiniGameState.Pause && num != -1)
 				return;
 			mouseEnter = true;
-			down = false;
+			// A press held while the pointer was away resumes on its return.
+			down = down && Input.GetMouseButton(0);
 			if(!active)
 				return;
 			if(push == null || focus == null)

@@ -410,8 +410,13 @@ namespace Game
 				minDayCreateEvent = Mathf.Clamp(minDayCreateEvent - 1, 1, 2);
 				maxDayCreateEvent = Mathf.Clamp(maxDayCreateEvent - 1, 2, 3);
 			}
-			CreateEvent();
-			currentDayCreateEvent = Random.Range(minDayCreateEvent, maxDayCreateEvent + 1);
+			// A new event comes on the first day and once its countdown runs out; the next
+			// countdown is drawn from the window.
+			if (firstChangeDay || currentDayCreateEvent <= 0)
+			{
+				CreateEvent();
+				currentDayCreateEvent = Random.Range(minDayCreateEvent, maxDayCreateEvent + 1);
+			}
 
 			tickerText.pivot = UIWidget.Pivot.Left;
 			tickerText.transform.position = tickerRightPos.position;
