@@ -209,73 +209,75 @@ public class BattleSpaceShip : MonoBehaviour
 			}
 		}
 	    Vector3 mov = Vector3.zero;
-        // Drag delta plus key input is built reversed and negated at the end so both give a
-        // movement direction. A zero previous mouse position marks no valid drag this frame, so
-        // the first frame after a reset never jumps; the keys move the ship either way.
-        if (oldMousePosition != Vector3.zero)
-            mov = oldMousePosition - Input.mousePosition;
-		if (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S))
-		{
-			mov += Vector3.up;
-		}
-		if (Input.GetKey(KeyCode.UpArrow) || Input.GetKey(KeyCode.W))
-		{
-			mov += Vector3.down;
-		}
-		if (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A))
-		{
-			mov += Vector3.right;
-		}
-		if (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D))
-		{
-			mov += Vector3.left;
-		}
-		mov.Normalize();
-		mov *= -1;
-		// With no input the last move is reused for one frame so Exhaust and joystick see it,
-		// then cleared.
-		if (mov == Vector3.zero)
-		{
-			mov = oldMove;
-			oldMove = Vector3.zero;
-		}
-		else
-		{
-			oldMove = mov;
-		}
-		main.JoysticMove(mov);
-        mov *= Time.deltaTime * speed;
-		if (mov.x < 0)
-		{
-			Dir = BattleSpaceDir.Left;
-		}
-		else
-		if (mov.x == 0)
         {
-    		Dir = BattleSpaceDir.Forward;
-		}
-		else
-		{
-			Dir = BattleSpaceDir.Right;
-		}
-		// Each axis is clipped so the ship stops exactly on the playfield edges.
-		if (gameObject.transform.position.x + mov.x < main.leftPos.position.x)
-		{
-            mov.x = main.leftPos.position.x - gameObject.transform.position.x;
-		}
-		if (gameObject.transform.position.x + mov.x > main.rightPos.position.x)
-		{
-			mov.x = main.rightPos.position.x - gameObject.transform.position.x;
-		}
-		if (gameObject.transform.position.y + mov.y < main.downPos.position.y)
-		{
-			mov.y = main.downPos.position.y - gameObject.transform.position.y;
-		}
-		if (gameObject.transform.position.y + mov.y > main.topPos.position.y)
-		{
-			mov.y = main.topPos.position.y - gameObject.transform.position.y;
-		}
-        gameObject.transform.position += mov;
+            // Drag delta plus key input is built reversed and negated at the end so both give a
+            // movement direction. A zero previous mouse position marks no valid drag this frame, so
+            // the first frame after a reset never jumps; the keys move the ship either way.
+            if (oldMousePosition != Vector3.zero)
+                mov = oldMousePosition - Input.mousePosition;
+			if (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S))
+			{
+				mov += Vector3.up;
+			}
+			if (Input.GetKey(KeyCode.UpArrow) || Input.GetKey(KeyCode.W))
+			{
+				mov += Vector3.down;
+			}
+			if (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A))
+			{
+				mov += Vector3.right;
+			}
+			if (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D))
+			{
+				mov += Vector3.left;
+			}
+			mov.Normalize();
+			mov *= -1;
+			// With no input the last move is reused for one frame so Exhaust and joystick see it,
+			// then cleared.
+			if (mov == Vector3.zero)
+			{
+				mov = oldMove;
+				oldMove = Vector3.zero;
+			}
+			else
+			{
+				oldMove = mov;
+			}
+			main.JoysticMove(mov);
+            mov *= Time.deltaTime * speed;
+			if (mov.x < 0)
+			{
+				Dir = BattleSpaceDir.Left;
+			}
+			else
+			if (mov.x == 0)
+	        {
+        		Dir = BattleSpaceDir.Forward;
+			}
+			else
+			{
+				Dir = BattleSpaceDir.Right;
+			}
+			// Each axis is clipped so the ship stops exactly on the playfield edges.
+			if (gameObject.transform.position.x + mov.x < main.leftPos.position.x)
+			{
+                mov.x = main.leftPos.position.x - gameObject.transform.position.x;
+			}
+			if (gameObject.transform.position.x + mov.x > main.rightPos.position.x)
+			{
+				mov.x = main.rightPos.position.x - gameObject.transform.position.x;
+			}
+			if (gameObject.transform.position.y + mov.y < main.downPos.position.y)
+			{
+				mov.y = main.downPos.position.y - gameObject.transform.position.y;
+			}
+			if (gameObject.transform.position.y + mov.y > main.topPos.position.y)
+			{
+				mov.y = main.topPos.position.y - gameObject.transform.position.y;
+			}
+            gameObject.transform.position += mov;
+        }
 		coolDown -= Time.deltaTime;
         if (coolDown <= 0f)
         {
