@@ -267,7 +267,7 @@ public static class HelpControllerNGUI
 			_currentElement = null;
 			
 			// Only the queue head is removed. Closing a standalone tip while a queue exists still
-			// starts the queue head below.
+			// starts the queue head below, or makes it current again if it is already showing.
 			if(_sequence.Count > 0 && _sequence[0] == this)
 			{
 				_sequence.RemoveAt(0);
@@ -277,7 +277,10 @@ public static class HelpControllerNGUI
 			// the finished callback runs.
 			if(_sequence.Count > 0)
 			{
-				_sequence[0].ShowDelayed();
+				if(_sequence[0].isShowing)
+					_currentElement = _sequence[0];
+				else
+					_sequence[0].ShowDelayed();
 			}
 			else
 			{

@@ -32,9 +32,9 @@ public class HelpControllerTK : MonoBehaviour
 
 		
 		int assetIndex = 0;
-		// If the first name is not found, asset is null and the loop dereferences it.
+		// If the first name is not found, asset is null and nothing is linked or shown.
 		HelpElementTK asset = GetElement(names[assetIndex]);
-		do
+		while (asset != null)
 		{
 			if (names.Length - 1 > assetIndex) {
 				asset.nextHelp = GetElement(names[assetIndex + 1]);
@@ -43,7 +43,7 @@ public class HelpControllerTK : MonoBehaviour
 			}
 			asset = asset.nextHelp;
 			assetIndex++;
-		} while (asset != null);
+		}
 
         currentElement = GetElement(names[0]);
 

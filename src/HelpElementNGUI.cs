@@ -134,9 +134,9 @@ public class HelpElementNGUI : MonoBehaviour
 				break;
 			case HelpDir.Right:
 				this.arrow.transform.localEulerAngles = Vector3.forward * 90;
-				// Too close to the bottom edge for the box's height, so the box hangs downward
-				// from its top edge instead.
-				if(botDistance < backHeight)
+				// Room enough below for the box's height, so the box hangs downward from its top
+				// edge; too close to the bottom edge, it stands up from its bottom edge instead.
+				if(botDistance > backHeight)
 				{
 					this.back.pivot = UIWidget.Pivot.TopRight;
 					this.back.transform.localPosition = Vector3.down * dest;
@@ -149,7 +149,7 @@ public class HelpElementNGUI : MonoBehaviour
 				break;
 			case HelpDir.Left:
 				this.arrow.transform.localEulerAngles = Vector3.forward * -90;
-				if(botDistance < backHeight)
+				if(botDistance > backHeight)
 				{
 					this.back.pivot = UIWidget.Pivot.TopLeft;
 					this.back.transform.localPosition = Vector3.down * dest;

@@ -77,6 +77,8 @@ namespace Game.Tests
 			Assert.Equal(HelpDir.Left, tip.dir);
 			Assert.Equal(new Vector3(1f, 2f, 1f), tip.transform.position);
 			Assert.Equal(270f, (tip.transform.GetChild(0).localEulerAngles.z + 360f) % 360f, 3);
+			// 7 units above the bottom edge, too little for the 40-unit box: it stands above the point.
+			Assert.Equal(UIWidget.Pivot.BottomLeft, tip.transform.GetChild(1).GetComponent<UISprite>().pivot);
 			Assert.Same(tip.transform.parent, UnityEngine.Object.FindObjectOfType<HelpContainerNGUI>().uiRoot.transform);
 
 			// Its check allows the close at once, but it stays its minimum second; the next one follows after its own
@@ -375,6 +377,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ClosingATipShownByNameLeavesTheShowingQueueHeadAsItIs()
+		{
+			Fx.StartWithPlayer();
+			TipsScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
+			Fx.Enter<TipsScene>("Chapter1_Story");
+			sm.Tips(new[] { "Lamp" }, true, 0f, new Func<bool>[] { () => false });
+			EngineHost.Frame(1f / 30f);
+			HelpControllerNGUI.Show("Door", Vector3.zero, HelpDir.None, 0f, null, null, () => true);
+			Assert.True(EngineHost.RunUntil(() => !HelpControllerNGUI.IsShowing("Door"), 60));
+			Fx.Seconds(1f);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<HelpElementNGUI>());
+			Assert.Equal("Lamp", HelpControllerNGUI.currentElement.name);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void TheHintCountsOnlyDuringTheSearchAndPrefersTheSetTarget()
 		{
 			BehindCheckGameManager gm = Fx.StartWithPlayer();
@@ -524,6 +543,8 @@ namespace Game.Tests
 			EngineHost.Frame(1f / 30f);
 
 			int shown = 0, closed = 0;
+			controller.Show(() => shown++, () => closed++, "Third");
+			Assert.Equal(0, shown);
 			controller.Show(() => shown++, () => closed++, "First", "Second");
 			Assert.Equal("First", controller.GetShowName());
 			Assert.Equal(3, first.transform.childCount);
