@@ -291,7 +291,7 @@ public class TextInterface : MonoBehaviour
 		if (!mTexts.TryGetValue(uiLabel, out dat)) {
 			return false;
 		}
-		if (dat.currentPart == 0) {
+		if (dat.currentPart <= 0) {
 			return false;
 		}
 		dat.currentPart--;

@@ -131,7 +131,6 @@ public class TextLocalize : MonoBehaviour
 	
 	private void Awake()
 	{
-		uiLabel = null;
 	}
 	
 	public void Localize()

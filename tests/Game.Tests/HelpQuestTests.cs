@@ -494,6 +494,10 @@ namespace Game.Tests
 			riddles.UpdateStat(1, 3);
 			Assert.Equal("What has keys but opens no lock?", riddles.textLabel.text);
 			Assert.Equal("1 of 3", riddles.statLabel.text);
+			// The words go in by their tags' names, in whatever order the text has them.
+			Fx.Texts("RiddleStat", "{#total} riddles, {#number_of_found} solved");
+			riddles.UpdateStat(1, 3);
+			Assert.Equal("3 riddles, 1 solved", riddles.statLabel.text);
 			Assert.True(riddles.icoTypeMapping[0].go.activeSelf);
 			Assert.True(riddles.nextButton.activeSelf);
 			Assert.False(riddles.prevButton.activeSelf);
@@ -505,6 +509,10 @@ namespace Game.Tests
 			Fx.Seconds(0.5f);
 			riddles.OnPrev();
 			Assert.Equal(1, prev);
+			// A text of no pages has no page before it either.
+			Fx.Texts("Chapter1_Story_Blank", "");
+			riddles.textLabel.SetText("Chapter1_Story_Blank", null, null);
+			Assert.False(TextInterface.PrevPage(riddles.textLabel));
 
 			// The inventory choice closes on a click anywhere on it.
 			var ask = new MessageData_InventoryChoice { textKey = "Use", invObject = "Key" };

@@ -479,11 +479,12 @@ namespace Game.Tests
 				File.Copy(file, copy);
 			}
 			Directory.CreateDirectory(Path.Combine(dataPath, "StreamingAssets", "Localization", "German"));
+			Directory.CreateDirectory(Path.Combine(dataPath, "StreamingAssets", "Localization", "French"));
 			File.WriteAllText(Path.Combine(dataPath, "StreamingAssets", "Localization", "German", "Texts.csv"),
 				"// German\nDlgWnd_OK,OK\nDlgWnd_Cancel,Abbrechen\nDlgWnd_EnterYourName,Wie heißt du?\nProfilesWnd_WelcomePlayer,\"Hallo, {#profile_name}!\"\n");
 
 			StartScene s = StartScene.Boot(dataPath: dataPath).ToMenu();
-			Assert.Equal(new[] { "English", "German" }, TextInterface.languages.OrderBy(l => l));
+			Assert.Equal(new[] { "English", "French", "German" }, TextInterface.languages.OrderBy(l => l));
 			StartScene.Click(s.settings);
 			UILabel cancel = s.hud.settings.cancelBtn.GetComponentInChildren<UILabel>();
 			Assert.Equal("Cancel", cancel.text);
@@ -502,6 +503,23 @@ namespace Game.Tests
 			StartScene.Type("Ann");
 			StartScene.Press(KeyCode.Return);
 			Assert.Equal("Hallo, Ann!", s.welcome.text);
+
+			// A label given to a TextLocalize on another object is localized too.
+			GameObject caption = new GameObject("Caption");
+			caption.SetActive(false);
+			TextLocalize localize = caption.AddComponent<TextLocalize>();
+			localize.uiLabel = new GameObject("Label").AddComponent<UILabel>();
+			localize.uiLabel.transform.parent = caption.transform;
+			localize.key = "DlgWnd_Cancel";
+			caption.SetActive(true);
+			Assert.Equal("Abbrechen", localize.uiLabel.text);
+
+			// A language folder with no texts loads at once, showing keys, and the next change is taken.
+			TextInterface.language = "French";
+			Assert.Equal("DlgWnd_Cancel", localize.uiLabel.text);
+			TextInterface.language = "German";
+			EngineHost.Frame(StartScene.Dt);
+			Assert.Equal("Abbrechen", localize.uiLabel.text);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 

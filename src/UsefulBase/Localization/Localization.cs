@@ -205,6 +205,10 @@ namespace UsefulBase.Localization
 				string filePath = string.Format("{0}/{1}", langPath, System.IO.Path.GetFileName(filePaths[i]));
 				_instance._loader.LoadBytes(filePath);
 			}
+			// With no files there is nothing to wait for, so the load completes at once.
+			if (_filesCount == 0) {
+				OnLoadComplete();
+			}
 		}
 		
 		private void LogDelegate()
@@ -280,12 +284,12 @@ namespace UsefulBase.Localization
 		
 		/// <summary>
 		/// s[startIndex] is '{'. Returns the name in "{#NAME}" only when it holds letters, digits
-		/// or '_'. "{#ROBO_1}" gives "ROBO_1", while "{#a b}" or an unclosed tag gives empty. A '{'
-		/// as the last character throws IndexOutOfRangeException.
+		/// or '_'. "{#ROBO_1}" gives "ROBO_1", while "{#a b}", an unclosed tag or a '{' as the last
+		/// character gives empty.
 		/// </summary>
 		private static string ReadTag(string s, int startIndex)
 		{
-			if (s[startIndex + 1] != '#') {
+			if (startIndex + 1 >= s.Length || s[startIndex + 1] != '#') {
 				return string.Empty;
 			}
 			startIndex += 2;
@@ -338,9 +342,10 @@ namespace UsefulBase.Localization
 			}
 			
 			int length = res.Length;
-			List<string> tags = new List<string>();
-			// Tags are numbered by first appearance, and repeats share a number. "Hi {#NAME}, take
-			// {#GUN}, {#NAME}" becomes "Hi {0}, take {1}, {0}", ready for string.Format.
+			List<string> tags = new List<string>(insertOrder);
+			// Tags are numbered by their place in insertOrder, then the others by first appearance,
+			// and repeats share a number. With insertOrder {"GUN", "NAME"}, "Hi {#NAME}, take {#GUN},
+			// {#NAME}" becomes "Hi {1}, take {0}, {1}", ready for string.Format.
 			for (int i = 0; i < length; i++) {
 				if (res[i] != '{') {
 					continue;
