@@ -187,15 +187,19 @@ public class Screen_Mind : UI_Screen {
 		if(sentence.AllCorrect()) {
 			letterList.Close();
 			sentence.HideBack();
+			bool played = false, completed = false;
+			Action finished = () => { if(!completed) { completed = true; OnFinished(); } };
 			foreach(AnimationQueue queue in animateOnComplete) {
 				int clipsCount = queue.clips.Length;
 				if(clipsCount == 0) {
 					continue;
 				}
 
-				// The first clip of each queue stops the others and reports OnFinished, so
-				// Complete runs once per non-empty queue; the clips after it are queued.
-				AnimationExt.Play(queue.target, 0f, AnimationExt.Mode.StopOthers, queue.clips[0], AnimationExt.Direction.Forward, null, OnFinished, GameManager.GameplayTime, GameManager.GameplayDeltaTime);
+				// The first clip of each queue stops the others and reports its end; Complete runs
+				// once, when the first of these ends (at once with no queue). The clips after it are
+				// queued.
+				played = true;
+				AnimationExt.Play(queue.target, 0f, AnimationExt.Mode.StopOthers, queue.clips[0], AnimationExt.Direction.Forward, null, finished, GameManager.GameplayTime, GameManager.GameplayDeltaTime);
 				for(int i = 1; i < clipsCount; ++i) {
 					AnimationExt.Play(queue.target, 0f, AnimationExt.Mode.Queued, queue.clips[i], AnimationExt.Direction.Forward, null, null, GameManager.GameplayTime, GameManager.GameplayDeltaTime);
 				}
@@ -203,6 +207,9 @@ public class Screen_Mind : UI_Screen {
 
 			phraseSphere.Boom(sphereBoomDelay, sphereBoomLifespan);
 			AudioSourceExtended.Play(transform.position, onPhraseCompleteSfxKey);
+			if(!played) {
+				OnFinished();
+			}
 		}
 	}
 

@@ -565,8 +565,13 @@ namespace Game.Tests
 			Assert.Equal(2, placed);
 
 			MindScreen.Drag(wrong, MindScreen.ScreenPoint(MindScreen.Slots(mind)[3]));
+			// With no clips to play on completion, the screen completes at once.
+			mind.animateOnComplete = new Screen_Mind.AnimationQueue[0];
+			int completed = 0;
+			mind.onComplete = () => completed++;
 			mind.AutoCompletion();
 			Assert.True(mind.sentence.AllCorrect());
+			Assert.Equal(1, completed);
 			Assert.Empty(MindScreen.Pool(mind));
 			Assert.Empty(EngineHost.Exceptions);
 		}
