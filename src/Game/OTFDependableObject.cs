@@ -69,8 +69,6 @@ namespace Game
 				{
 					if(otf.name == name)
 					{
-						// If a name matches no object, its slot stays null and the checks below
-						// will fail on it.
 						_objects[index++] = otf;
 						break;
 					}
@@ -81,6 +79,9 @@ namespace Game
 				if(index == objectNames.Length)
 					break;
 			}
+			
+			// Names that match no object are dropped, so the checks below see only objects.
+			System.Array.Resize(ref _objects, index);
 		}
 		
 		private bool	CheckAll()

@@ -114,7 +114,8 @@ namespace Game.Tests
 			s.dependent = Child("Picture", back.transform);
 			s.dependent.AddComponent<PI_Label>();
 			var dep = s.dependent.AddComponent<OTFDependableObject>();
-			dep.objectNames = new[] { "Cup" };
+			// No object is named Vase: the picture fades on Cup alone.
+			dep.objectNames = new[] { "Cup", "Vase" };
 			dep.deactivateOnFound = true;
 			s.onFoundTarget = Child("Shelf", front.transform);
 			var onFound = s.objects[1].gameObject.AddComponent<OTFOnFound>();
