@@ -47,6 +47,9 @@ namespace Game
         // готовность сцены
         private bool _isReady = false;
 
+        // Set when SceneEnd starts, so a later end request does not run it a second time.
+        private bool _isEnding = false;
+
         // рабочий процесс сцены
         private Coroutine _workflow;
 
@@ -449,6 +452,7 @@ namespace Game
             // _isReady drops before the fade-out so IsReady() reports false for the whole
             // teardown.
             instance._isReady = false;
+            _isEnding = true;
 
             // исчезновение сцены
             yield return StartCoroutine(GameManager.FadeSceneOut(null));
@@ -523,9 +527,10 @@ namespace Game
                 instance.onSceneEndFinished += onEndFinished;
             }
 
-            // Calling this twice runs SceneEnd twice, because nothing here checks whether the
-            // scene is already ending.
-            instance.StartCoroutine(instance.SceneEnd());
+            // A scene already ending (a second request, or the workflow's own SceneEnd) is not
+            // ended again; its running SceneEnd calls the handlers above when it reaches them.
+            if (!instance._isEnding)
+                instance.StartCoroutine(instance.SceneEnd());
         }
 
         public System.Collections.IEnumerator FakeCloseOpen()

@@ -450,6 +450,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnExitWhileTheSceneEndsEndsItOnceAndLeadsToTheMenu()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			Flow.EnterMiniGame(manager => { });
+
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => !SceneManager.IsReady(), 30));
+			GameManager.OpenMainMenu();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void TheLoadingScreenHoldsALoadedSceneForTheEndDelayAndReloadStartsItAgain()
 		{
 			BehindCheckGameManager gameManager = Flow.Start();
