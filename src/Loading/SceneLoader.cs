@@ -244,11 +244,12 @@ namespace Loading
         }
 
         /// <summary>
-        /// A second call while a load is running is ignored.
+        /// A second call while a load is running, or while a loaded scene waits for ActivateScene,
+        /// is ignored.
         /// </summary>
         public static void LoadScene(string sceneName, bool activateSceneOnFinished)
         {
-            if(instance._loading != null)
+            if(instance._loading != null || instance._loadingState == LoadingState.Finished)
                 return;
 
             instance._sceneIDType     = SceneIDType.String;
@@ -261,7 +262,7 @@ namespace Loading
 
         public static void LoadScene(int sceneIndex, bool activateSceneOnFinished)
         {
-            if(instance._loading != null)
+            if(instance._loading != null || instance._loadingState == LoadingState.Finished)
                 return;
 
             instance._sceneIDType     = SceneIDType.Int;
@@ -316,7 +317,8 @@ namespace Loading
                 }
             }
 
-            var dontAdd = new GameObject[]{ _root.gameObject };
+            // The whole hierarchy that holds the loader root is kept, as only root objects are listed.
+            var dontAdd = new GameObject[]{ _root.root.gameObject };
             goMeta = new List<GOMeta>();
             for(int i = 0; i < sceneObjects.Count; ++i)
             {
@@ -455,9 +457,7 @@ namespace Loading
             while (!_asop.isDone)
             {
                 yield return null;
-                // Adds a share of the step each frame instead of setting it, so progress races to
-                // the step end; the clamp keeps it in range.
-                _loadingProgress = Mathf.Clamp(_loadingProgress + valueFull * _asop.progress, progressFrom, progressTo);
+                _loadingProgress = Mathf.Clamp(progressFrom + valueFull * _asop.progress, progressFrom, progressTo);
             }
         }
 
@@ -489,7 +489,7 @@ namespace Loading
             while (_asop.progress < 0.9f)
             {
                 yield return null;
-                _loadingProgress = Mathf.Clamp(_loadingProgress + valueFull * (_asop.progress + 0.1f), progressFrom, progressTo);
+                _loadingProgress = Mathf.Clamp(progressFrom + valueFull * (_asop.progress + 0.1f), progressFrom, progressTo);
             }
         }
 

@@ -467,10 +467,16 @@ namespace Game.Tests
 		{
 			BehindCheckGameManager gameManager = Flow.Start();
 			gameManager.loadingScreenEndDelay = 1f;
+			// The loader's root sits under another kept root object.
+			var holder = new GameObject("Holder");
+			Object.DontDestroyOnLoad(holder);
+			gameManager.transform.parent = holder.transform;
 
 			GameManager.ToNextScene();
 			Assert.True(EngineHost.RunUntil(() => Loading.SceneLoader.IsFinished(), 100));
 			float loadedAt = Time.unscaledTime;
+			// A load asked for before the loaded scene is activated is ignored.
+			Loading.SceneLoader.LoadScene(Flow.Find, false);
 			Assert.True(Object.FindObjectOfType<Screen_Loading>().isOpened);
 			Assert.Equal(Program.MainMenu, Application.loadedLevelName);
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Flow.Story, 100));
@@ -487,6 +493,7 @@ namespace Game.Tests
 			Assert.Equal(Flow.Find, Application.loadedLevelName);
 			EngineHost.RunFrames(2);
 			Assert.Equal(2, ProfileManager.playerStats.GetSceneStats(0, Flow.Find).nStart);
+			Assert.False(holder == null);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
