@@ -349,13 +349,14 @@ public class ParallaxScript : MonoBehaviour
 	
 	
 	/// <summary>
-	/// True when the last step covered less than 90% of the intended distance on both axes, meaning
-	/// a clamp stopped motion; scripted moves use this to avoid waiting forever at an edge.
+	/// True when the last step covered less than 90% of the intended distance on both axes (an axis
+	/// with no intended motion counts as stopped), meaning a clamp stopped motion; scripted moves use
+	/// this to avoid waiting forever at an edge.
 	/// </summary>
 	bool NullShift(Vector2 prev, Vector2 cur)
 	{
 		Vector2 diff = _moveVector * Time.deltaTime * _lastSpeedCoef;
-		return Mathf.Abs(cur.x - prev.x) < Mathf.Abs(diff.x)*0.9f && Mathf.Abs(cur.y - prev.y) < Mathf.Abs(diff.y)*0.9f;
+		return Mathf.Abs(cur.x - prev.x) <= Mathf.Abs(diff.x)*0.9f && Mathf.Abs(cur.y - prev.y) <= Mathf.Abs(diff.y)*0.9f;
 	}
 	
 	/// <summary>
@@ -561,17 +562,19 @@ public class ParallaxScript : MonoBehaviour
 			StartRoutine(ref stoppingCoroutine, Stopping());
 	}	
 	/// <summary>
-	/// onStop is cleared before OnStopMoving runs, so each callback fires at most once per move.
+	/// onStop runs after OnStopMoving and is cleared before it is called, so each callback fires at
+	/// most once per move and may start another move with its own onStop.
 	/// </summary>
 	public void StopMoving()
 	{
 		StopRoutine(ref movingCoroutine);
+		OnStopMoving();		
 		if (onStop != null)
 		{
-			onStop();
+			OnStopDelegate stopped = onStop;
 			onStop = null;
+			stopped();
 		}
-		OnStopMoving();		
 	}
 	
 	void InitLocal()

@@ -497,6 +497,33 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void AScriptedPanStopsAtTheEdgeAndItsOnStopCanChainTheNextPan()
+		{
+			HiddenObjectScene s = Load<SceneManager_FindObjects>(3);
+			HiddenObjectScene.OpenQuestMessage().OnNext();
+			Assert.True(EngineHost.RunUntil(() => s.manager.currentState == GameState.FindObjects_LookingForObjects, 60));
+			EngineHost.RunFrames(40);
+			ParallaxScript parallax = ParallaxScript.Instance;
+			ParallaxScript.SetOffset(Vector2.zero);
+
+			// A waypoint far past the right edge, straight along x: the pan stops at the edge, and its onStop pans back.
+			int stops = 0;
+			float edge = 0f;
+			parallax.onStop = () =>
+			{
+				stops++;
+				edge = ParallaxScript.GetOffset().x;
+				parallax.MoveWaypoints(new[] { Vector2.zero }, 1f);
+				parallax.onStop = () => stops++;
+			};
+			parallax.MoveWaypoints(new[] { new Vector2(2000f, 0f) }, 1f);
+			Assert.True(EngineHost.RunUntil(() => stops == 2, 100));
+			Assert.Equal(ParallaxScript.GetMaxOffset().x, edge);
+			Assert.True(ParallaxScript.GetOffset().sqrMagnitude <= 0.02f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void TheDrawSkipsFoundObjectsListsAGroupOnceAndStrikesItsCaptionWhenAllItsMembersAreFound()
 		{
 			HiddenObjectScene s = Load<SceneManager_FindObjects>(10);
