@@ -57,6 +57,7 @@ public class HUD_Hill : HUD_FindObjects
 		UpdateActivityOfDiaryBtn();
 		UpdateActivityOfHintBtn();
 		UpdateActivityOfMessageNode();
+		UpdateActivityOfRiddleNode();
 	}
 	
 	public override void OnObjectToFindClick(ObjectToFind clickedObject)

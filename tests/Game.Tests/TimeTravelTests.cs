@@ -244,6 +244,14 @@ namespace Game.Tests
 			ObjectToFind first = lamp.isBlocked ? key : lamp, second = first == lamp ? key : lamp;
 			Assert.Equal("Hill_" + first.caption, riddle());
 			Assert.True(second.isBlocked);
+			// The riddles are shut while time changes.
+			Assert.True(hud.riddleNode.IsActive());
+			bool changed = false;
+			TM_Timer.changeTime(TimeType.Present, () => changed = true);
+			Assert.True(Run(() => TM_Timer.self.onTransition));
+			Assert.False(hud.riddleNode.IsActive());
+			Assert.True(Run(() => changed));
+			Assert.True(hud.riddleNode.IsActive());
 
 			riddles.OnNext();
 			Assert.True(Run(() => !second.isBlocked));
