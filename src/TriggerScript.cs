@@ -30,6 +30,13 @@ public abstract class TriggerScript : MonoBehaviour
 				activate(col.gameObject);	
 	}
 	
+	void OnTriggerStay(Collider col)
+	{
+		if(activationType == TriggerActivationType.StayInTrigger)
+			if(col.gameObject.CompareTag(objectTag) || col.gameObject == objToTrigger)
+				activate(col.gameObject);
+	}
+	
 	void OnTriggerExit(Collider col)
 	{
 		if(activationType == TriggerActivationType.TriggerExit)		
@@ -84,7 +91,7 @@ public abstract class TriggerScript : MonoBehaviour
     {
         if (triggerOnce)
             Destroy(this.gameObject);
-        else
+        else if (GetComponent<Collider>() != null)
             GetComponent<Collider>().enabled = true;
     }
     void OnDestroy() {

@@ -198,7 +198,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Sends OnCollisionEnter/Exit (a Collision for the other collider) or, when either collider is a trigger,
-		/// OnTriggerEnter/Exit (the other Collider) to both objects when a pair starts or stops overlapping, then the
+		/// OnTriggerEnter/Exit (the other Collider) to both objects when a pair starts or stops overlapping, and
+		/// OnCollisionStay/OnTriggerStay each later step while it still overlaps, then the
 		/// OnMouse* messages to the collider under the mouse as seen from Camera.main.
 		/// </summary>
 		internal static void Step()
@@ -244,6 +245,11 @@ namespace UnityEngine
 			}
 			foreach(Contact c in entered)
 				SendPair(c, "Enter");
+			foreach(Contact c in now.Values)
+			{
+				if(!entered.Contains(c) && c.a != null && c.b != null)
+					SendPair(c, "Stay");
+			}
 
 			StepMouse();
 		}

@@ -642,6 +642,16 @@ namespace Game.Tests
 			}
 			Assert.Equal(2, leave.opened);
 			Assert.True(exit.GetComponent<Collider>().enabled);
+
+			// A stay trigger acts while the player is inside.
+			var hold = new GameObject("Hold");
+			hold.transform.position = new Vector3(40f, 0f, 0f);
+			hold.AddComponent<BoxCollider>().isTrigger = true;
+			Door stay = hold.AddComponent<Door>();
+			stay.activationType = TriggerScript.TriggerActivationType.StayInTrigger;
+			player.transform.position = hold.transform.position;
+			EngineHost.RunFrames(15);
+			Assert.Equal(1, stay.opened);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
