@@ -243,11 +243,11 @@ public class HintBoard : UI_ButtonAnimated {
                 _otfToHighlight = _hintTarget;
             }
 
-            // Nothing is broadcast and no waiters start when there is no object to highlight.
+            Waiter.Run(gameObject, "ParticleEffect_HintClicked", particlesLifespan, GameManager.Time, GameManager.DeltaTime, null, DeactivateParticles, null);
+
+            // Nothing is broadcast and no highlight waits when there is no object to highlight.
             if (_otfToHighlight == null) { return; }
             Messenger.Broadcast<Transform>(GameEvent.OnHintIn.ToString(), _otfToHighlight.HintTarget);
-
-            Waiter.Run(gameObject, "ParticleEffect_HintClicked", particlesLifespan, GameManager.Time, GameManager.DeltaTime, null, DeactivateParticles, null);
 
             Waiter.Run(gameObject, "ShowHighlighter", hintDelay, GameManager.Time, GameManager.DeltaTime, null, HighlightRandomObject, null);
 
