@@ -450,14 +450,33 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnExitWhileTheSceneEndsEndsItOnceAndLeadsToTheMenu()
+		{
+			Flow.Start("<ScenesFinished>1</ScenesFinished><LastScene>1</LastScene>");
+			Flow.EnterMiniGame(manager => { });
+
+			Flow.FinishScene();
+			Assert.True(EngineHost.RunUntil(() => !SceneManager.IsReady(), 30));
+			GameManager.OpenMainMenu();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Program.MainMenu, 200, 0.1f));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void TheLoadingScreenHoldsALoadedSceneForTheEndDelayAndReloadStartsItAgain()
 		{
 			BehindCheckGameManager gameManager = Flow.Start();
 			gameManager.loadingScreenEndDelay = 1f;
+			// The loader's root sits under another kept root object.
+			var holder = new GameObject("Holder");
+			Object.DontDestroyOnLoad(holder);
+			gameManager.transform.parent = holder.transform;
 
 			GameManager.ToNextScene();
 			Assert.True(EngineHost.RunUntil(() => Loading.SceneLoader.IsFinished(), 100));
 			float loadedAt = Time.unscaledTime;
+			// A load asked for before the loaded scene is activated is ignored.
+			Loading.SceneLoader.LoadScene(Flow.Find, false);
 			Assert.True(Object.FindObjectOfType<Screen_Loading>().isOpened);
 			Assert.Equal(Program.MainMenu, Application.loadedLevelName);
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == Flow.Story, 100));
@@ -474,6 +493,7 @@ namespace Game.Tests
 			Assert.Equal(Flow.Find, Application.loadedLevelName);
 			EngineHost.RunFrames(2);
 			Assert.Equal(2, ProfileManager.playerStats.GetSceneStats(0, Flow.Find).nStart);
+			Assert.False(holder == null);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
