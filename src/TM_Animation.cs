@@ -124,6 +124,12 @@ public class TM_Animation : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
         SetState(TM_AnimationState.None);
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Messenger.RemoveListener(GameEvent.QuestManager_OnChangeQuestState.ToString(), UpdateInterval);
+    }
+
     void OnNewAnimationLoop()
     {
         // One-shot or empty keyframes hide after a single pass instead of looping.
@@ -334,7 +340,18 @@ public class TM_Animation : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
                     _currentAnimState.weight = 1f;
                     break;
                 }
-            case TM_AnimationState.WaitForAnimate: { gameObject.SetAlpha(0f); break; }
+            case TM_AnimationState.WaitForAnimate:
+                {
+                    // An object hidden by an empty keyframe must be active again for Update to end
+                    // the wait; it stays invisible until then.
+                    if (deactivateOnEmpty)
+                    {
+                        if (!gameObject.activeSelf)
+                            gameObject.SetActive(true);
+                    }
+                    gameObject.SetAlpha(0f);
+                    break;
+                }
             case TM_AnimationState.WaitForNextLoop: { gameObject.SetAlpha(0f); break; }
             case TM_AnimationState.Hide:
                 {

@@ -55,6 +55,12 @@ public class TM_Particles : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
         _pSystems = transform.GetComponentsInChildren<ParticleSystem>();
         state = TM_ParticlesState.Wait;
     }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Messenger.RemoveListener(GameEvent.QuestManager_OnChangeQuestState.ToString(), UpdateInterval);
+    }
     
     public override void UpdateInterval()
     {

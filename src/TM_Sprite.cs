@@ -60,6 +60,13 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
         state = TM_SpriteState.Wait;
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Messenger.RemoveListener(GameEvent.QuestManager_OnChangeQuestState.ToString(), UpdateInterval);
+        Messenger.RemoveListener<bool>(TM_Event.TM_TimeTransition.ToString(), OnTimeTransition);
+    }
+
     public void OnTimeTransition(bool isOnTransition)
     {
         // Records the interval at transition start so UpdateInterval can tell a return to the same

@@ -84,12 +84,19 @@ public abstract class TM_Track<T, KeyFrameT, CurveT, CurvePackT> : MonoBehaviour
 
         timer = TM_Timer.self;
         tk_sprite = GetComponent<tk2dBaseSprite>();
-        // Listeners are registered here and no removal is shown, so a destroyed track stays
-        // subscribed.
+        // Listeners are registered here and removed in OnDestroy.
         Messenger.AddListener(TM_Event.TM_ChangeTime.ToString(), OnChangeTime);
         Messenger.AddListener(TM_Event.TM_ChangeSpeed.ToString(), OnChangeSpeed);
         Messenger.AddListener(TM_Event.TM_ChangeInterval.ToString(), OnChangeInterval);
         Messenger.AddListener(GameEvent.QuestManager_OnChangeQuestState.ToString(), OnWealthChange);
+    }
+
+    protected virtual void OnDestroy()
+    {
+        Messenger.RemoveListener(TM_Event.TM_ChangeTime.ToString(), OnChangeTime);
+        Messenger.RemoveListener(TM_Event.TM_ChangeSpeed.ToString(), OnChangeSpeed);
+        Messenger.RemoveListener(TM_Event.TM_ChangeInterval.ToString(), OnChangeInterval);
+        Messenger.RemoveListener(GameEvent.QuestManager_OnChangeQuestState.ToString(), OnWealthChange);
     }
 
     /// <summary>

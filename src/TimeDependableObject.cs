@@ -26,6 +26,11 @@ public class TimeDependableObject : MonoBehaviour
         onTimeIsChanged();
     }
 
+    void OnDestroy()
+    {
+        Messenger.RemoveListener(TM_Event.TM_ChangeTime.ToString(), onTimeIsChanged);
+    }
+
     void onTimeIsChanged()
     {
         gameObject.SetActive( TM_Timer.self.gameplayInterval == targetTimeIndex );

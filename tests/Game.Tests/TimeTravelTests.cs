@@ -587,6 +587,8 @@ namespace Game.Tests
 			QuestManager.ChangeQuestState("Q2");
 			EngineHost.RunFrames(4, Dt);
 			Assert.Equal("new", track.GetComponent<tk2dSprite>().CurrentSprite.name);
+			UnityEngine.Object.Destroy(oldTree);
+			EngineHost.Frame(Dt);
 
 			Assert.True(RunTimeChange(TimeType.Present));
 			EngineHost.RunFrames(4, Dt);
@@ -594,6 +596,8 @@ namespace Game.Tests
 			Assert.Equal(0f, house.GetAlpha());
 			Assert.False(particles.isPlaying);
 			Assert.Equal(Color.black, skySprite.color);
+			// Destroyed in the past, the old tree no longer follows the time.
+			Assert.True(oldTree.activeSelf);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 			[Fact]
@@ -632,6 +636,42 @@ namespace Game.Tests
 			Assert.Equal(2, timer.gameplayInterval);
 			Assert.True(timer.intervalLoops > loops);
 			Assert.InRange(timer.intervalTime, 0f, 1f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void AnAnimationHiddenWhenEmptyComesBackAfterItsWaitAndStopsListeningOnceDestroyed()
+		{
+			Start();
+			Timer(0);
+			Quests("Q1", "Q2");
+			Func<string, bool, TM_Curve_Float> curve = (quest, empty) => new TM_Curve_Float { wealth = State(quest), keyframes = new[] {
+				new TM_KeyFrame_Float { value = 1f, time = 10f, isEmptySprite = empty, waitBefore = 0.5f } } };
+			var bird = new GameObject("Bird");
+			AnimationClip clip = Clip("Fly");
+			clip.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
+			bird.AddComponent<Animation>().clip = clip;
+			TM_Animation anim = Add<TM_Animation>(bird, a =>
+			{
+				a.deactivateOnEmpty = true;
+				a.tweenAlpha = false;
+				a.forcedUpdate = true;
+				a.curvePacks = new[] { new TM_CurvePack_Float { curves = new[] { curve("Q1", true), curve("Q2", false) } } };
+			});
+			TM_Timer.Init();
+			Assert.False(bird.activeSelf);
+
+			// A keyframe that waits before animating shows the object again once the wait is over.
+			QuestManager.ChangeQuestState("Q2");
+			Assert.True(Run(() => bird.activeSelf && bird.GetAlpha() == 1f));
+
+			// Destroyed, it no longer hears quest changes.
+			var states = new List<TM_Animation.TM_AnimationState>();
+			anim.onChangeState += s => states.Add(s);
+			UnityEngine.Object.Destroy(bird);
+			EngineHost.Frame(Dt);
+			QuestManager.ChangeQuestState("Q1");
+			Assert.Empty(states);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
