@@ -34,8 +34,8 @@ public class TM_Particles : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
     TM_KeyFrame_Float GetKeyFrameAtWealth(int interval)
     {
         TM_CurvePack_Float curvePack = curvePacks[interval];
-        // Returns the first keyframe of the first curve whose quest passes; null if none pass,
-        // which callers dereference.
+        // Returns the first keyframe of the first curve whose quest passes; if none pass, that of
+        // the pack's current curve, which OnWealthChange then keeps too.
         foreach (TM_Curve_Float c in curvePack.curves)
         {
             if (Game.QuestManager.TestQuest(c.wealth.value))
@@ -43,7 +43,7 @@ public class TM_Particles : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
                 return c.keyframes[0];
             }
         }
-        return null;
+        return curvePack.curves[curvePack.currentCurveIndex].keyframes[0];
     }
     
     void Awake()

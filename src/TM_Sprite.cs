@@ -47,7 +47,8 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
                 return c.keyframes[0];
             }
         }
-        return null;
+        // With no passing quest, the pack's current curve, which OnWealthChange then keeps too.
+        return curvePack.curves[curvePack.currentCurveIndex].keyframes[0];
     }
 
     void Awake()
@@ -77,7 +78,7 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
     public override void UpdateInterval()
     {
         kf = GetKeyFrameAtWealth(timer.gameplayInterval);
-        // A missing keyframe is only logged; the next line still dereferences it.
+        // GetKeyFrameAtWealth falls back to the current curve, so kf is not null here.
         if (kf == null)
         {
             Debug.Log(gameObject.name + " " + timer.gameplayInterval);

@@ -518,7 +518,7 @@ namespace Game.Tests
 			Messenger.AddListener(TM_Event.TM_ChangeInterval.ToString(), () => events.Add("interval"));
 			Messenger.AddListener<bool>(TM_Event.TM_TimeTransition.ToString(), on => events.Add("transition " + on));
 			TM_Timer timer = Timer(2);
-			Quests("Q1", "Q2");
+			Quests("Q1", "Q2", "Q3");
 			Make<Clock>("Clock", c => c.phaseTimes = new[] { new Clock.TimeInterval(8 * 3600, 9 * 3600), new Clock.TimeInterval(9 * 3600, 17 * 3600), new Clock.TimeInterval(17 * 3600, 18 * 3600) });
 			var collection = Make<tk2dSpriteCollectionData>("Sprites", c => c.spriteDefinitions = new[] { new tk2dSpriteDefinition { name = "old" }, new tk2dSpriteDefinition { name = "new" } });
 			Func<string, string, bool, TM_Curve_Sprite> curve = (quest, sprite, empty) => new TM_Curve_Sprite { wealth = State(quest), keyframes = new[] {
@@ -587,6 +587,11 @@ namespace Game.Tests
 			QuestManager.ChangeQuestState("Q2");
 			EngineHost.RunFrames(4, Dt);
 			Assert.Equal("new", track.GetComponent<tk2dSprite>().CurrentSprite.name);
+			// A quest state that no curve names keeps the current curves.
+			QuestManager.ChangeQuestState("Q3");
+			EngineHost.RunFrames(4, Dt);
+			Assert.Equal("new", track.GetComponent<tk2dSprite>().CurrentSprite.name);
+			Assert.True(particles.isPlaying);
 			UnityEngine.Object.Destroy(oldTree);
 			EngineHost.Frame(Dt);
 
