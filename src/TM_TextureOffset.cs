@@ -54,6 +54,9 @@ public class TM_TextureOffset : TM_Track<Vector2, TM_KeyFrame_Vector2, TM_Curve_
 		if(_sprite.anchor == tk2dBaseSprite.Anchor.MiddleLeft || _sprite.anchor == tk2dBaseSprite.Anchor.MiddleCenter || _sprite.anchor == tk2dBaseSprite.Anchor.MiddleRight) {
 			_parallaxRect.y -= _size.y*0.5f;
 		}
+		// Shifting the wrap range by the offset keeps the tripled sprite centred on its start.
+		_parallaxRect.x += offsetSprite.x;
+		_parallaxRect.y += offsetSprite.y;
 
 		// Tripling the dimensions on a moving axis leaves a full tile on each side, so wrapping by
 		// one tile size is not visible. A 100x50 sprite moving only in x becomes 300x50.

@@ -681,6 +681,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AScrollingTiledSpriteKeepsItsAreaCoveredWhileItWraps()
+		{
+			Start();
+			Timer(0);
+			var water = new GameObject("Water");
+			water.AddComponent<MeshFilter>();
+			tk2dTiledSprite sprite = water.AddComponent<tk2dTiledSprite>();
+			sprite.anchor = tk2dBaseSprite.Anchor.MiddleLeft;
+			Add<TM_TextureOffset>(water, t => t.curvePacks = new[] { new TM_CurvePack_Vector2 { curves = new[] {
+				new TM_Curve_Vector2 { keyframes = new[] { new TM_KeyFrame_Vector2 { value = new Vector2(20f, 0f) } } } } } });
+			TM_Timer.Init();
+			EngineHost.RunFrames(30, Dt);
+
+			// Tripled to the right of its left anchor, the sprite covers its own 50 wide area only while the anchor stays within one width left of the start.
+			Assert.Equal(150f, sprite.dimensions.x);
+			Assert.InRange(water.transform.localPosition.x, -50f, 0f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void CurvesStepOrBlendKeysAndHoldOrLoopAtTheEnd()
 		{
 			Func<TM_Curve_Float> curve = () => new TM_Curve_Float { keyframes = new[] {
