@@ -110,9 +110,8 @@ public class PlayAudioTMAnimation : MonoBehaviour
 			{
 				var animState = _tmAnim.CurrentAnimationState;
 				// The animation time wraps over the curve's last key time, so the volume curve
-				// repeats every loop. A curve with a single key at time zero gives a modulo by
-				// zero, which yields NaN.
-				_ase.Volume = Mathf.Clamp01(curve.Evaluate(animState.time % (curve.keys[curve.length - 1].time)));
+				// repeats every loop. A curve with its last key at time zero is read at zero.
+				_ase.Volume = Mathf.Clamp01(curve.Evaluate(MathUtils.Wrap(animState.time, 0f, curve.keys[curve.length - 1].time)));
 			}
 			yield return null;
 		}

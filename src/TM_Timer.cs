@@ -197,7 +197,7 @@ public class TM_Timer : MonoBehaviour {
 		intervalTime += deltaTime;
 		time += deltaTime;
 
-		// During a transition, time moves across phase boundaries, carrying into the previous
+		// During a transition, time moves across phase boundaries, carrying into the neighbouring
 		// phase or stopping at the first and last ones. Otherwise the current phase loops.
 		if (onTransition) {
 			if (intervalTime < 0.0f) {
@@ -214,7 +214,8 @@ public class TM_Timer : MonoBehaviour {
 			} else if (intervalTime > timeIntervals[gameplayInterval].duration) {
 				if (gameplayInterval < timeIntervals.Length - 1) {
 					gameplayInterval++;
-					intervalTime = 0.0f;
+					// Carries the overshoot into the start of the next phase.
+					intervalTime -= timeIntervals[gameplayInterval - 1].duration;
 					intervalLoops = 0;
 				} else {
 					intervalTime = timeIntervals[gameplayInterval].duration;
