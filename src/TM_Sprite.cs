@@ -47,7 +47,8 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
                 return c.keyframes[0];
             }
         }
-        return null;
+        // With no passing quest, the pack's current curve, which OnWealthChange then keeps too.
+        return curvePack.curves[curvePack.currentCurveIndex].keyframes[0];
     }
 
     void Awake()
@@ -60,6 +61,13 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
         state = TM_SpriteState.Wait;
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Messenger.RemoveListener(GameEvent.QuestManager_OnChangeQuestState.ToString(), UpdateInterval);
+        Messenger.RemoveListener<bool>(TM_Event.TM_TimeTransition.ToString(), OnTimeTransition);
+    }
+
     public void OnTimeTransition(bool isOnTransition)
     {
         // Records the interval at transition start so UpdateInterval can tell a return to the same
@@ -70,7 +78,7 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
     public override void UpdateInterval()
     {
         kf = GetKeyFrameAtWealth(timer.gameplayInterval);
-        // A missing keyframe is only logged; the next line still dereferences it.
+        // GetKeyFrameAtWealth falls back to the current curve, so kf is not null here.
         if (kf == null)
         {
             Debug.Log(gameObject.name + " " + timer.gameplayInterval);

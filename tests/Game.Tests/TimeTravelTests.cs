@@ -526,7 +526,7 @@ namespace Game.Tests
 			Messenger.AddListener(TM_Event.TM_ChangeInterval.ToString(), () => events.Add("interval"));
 			Messenger.AddListener<bool>(TM_Event.TM_TimeTransition.ToString(), on => events.Add("transition " + on));
 			TM_Timer timer = Timer(2);
-			Quests("Q1", "Q2");
+			Quests("Q1", "Q2", "Q3");
 			Make<Clock>("Clock", c => c.phaseTimes = new[] { new Clock.TimeInterval(8 * 3600, 9 * 3600), new Clock.TimeInterval(9 * 3600, 17 * 3600), new Clock.TimeInterval(17 * 3600, 18 * 3600) });
 			var collection = Make<tk2dSpriteCollectionData>("Sprites", c => c.spriteDefinitions = new[] { new tk2dSpriteDefinition { name = "old" }, new tk2dSpriteDefinition { name = "new" } });
 			Func<string, string, bool, TM_Curve_Sprite> curve = (quest, sprite, empty) => new TM_Curve_Sprite { wealth = State(quest), keyframes = new[] {
@@ -595,6 +595,13 @@ namespace Game.Tests
 			QuestManager.ChangeQuestState("Q2");
 			EngineHost.RunFrames(4, Dt);
 			Assert.Equal("new", track.GetComponent<tk2dSprite>().CurrentSprite.name);
+			// A quest state that no curve names keeps the current curves.
+			QuestManager.ChangeQuestState("Q3");
+			EngineHost.RunFrames(4, Dt);
+			Assert.Equal("new", track.GetComponent<tk2dSprite>().CurrentSprite.name);
+			Assert.True(particles.isPlaying);
+			UnityEngine.Object.Destroy(oldTree);
+			EngineHost.Frame(Dt);
 
 			Assert.True(RunTimeChange(TimeType.Present));
 			EngineHost.RunFrames(4, Dt);
@@ -602,6 +609,8 @@ namespace Game.Tests
 			Assert.Equal(0f, house.GetAlpha());
 			Assert.False(particles.isPlaying);
 			Assert.Equal(Color.black, skySprite.color);
+			// Destroyed in the past, the old tree no longer follows the time.
+			Assert.True(oldTree.activeSelf);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 			[Fact]
@@ -640,6 +649,62 @@ namespace Game.Tests
 			Assert.Equal(2, timer.gameplayInterval);
 			Assert.True(timer.intervalLoops > loops);
 			Assert.InRange(timer.intervalTime, 0f, 1f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void AnAnimationHiddenWhenEmptyComesBackAfterItsWaitAndStopsListeningOnceDestroyed()
+		{
+			Start();
+			Timer(0);
+			Quests("Q1", "Q2");
+			Func<string, bool, TM_Curve_Float> curve = (quest, empty) => new TM_Curve_Float { wealth = State(quest), keyframes = new[] {
+				new TM_KeyFrame_Float { value = 1f, time = 10f, isEmptySprite = empty, waitBefore = 0.5f } } };
+			var bird = new GameObject("Bird");
+			AnimationClip clip = Clip("Fly");
+			clip.SetCurve("", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
+			bird.AddComponent<Animation>().clip = clip;
+			TM_Animation anim = Add<TM_Animation>(bird, a =>
+			{
+				a.deactivateOnEmpty = true;
+				a.tweenAlpha = false;
+				a.forcedUpdate = true;
+				a.curvePacks = new[] { new TM_CurvePack_Float { curves = new[] { curve("Q1", true), curve("Q2", false) } } };
+			});
+			TM_Timer.Init();
+			Assert.False(bird.activeSelf);
+
+			// A keyframe that waits before animating shows the object again once the wait is over.
+			QuestManager.ChangeQuestState("Q2");
+			Assert.True(Run(() => bird.activeSelf && bird.GetAlpha() == 1f));
+
+			// Destroyed, it no longer hears quest changes.
+			var states = new List<TM_Animation.TM_AnimationState>();
+			anim.onChangeState += s => states.Add(s);
+			UnityEngine.Object.Destroy(bird);
+			EngineHost.Frame(Dt);
+			QuestManager.ChangeQuestState("Q1");
+			Assert.Empty(states);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void AScrollingTiledSpriteKeepsItsAreaCoveredWhileItWraps()
+		{
+			Start();
+			Timer(0);
+			var water = new GameObject("Water");
+			water.AddComponent<MeshFilter>();
+			tk2dTiledSprite sprite = water.AddComponent<tk2dTiledSprite>();
+			sprite.anchor = tk2dBaseSprite.Anchor.MiddleLeft;
+			Add<TM_TextureOffset>(water, t => t.curvePacks = new[] { new TM_CurvePack_Vector2 { curves = new[] {
+				new TM_Curve_Vector2 { keyframes = new[] { new TM_KeyFrame_Vector2 { value = new Vector2(20f, 0f) } } } } } });
+			TM_Timer.Init();
+			EngineHost.RunFrames(30, Dt);
+
+			// Tripled to the right of its left anchor, the sprite covers its own 50 wide area only while the anchor stays within one width left of the start.
+			Assert.Equal(150f, sprite.dimensions.x);
+			Assert.InRange(water.transform.localPosition.x, -50f, 0f);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
