@@ -132,4 +132,11 @@ public class HighlightUsedObject : MonoBehaviour
 		Messenger.AddListener(TM_Event.TM_ChangeInterval.ToString(),				UpdateState);
 		Messenger.AddListener<bool>(TM_Event.TM_TimeTransition.ToString(),			UpdateStateOnTimeTransition);
 	}
+	
+	private void OnDestroy ()
+	{
+		Messenger.RemoveListener(GameEvent.QuestManager_OnChangeQuestState.ToString(),	UpdateState);
+		Messenger.RemoveListener(TM_Event.TM_ChangeInterval.ToString(),				UpdateState);
+		Messenger.RemoveListener<bool>(TM_Event.TM_TimeTransition.ToString(),			UpdateStateOnTimeTransition);
+	}
 }

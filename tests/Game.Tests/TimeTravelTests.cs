@@ -658,6 +658,7 @@ namespace Game.Tests
 			Start();
 			Timer(0);
 			Quests("Q1", "Q2");
+			HighlightUsedObject lamp = Make<HighlightUsedObject>("Lamp", h => { h.quest = State("Q1"); h.timeInterval = 0; h.onTimeTransitionActive = false; h.playOnce = false; h.playTime = 0f; });
 			Func<string, bool, TM_Curve_Float> curve = (quest, empty) => new TM_Curve_Float { wealth = State(quest), keyframes = new[] {
 				new TM_KeyFrame_Float { value = 1f, time = 10f, isEmptySprite = empty, waitBefore = 0.5f } } };
 			var bird = new GameObject("Bird");
@@ -678,10 +679,11 @@ namespace Game.Tests
 			QuestManager.ChangeQuestState("Q2");
 			Assert.True(Run(() => bird.activeSelf && bird.GetAlpha() == 1f));
 
-			// Destroyed, it no longer hears quest changes.
+			// Destroyed, it and a used-object highlight no longer hear quest changes.
 			var states = new List<TM_Animation.TM_AnimationState>();
 			anim.onChangeState += s => states.Add(s);
 			UnityEngine.Object.Destroy(bird);
+			UnityEngine.Object.Destroy(lamp.gameObject);
 			EngineHost.Frame(Dt);
 			QuestManager.ChangeQuestState("Q1");
 			Assert.Empty(states);
