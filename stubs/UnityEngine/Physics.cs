@@ -213,6 +213,7 @@ namespace UnityEngine
 
 			var now = new Dictionary<(int, int), Contact>();
 			var entered = new List<Contact>();
+			var stayed = new List<Contact>();
 			for(int i = 0; i < n; i++)
 			{
 				for(int j = i + 1; j < n; j++)
@@ -227,6 +228,8 @@ namespace UnityEngine
 						contact = new Contact { a = a, b = b, trigger = a.isTrigger || b.isTrigger };
 						entered.Add(contact);
 					}
+					else
+						stayed.Add(contact);
 					now[key] = contact;
 				}
 			}
@@ -245,9 +248,9 @@ namespace UnityEngine
 			}
 			foreach(Contact c in entered)
 				SendPair(c, "Enter");
-			foreach(Contact c in now.Values)
+			foreach(Contact c in stayed)
 			{
-				if(!entered.Contains(c) && c.a != null && c.b != null)
+				if(c.a != null && c.b != null)
 					SendPair(c, "Stay");
 			}
 
