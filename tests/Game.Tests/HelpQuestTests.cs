@@ -34,6 +34,15 @@ namespace Game.Tests
 			prefab.SetActive(true);
 		}
 
+		/// <summary>Enters the story scene built by BuildTipsScene and returns its manager.</summary>
+		static TipsScene EnterTipsScene()
+		{
+			TipsScene sm = null;
+			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
+			Fx.Enter<TipsScene>("Chapter1_Story");
+			return sm;
+		}
+
 		/// <summary>A story scene with the help container (tips Lamp, at a target, and Door, with no arrow; 1 s minimum).</summary>
 		static TipsScene BuildTipsScene()
 		{
@@ -60,9 +69,7 @@ namespace Game.Tests
 			string data = Boot.PlayerData();
 			Fx.StartWithPlayer(data);
 			Fx.Texts("Chapter1_FindObjects_Help_Lamp", "Light {0} lamps", "Chapter1_FindObjects_Help_Door", "Open the door");
-			TipsScene sm = null;
-			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
-			Fx.Enter<TipsScene>("Chapter1_Story");
+			TipsScene sm = EnterTipsScene();
 
 			bool lampDone = false, finished = false;
 			SceneManager.SetHelpParameters("Lamp", 3);
@@ -356,9 +363,7 @@ namespace Game.Tests
 		public void ATipTheProfileHasSeenIsLeftOutUnlessForced()
 		{
 			Fx.StartWithPlayer(Boot.PlayerData("<HelpsStatistics><Help ID=\"Chapter1_FindObjects_Help_Lamp\" NeedShow=\"false\" /></HelpsStatistics>"));
-			TipsScene sm = null;
-			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
-			Fx.Enter<TipsScene>("Chapter1_Story");
+			TipsScene sm = EnterTipsScene();
 			Assert.True(SceneManager.HelpIsShown("Lamp"));
 			Assert.False(SceneManager.HelpIsShown("Door"));
 			Assert.True(SceneManager.HelpIsShown("Window"));
@@ -380,9 +385,7 @@ namespace Game.Tests
 		public void ClosingATipShownByNameLeavesTheShowingQueueHeadAsItIs()
 		{
 			Fx.StartWithPlayer();
-			TipsScene sm = null;
-			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
-			Fx.Enter<TipsScene>("Chapter1_Story");
+			TipsScene sm = EnterTipsScene();
 			sm.Tips(new[] { "Lamp" }, true, 0f, new Func<bool>[] { () => false });
 			EngineHost.Frame(1f / 30f);
 			HelpControllerNGUI.Show("Door", Vector3.zero, HelpDir.None, 0f, null, null, () => true);
@@ -577,9 +580,7 @@ namespace Game.Tests
 		public void ATipStillWaitingForItsDelayIsDroppedWhenTheSceneEnds()
 		{
 			Fx.StartWithPlayer();
-			TipsScene sm = null;
-			EngineHost.RegisterScene("Chapter1_Story", () => sm = BuildTipsScene());
-			Fx.Enter<TipsScene>("Chapter1_Story");
+			TipsScene sm = EnterTipsScene();
 			sm.Tips(new[] { "Lamp" }, false, 1f);
 			sm.EndScene();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Chapter1_FindObjects", 300));
