@@ -126,7 +126,7 @@ public class HintBoard : UI_ButtonAnimated {
         int r = UnityEngine.Random.Range(0, objects.Length);
 
         ObjectToFind otf = null;
-        for (int @i = 0; @i < objects.Length ; @i++) {
+        for (int i = 0; i < objects.Length ; i++) {
             int j = r++ % objects.Length;
             if ( ! objects[j].isFound) {
                 otf = objects[j];
