@@ -150,7 +150,7 @@ public class HUD_FindObjects : HUD_Base
 			// The scene manager swaps the old object for the next one before the caption takes the
 			// new data and reopens.
 			SceneManager.Instance<SceneManager_FindObjects>().
-				ReplaceObjectToFind((caption as UI_ObjectToFindCaption).data, c.nextData);
+				ReplaceObjectToFind(c.data, c.nextData);
 
 			c.Data = c.nextData;
 			c.nextData = null;
@@ -195,7 +195,7 @@ public class HUD_FindObjects : HUD_Base
 		}
 		else
 		{
-			SetCaptionInactive(caption as UI_ObjectToFindCaption);
+			SetCaptionInactive(c);
 		}
 	}
 
