@@ -74,10 +74,10 @@ namespace Game
         #region Get&Set&Is
         public static SpriteDrawData GetDiaryImage()
         {
-            var data = SceneManager.instance as SceneManager_FindObjects;
+            var sceneManager = SceneManager.instance as SceneManager_FindObjects;
             // Returns null when no atlas is set. Throws if the current scene manager is not a
             // SceneManager_FindObjects.
-            return string.IsNullOrEmpty(data.diaryImage.atlasName) ? null : data.diaryImage;
+            return string.IsNullOrEmpty(sceneManager.diaryImage.atlasName) ? null : sceneManager.diaryImage;
         }
 
         public static bool IsLastTimeSetOTF()
@@ -173,24 +173,22 @@ namespace Game
         /// </summary>
         protected ObjectToFind[]        GetRandomObjects(int objectsNumber)
         {
-            List<ObjectToFind> randomAY = new List<ObjectToFind>();
+            List<ObjectToFind> candidates = new List<ObjectToFind>();
             foreach (ObjectToFind otf in _allObjectsToFindRemains)
             {
                 if (otf.type == OTFType.Default || otf.type == OTFType.Group)
                 {
                     if (!otf.isFound && otf.Evaluate() && !otf.isTriggerObject)
                     {
-                        randomAY.Add(otf);
+                        candidates.Add(otf);
                     }
                 }
             }
 
-            randomAY.Shuffle();
-            int length  = Mathf.Clamp(objectsNumber, 0, randomAY.Count);
-            List<ObjectToFind> temp = new List<ObjectToFind>();
-            temp        = randomAY.GetRange(0, length);
+            candidates.Shuffle();
+            int length  = Mathf.Clamp(objectsNumber, 0, candidates.Count);
 
-            return temp.ToArray();
+            return candidates.GetRange(0, length).ToArray();
         }
 
         protected void CreateCurrentOTFList()
@@ -299,17 +297,16 @@ namespace Game
         {
             AudioSourceExtended.Play(transform.position, onFoundObjectSfxKey, 1, false, false, false, false);
 
-            var hud = (UI_HUD.current as HUD_FindObjects);
-            hud.OnObjectToFindClick(clickedObject);
+            (UI_HUD.current as HUD_FindObjects).OnObjectToFindClick(clickedObject);
 
             bool categoryComplete = true;
             foreach (ObjectToFind otf in _currentObjectsToFind_base)
             {
                 if (otf.type == OTFType.Group)
                 {
-                    foreach (ObjectToFind group in QuestManager.GetOtfInGroup(otf.caption))
+                    foreach (ObjectToFind member in QuestManager.GetOtfInGroup(otf.caption))
                     {
-                        if (!group.isFound)
+                        if (!member.isFound)
                         {
                             categoryComplete = false;
                             break;
@@ -537,8 +534,7 @@ namespace Game
 
         protected override void ScenePreprocessHandler()
         {
-            var prefs = Resources.Load<GameObject>(FOCUS_CAMERA_PATH);
-            GameObject.Instantiate(prefs);
+            GameObject.Instantiate(Resources.Load<GameObject>(FOCUS_CAMERA_PATH));
         }
 
         protected override void ScenePostprocessHandler()
@@ -594,8 +590,8 @@ namespace Game
         {
             var messageData = GameObject.FindObjectOfType<MessagesDataBase>().questMessages;
 
-            var message = (Message_Quest)null;
-            var mdb = (MessageData_Quest)null;
+            Message_Quest message = null;
+            MessageData_Quest mdb = null;
 
             var messageNextBtn = false;
             var messageSkipBtn = false;
