@@ -175,7 +175,7 @@ public class InputDispatcher : MonoBehaviour
 
     void ProcessTouch(TouchTracker input)
 	{
-		int touchId = 0;
+		int touchId = (int)MBtnID.Left;
 		
 		// Only slot 0, the left mouse button, is handled.
 		if(input.GetActiveStatus(touchId))

@@ -97,7 +97,7 @@ public class TouchTracker : MonoBehaviour
 		_instance._onInput = null;
 		// Forced to 4 whatever the inspector holds, because Update writes slots 0–3 directly.
 		// Handlers added before Init are dropped.
-		_instance.maxFingers = 4;
+		_instance.maxFingers = (int)MBtnID.Count;
 		_instance._touchData = new TouchData[_instance.maxFingers];
 		for(int i = _instance.maxFingers - 1; i >= 0; i--)
 			_instance._touchData[i] = new TouchData();
@@ -219,7 +219,7 @@ public class TouchTracker : MonoBehaviour
 		bool pressed = false;
 		bool released = false;
 		
-		for(int btn = 0; btn < 3; btn++)
+		for(int btn = 0; btn < (int)MBtnID.NoBtn; btn++)
 		{
 			if(Input.GetMouseButtonDown(btn))
 			{
@@ -265,33 +265,33 @@ public class TouchTracker : MonoBehaviour
 		if(_touchCount == 0)
 		{
 			_touchCount = 1;
-			_touchData[3].active = true;
-			_touchData[3].tapCount = 0;
+			_touchData[(int)MBtnID.NoBtn].active = true;
+			_touchData[(int)MBtnID.NoBtn].tapCount = 0;
 			Vector3 pos = MousePosition;
-			_touchData[3].deltaPosition.Set(pos.x - _touchData[3].position.x, pos.y - _touchData[3].position.y);
-			_touchData[3].position.Set(pos.x, pos.y);
-			_touchData[3].phase = (_touchData[3].deltaPosition != Vector2.zero) ? TouchPhase.Moved : TouchPhase.Stationary;
+			_touchData[(int)MBtnID.NoBtn].deltaPosition.Set(pos.x - _touchData[(int)MBtnID.NoBtn].position.x, pos.y - _touchData[(int)MBtnID.NoBtn].position.y);
+			_touchData[(int)MBtnID.NoBtn].position.Set(pos.x, pos.y);
+			_touchData[(int)MBtnID.NoBtn].phase = (_touchData[(int)MBtnID.NoBtn].deltaPosition != Vector2.zero) ? TouchPhase.Moved : TouchPhase.Stationary;
 		}
 		else if(clicked && !pressed && !released)
 		{
 			// A button just went down with nothing held or released, so the hover slot ends.
 			_touchCount++;
-			_touchData[3].active = true;
-			_touchData[3].tapCount = 0;
-			_touchData[3].phase = TouchPhase.Ended;
+			_touchData[(int)MBtnID.NoBtn].active = true;
+			_touchData[(int)MBtnID.NoBtn].tapCount = 0;
+			_touchData[(int)MBtnID.NoBtn].phase = TouchPhase.Ended;
 		}
 		else if(released && !pressed && !clicked)
 		{
 			// The last button was just released, so the hover slot begins anew at the pointer.
 			_touchCount++;
-			_touchData[3].active = true;
-			_touchData[3].tapCount = 0;
+			_touchData[(int)MBtnID.NoBtn].active = true;
+			_touchData[(int)MBtnID.NoBtn].tapCount = 0;
 			Vector3 pos = MousePosition;
-			_touchData[3].origin.Set(pos.x, pos.y);
-			_touchData[3].deltaPosition = Vector2.zero;
-			_touchData[3].position.Set(pos.x, pos.y);
-			_touchData[3].phase = TouchPhase.Began;
-			_touchData[3].startTime = Time.unscaledTime;
+			_touchData[(int)MBtnID.NoBtn].origin.Set(pos.x, pos.y);
+			_touchData[(int)MBtnID.NoBtn].deltaPosition = Vector2.zero;
+			_touchData[(int)MBtnID.NoBtn].position.Set(pos.x, pos.y);
+			_touchData[(int)MBtnID.NoBtn].phase = TouchPhase.Began;
+			_touchData[(int)MBtnID.NoBtn].startTime = Time.unscaledTime;
 		}
 		
 		// Rebuilt each frame in ascending slot order.
