@@ -159,8 +159,7 @@ public class Screen_Mind : UI_Screen {
 		letterList.Init();
 		letterList.Open(0f);
 
-		UI_LetterContainer.CharInfo[] infosArray = letterInfos.ToArray();
-		sentence.SetData(infosArray);
+		sentence.SetData(letterInfos.ToArray());
 		sentence.Init();
 		sentence.Open(sentenceDelay);
 
@@ -231,12 +230,12 @@ public class Screen_Mind : UI_Screen {
 		DialogWindowNormal window = GUIManager.GetWindow<DialogWindowNormal>();
 		window.SetMessage(qExitToMainMenu, null, null);
 		// Return answers Yes and Escape answers No, both on key down.
-		window.SetButton(0, qAnswerYes, (dw) => {
+		window.SetButton(DialogWindow.ButtonId.Enter, qAnswerYes, (dw) => {
 			fadeBG.SetActive(false);
 			Time.timeScale = 1f;
 			GameManager.OpenMainMenu();
 			}, new UI_Button.KeyInfo(new KeyCode[]{KeyCode.Return}, UI_Button.KeyActivateMode.Down));
-		window.SetButton(2, qAnswerNo, (dw) => {
+		window.SetButton(DialogWindow.ButtonId.Esc, qAnswerNo, (dw) => {
 			GUIManager.CloseWindow(dw);
 			exitBtn.SetActive(true, true);
 			SetLettersActive(true);
@@ -300,7 +299,7 @@ public class Screen_Mind : UI_Screen {
 
 		// Any playing music is stopped; only the first clip is then played.
 		MusicManager.Instance.Stop();
-		if(musicClips != null && musicClips.Length > 0f) {
+		if(musicClips != null && musicClips.Length > 0) {
 			MusicManager.Instance.Play(new AudioClip[]{musicClips[0]}, true, 0f);
 		}
 	}
