@@ -83,18 +83,18 @@ namespace Loading
                     var child = trans.GetChild(i).gameObject;
 
                     // Do not add current object if it on add list
-                    var dontAddContinue = true;
-                    foreach(var l in dontAdd)
+                    var add = true;
+                    foreach(var go in dontAdd)
                     {
-                        if(child == l)
+                        if(child == go)
                         {
-                            dontAddContinue = false;
+                            add = false;
                             break;
                         }
                     }
 
                     // A skipped child leaves its slot in children set to null.
-                    if(!dontAddContinue)
+                    if(!add)
                         continue;
 
                     children[i] = new GOMeta(this, child, destroyOnPostprocessNames, dontAdd);
@@ -421,8 +421,7 @@ namespace Loading
             // Deactivate reverse (root game object)
             for(int i = toDestroy.Count - 1; i >= 0; --i)
             {
-                var gom = toDestroy[i];
-                gom.DeactivateGameObject();
+                toDestroy[i].DeactivateGameObject();
             }
 
             // With an empty list this divides by zero, but the loop below then never runs, so
@@ -502,8 +501,7 @@ namespace Loading
 
             for(int i = toDestroy.Count - 1; i >= 0; --i)
             {
-                var gom = toDestroy[i];
-                gom.DeactivateGameObject();
+                toDestroy[i].DeactivateGameObject();
             }
 
             var valuePerObject = (progressTo - progressFrom)/toDestroy.Count;
