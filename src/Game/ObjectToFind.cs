@@ -98,10 +98,10 @@ namespace Game
 		private void	resetTimeStates()
 		{
 			states.Clear();
-			for(var startTime = 0; startTime < TM_Timer.GetTimeIntervalList().Length; ++startTime)
+			for(var interval = 0; interval < TM_Timer.GetTimeIntervalList().Length; ++interval)
 			{
-				if (!states.ContainsKey(startTime))
-					states.Add(startTime, true);
+				if (!states.ContainsKey(interval))
+					states.Add(interval, true);
 			}
 		}
 		
@@ -109,8 +109,8 @@ namespace Game
 		{
 			// Makes intervals from startState onward available again, then re-evaluates visibility
 			// now.
-			for(var startTime = startState; startTime < TM_Timer.GetTimeIntervalList().Length; ++startTime)
-				states[startTime] = true;
+			for(var interval = startState; interval < TM_Timer.GetTimeIntervalList().Length; ++interval)
+				states[interval] = true;
 			
 			resetState();
 		}
@@ -169,8 +169,8 @@ namespace Game
 			
 			// The object stays gone for the rest of the day; earlier intervals are left as they
 			// were.
-			for(var startTime = TM_Timer.self.gameplayInterval; startTime < end; ++startTime)
-				states[startTime] = false;
+			for(var interval = TM_Timer.self.gameplayInterval; interval < end; ++interval)
+				states[interval] = false;
 			
 			if (!dontHideOnClick)
 				idleSprite.TweenAlpha(0.0f, DataBase.GetObjectsToFindFadeSettings().fadeDownSpeed);
