@@ -37,8 +37,7 @@ public class UI_InventoryItem : UI_Element, IDataApplyable<TalviTra.Item> {
       shadow.SetSprite(data.shadowName);
       shadow.MakePixelPerfect();
 
-      var shadowPosition = data.shadowPosition;
-      shadow.transform.localPosition = shadowPosition;
+      shadow.transform.localPosition = data.shadowPosition;
       // Scale is reset after MakePixelPerfect, so the pixel-perfect scale from the previous calls
       // is overwritten.
       shadow.scale = Vector3.one;
@@ -48,11 +47,11 @@ public class UI_InventoryItem : UI_Element, IDataApplyable<TalviTra.Item> {
       // sorting
       var panel = sprite.GetComponentInParent<UIPanel>();
       if (panel == null) throw new System.NullReferenceException("UIPanel component is absent.");
-      var p = panel.sortingOrder;
+      var order = panel.sortingOrder;
 
       // set UI sort order
-      sprite.SortingOrder = p + 2;
-      shadow.SortingOrder = p + 1;
+      sprite.SortingOrder = order + 2;
+      shadow.SortingOrder = order + 1;
 
       var boxCol = GetComponent<BoxCollider>();
       // The click area is sized from the sprite's bounds data, so a BoxCollider is required.

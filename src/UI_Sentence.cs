@@ -70,20 +70,20 @@ public class UI_Sentence : UI_DataList
 
             BoxCollider cur_col = containers[i].GetComponent<BoxCollider>();
 
-            bool leftPrecomputed = i > 0 && containers[i - 1].GetData().isPredefined;
-            bool rightPrecomputed = i < containers.Length - 1 && containers[i + 1].GetData().isPredefined;
+            bool leftPredefined = i > 0 && containers[i - 1].GetData().isPredefined;
+            bool rightPredefined = i < containers.Length - 1 && containers[i + 1].GetData().isPredefined;
 
             // Fixed letters on both sides: double width, centre unchanged.
-            if(leftPrecomputed && rightPrecomputed)
+            if(leftPredefined && rightPredefined)
             {
                 cur_col.size = size + Vector3.right * size.x;
             }
-            else if(leftPrecomputed)
+            else if(leftPredefined)
             {
                 cur_col.size = size + Vector3.right * (size.x * 0.5f);
                 cur_col.center = center + Vector3.left * (size.x * 0.25f);
             }
-            else if(rightPrecomputed)
+            else if(rightPredefined)
             {
                 cur_col.size = size + Vector3.right * (size.x * 0.5f);
                 cur_col.center = center + Vector3.right * (size.x * 0.25f);
