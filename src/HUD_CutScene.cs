@@ -197,8 +197,7 @@ public class HUD_CutScene : UI_HUD
     private float CalcTypewriterTime()
     {
         // Length over chars per second plus fade time, plus extra per punctuation and newline. 30
-        // chars at 15 per second with 0.5 fade and one period gives 2.5 plus delayOnPeriod. If
-        // charsPerSecond is an int, the division is integer.
+        // chars at 15 per second with 0.5 fade and one period gives 2.5 plus delayOnPeriod.
         float time = (_twLabel.text.Length / typewriter.charsPerSecond) + typewriter.fadeInTime;
 
         foreach (var ch in _twLabel.text)

@@ -598,7 +598,7 @@ public class ParallaxScript : MonoBehaviour
 		
 		// Must run after the layers are initialised, since it positions them from their start
 		// positions.
-		OnResolutionChange(Screen.width, Screen.height, Mathf.FloorToInt(Screen.currentResolution.refreshRate));
+		OnResolutionChange(Screen.width, Screen.height, Screen.currentResolution.refreshRate);
 		
 		InputCustom.TouchTracker.AddInputHandler(Instance.OnInput);
 		Messenger.AddListener<int, int, int>(GameEvent.OnChangeResolution.ToString(), OnResolutionChange);	
