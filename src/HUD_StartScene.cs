@@ -393,10 +393,10 @@ public class HUD_StartScene : UI_HUD
 		dialog.Open(0);		
 		// The scale and position are reset after reparenting so the dialog sits centered at unit
 		// scale on the panel.
-		Transform temp = ToPanel(dialog);
+		Transform panel = ToPanel(dialog);
 		dialog.transform.localScale = new Vector3(1f, 1f, 1f);
 		dialog.transform.localPosition = new Vector3(0f, 0f, 0f);
-		FadeBG(true, dialog, temp);
+		FadeBG(true, dialog, panel);
 	}
 
 	public void OnNewProfile()
@@ -474,10 +474,10 @@ public class HUD_StartScene : UI_HUD
 		dialog.SetButtonActive(okBtnTxtKey, true);
 		dialog.SetButtonActive(cancelBtnTxtKey, true);
 		dialog.Open(0);		
-		Transform temp = ToPanel(dialog);
+		Transform panel = ToPanel(dialog);
 		dialog.transform.localScale = new Vector3(1f, 1f, 1f);
 		dialog.transform.localPosition = new Vector3(0f, 0f, 0f);
-		FadeBG(true, dialog, temp);
+		FadeBG(true, dialog, panel);
 	}
 
 	/// <summary>
@@ -595,10 +595,10 @@ public class HUD_StartScene : UI_HUD
 		dialog.SetButtonActive(okBtnTxtKey, true);
 		dialog.SetButtonActive(cancelBtnTxtKey, true);
 		dialog.Open(0);		
-		Transform temp = ToPanel(dialog);
+		Transform panel = ToPanel(dialog);
 		dialog.transform.localScale = new Vector3(1f, 1f, 1f);
 		dialog.transform.localPosition = new Vector3(0f, 0f, 0f);
-		FadeBG(true, dialog, temp);
+		FadeBG(true, dialog, panel);
 	}
 
 	void OnSettingsOk()
@@ -639,10 +639,10 @@ public class HUD_StartScene : UI_HUD
 		dialog.Init();
 		dialog.SetButtonActive(okBtnTxtKey, true);
 		dialog.Open(0);		
-		Transform temp = ToPanel(dialog);
+		Transform panel = ToPanel(dialog);
 		dialog.transform.localScale = new Vector3(1f, 1f, 1f);
 		dialog.transform.localPosition = new Vector3(0f, 0f, 0f);
-		FadeBG(true, dialog, temp);
+		FadeBG(true, dialog, panel);
 	}
 
 	//STANDARD EVENTS
