@@ -31,18 +31,18 @@ public class HelpControllerTK : MonoBehaviour
             return;
 
 		
-		int assetIndex = 0;
-		// If the first name is not found, asset is null and nothing is linked or shown.
-		HelpElementTK asset = GetElement(names[assetIndex]);
-		while (asset != null)
+		int elementIndex = 0;
+		// If the first name is not found, element is null and nothing is linked or shown.
+		HelpElementTK element = GetElement(names[elementIndex]);
+		while (element != null)
 		{
-			if (names.Length - 1 > assetIndex) {
-				asset.nextHelp = GetElement(names[assetIndex + 1]);
+			if (names.Length - 1 > elementIndex) {
+				element.nextHelp = GetElement(names[elementIndex + 1]);
 			} else {
-				asset.nextHelp = null;
+				element.nextHelp = null;
 			}
-			asset = asset.nextHelp;
-			assetIndex++;
+			element = element.nextHelp;
+			elementIndex++;
 		}
 
         currentElement = GetElement(names[0]);

@@ -69,7 +69,7 @@ public class HelpElementNGUI : MonoBehaviour
 		this.text = this.transform.GetChild(1).GetChild(0).GetComponent<UILabel>();
 		this.text.SetPlainText(this.specification);
 
-		float dest = 0f;
+		float arrowOffset = 0f;
 		
 		if(this.dir == HelpDir.None)
 		{
@@ -80,7 +80,7 @@ public class HelpElementNGUI : MonoBehaviour
 		else
 		{
 			// This offset is half the arrow sprite's height. It shifts the box clear of the arrow.
-			dest = this.arrow.transform.GetChild(0).GetComponent<UISprite>().height / 2;
+			arrowOffset = this.arrow.transform.GetChild(0).GetComponent<UISprite>().height / 2;
 		}
 		
 		// Unity's frustum plane order is left, right, bottom, top, and the distances are positive
@@ -117,7 +117,7 @@ public class HelpElementNGUI : MonoBehaviour
 				else
 				{
 					this.back.pivot = UIWidget.Pivot.TopLeft;
-					this.back.transform.localPosition = Vector3.right * dest;
+					this.back.transform.localPosition = Vector3.right * arrowOffset;
 				}
 				break;
 			case HelpDir.Down:
@@ -129,7 +129,7 @@ public class HelpElementNGUI : MonoBehaviour
 				else
 				{
 					this.back.pivot = UIWidget.Pivot.BottomLeft;
-					this.back.transform.localPosition = Vector3.right * dest;
+					this.back.transform.localPosition = Vector3.right * arrowOffset;
 				}
 				break;
 			case HelpDir.Right:
@@ -139,12 +139,12 @@ public class HelpElementNGUI : MonoBehaviour
 				if(botDistance > backHeight)
 				{
 					this.back.pivot = UIWidget.Pivot.TopRight;
-					this.back.transform.localPosition = Vector3.down * dest;
+					this.back.transform.localPosition = Vector3.down * arrowOffset;
 				}
 				else
 				{
 					this.back.pivot = UIWidget.Pivot.BottomRight;
-					this.back.transform.localPosition = Vector3.up * dest;
+					this.back.transform.localPosition = Vector3.up * arrowOffset;
 				}
 				break;
 			case HelpDir.Left:
@@ -152,12 +152,12 @@ public class HelpElementNGUI : MonoBehaviour
 				if(botDistance > backHeight)
 				{
 					this.back.pivot = UIWidget.Pivot.TopLeft;
-					this.back.transform.localPosition = Vector3.down * dest;
+					this.back.transform.localPosition = Vector3.down * arrowOffset;
 				}
 				else
 				{
 					this.back.pivot = UIWidget.Pivot.BottomLeft;
-					this.back.transform.localPosition = Vector3.up * dest;
+					this.back.transform.localPosition = Vector3.up * arrowOffset;
 				}
 				break;
 			case HelpDir.None:
