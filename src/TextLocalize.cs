@@ -100,18 +100,18 @@ public class TextLocalize : MonoBehaviour
 		// changes. Width 200 at scale 1 becomes 100 for font scale 2. Anchor offsets are saved and
 		// restored around the resize.
 		if (uiLabel.overflowMethod != UILabel.Overflow.ResizeFreely) {
-			int idx1 = uiLabel.leftAnchor.absolute;
-			int idx2 = uiLabel.rightAnchor.absolute;
-			int idx3 = uiLabel.bottomAnchor.absolute;
-			int idx4 = uiLabel.topAnchor.absolute;
+			int leftOffset = uiLabel.leftAnchor.absolute;
+			int rightOffset = uiLabel.rightAnchor.absolute;
+			int bottomOffset = uiLabel.bottomAnchor.absolute;
+			int topOffset = uiLabel.topAnchor.absolute;
 			uiLabel.width = Mathf.FloorToInt(uiLabel.width * uiLabel.transform.localScale.x / font.scale.x);
 			if (uiLabel.overflowMethod != UILabel.Overflow.ResizeHeight) {
 				uiLabel.height = Mathf.FloorToInt(uiLabel.height * uiLabel.transform.localScale.y / font.scale.y);
 			}
-			uiLabel.leftAnchor.absolute = idx1;
-			uiLabel.rightAnchor.absolute = idx2;
-			uiLabel.bottomAnchor.absolute = idx3;
-			uiLabel.topAnchor.absolute = idx4;
+			uiLabel.leftAnchor.absolute = leftOffset;
+			uiLabel.rightAnchor.absolute = rightOffset;
+			uiLabel.bottomAnchor.absolute = bottomOffset;
+			uiLabel.topAnchor.absolute = topOffset;
 		}
 		uiLabel.transform.localScale = font.scale;
 	}
@@ -119,14 +119,14 @@ public class TextLocalize : MonoBehaviour
 	public void ApplyLanguageFont(string language)
 	{
 		// Falls back to defaultFont when no entry matches, and the first matching entry wins.
-		LanguageFont csf = defaultFont;
-		foreach (LanguageFont sf in languageFonts) {
-			if (language == sf.language) {
-				csf = sf;
+		LanguageFont chosenFont = defaultFont;
+		foreach (LanguageFont font in languageFonts) {
+			if (language == font.language) {
+				chosenFont = font;
 				break;
 			}
 		}
-		ApplyLanguageFont(csf);
+		ApplyLanguageFont(chosenFont);
 	}
 	
 	private void Awake()
