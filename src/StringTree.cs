@@ -23,8 +23,7 @@ public class StringTree
 			TreeElement current=xml;
 			foreach(string p in localPath)
 			{
-				TreeElement temp=current.Element(p);
-				if(temp==null)
+				if(current.Element(p)==null)
 				{
 					current.Add(new TreeElement(p));
 				}
@@ -50,9 +49,8 @@ public class StringTree
 				break;
 			}
 		}
-		string temp=new string(chArr);
 		// This also drops any '%' already in the name.
-		return temp.Replace("%",string.Empty);
+		return new string(chArr).Replace("%",string.Empty);
 	}
 	
 	public static string groupNameToPath(string groupName)
