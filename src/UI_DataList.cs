@@ -133,9 +133,9 @@ public class UI_DataList : UI_Element
     /// </summary>
     public void Recenter()
     {
-        UnityEngine.Transform thisTransform = grid.transform;
+        UnityEngine.Transform gridTransform = grid.transform;
 
-        if (thisTransform.childCount == 0)
+        if (gridTransform.childCount == 0)
             return;
 
         // Calculate the panel's center in world coordinates
@@ -147,7 +147,7 @@ public class UI_DataList : UI_Element
         // travel, so the snap picks where it comes to rest, not where it is now.
         UnityEngine.Vector3 offset = NGUIMath.SpringDampen(ref momentum, 9f, 2f);
         // Offset is scaled by 0.01 and subtracted from the centre to give the expected scroll end.
-        UnityEngine.Vector3 Scrollend = center - offset * 0.01f;
+        UnityEngine.Vector3 scrollEnd = center - offset * 0.01f;
 
         // Determine the closest child
         float min = float.MaxValue;
@@ -171,7 +171,7 @@ public class UI_DataList : UI_Element
             if (t.gameObject.activeInHierarchy == false)
                 continue; // 최적화를 위해 가까운 Element 판정에 비활성화된 녀석들 불포함
 
-            float sqrDist = (t.position - Scrollend).sqrMagnitude;
+            float sqrDist = (t.position - scrollEnd).sqrMagnitude;
 
             if (sqrDist < min)
             {
@@ -227,10 +227,10 @@ public class UI_DataList : UI_Element
                         else
                         {
                             if (closestValidIdx > 0)
-                                closest = thisTransform.GetChild(closestValidIdx - 1);
+                                closest = gridTransform.GetChild(closestValidIdx - 1);
                             else
                                 closest = GetComponent<UIWrapContent>() == null ?
-                                    thisTransform.GetChild(0) : thisTransform.GetChild(thisTransform.childCount - 1);
+                                    gridTransform.GetChild(0) : gridTransform.GetChild(gridTransform.childCount - 1);
                         }
                     }
                     else if (delta < nextPageThreshold * -1f)
@@ -245,11 +245,11 @@ public class UI_DataList : UI_Element
                         }
                         else
                         {
-                            if (closestValidIdx < thisTransform.childCount - 1)
-                                closest = thisTransform.GetChild(closestValidIdx + 1);
+                            if (closestValidIdx < gridTransform.childCount - 1)
+                                closest = gridTransform.GetChild(closestValidIdx + 1);
                             else
                                 closest = GetComponent<UIWrapContent>() == null ?
-                                    thisTransform.GetChild(thisTransform.childCount - 1) : thisTransform.GetChild(0);
+                                    gridTransform.GetChild(gridTransform.childCount - 1) : gridTransform.GetChild(0);
                         }
                     }
                 }
@@ -519,12 +519,12 @@ public class UI_DataList : UI_Element
         }
 
         // clear data
-        UI_Element[] array = CurrentElements;
-        if (array != null)
+        UI_Element[] oldElements = CurrentElements;
+        if (oldElements != null)
         {
-            for (int i = 0; i < array.Length; ++i)
+            for (int i = 0; i < oldElements.Length; ++i)
             {
-                UI_Element element = array[i];
+                UI_Element element = oldElements[i];
                 RemoveElement(element);
                 // Destroy waits for the end of the frame, so the entry leaves the grid now and the
                 // Init below does not gather it again.
@@ -546,8 +546,8 @@ public class UI_DataList : UI_Element
             UnityEngine.GameObject newListElement = UnityEngine.GameObject.Instantiate(listNodePrefab.gameObject);
             UnityEngine.Transform trans = newListElement.transform;
             trans.parent = grid.transform;
-            trans.transform.localPosition = UnityEngine.Vector3.zero;
-            trans.transform.localScale = listNodePrefab.transform.localScale;
+            trans.localPosition = UnityEngine.Vector3.zero;
+            trans.localScale = listNodePrefab.transform.localScale;
 
             if (scrollView != null)
                 trans.GetComponent<UIDragScrollView>().scrollView = scrollView;
@@ -579,8 +579,7 @@ public class UI_DataList : UI_Element
     {
         System.Collections.Generic.List<U> addedList = new System.Collections.Generic.List<U>();
 
-        UI_Element[] array = CurrentElements;
-        if (array == null)
+        if (CurrentElements == null)
         {
             SetData(dataArray, listNodePrefab);
 
@@ -602,8 +601,8 @@ public class UI_DataList : UI_Element
             UnityEngine.GameObject newListElement = UnityEngine.GameObject.Instantiate(listNodePrefab.gameObject);
             UnityEngine.Transform trans = newListElement.transform;
             trans.parent = grid.transform;
-            trans.transform.localPosition = UnityEngine.Vector3.zero;
-            trans.transform.localScale = listNodePrefab.transform.localScale;
+            trans.localPosition = UnityEngine.Vector3.zero;
+            trans.localScale = listNodePrefab.transform.localScale;
 
             if (scrollView != null)
                 trans.GetComponent<UIDragScrollView>().scrollView = scrollView;
@@ -657,8 +656,7 @@ public class UI_DataList : UI_Element
 
     protected override void OpenHandler()
     {
-        UI_Element[] array = CurrentElements;
-        foreach (UI_Element element in array)
+        foreach (UI_Element element in CurrentElements)
         {
             element.Open(0f);
         }
@@ -685,8 +683,7 @@ public class UI_DataList : UI_Element
     /// </summary>
     protected override void CloseHandler()
     {
-        UI_Element[] array = CurrentElements;
-        foreach (UI_Element element in array)
+        foreach (UI_Element element in CurrentElements)
         {
             element.onCloseFinished_ArgElement += RemoveElementOnClose;
             element.Close();
