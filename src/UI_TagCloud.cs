@@ -207,10 +207,10 @@ public class UI_TagCloud : UI_Element
     void UpdateData()
     {
         // Shuffled indices 0 to Length-1; the first _phrasesAtOnce of them pick distinct phrases.
-        var array = MathBase.Misc.ShuffleSequence(0, _allPhrases.Length - 1);
+        var shuffled = MathBase.Misc.ShuffleSequence(0, _allPhrases.Length - 1);
         for (int i = 0; i < _phrasesAtOnce; i++)
         {
-            labels[i].SetText(_allPhrases[array[i]]);
+            labels[i].SetText(_allPhrases[shuffled[i]]);
         }
 
         for (int i = 0; i < _phrasesAtOnce; i++)
@@ -243,7 +243,7 @@ public class UI_TagCloud : UI_Element
 
         for (int i = 0; i < _phrasesAtOnce; i++)
         {
-            var go = ((GameObject)Instantiate(labelPrefab.gameObject));
+            var go = Instantiate(labelPrefab.gameObject);
             var tr = go.transform;
             tr.parent = transform;
 
