@@ -109,7 +109,7 @@ public class GUIResources : MonoBehaviour
 	/// </summary>
 	private RowSS[] GetAllFromPath<T>(string folderPath) where T:UI_Element
     {
-		List<RowSS> rowssArray = new List<RowSS>();
+		List<RowSS> rows = new List<RowSS>();
 		
         if (!Directory.Exists(folderPath))
             return new RowSS[0];
@@ -141,10 +141,10 @@ public class GUIResources : MonoBehaviour
             // without a T component are skipped.
             T elem = prefab.GetComponent<T>();
             if (elem != null)
-                rowssArray.Add(new RowSS(elem.GetType().ToString(), relativePath));
+                rows.Add(new RowSS(elem.GetType().ToString(), relativePath));
         }
 
-		return rowssArray.ToArray();
+		return rows.ToArray();
     }
 	
 	/// <summary>
@@ -362,8 +362,7 @@ public class GUIResources : MonoBehaviour
     {
         if (string.IsNullOrEmpty(atlasName))
             return null;
-        UIAtlas logo = Resources.Load(MakePath(new string[]{GUIROOT, ATLASDIR, atlasName}), typeof(UIAtlas)) as UIAtlas;
-        return logo;
+        return Resources.Load(MakePath(new string[]{GUIROOT, ATLASDIR, atlasName}), typeof(UIAtlas)) as UIAtlas;
     }
     public static string[] GetAtlasList()
     {
