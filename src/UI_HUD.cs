@@ -121,9 +121,9 @@ public class UI_HUD : UI_Element {
       elem.transform.parent = xform;
 
       // ensure cached sprite is rendered after gameobject parent change
-      var panel1 = elem.GetComponent<UIPanel>();
-      var panel2 = xform.GetComponent<UIPanel>();
-      if (panel1 != null && panel2 != null) panel1.sortingOrder = panel2.sortingOrder + 1;
+      var elemPanel = elem.GetComponent<UIPanel>();
+      var layerPanel = xform.GetComponent<UIPanel>();
+      if (elemPanel != null && layerPanel != null) elemPanel.sortingOrder = layerPanel.sortingOrder + 1;
     }
     return xform;
   }
