@@ -157,14 +157,13 @@ public class UI_SceneList : UI_DataList
             return;
 
         base.OnReposition();
-        float cellHeight = grid.cellHeight;
         float delta_height = (grid.cellHeight - chapterHeight) * 0.5f;
 
         var chapters = GameManager.AvailableChapters;
         int chapters_count = chapters.Length;
 
         int elements_index = 0;
-        Single iddealized = 0;
+        Single shift_steps = 0;
 
         for (int i = 0; i < chapters_count; i++)
         {
@@ -172,8 +171,8 @@ public class UI_SceneList : UI_DataList
             if(elements_index >= CurrentElements.Length)
                 return;
 
-            CurrentElements[elements_index++].transform.localPosition += new Vector3(0.0f, delta_height * iddealized, 0.0f);
-            iddealized++;
+            CurrentElements[elements_index++].transform.localPosition += new Vector3(0.0f, delta_height * shift_steps, 0.0f);
+            shift_steps++;
 
             if (elements_index >= CurrentElements.Length)
                 return;
@@ -182,10 +181,10 @@ public class UI_SceneList : UI_DataList
 
             for (int j = 0; j < scenes_count; j++)
             {
-                CurrentElements[elements_index++].transform.localPosition += new Vector3(0.0f, delta_height * iddealized, 0.0f);
+                CurrentElements[elements_index++].transform.localPosition += new Vector3(0.0f, delta_height * shift_steps, 0.0f);
             }
 
-            iddealized++;
+            shift_steps++;
         }
     }
 
