@@ -53,11 +53,11 @@ public abstract class Fadable<T, DataT> : IFadableGroup
 	{
 		_alpha = 1f;
 		_fadableObject = fadableObject;
-		T[] AllTs = GetAllBaseItems(_fadableObject.transform);
+		T[] components = GetAllBaseItems(_fadableObject.transform);
 		
 		lock(_datas)
 		{
-			foreach (T comp in AllTs)
+			foreach (T comp in components)
 			{
 				DataT data = CreateData(comp);
 				_datas.Add(data);
