@@ -236,10 +236,10 @@ public class AchievementsManager : MonoBehaviour {
     /// A duplicate or null apiName makes Dictionary.Add throw, which stops caching for the rest of
     /// the array.
     /// </summary>
-    public void CacheAchArray (AchievementInfo[] arr) {
-        for (int i = 0; i < arr.Length; i++)
+    public void CacheAchArray (AchievementInfo[] achievements) {
+        for (int i = 0; i < achievements.Length; i++)
         {
-            AchievementInfo ach = arr[i];
+            AchievementInfo ach = achievements[i];
             _achDict.Add(ach.apiName, ach);
             _achList.Add(ach);
         }
@@ -309,8 +309,8 @@ public class AchievementsManager : MonoBehaviour {
             AchievementInfo ach = _achList[i];
             // Both tags are sent to every achievement, and each one ignores the tag that isn't its
             // own.
-            ach.Check("Ach_FinishScene", scenePrefix);
-            ach.Check("Ach_AccumInScene", scenePrefix);
+            ach.Check(Ach_FinishScene.TYPE_ID, scenePrefix);
+            ach.Check(Ach_AccumInScene.TYPE_ID, scenePrefix);
         }
     }
 
@@ -324,7 +324,7 @@ public class AchievementsManager : MonoBehaviour {
         for (int i = 0; i < _achList.Count; i++)
         {
             AchievementInfo ach = _achList[i];
-            ach.Check("Ach_AccumInScene", scenePrefix, itemKey, count);
+            ach.Check(Ach_AccumInScene.TYPE_ID, scenePrefix, itemKey, count);
         }
     }
 }
