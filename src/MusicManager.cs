@@ -78,9 +78,9 @@ public class MusicManager : MonoBehaviour
 		CreateSource(ref _sources[1]);
 		// Instantiated objects get "(Clone)" appended. Cutting back to the prefab name's length
 		// gives names such as "Music_0" and "Music_1" for a prefab named "Music".
-		var musicPrefabNameLenght = musicSourcePrefab.name.Length;
-		_sources[0].name = _sources[0].name.Substring(0, musicPrefabNameLenght) + "_0";
-		_sources[1].name = _sources[1].name.Substring(0, musicPrefabNameLenght) + "_1";
+		var musicPrefabNameLength = musicSourcePrefab.name.Length;
+		_sources[0].name = _sources[0].name.Substring(0, musicPrefabNameLength) + "_0";
+		_sources[1].name = _sources[1].name.Substring(0, musicPrefabNameLength) + "_1";
 		_activeId = 0;
 		_activeSource = _sources[_activeId];
 
