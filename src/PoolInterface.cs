@@ -70,7 +70,7 @@ public class PoolInterface : MonoBehaviour
     private Coroutine _delayedDespawn = null;
 
     private Coroutine _followParent = null;
-    private Transform parentF = null;
+    private Transform _followedParent = null;
 
     // < PoolSettings > //////////////////////////////////////////////////////
 	
@@ -258,14 +258,14 @@ public class PoolInterface : MonoBehaviour
         if (sufLength >= nameLength)
             return null;
 
-        var prefabPool = instance.pool.prefabPools;
+        var prefabPools = instance.pool.prefabPools;
         
-        foreach (var t in prefabPool)
+        foreach (var entry in prefabPools)
         {
-            if (t.Key != instance.name.Substring(0, nameLength - sufLength))
+            if (entry.Key != instance.name.Substring(0, nameLength - sufLength))
                 continue;
 
-            return t.Value.prefab;
+            return entry.Value.prefab;
         }
 
         return null;
@@ -575,7 +575,7 @@ public class PoolInterface : MonoBehaviour
     /// </summary>
     private IEnumerator FollowParent(Transform parent)
     {
-        parentF = parent;
+        _followedParent = parent;
 
         while (parent != null)
         {
