@@ -199,8 +199,7 @@ namespace Game
 				return string.Empty;
 			}
 			
-			string result = File.ReadAllText(path, Encoding.UTF8);
-			return result;
+			return File.ReadAllText(path, Encoding.UTF8);
 		}
 		
 		/// <summary>
