@@ -128,7 +128,6 @@ public class PlayAudioTMAnimation : MonoBehaviour
 			countdown -= Time.unscaledDeltaTime;
 		}
 		_waitForRepeat = null;
-		var animState = _tmAnim.CurrentAnimationState;
-		PlayClip(animState);
+		PlayClip(_tmAnim.CurrentAnimationState);
 	}
 }

@@ -82,29 +82,29 @@ public class TM_Animation : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
 
         if (GetComponent<Animation>())
         {
-            foreach (AnimationState x in GetComponent<Animation>())
+            foreach (AnimationState animState in GetComponent<Animation>())
             {
                 // An end event and a start event are added to every clip so loops are detected in
                 // either playback direction; the clips receive them each time Awake runs.
                 AnimationEvent endEvent = new AnimationEvent();
-                endEvent.time = x.length;
+                endEvent.time = animState.length;
                 endEvent.functionName = "OnAnimationEnd";
-                x.clip.AddEvent(endEvent);
+                animState.clip.AddEvent(endEvent);
 
                 AnimationEvent startEvent = new AnimationEvent();
                 startEvent.time = 0f;
                 startEvent.functionName = "OnAnimationStart";
-                x.clip.AddEvent(startEvent);
+                animState.clip.AddEvent(startEvent);
             }
         }
 
         if (GetComponent<Animation>() && GetComponent<Animation>().clip)
         {
-            foreach (AnimationState x in GetComponent<Animation>())
+            foreach (AnimationState animState in GetComponent<Animation>())
             {
                 // Clips play once; looping is driven by OnNewAnimationLoop so delays between loops
                 // can be inserted.
-                x.wrapMode = WrapMode.Once;
+                animState.wrapMode = WrapMode.Once;
             }
         }
         if (random)
@@ -202,11 +202,11 @@ public class TM_Animation : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
         _progressTime = _currentAnimState.speed > 0f ? 0f : _currentAnimState.length;
     }
 
-    void RecalcSpeed(TM_KeyFrame_Float kff)
+    void RecalcSpeed(TM_KeyFrame_Float keyframe)
     {
-        if (!kff.isEmptySprite)
+        if (!keyframe.isEmptySprite)
         {
-            float speed = kff.value;
+            float speed = keyframe.value;
             // The keyframe speed magnitude is kept but its sign follows the timer direction unless
             // gameplay speed is ignored.
             float resultSpeed = (!ignoreGameplaySpeed) ?
@@ -214,9 +214,9 @@ public class TM_Animation : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
                 speed;
             if (GetComponent<Animation>() && GetComponent<Animation>().clip)
             {
-                foreach (AnimationState x in GetComponent<Animation>())
+                foreach (AnimationState animState in GetComponent<Animation>())
                 {
-                    x.speed = resultSpeed;
+                    animState.speed = resultSpeed;
                 }
             }
             if (animator)
@@ -305,9 +305,8 @@ public class TM_Animation : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
 
     void SetState(TM_AnimationState newState)
     {
-        TM_AnimationState prevState = state;
         // Re-entering the same state does nothing, so fades and progress are not restarted.
-        if (prevState == newState)
+        if (state == newState)
             return;
         state = newState;
         switch (state)

@@ -157,8 +157,7 @@ public class TM_Particles : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
         // While in the middle interval, the neighbouring interval ahead in the direction of travel
         // decides whether the object should hide before reaching it.
         int interval = (timer.gameplaySpeed > 0f) ? 2 : 0;
-        TM_KeyFrame_Float i_kf = GetKeyFrameAtWealth(interval);
-        needHide = i_kf.isEmptySprite;
+        needHide = GetKeyFrameAtWealth(interval).isEmptySprite;
         if (!needHide)
             return ;
         float timeLeft = TM_Timer.GetCurrentDuration();
@@ -184,8 +183,7 @@ public class TM_Particles : TM_Track<float, TM_KeyFrame_Float, TM_Curve_Float, T
             return;
 
         int interval = (timer.gameplaySpeed > 0f) ? 2 : 0;
-        TM_KeyFrame_Float i_kf = GetKeyFrameAtWealth(interval);
-        needHide = i_kf.isEmptySprite;
+        needHide = GetKeyFrameAtWealth(interval).isEmptySprite;
         // Mirror of EndShow: re-showing is scheduled only when the next interval is not empty.
         if (needHide)
             return;

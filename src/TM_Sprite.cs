@@ -149,16 +149,12 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
                     // completes.
                     gameObject.TweenAlpha(1f, fadeTime, 0f, EndShow);
                     // The sprite is chosen from the current curve at the time within the interval.
-                    TK2D_SpriteSelector t = GetValueAtTime(timer.intervalTime);
-                    SetActiveSprite(t);
+                    SetActiveSprite(GetValueAtTime(timer.intervalTime));
                     if (GetComponent<Animation>() != null)
                     {
                         if (!GetComponent<Animation>().isPlaying)
                         {
-                            if (!GetComponent<Animation>().isPlaying)
-                            {
-                                GetComponent<Animation>().Play();
-                            }
+                            GetComponent<Animation>().Play();
                         }
                     }
                     break;
@@ -193,8 +189,7 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
             return;
 
         int interval = (timer.gameplaySpeed > 0f) ? 2 : 0;
-        TM_KeyFrame_Sprite i_kf = GetKeyFrameAtWealth(interval);
-        needHide = i_kf.isEmptySprite;
+        needHide = GetKeyFrameAtWealth(interval).isEmptySprite;
         if (!needHide)
             return ;
         float timeLeft = TM_Timer.GetCurrentDuration();
@@ -217,8 +212,7 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
             return;
 
         int interval = (timer.gameplaySpeed > 0f) ? 2 : 0;
-        TM_KeyFrame_Sprite i_kf = GetKeyFrameAtWealth(interval);
-        needHide = i_kf.isEmptySprite;
+        needHide = GetKeyFrameAtWealth(interval).isEmptySprite;
         if (needHide)
             return;
         float timeLeft = TM_Timer.GetCurrentDuration();

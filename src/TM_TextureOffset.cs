@@ -68,9 +68,9 @@ public class TM_TextureOffset : TM_Track<Vector2, TM_KeyFrame_Vector2, TM_Curve_
 		if(tk_sprite) {
 			_sprite = tk_sprite as tk2dTiledSprite;
 			// Mesh bounds give the size in local units, which is the wrap period.
-			Bounds bnd = GetComponent<MeshFilter>().mesh.bounds;
+			Bounds bounds = GetComponent<MeshFilter>().mesh.bounds;
 			_pos.Set(transform.localPosition.x, transform.localPosition.y);
-			_size.Set(bnd.size.x, bnd.size.y);
+			_size.Set(bounds.size.x, bounds.size.y);
 			_dim = _sprite.dimensions;
 			_parallaxRect = new Rect();
 			// Skipped when no tk2d sprite is present, in which case _sprite and the rect stay

@@ -78,8 +78,7 @@ public class TM_Timer : MonoBehaviour {
 		string[] list = GetTimeIntervalNameList ();
 
 		for (int i = 0; i < list.Length; i++) {
-			string name = list [i];
-			if (name == intervalName) {
+			if (list [i] == intervalName) {
 				return i;
 			}
 		}
@@ -141,7 +140,7 @@ public class TM_Timer : MonoBehaviour {
 	/// Same as playTimeBack in the other direction, waiting for phase 2. This hard-codes a
 	/// three-phase list.
 	/// </summary>
-	private IEnumerator playtimeForward(System.Action onEnd) {
+	private IEnumerator playTimeForward(System.Action onEnd) {
 		transitionForward = true;
 		onTransition = true;
 		Messenger.Broadcast<bool> (TM_Event.TM_TimeTransition.ToString(), onTransition);
@@ -181,7 +180,7 @@ public class TM_Timer : MonoBehaviour {
 			self.StartCoroutine (self.playTimeBack (onEnd));
 			break;
 		case TimeType.Present:
-			self.StartCoroutine (self.playtimeForward (onEnd));
+			self.StartCoroutine (self.playTimeForward (onEnd));
 			break;
 		}
 	}

@@ -39,8 +39,7 @@ public abstract class TM_Track<T, KeyFrameT, CurveT, CurvePackT> : MonoBehaviour
             // The timer's gameplay interval is used directly as the index into curvePacks, so one
             // pack is needed per interval (0, 1 and 2 in the derived tracks); a missing pack
             // throws rather than returning null.
-            int curveIndex = (int)timer.gameplayInterval;
-            return curvePacks[curveIndex];
+            return curvePacks[timer.gameplayInterval];
         }
     }
 
@@ -51,12 +50,12 @@ public abstract class TM_Track<T, KeyFrameT, CurveT, CurvePackT> : MonoBehaviour
     {
         get
         {
-            CurvePackT curveP = currentCurvePack;
+            CurvePackT curvePack = currentCurvePack;
             // Only an empty curve array yields null; a null pack from an empty curvePacks array is
             // not guarded here and would throw on dereference.
-            if (curveP.curves.Length == 0)
+            if (curvePack.curves.Length == 0)
                 return null;
-            return curveP.curves[curveP.currentCurveIndex];
+            return curvePack.curves[curvePack.currentCurveIndex];
         }
     }
 
@@ -123,8 +122,7 @@ public abstract class TM_Track<T, KeyFrameT, CurveT, CurvePackT> : MonoBehaviour
     {
         if (currentCurve == null)
             return null;
-        KeyFrameT keyframe = currentCurve.GetKeyFrameAtTime(time, wrapMode);
-        return keyframe;
+        return currentCurve.GetKeyFrameAtTime(time, wrapMode);
     }
 
     /// <summary>
@@ -212,12 +210,12 @@ public abstract class TM_Track<T, KeyFrameT, CurveT, CurvePackT> : MonoBehaviour
         var curvePack = currentCurvePack;
         // Every curve whose quest passes is selected in turn, so the last passing curve in array
         // order wins; if none pass, the previous index is kept.
-        for (int key = 0; key < curvePack.curves.Length; key++)
+        for (int curveIndex = 0; curveIndex < curvePack.curves.Length; curveIndex++)
         {
-            var curve = curvePack.curves[key];
+            var curve = curvePack.curves[curveIndex];
             if (Game.QuestManager.TestQuest(curve.wealth.value))
             {
-                SetWealth(curvePack, key);
+                SetWealth(curvePack, curveIndex);
             }
         }
     }

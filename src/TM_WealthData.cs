@@ -20,9 +20,9 @@ public class TM_WealthData
         this.value = other.value;
     }
 
-    public TM_WealthData(string _key, string _value)
+    public TM_WealthData(string keyName, string value)
     {
-        this.keyName = _key;
-        this.value = _value;
+        this.keyName = keyName;
+        this.value = value;
     }
 }
