@@ -359,8 +359,7 @@ namespace Game
                 {
                     if (obj.type == OTFType.Group)
                     {
-                        var otfs = QuestManager.GetOtfInGroup(obj.caption);
-                        ObjectToFind otf = otfs[0];
+                        ObjectToFind otf = QuestManager.GetOtfInGroup(obj.caption)[0];
                         if (list.Contains(otf))
                             continue;
                         list.Add(otf);
@@ -384,21 +383,19 @@ namespace Game
             int gpStateInterval = TM_Timer.self.gameplayInterval;
             List<ObjectToFind> list = new List<ObjectToFind>();
 
-            foreach (var item in objectsToFindSettings)
+            foreach (var settings in objectsToFindSettings)
             {
-                if (!item.isTriggerObject)
+                if (!settings.isTriggerObject)
                 {
                     continue;
                 }
 
-                foreach (var s in item.enabledCondition)
+                foreach (var condition in settings.enabledCondition)
                 {
-                    var passInterval = ObjectToFind.CheckInterval(s);
-
-                    if (passInterval && ObjectToFind.CheckQuest(s))
+                    if (ObjectToFind.CheckInterval(condition) && ObjectToFind.CheckQuest(condition))
                     {
                         ObjectToFind otf = null;
-                        if (otfDictionary.TryGetValue(item.keyName, out otf))
+                        if (otfDictionary.TryGetValue(settings.keyName, out otf))
                         {
                             list.Add(otf);
                         }
@@ -416,10 +413,10 @@ namespace Game
         /// </summary>
         protected override void CreateListOfOTF(List<OTFType> availableTypes)
         {
-            List<ObjectToFind> tmp = new List<ObjectToFind>(_currentObjectsToFind_base);
-            tmp.AddRange(GetQuestObjects());
-            tmp.AddRange(GetTriggerObjects());
-            _currentObjectsToFind_base = tmp.ToArray();
+            List<ObjectToFind> otfList = new List<ObjectToFind>(_currentObjectsToFind_base);
+            otfList.AddRange(GetQuestObjects());
+            otfList.AddRange(GetTriggerObjects());
+            _currentObjectsToFind_base = otfList.ToArray();
             targetCount = _currentObjectsToFind_base.Length;
 
             base.CreateListOfOTF(availableTypes);
@@ -461,10 +458,10 @@ namespace Game
                 {
                     if (obj.type == OTFType.Group)
                     {
-                        foreach (var g in QuestManager.GetOtfInGroup(obj.caption))
+                        foreach (var member in QuestManager.GetOtfInGroup(obj.caption))
                         {
                             // One unfound member of the group makes the whole set incomplete.
-                            if (!g.isFound)
+                            if (!member.isFound)
                             {
                                 allFound = false;
                                 break;
@@ -654,9 +651,9 @@ namespace Game
 
                 foreach (var registered in QuestManager.otfAll)
                 {
-                    foreach (var cn in tq.objectNames)
+                    foreach (var objectName in tq.objectNames)
                     {
-                        if (registered.name == cn)
+                        if (registered.name == objectName)
                         {
                             tq.objects[index++] = registered;
                             break;
@@ -766,8 +763,7 @@ namespace Game
 
                     for (var i = 0 ; i < particlesOnEnd.Length; i++)
                     {
-                        PlayParticlesOnEnd par = particlesOnEnd[i];
-                        par.Play();
+                        particlesOnEnd[i].Play();
                     }
 
                     foreach (var b in birds)

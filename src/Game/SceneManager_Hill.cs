@@ -205,29 +205,29 @@ namespace Game
 			Bounds bounds = sprite.GetBounds();
 
 			Vector3 offset = Vector3.zero;
-			float distance = planes[0].GetDistanceToPoint(otf.transform.position);
-			float distance2 = planes[1].GetDistanceToPoint(otf.transform.position);
-			float distance3 = planes[2].GetDistanceToPoint(otf.transform.position);
-			float distance4 = planes[3].GetDistanceToPoint(otf.transform.position);
+			float distanceLeft = planes[0].GetDistanceToPoint(otf.transform.position);
+			float distanceRight = planes[1].GetDistanceToPoint(otf.transform.position);
+			float distanceBottom = planes[2].GetDistanceToPoint(otf.transform.position);
+			float distanceTop = planes[3].GetDistanceToPoint(otf.transform.position);
 
 			// The x checks use the left and right planes, and only one of them is applied. The y
 			// checks add to that offset with the bottom and top planes. A distance smaller than
 			// the sprite's half size means the sprite sticks out of view, and it is pushed along
 			// the inward plane normal by the missing amount.
-			if (distance < bounds.extents.x)
+			if (distanceLeft < bounds.extents.x)
 			{
-				offset = planes[0].normal * (bounds.extents.x - distance);
-			} else if (distance2 < bounds.extents.x)
+				offset = planes[0].normal * (bounds.extents.x - distanceLeft);
+			} else if (distanceRight < bounds.extents.x)
 			{
-				offset = planes[1].normal * (bounds.extents.x - distance2);
+				offset = planes[1].normal * (bounds.extents.x - distanceRight);
 			}
 
-			if (distance3 < bounds.extents.y)
+			if (distanceBottom < bounds.extents.y)
 			{
-				offset += planes[2].normal * (bounds.extents.y - distance3);
-			} else if (distance4 < bounds.extents.y)
+				offset += planes[2].normal * (bounds.extents.y - distanceBottom);
+			} else if (distanceTop < bounds.extents.y)
 			{
-				offset += planes[3].normal * (bounds.extents.y - distance4);
+				offset += planes[3].normal * (bounds.extents.y - distanceTop);
 			}
 			
 			if (offset.sqrMagnitude == 0f) return;

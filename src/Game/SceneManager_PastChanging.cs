@@ -718,8 +718,7 @@ namespace Game
 				
 				for(var i = 0; i < hideOnEnd.Length; ++i)
 				{
-					var hide = hideOnEnd[i];
-					hide.Hide();
+					hideOnEnd[i].Hide();
 				}
 				
 				for(var i = 0; i < animateOnEnd.Length; ++i)
@@ -734,8 +733,7 @@ namespace Game
 				
 				for(var i = 0; i < particlesOnEnd.Length; ++i)
 				{
-					var pSystem = particlesOnEnd[i];
-					pSystem.Play();
+					particlesOnEnd[i].Play();
 				}
 
 				// The ending callback waits for the slowest show fade (delay + fadeTime) plus
