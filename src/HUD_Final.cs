@@ -30,14 +30,14 @@ public class HUD_Final : HUD_FindObjects
 	{
 		UI_ObjectToFindCaption cap = element as UI_ObjectToFindCaption;
         // Objects that are neither good nor evil keep their current colours.
-        ChosenSide cs = _sceneManager.IsGoodOrEvilObject(cap.Data.name);
-        if (cs == ChosenSide.Good)
+        ChosenSide side = _sceneManager.IsGoodOrEvilObject(cap.Data.name);
+        if (side == ChosenSide.Good)
 		{
 			cap.BGColor = goodColor;
 			cap.LabelColor = goodLabelColor;
 			cap.LineColor = goodLineColor;
 		}
-        else if (cs == ChosenSide.Evil)
+        else if (side == ChosenSide.Evil)
 		{
 			cap.BGColor = evilColor;
 			cap.LabelColor = evilLabelColor;

@@ -52,7 +52,7 @@ public class HUD_Hill : HUD_FindObjects
 	/// <summary>
 	/// The argument is ignored; the transition state is read again from TM_Timer.self.onTransition.
 	/// </summary>
-	public void OnTimeTransitionLock(Boolean val)
+	public void OnTimeTransitionLock(Boolean onTransition)
 	{
 		UpdateActivityOfDiaryBtn();
 		UpdateActivityOfHintBtn();
@@ -110,9 +110,9 @@ public class HUD_Hill : HUD_FindObjects
 	private MessageData_RiddleList.IcoType GetTargetIcoType()
 	{
 		// Accept icon when the current object is found, Question otherwise.
-		return (MessageData_RiddleList.IcoType) (_sceneManager.GetIsFound() ? 
-		                                         MessageData_RiddleList.IcoType.Accept : 
-		                                         MessageData_RiddleList.IcoType.Question);
+		return _sceneManager.GetIsFound() ? 
+		       MessageData_RiddleList.IcoType.Accept : 
+		       MessageData_RiddleList.IcoType.Question;
 	}
 	
 	public void NextMessage()

@@ -124,7 +124,7 @@ public class HUD_PastChanging : HUD_FindObjects
 		// If the cards are already open, they are closed first and reopened after the close time
 		// plus 1 s; the UnhidePhotos handler is removed so the photos are not shown again in
 		// between.
-		var menu = GUIManager.GetOpenedMenu<Menu_PlotCards>() as Menu_PlotCards;
+		var menu = GUIManager.GetOpenedMenu<Menu_PlotCards>();
 		if(menu != null)
 		{
 			menu.onCloseFinished -= UnhidePhotos;
@@ -174,7 +174,7 @@ public class HUD_PastChanging : HUD_FindObjects
 			_gridInventory.SetActive(true, true);
 	}
 	
-	public void OnTimeTransitionLock(Boolean val)
+	public void OnTimeTransitionLock(Boolean onTransition)
 	{
 		UpdateActivityOfAllHUDElements();
 	}
@@ -276,9 +276,9 @@ public class HUD_PastChanging : HUD_FindObjects
 	/// Locking always applies; unlocking happens only when CanActivateInventory allows it, so
 	/// pause, diary or the cards keep the lock.
 	/// </summary>
-	protected void LockInventory(Boolean val)
+	protected void LockInventory(Boolean locked)
 	{
-		if(val)
+		if(locked)
 		{
 			LockInventory();
 		}

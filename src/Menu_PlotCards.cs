@@ -20,8 +20,8 @@ public class Menu_PlotCards : UI_Menu {
     /// <summary>
     /// Stores the mode that OpenHandler reads, so call it before the menu opens.
     /// </summary>
-    public void Set(ShowMode animType) {
-        lastShowMode = animType;
+    public void Set(ShowMode showMode) {
+        lastShowMode = showMode;
     }
 
     public void onSkipButton() {
