@@ -58,10 +58,10 @@ namespace MathBase
             angle = angle % 360.0f;
 
             float sign = Mathf.Sign(angle);
-            float v = angle * sign;
+            float absAngle = angle * sign;
 
-            if (v <= 180) return angle;
-            return (v - 360) * sign;
+            if (absAngle <= 180) return angle;
+            return (absAngle - 360) * sign;
         }
 
         /// <summary>
@@ -106,41 +106,39 @@ namespace MathBase
         public static void GenerateGroups(int1[][] map, int2 size, int emptyValue, int fillValue, int limitSquare, int radiusMin, int radiusMax, int radiusDifference)
         {
             MathBase.Random rnd = new MathBase.Random();
-            int filledFraction = 0;
+            int filledCount = 0;
 
             const int fractionCount = 3;
 
-            int filledFractionsCount = 0;
-
-            int fractionLimit = fractionCount;
+            int fractionTarget = 0;
 
             // Takes the absolute value because it is used as the exclusive bound of a random
             // range.
             radiusDifference = radiusDifference < 0 ? radiusDifference * -1 : radiusDifference;
 
-            List<int2> top = new List<int2>();
+            List<int2> emptyCells = new List<int2>();
 
             for (int i = 0; i < size.x; i++)
             {
                 for (int j = 0; j < size.y; j++)
                 {
                     if (map[i][j] != emptyValue) continue;
-                    top.Add(new int2(i, j));
+                    emptyCells.Add(new int2(i, j));
                 }
             }
 
-            for(int fraction = 0; fraction < fractionLimit; fraction++)
+            for(int fraction = 0; fraction < fractionCount; fraction++)
             {
                 // Each pass raises the target by a third of limitSquare, so integer division can
                 // leave the total slightly below limitSquare (10 gives 3, 6, 9).
-                filledFractionsCount = (fraction + 1) * (limitSquare / fractionCount);
+                fractionTarget = (fraction + 1) * (limitSquare / fractionCount);
 
                 // With radiusMax 6 and radiusMin 2 the passes use 6, 4 and 2.
                 int currentRadiusMax = Mathf.Clamp(radiusMax - fraction * (radiusMax - radiusMin) / (fractionCount - 1), radiusMin, radiusMax);
 
-                while (filledFraction < filledFractionsCount && top.Count > 0)
+                while (filledCount < fractionTarget && emptyCells.Count > 0)
                 {
-                    int2 vertex = top[rnd.Range(0, top.Count)];
+                    int2 vertex = emptyCells[rnd.Range(0, emptyCells.Count)];
                     int3 cube = Hex.Convert.OffsetToCube(vertex);
 
                     int3[] field = CubeCoordinates.FieldOfView(cube, 0, Mathf.PI, currentRadiusMax, false,
@@ -149,18 +147,18 @@ namespace MathBase
 
                     for (int i = 0; i < field.Length; i++)
                     {
-                        int2 f = Hex.Convert.CubeToOffset(field[i]);
+                        int2 cell = Hex.Convert.CubeToOffset(field[i]);
 
                         // Filled cells leave the candidate list so later clusters start only from
                         // empty cells.
-                        top.Remove(f);
+                        emptyCells.Remove(cell);
 
-                        map[f.x][f.y] = new int1(fillValue);
+                        map[cell.x][cell.y] = new int1(fillValue);
 
                         // The count stops at the pass target even if the cluster fills more cells
                         // than that.
-                        if (filledFraction < filledFractionsCount)
-                            filledFraction++;
+                        if (filledCount < fractionTarget)
+                            filledCount++;
                     }
                 }
             }
@@ -174,7 +172,7 @@ namespace MathBase
                                ref int count)
         {
             MathBase.Random rnd = new MathBase.Random();
-            bool break2 = false;
+            bool limitReached = false;
 
             for (int x = 0; x < size.x; x += step)
             {
@@ -197,12 +195,12 @@ namespace MathBase
 
                     if (count >= limit)
                     {
-                        break2 = true;
+                        limitReached = true;
                         break;
                     }
                 }
 
-                if (break2) break;
+                if (limitReached) break;
             }
 
             // Step should be a power of two so halving reaches exactly 1.
@@ -230,22 +228,22 @@ namespace MathBase
         {
             if (list.Count < 2) return;
 
-            bool flag = true;
+            bool swapped = true;
 
-            while (flag)
+            while (swapped)
             {
-                flag = false;
+                swapped = false;
 
                 for (int i = 1; i < list.Count; i++)
                 {
                     if ((byIncreasing && list[i] < list[i - 1])
                         || (!byIncreasing && list[i] > list[i - 1]))
                     {
-                        int val = list[i];
+                        int tmp = list[i];
                         list[i] = list[i - 1];
-                        list[i - 1] = val;
+                        list[i - 1] = tmp;
 
-                        flag = true;
+                        swapped = true;
                     }
                 }
             }
@@ -258,26 +256,26 @@ namespace MathBase
         {
             if (list.Count < 2) return;
 
-            bool flag = true;
+            bool swapped = true;
 
-            while (flag)
+            while (swapped)
             {
-                flag = false;
+                swapped = false;
 
                 for (int i = 1; i < list.Count; i++)
                 {
                     if ((byIncreasing && list[i] < list[i - 1])
                         || (!byIncreasing && list[i] > list[i - 1]))
                     {
-                        int val = list[i];
+                        int tmp = list[i];
                         list[i] = list[i - 1];
-                        list[i - 1] = val;
+                        list[i - 1] = tmp;
 
-                        val = associated[i];
+                        tmp = associated[i];
                         associated[i] = associated[i - 1];
-                        associated[i - 1] = val;
+                        associated[i - 1] = tmp;
 
-                        flag = true;
+                        swapped = true;
                     }
                 }
             }
@@ -295,9 +293,9 @@ namespace MathBase
             {
                 int j = rnd.Range(0, i + 1);
 
-                int a = arr[i];
+                int tmp = arr[i];
                 arr[i] = arr[j];
-                arr[j] = a;
+                arr[j] = tmp;
             }
         }
 
@@ -309,9 +307,9 @@ namespace MathBase
             {
                 int j = rnd.Range(0, i + 1);
 
-                int a = list[i];
+                int tmp = list[i];
                 list[i] = list[j];
-                list[j] = a;
+                list[j] = tmp;
             }
         }
 
@@ -329,13 +327,13 @@ namespace MathBase
             {
                 int j = rnd.Range(0, i + 1);
 
-                int a = list[i];
+                int tmp = list[i];
                 list[i] = list[j];
-                list[j] = a;
+                list[j] = tmp;
 
-                a = associated[i];
+                tmp = associated[i];
                 associated[i] = associated[j];
-                associated[j] = a;
+                associated[j] = tmp;
             }
         }
 
