@@ -21,13 +21,13 @@ namespace MathBase
             float radialShiftPerAngle = radius / angle;
 
             // pointsCount must be at least 2 or this divides by zero.
-            float finalAngle = angle / (pointsCount - 1);
+            float angleStep = angle / (pointsCount - 1);
 
             float spiralAngle = 0.0f;
 
             for (int i = 1; i < pointsCount; i++)
             {
-                spiralAngle += finalAngle;
+                spiralAngle += angleStep;
 
                 points[count++] = new Vector2(radialShiftPerAngle * spiralAngle * Mathf.Cos(Mathf.Deg2Rad * spiralAngle),
                                               radialShiftPerAngle * spiralAngle * Mathf.Sin(Mathf.Deg2Rad * spiralAngle));

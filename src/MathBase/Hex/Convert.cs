@@ -75,14 +75,10 @@ namespace MathBase.Hex
         /// </summary>
         public static int3 WorldToCube(Vector2 worldCoord, float size)
         {
-            Vector2 f = new Vector2((2f / 3f * worldCoord.x) / size,
-                                     (-1f / 3f * worldCoord.x + Mathf.Sqrt(3) / 3 * worldCoord.y) / size);
+            Vector2 axial = new Vector2((2f / 3f * worldCoord.x) / size,
+                                         (-1f / 3f * worldCoord.x + Mathf.Sqrt(3) / 3 * worldCoord.y) / size);
 
-            Vector3 a = AxialToCube(f);
-
-            int3 h = CubeCoordinates.HexRound(a);
-
-            return h;
+            return CubeCoordinates.HexRound(AxialToCube(axial));
         }
     }
 }
