@@ -12,12 +12,12 @@ public class ScenePrefixSelectorAttribute : StringSelectorAttribute
     
     public override string[] GetItems()
     {
-        var array = GameManager.ScenesOrdered;
+        var scenes = GameManager.ScenesOrdered;
 
         var list = new System.Collections.Generic.List<string>();
 
-        for (var i = 0; i < array.Length; i++)
-            list.Add(array[i].keyPrefix);
+        for (var i = 0; i < scenes.Length; i++)
+            list.Add(scenes[i].keyPrefix);
 
         return list.ToArray();
     }
