@@ -34,27 +34,27 @@ namespace UsefulBase
 				
 				SmtpServer = new SmtpClient(smtpServerAddress);
 				SmtpServer.Port = 2525;
-				SmtpServer.Credentials = new NetworkCredential(from, password) as ICredentialsByHost;
+				SmtpServer.Credentials = new NetworkCredential(from, password);
 				SmtpServer.Timeout = 10000;
 				SmtpServer.EnableSsl = true;
 				
 				SmtpServer.Send(mail);
-				return 0;
+				return (int)SmtpErrorCode.None;
 			} catch (ArgumentNullException e) {
 				Debug.LogException(e);
-				return 1;
+				return (int)SmtpErrorCode.ArgumentNullException;
 			} catch (ObjectDisposedException e) {
 				Debug.LogException(e);
-				return 2;
+				return (int)SmtpErrorCode.ObjectDisposedException;
 			} catch (SmtpFailedRecipientsException e) {
 				Debug.LogException(e);
-				return 3;
+				return (int)SmtpErrorCode.SmtpFailedRecipientsException;
 			} catch (SmtpException e) {
 				Debug.LogException(e);
-				return 4;
+				return (int)SmtpErrorCode.SmtpException;
 			} catch (Exception e) {
 				Debug.LogException(e);
-				return 5;
+				return (int)SmtpErrorCode.Other;
 			} finally {
 				// Disposing the message closes its attachment files.
 				mail.Dispose();
