@@ -80,7 +80,7 @@ public class BattleSpaceAsteroid : MonoBehaviour {
 		// Reset on every hit, so only the killing blow decides whether points are given.
 		shipDamage = false;
 		if (collision.transform.parent != null && collision.transform.parent.name == "Shells") {
-			shipDamage = true;;
+			shipDamage = true;
 		}
 		Life--;
 	}

@@ -215,8 +215,7 @@ public class BattleSpaceEnemyShip : MonoBehaviour
 			{
 				if (Mathf.Abs(transform.position.y - targetHeight) > 0.2f)
 				{
-					float t = targetHeight - transform.position.y;
-					dir.y = Mathf.Clamp(t, -1, 1);
+					dir.y = Mathf.Clamp(targetHeight - transform.position.y, -1, 1);
 				}
 				else
 				{

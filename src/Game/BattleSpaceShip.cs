@@ -38,7 +38,7 @@ public class BattleSpaceShip : MonoBehaviour
 	/// </summary>
 	private IEnumerator Invulnerability(float time)
 	{
-		BoxCollider col = shipForward.transform.parent.GetComponent<BoxCollider>() as BoxCollider;
+		BoxCollider col = shipForward.transform.parent.GetComponent<BoxCollider>();
 		col.enabled = false;
 		float timeInvulnerability = time;
 		bool vis = true;

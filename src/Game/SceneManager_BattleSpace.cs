@@ -425,14 +425,14 @@ namespace Game
 		}
 		int GetNewBarrier()
         {
-			int a;
+			int next;
 			do
 			{
 				// Picks a neighbour index in 0..3 other than the current one, e.g. from 0 the
 				// range is [0,2) so the result is 1, and from 3 it is [2,4) so the result is 2.
-				a = UnityEngine.Random.Range(Mathf.Clamp(barrierActive - 1, 0, 3), Mathf.Clamp(barrierActive + 2, 0, 4));
-			} while (a == barrierActive);
-			return a;
+				next = UnityEngine.Random.Range(Mathf.Clamp(barrierActive - 1, 0, 3), Mathf.Clamp(barrierActive + 2, 0, 4));
+			} while (next == barrierActive);
+			return next;
         }
 		#region EventHandlers
 		public void JoysticMove(Vector3 move)
