@@ -36,14 +36,14 @@ namespace Game
 			{
 			if(value != active)
 			{
-					float val = 1;
+					float alpha = 1;
 					if(!value)
 					{
-						val = 0.5f;
+						alpha = 0.5f;
 					}
 					active = value;
 				
-					this.gameObject.SetAlpha(val);
+					this.gameObject.SetAlpha(alpha);
 				
 					if(push == null || focus == null)
 						return;

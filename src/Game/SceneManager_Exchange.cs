@@ -250,9 +250,9 @@ namespace Game
 			// default state skips it.
 			if (State != default(MiniGameState))
 			{
-				var mPos = Camera.main.ScreenPointToRay (Input.mousePosition); 
+				var ray = Camera.main.ScreenPointToRay (Input.mousePosition); 
 				RaycastHit hit;
-				if (Physics.Raycast(mPos, out hit))
+				if (Physics.Raycast(ray, out hit))
 				{
 					// The world-space cursor follows the hit point except over the outer border
 					// and over timeline event icons. Over those icons the system cursor is shown

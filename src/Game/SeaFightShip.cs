@@ -58,8 +58,8 @@ public class SeaFightShip {
 		// Sinking and turning both freeze horizontal movement.
 		if (death || rotatePause) { return; }
 
-		float temp = Time.deltaTime * speed * (dir == 1 ? 1 : -1);
-		obj.transform.position += Vector3.right * temp;
+		float step = Time.deltaTime * speed * (dir == 1 ? 1 : -1);
+		obj.transform.position += Vector3.right * step;
 
 		if (rotate)
 		{
@@ -87,12 +87,12 @@ public class SeaFightShip {
 		{
 			if (obj == null) { break; }
 
-			float temp = Time.deltaTime;
-			obj.transform.position += Vector3.down * temp;
+			float step = Time.deltaTime;
+			obj.transform.position += Vector3.down * step;
 
-			down += temp;
+			down += step;
 
-			yield return new WaitForSeconds(temp);
+			yield return new WaitForSeconds(step);
 		}
 
 		if (obj != null)
