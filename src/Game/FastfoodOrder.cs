@@ -34,22 +34,22 @@ public class FastfoodOrder : UI_Element, IDataApplyable<bool> {
 		// pick is kept even if its type differs.
 		for(int i=0; i<3; i++)
 		{
-			int eat = 0;
-			int index = 0;
+			int pick = 0;
+			int tries = 0;
 			do {
 				
-				eat = Random.Range(0, list.Count);
-				index++;
+				pick = Random.Range(0, list.Count);
+				tries++;
 
-				if (index > 50) { break; }
+				if (tries > 50) { break; }
 				
-			} while(list[eat].type != i);
+			} while(list[pick].type != i);
 
-			eats.Add(list[eat]);
+			eats.Add(list[pick]);
 
 			eats[i].Order = this;
 			// Removing the pick stops the same dish appearing twice in one order.
-			list.RemoveAt(eat);
+			list.RemoveAt(pick);
 			
 			texts[i].Data = eats[i].name;
 		}

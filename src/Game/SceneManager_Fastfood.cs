@@ -475,13 +475,13 @@ namespace Game
 		{
 			// The count is made by sprite name, so stars later downgraded by lost clients
 			// no longer count as full; stars hidden since a replay are not counted.
-			float j = 0f;
+			float fullStars = 0f;
 
 			foreach (var p in stars)
 				if (p.gameObject.activeSelf && p.spriteName == "full_star")
-					j++;
+					fullStars++;
 
-			if (j >= MIN_STARS_TO_WIN + _addStars)
+			if (fullStars >= MIN_STARS_TO_WIN + _addStars)
 			{
 				onComplete();
 			}
@@ -580,19 +580,19 @@ namespace Game
 				index = Random.Range(0, eats[typeEat].Length);
 			} while (eats[typeEat][index].Cell != null);
 
-			int val;
+			int cellIndex;
 			int idSafety = 0;
-			bool flag;
+			bool suitable;
 			// пока не найдена подходящая для спавна еда для типа 
 			do
 			{
 				// выбор случайной ячейки
-				flag = true;
+				suitable = true;
 				// Tries random empty cells until a drink has no drink directly above or below;
 				// after 50 tries the last pick is used anyway.
-				val = Random.Range(0, emptyCell.Count);
-				x = emptyCell[val].X;
-				y = emptyCell[val].Y;
+				cellIndex = Random.Range(0, emptyCell.Count);
+				x = emptyCell[cellIndex].X;
+				y = emptyCell[cellIndex].Y;
 				idSafety++;
 
 				// если это напитки, то их запрещено спавнить друг под другом
@@ -600,17 +600,17 @@ namespace Game
 				{
 					// если ячейка выше не пуста и там спавнится напиток
 					if (y > 0 && cells[x, y - 1].Eat != null && cells[x, y - 1].Eat.type == 2)
-						flag = false;
+						suitable = false;
 
 					// если ниже не пуста и там спавнится напиток
 					if (y < 5 && cells[x, y + 1].Eat != null && cells[x, y + 1].Eat.type == 2)
-						flag = false;
+						suitable = false;
 				}
 
 				// защита от зацикливания
 				if (idSafety > 50)
 					break;
-			} while (!flag);
+			} while (!suitable);
 
 			return eats[typeEat][index];
 		}
@@ -717,9 +717,9 @@ namespace Game
 			if (pos.Count == 0)
 				return;
 
-			int val = pos[Random.Range(0, pos.Count)];
-			clientsPos[val].CreateClient();
-			clients.Add(clientsPos[val]);
+			int seat = pos[Random.Range(0, pos.Count)];
+			clientsPos[seat].CreateClient();
+			clients.Add(clientsPos[seat]);
 
 			if (!helpShows[0])
 			{
@@ -727,7 +727,7 @@ namespace Game
 				// its first entry.
 				firstClientTutorial = clients[0];
 				firstClientTutorial.FirstClient();
-				SetHelpPosition("NewClient", SceneToGUIPosition(clientsPos[val].GetPosition()));
+				SetHelpPosition("NewClient", SceneToGUIPosition(clientsPos[seat].GetPosition()));
 				ShowHelps(new string[] { "NewClient" }, false, onHelpShow, onHelpClose, null, null);
 				helpShows[0] = true;
 			}
@@ -852,13 +852,13 @@ namespace Game
 
 			del.black.gameObject.TweenAlpha(0.3f, 1f);
 
-			float x = ok ? 2f : 5f;
+			float timeLeft = ok ? 2f : 5f;
 			// The result panel stays up for 2 seconds after success or 5 after failure, or until
 			// the order is clicked; Time.deltaTime is scaled, so the wait freezes while a help or
 			// pause sets timeScale to 0.
-			while (x > 0)
+			while (timeLeft > 0)
 			{
-				x -= Time.deltaTime;
+				timeLeft -= Time.deltaTime;
 				if (del.click)
 					break;
 
