@@ -1,2 +1,0 @@
-using MathBase;
-using UnityEngine;
