@@ -1,7 +1,0 @@
-using UsefulBase;
-using UsefulBase.FileBase;
-using UsefulBase.FileBase.CSV;
-
-namespace Game
-{
-}
