@@ -78,11 +78,6 @@ public class TM_Sprite : TM_Track<TK2D_SpriteSelector, TM_KeyFrame_Sprite, TM_Cu
     public override void UpdateInterval()
     {
         kf = GetKeyFrameAtWealth(timer.gameplayInterval);
-        // GetKeyFrameAtWealth falls back to the current curve, so kf is not null here.
-        if (kf == null)
-        {
-            Debug.Log(gameObject.name + " " + timer.gameplayInterval);
-        }
         needHide = kf.isEmptySprite;
 
         switch (timer.gameplayInterval)

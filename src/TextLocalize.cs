@@ -129,10 +129,6 @@ public class TextLocalize : MonoBehaviour
 		ApplyLanguageFont(chosenFont);
 	}
 	
-	private void Awake()
-	{
-	}
-	
 	public void Localize()
 	{
 		_language = TextInterface.language;
